@@ -1,0 +1,1528 @@
+using System;
+using dravonix;
+using common;
+using midp;
+using m3g;
+
+namespace nf9_xna
+{
+    public partial class AppEngine : Canvas
+    {
+        /// <summary>
+        /// Formats a money amount into destString through the localized pattern string 354, with
+        /// any minus sign moved in front of the whole formatted result instead of staying inside
+        /// the pattern.
+        /// </summary>
+        public void moneyToSDKString(int number, SDKStringIM destString)
+        {
+            intToSDKString(number, true, destString);
+
+            bool isNegative = number < 0;
+            if (isNegative)
+            {
+                int length = destString.length();
+                for (int a = 0; a < length - 1; ++a)
+                {
+                    destString.setCharAt(a, destString.charAt(a + 1));
+                }
+                destString.setLength(length - 1);
+            }
+
+            // replaceFirst substitutes the digits into the pattern and returns a separate string,
+            // so destString can be emptied and reused as the output.
+            SDKStringIM pattern = getString(354);
+            SDKStringIM finalString = pattern.replaceFirst(destString);
+            destString.setLength(0);
+
+            if (isNegative)
+            {
+                destString.setCharAt(0, '-');
+                destString.setLength(1);
+            }
+
+            destString.append(finalString);
+        }
+
+        /// <summary>
+        /// Every pooled buffer starts with room for 75 characters; s_intAppender holds 12, enough
+        /// for int.MinValue with its sign (11 characters).
+        /// </summary>
+        private static void initTempStringBuffers()
+        {
+            AppEngine c = getCanvas();
+            SDKStringIM[] tempStrings = c.TEMP_STRING_BUFFER;
+            for (int i = 0; i < tempStrings.Length; ++i)
+            {
+                tempStrings[i] = new SDKStringIM(75, 0);
+            }
+
+            c.s_intAppender = new SDKStringIM(12, 0);
+            c.s_nextFreeString = 0;
+        }
+
+        /// <summary>
+        /// Hands out the buffer at s_nextFreeString, marks it acquired and moves s_nextFreeString
+        /// to the next free slot. Returns null when every buffer is taken (s_nextFreeString == -1),
+        /// so callers must check the result or pair each call with releaseStringBuffer.
+        /// </summary>
+        public static SDKStringIM getStringBuffer()
+        {
+            AppEngine c = getCanvas();
+            SDKStringIM[] tempStrings = c.TEMP_STRING_BUFFER;
+            bool[] tempStringAcquisiton = c.ACQUIRED_STRING_BUFFER;
+
+            int stringIdx = c.s_nextFreeString;
+            SDKStringIM t = null;
+            if (stringIdx != -1)
+            {
+                t = tempStrings[stringIdx];
+                t.setLength(0);
+                tempStringAcquisiton[stringIdx] = true;
+
+                //////////////////////////////
+                // Look for next free string
+                //////////////////////////////
+                bool foundFreeString = false;
+                // Searches the ring once from the slot just taken. It wraps around, so with
+                // MAX_TEMP_STRINGS = 4 and index 2 just taken, it checks 3, 0, 1, 2. Slot 2 is
+                // already marked, so -1 means the pool is full.
+                for (int i = 0; i < MAX_TEMP_STRINGS; ++i)
+                {
+                    stringIdx = (stringIdx + 1) % MAX_TEMP_STRINGS;
+                    if (!tempStringAcquisiton[stringIdx])
+                    {
+                        foundFreeString = true;
+                        break;
+                    }
+                }
+                if (!foundFreeString)
+                {
+                    stringIdx = -1;
+                }
+                c.s_nextFreeString = stringIdx;
+            }
+
+
+            return t;
+        }
+
+        /// <summary>
+        /// Same as getStringBuffer() but fills the buffer with str. It dereferences the result
+        /// without a check, so it must not be called when the pool is exhausted.
+        /// </summary>
+        public static SDKStringIM getStringBuffer(string str)
+        {
+            SDKStringIM s = getStringBuffer();
+            s.setLength(0);
+
+            int len = str.Length;
+            for (int i = 0; i != len; ++i)
+            {
+                s.setCharAt(i, str[i]);
+            }
+            s.setLength(len);
+
+            return s;
+        }
+
+        /// <summary>
+        /// Only buffers found in the pool are released; any other string is ignored. A freed slot
+        /// becomes the next one handed out only when the pool was full, otherwise the existing free
+        /// index is kept.
+        /// </summary>
+        public static void releaseStringBuffer(SDKStringIM str)
+        {
+            if (str.getEAString() == null)
+            {
+                return;
+            }
+
+            AppEngine c = getCanvas();
+            bool[] tempStringAcquisition = c.ACQUIRED_STRING_BUFFER;
+            SDKStringIM[] tempStringBuffers = c.TEMP_STRING_BUFFER;
+
+            int idx = 0;
+            for (; idx < MAX_TEMP_STRINGS; ++idx)
+            {
+                // Reference comparison, so a different buffer with equal contents is never treated
+                // as a pool entry.
+                if ((object)str == (object)tempStringBuffers[idx])
+                {
+                    break;
+                }
+            }
+
+            if (idx < MAX_TEMP_STRINGS)
+            {
+                tempStringAcquisition[idx] = false;
+                if (c.s_nextFreeString == -1)
+                {
+                    c.s_nextFreeString = idx;
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Builds a camera transform that looks from (fromX,fromY,fromZ) toward (atX,atY,atZ). Both
+        /// points are 16.16 fixed point, e.g. 65536 means 1.0. The basis keeps world Y as up, so a
+        /// view direction straight up or down makes the horizontal length zero and the
+        /// normalisation divides by zero. Identical points do the same at the first normalisation.
+        /// </summary>
+        public static void helperCreateLookAtTransform(Transform cameraTransform,
+                                                       int fromX, int fromY, int fromZ,
+                                                       int atX, int atY, int atZ)
+        {
+            const float f16 = 1.0f / 65536.0f;
+            if (cameraTransform == null) return;
+            float fToX = fromX * f16;    // from
+            float fToY = fromY * f16;
+            float fToZ = fromZ * f16;
+
+            float fAtX = (atX - fromX) * f16;    // at-from
+            float fAtY = (atY - fromY) * f16;
+            float fAtZ = (atZ - fromZ) * f16;
+            float invDist = 1.0f / (float)midp.Math.sqrt(fAtX * fAtX + fAtY * fAtY + fAtZ * fAtZ);
+            fAtX *= invDist;
+            fAtY *= invDist;
+            fAtZ *= invDist;
+
+            // Horizontal vector perpendicular to the view direction in the XZ plane; its Y
+            // component is zero, which is why matrix slots 1 and 5 differ in layout below.
+            float upX = -fAtZ;
+            float upY = fAtX;
+            float invLen = 1.0f / (float)midp.Math.sqrt(upX * upX + upY * upY);
+            upX *= invLen;
+            upY *= invLen;
+
+            // Cross product of the horizontal side vector (upX,0,upY) with the view direction,
+            // giving the third axis of an orthonormal basis.
+            float rightX = -(upY * fAtY);
+            float rightY = (upY * fAtX) - (upX * fAtZ);
+            float rightZ = (upX * fAtY);
+
+            {
+                // Uses a shared scratch array, so this helper is not re-entrant and the array's
+                // contents are overwritten on each call.
+                float[] cameraMatrix = getCanvas().s_tempFloat16;
+                cameraMatrix[0] = upX;
+                cameraMatrix[1] = 0.0f;
+                cameraMatrix[2] = upY;
+                cameraMatrix[3] = 0.0f;
+
+                cameraMatrix[4] = rightX;
+                cameraMatrix[5] = rightY;
+                cameraMatrix[6] = rightZ;
+                cameraMatrix[7] = 0.0f;
+
+                cameraMatrix[8] = -fAtX;
+                cameraMatrix[9] = -fAtY;
+                cameraMatrix[10] = -fAtZ;
+                cameraMatrix[11] = 0.0f;
+
+                cameraMatrix[12] = cameraMatrix[13] = cameraMatrix[14] = 0.0f;
+                cameraMatrix[15] = 1.0f;
+
+                cameraTransform.set(cameraMatrix);
+            }
+            // Translating by -from and then inverting gives a camera node placed at from, rather
+            // than a view matrix.
+            cameraTransform.postTranslate(-fToX, -fToY, -fToZ);
+
+            cameraTransform.invert();
+        }
+
+        public void testStringsReleased()
+        {
+        }
+        public void copyString(SDKStringIM dest, int src)
+        {
+            dest.setLength(0);
+            appendString(dest, src);
+        }
+
+        public void copyString(SDKStringIM dest, SDKStringIM src)
+        {
+            dest.setLength(0);
+            appendString(dest, src);
+        }
+
+        public void copyString(SDKStringIM dest, string src)
+        {
+            dest.setLength(0);
+            appendString(dest, src);
+        }
+
+        public void appendString(SDKStringIM pre, int post)
+        {
+            SDKStringIM str = getString(post);
+            pre.append(str);
+        }
+
+        public void appendString(SDKStringIM pre, SDKStringIM post)
+        {
+            pre.append(post);
+        }
+
+        public void appendString(SDKStringIM pre, string post)
+        {
+            int preLen = pre.length();
+            int i = 0;
+            for (; i < post.Length; ++i)
+            {
+                pre.setCharAt(preLen + i, post[i]);
+            }
+            pre.setLength(preLen + i);
+        }
+
+        public void appendInt(SDKStringIM pre, int post)
+        {
+            SDKStringIM si = s_intAppender;
+            intToSDKString(post, false, si);
+            appendString(pre, si);
+        }
+
+        ////////////////////////////////////////
+        // INT000 - special method to append format to output strings
+        ////////////////////////////////////////
+        public void appendInt000(SDKStringIM pre, int post)
+        {
+            SDKStringIM si = s_intAppender;
+            intToSDKString(post, false, si);
+            int sz = si.length();
+            if (sz < 3)
+            {
+                for (; sz < 3; ++sz)
+                {
+                    pre.append(SPACE_STRING);
+                }
+            }
+            appendString(pre, si);
+        }
+
+        //////////////////////////////
+        // Menu management
+        //////////////////////////////
+        public static short[] menuMake(int numItems)
+        {
+            short[] menu = new short[8 + (numItems)];
+            return menu;
+        }
+
+        /// <summary>
+        /// Leaves [2] (toggled bits) and the item slots untouched; stale toggled bits are
+        /// overwritten when items are appended with toggleable set.
+        /// </summary>
+        public static void menuClear(short[] menu)
+        {
+            menu[0] = 0;
+            menu[4] = 0;
+            menu[5] = 0;
+            menu[6] = 0;
+            menu[1] = 0;
+            menu[3] = 0;
+            menu[7] = 0;
+        }
+
+        public static void menuAppendItem(short[] menu, int item)
+        {
+            menuAppendItem(menu, item, false, false);
+        }
+
+        public static void menuAppendItem(short[] menu, int item, bool toggleable, bool toggled)
+        {
+            short length = menu[0];
+
+            // No bound check: appending past numItems throws IndexOutOfRange.
+            menu[8 + length] = (short)item;
+
+            if (toggleable)
+            {
+                menu[1] |= (short)(1 << length);
+                menuSetItemToggled(menu, length, toggled);
+            }
+            else
+            {
+                menu[1] &= (short)(0xFFFF ^ (1 << length));
+            }
+
+            ++menu[0];
+        }
+
+        public static void menuAppendItem(short[] menu, int item, bool toggleable, bool toggled, bool locked)
+        {
+            short length = menu[0];
+            if (locked)
+            {
+                menu[3] |= (short)(1 << length);
+            }
+            else
+            {
+                menu[3] &= (short)(0xFFFF ^ (1 << length));
+            }
+
+            menuAppendItem(menu, item, toggleable, toggled);
+        }
+
+        /// <summary>
+        /// Variant for icon menus that records a parallel icon id; it does not touch the toggle or
+        /// lock bits.
+        /// </summary>
+        public static void menuAppendItem(short[] stringMenu, int stringItem, int[] iconMenu, int iconItem)
+        {
+            int length = stringMenu[0];
+
+            stringMenu[8 + length] = (short)stringItem;
+            iconMenu[length] = iconItem;
+
+            ++stringMenu[0];
+        }
+
+        public static short menuGetLength(short[] menu)
+        {
+            return menu[0];
+        }
+
+        public static short menuGetHeight(short[] menu)
+        {
+            return menu[6];
+        }
+
+        public static short menuGetOffset(short[] menu)
+        {
+            return menu[5];
+        }
+
+        public static int menuGetWidth(int font, short[] menu)
+        {
+            AppEngine app = getCanvas();
+            int toggleWidth = getToggleWidth(font);
+            int best = 0;
+            for (int idx = menu[0] - 1; idx >= 0; --idx)
+            {
+                int curr = app.getStringWidth((int)menu[8 + idx], font);
+                if (curr > best)
+                {
+                    best = curr;
+                }
+            }
+
+            // Adds the toggle width once if any item has a toggle, so every row keeps the same
+            // text width.
+            if (menu[1] != 0)
+            {
+                best += toggleWidth;
+            }
+
+            return best;
+        }
+
+        /// <summary>
+        /// Width of the wider of strings 180 and 178 plus a 5 pixel gap, so the toggle column fits
+        /// either label.
+        /// </summary>
+        public static int getToggleWidth(int font)
+        {
+            int rtn = 0;
+            AppEngine app = getCanvas();
+            int f = font;
+            int zero = app.getStringWidth(180, f);
+            int one = app.getStringWidth(178, f);
+            if (zero > one)
+            {
+                rtn = zero;
+            }
+            else
+            {
+                rtn = one;
+            }
+
+            return rtn + 5;
+        }
+
+        public static short menuGetSelection(short[] menu)
+        {
+            return menu[4];
+        }
+
+        public static short menuGetScrollDirection(short[] menu)
+        {
+            return menu[7];
+        }
+
+        public static short menuGetSelectedItem(short[] menu)
+        {
+            // abs allows item ids to be stored negated; the selected item is always reported as
+            // positive.
+            return (short)midp.Math.abs((int)menu[8 + menu[4]]);
+        }
+
+        public static void menuSetSelection(short[] menu, short index)
+        {
+            menu[4] = index;
+            menu[7] = 0;
+        }
+
+        public void menuSetHeight(short[] menu, int height)
+        {
+            menu[6] = (short)height;
+        }
+
+        public void menuSetOffset(short[] menu, short offset)
+        {
+            menu[5] = offset;
+        }
+
+        public static void menuSelectFromString(short[] menu, short sid)
+        {
+            for (int i = menuGetLength(menu) - 1; i >= 0; --i)
+            {
+                if (menu[8 + i] == sid)
+                {
+                    menuSetSelection(menu, (short)i);
+                    return;
+                }
+            }
+
+            menuSetSelection(menu, 0);
+        }
+
+        /// <summary>
+        /// Selection wraps from the last item to 0. The offset is then adjusted so the selection
+        /// stays inside [offset, offset+height). Wrapping to 0 makes the second check pull the
+        /// offset back to 0. Divides by menu[0], so it must not be called on an empty menu.
+        /// </summary>
+        public static void menuSelectNext(short[] menu)
+        {
+            menu[7] = -1;
+            menu[4] = (short)((menu[4] + 1) % menu[0]);
+            if (menu[4] >= menu[5] + menu[6])
+            {
+                menu[5] = (short)(menu[4] - menu[6] + 1);
+            }
+
+            if (menu[4] < menu[5])
+            {
+                menu[5] = (menu[4]);
+            }
+        }
+
+        /// <summary>
+        /// Mirror of menuSelectNext: moving up from 0 wraps to the last item, and the offset is
+        /// pushed down so that item is the bottom visible row. Example: length 10, height 4 gives
+        /// offset 6.
+        /// </summary>
+        public static void menuSelectPrev(short[] menu)
+        {
+            menu[7] = 1;
+            menu[4] = (short)((menu[4] + menu[0] - 1) % menu[0]);
+            if (menu[4] < menu[5])
+            {
+                menu[5] = (menu[4]);
+            }
+            if (menu[4] >= menu[5] + menu[6])
+            {
+                menu[5] = (short)(menu[4] - menu[6] + 1);
+            }
+        }
+
+        public short menuGetItem(short[] menu, int item)
+        {
+            return menu[8 + item];
+        }
+
+        public bool menuItemHasToggle(short[] menu, int item)
+        {
+            return (menu[1] & (1 << item)) != 0;
+        }
+
+        public static void menuSetItemToggled(short[] menu, int item, bool toggled)
+        {
+            if (toggled)
+            {
+                menu[2] |= (short)(1 << item);
+            }
+            else
+            {
+                // Clears the bit with XOR only after checking it is set, because XOR on a clear
+                // bit would set it.
+                if (menuItemIsToggled(menu, item))
+                {
+                    menu[2] ^= (short)(1 << item);
+                }
+            }
+        }
+
+        public static bool menuItemHasLock(short[] menu, int item)
+        {
+            return (menu[3] & (1 << item)) != 0;
+        }
+
+        public static bool menuItemIsToggled(short[] menu, int item)
+        {
+            return (menu[2] & (1 << item)) != 0;
+        }
+
+        public void renderUpsell(Graphics g)
+        {
+            QuadEffectManager em = m_quadEffectManager;
+
+            g.setColor(0x000000);
+            g.fillRect(0, 0, getWidth(), getHeight());
+            em.render(g);
+
+            // The wrapped text and the two labels are placed from the quad meshes that initUpsell
+            // loaded (group 11) and made visible, so initUpsell must run first.
+            wrapString(534, 1, 300);
+            drawWrappedString(g, 1, 240, 240, 66);
+
+            int lShowAdsTex = em.getMeshX(MENU_TITLE_LEFT_MARGIN);
+            int tShowAdsTex = em.getMeshY(MENU_TITLE_LEFT_MARGIN);
+            int lOrTex = em.getMeshX(73);
+            int tOrTex = em.getMeshY(73);
+            drawString(g, 538, 6, lShowAdsTex, tShowAdsTex, 18);
+            drawString(g, 537, 6, lOrTex, tOrTex, 18);
+            em.setMeshVisible(2, false);
+        }
+
+        public void initUpsell()
+        {
+            QuadEffectManager em = m_quadEffectManager;
+            em.loadQuads(11);
+            em.setMeshVisible(68, true);
+            em.setMeshVisible(69, true);
+            em.setMeshVisible(MENU_TITLE_LEFT_MARGIN, true);
+            em.setMeshVisible(71, true);
+            em.setMeshVisible(72, true);
+            em.setMeshVisible(73, true);
+            em.setMeshVisible(74, true);
+        }
+
+        public void freeUpsell()
+        {
+            m_quadEffectManager.freeQuads(11);
+        }
+
+        /// <summary>
+        /// Returns the stored best value for the event, or -1 if none. Types 0-5 and 7 store a
+        /// time, type 6 a value read through the same time store, and type 8 a drift score keyed by
+        /// eventIndex only. Any value of 0 or less counts as no record.
+        /// </summary>
+        public int getRecordForEvent(int sectorIndex, int eventIndex)
+        {
+            Event e = getEvent(sectorIndex, eventIndex);
+
+            switch (e.type)
+            {
+                case 0:
+                case 1:
+                case 2:
+                case 3:
+                case 4:
+                case 5:
+                case 7:
+                    int time = rmsGetTrackBestRaceTime(e.trackId);
+                    if (time <= 0)
+                        return -1;
+                    else
+                        return time;
+
+                case 6:
+                    int distance = rmsGetTrackBestRaceTime(e.trackId);
+                    if (distance <= 0)
+                        return -1;
+                    else
+                        return distance;
+
+                case 8:
+                    int score = rmsGetDriftEventScore(eventIndex);
+                    if (score <= 0)
+                        return -1;
+                    else
+                        return score;
+            }
+
+            return -1;
+        }
+
+        public void setRecordForEventToString(SDKStringIM stringBuffer, int sectorIndex, int eventIndex)
+        {
+            int record = getRecordForEvent(sectorIndex, eventIndex);
+            int type = getEvent(sectorIndex, eventIndex).type;
+            setRecordToString(stringBuffer, type, record);
+        }
+
+        public void setRecordToString(SDKStringIM stringBuffer, int eventType, int record)
+        {
+            // When there is no record, drift events show 0 and every other type shows string 170.
+            if (record < 0)
+            {
+                if (eventType == 8)
+                {
+                    intToSDKString(0, true, stringBuffer);
+                    return;
+                }
+
+                copyString(stringBuffer, 170);
+                return;
+            }
+
+            switch (eventType)
+            {
+                case 0:
+                case 1:
+                case 2:
+                case 3:
+                case 4:
+                case 5:
+                case 7:
+                    timeToSDKString(record, (1), stringBuffer);
+                    break;
+                case 6:
+                    moneyToSDKString(record, stringBuffer);
+                    break;
+                case 8:
+                    intToSDKString(record, true, stringBuffer);
+                    break;
+                default:
+                    copyString(stringBuffer, 170);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Without an existing record (negative) this never reports a beaten record. Times are
+        /// beaten by a lower value, types 6 and 8 by a higher one.
+        /// </summary>
+        public static bool isRecordBeaten(int eventType, int oldRecord, int newRecord)
+        {
+            if (oldRecord < 0)
+                return false;
+
+            switch (eventType)
+            {
+                case 0:
+                case 1:
+                case 2:
+                case 3:
+                case 4:
+                case 5:
+                case 7:
+                    return newRecord < oldRecord;
+                case 6:
+                case 8:
+                    return oldRecord < newRecord;
+                default:
+                    return false;
+            }
+        }
+
+        //////////////////////////////////////
+        // Tutorial
+        //////////////////////////////////////
+
+        public bool isFirstLaunch()
+        {
+            // Only the existence of the settings store is checked, so the result flips once
+            // settings are first saved.
+            RecordStore rs = RecordStore.openRecordStore(RMS_SETTINGS, false);
+
+            // RMS_SETTINGS RMS record exists, not first launch
+            if (rs != null)
+            {
+                return false;
+            }
+
+            return true;
+        }
+
+        public bool isFirstLaunchAfterUpgrade()
+        {
+            return false;
+        }
+
+        public void setTrackingEnabled(bool enabled)
+        {
+            s_rmsTrackingEnabled = enabled;
+        }
+
+
+        //////////////////////////////////////
+        // For wraped drawing
+        //////////////////////////////////////
+        private void initWraps()
+        {
+            s_wrapOffsets = new short[MAX_WRAP_OFFSETS];
+            s_wrapOffsets[0] = 0;
+
+            s_wrapChunkOffsets = new short[4][];
+            for (int i = 0; i < 4; ++i)
+            {
+                s_wrapChunkOffsets[i] = new short[10];
+            }
+
+            for (int i = 0; i < 4; ++i)
+            {
+                s_wrapChunkOffsets[i][0] = 0;
+            }
+
+            s_wrapChunkStrings = new SDKStringIM[4];
+        }
+
+        /// <summary>
+        /// Wraps string stringId into the single shared buffer, replacing any earlier wrap. Slot 0
+        /// of s_wrapOffsets holds the line count and later slots hold the line starts, which is why
+        /// drawing starts at line 1. String 29 gets m_aboutVersion put into its first placeholder.
+        /// </summary>
+        public int wrapString(int stringId, int font, int lineWidth)
+        {
+            if (stringId <= 0)
+                return 0;
+
+            SDKUtils.setFont(s_fonts[font]);
+            SDKUtils.getString(stringId, ref s_wrapString);
+            
+            if( stringId == 29 )
+            {                
+                s_wrapString = s_wrapString.replaceFirst( m_aboutVersion );
+            }
+            
+            
+            SDKUtils.wrapString(ref s_wrapString, ref s_wrapOffsets, lineWidth, MENU_INNER_WIDTH);
+
+            return s_wrapOffsets[0];
+        }
+
+        public int wrapString(string string_in, int font, int lineWidth)
+        {
+            SDKUtils.setFont(s_fonts[font]);
+            s_wrapString = new SDKStringIM(string_in);
+            SDKUtils.wrapString(ref s_wrapString, ref s_wrapOffsets, lineWidth, MENU_INNER_WIDTH);
+
+            return s_wrapOffsets[0];
+        }
+
+        public int getNumWrappedLines()
+        {
+            return s_wrapOffsets[0];
+        }
+
+        public void drawWrappedString(Graphics g, int font, int x, int y, int anchor)
+        {
+            SDKUtils.setFont(s_fonts[font]);
+            SDKUtils.drawWrappedString(s_wrapString, s_wrapOffsets, 1, s_wrapOffsets[0], x, y, anchor);
+        }
+
+        /// <summary>
+        /// Draws numLines lines starting at startLine, clamped to the lines left. With anchor bit
+        /// 16 set, y is treated as the vertical centre: it is moved up by half the drawn height and
+        /// bit 16 is replaced by 8. Example: 3 lines of 20 px move y up by 30.
+        /// </summary>
+        public void drawPartWrappedString(Graphics g, int font, int x, int yConst, int anchorConst,
+                                          int startLine, int numLinesConst)
+        {
+            int y = yConst;
+            int anchor = anchorConst;
+            int numLines = numLinesConst;
+
+            SDKUtils.setFont(s_fonts[font]);
+
+            numLines = System.Math.Min(s_wrapOffsets[0] - startLine, numLines);
+            // if center-top, change it to center-middle
+            if ((anchor & 16) != 0)
+            {
+                int lineSize = SDKUtils.getLineSize();
+                int drawHeight = numLines * lineSize;
+                int drawHeightDiv2 = drawHeight >> 1;
+                y -= drawHeightDiv2;
+                anchor ^= 16;
+                anchor |= 8;
+            }
+            SDKUtils.drawWrappedString(s_wrapString, s_wrapOffsets, startLine + 1, numLines, x, y, anchor);
+        }
+
+        //////////////////////////////////////
+        // With chunking
+        //////////////////////////////////////
+        public int wrapStringChunk(int chunk, int _string, int font, int lineWidth)
+        {
+            SDKUtils.setFont(s_fonts[font]);
+
+            if (_string <= 0)
+                return 0;
+
+            SDKUtils.getString(_string, ref s_wrapChunkStrings[chunk]);
+            SDKUtils.wrapString(ref s_wrapChunkStrings[chunk], ref s_wrapChunkOffsets[chunk], lineWidth, MENU_INNER_WIDTH);
+
+            return s_wrapChunkOffsets[chunk][0];
+        }
+
+        public int getNumWrappedLinesChunk(int chunk)
+        {
+            return s_wrapChunkOffsets[chunk][0];
+        }
+
+        public void drawWrappedStringChunk(int chunk, Graphics g, int font, int x, int y, int anchor)
+        {
+            SDKUtils.setFont(s_fonts[font]);
+            SDKUtils.drawWrappedString(s_wrapChunkStrings[chunk], s_wrapChunkOffsets[chunk], 1, s_wrapChunkOffsets[chunk][0], x, y, anchor);
+        }
+
+        //////////////////////////////////////
+        // Scrollers
+        //////////////////////////////////////
+        public void resetScrollers()
+        {
+            SDKStringIM dummyStr = new SDKStringIM();
+            for (int i = 0; i < s_scrollerStringId.Length; ++i)
+            {
+                s_scrollerStringId[i] = -1;
+                s_scrollerStringArray[i] = dummyStr;
+            }
+        }
+
+        /// <summary>
+        /// Resets the slot's timer and measures the string again so the scroll starts over from
+        /// offset 0.
+        /// </summary>
+        private void setupScroller(int index, int font, int stringid)
+        {
+            SDKStringIM dummyStr = new SDKStringIM();
+            if (index < s_scrollerStringId.Length)
+            {
+                s_scrollerTime[index] = 0;
+                s_scrollerStringId[index] = stringid;
+                s_scrollerStringArray[index] = dummyStr;
+                if (s_scrollerStringId[index] != -1)
+                {
+                    s_scrollerStringWidth[index] = getStringWidth(stringid, font);
+                    s_scrollerOffset[index] = 0;
+                }
+
+            }
+        }
+
+        private void setupScroller(int index, int font, SDKStringIM stringid)
+        {
+            if (index < s_scrollerStringId.Length)
+            {
+                s_scrollerTime[index] = 0;
+                s_scrollerStringId[index] = -1;
+                s_scrollerStringArray[index] = stringid;
+                if (s_scrollerStringArray[index] != null)
+                {
+                    s_scrollerStringWidth[index] = getStringWidth(stringid, font);
+                    s_scrollerOffset[index] = 0;
+                }
+
+            }
+        }
+
+        /// <summary>
+        /// After a 1500 ms pause, scrolls at 20 px per 1024 ms. Example: 2524 ms gives an offset of
+        /// 20. When the offset passes the string width plus the 20 px gap, it wraps, and the timer
+        /// is moved back by the time that width took so scrolling is continuous. That rewind
+        /// divides by SCROLLER_GAP, which only matches the rate while both are 20.
+        /// </summary>
+        public void updateScrollers(long timeStep)
+        {
+            const int SCROLLER_DELAY_MS = 1500;
+            const int SCROLLER_GAP = 20;
+            for (int i = 0; i < s_scrollerStringId.Length; ++i)
+            {
+                if ((s_scrollerStringId[i] != -1) || (s_scrollerStringArray[i] != null))
+                {
+                    s_scrollerTime[i] += timeStep;
+                    if (s_scrollerTime[i] > SCROLLER_DELAY_MS)
+                    {
+                        long time = s_scrollerTime[i] - SCROLLER_DELAY_MS;
+                        // The 20 here is the scroll rate in px per 1024 ms, not SCROLLER_GAP.
+                        s_scrollerOffset[i] = (int)((time * 20L) >> 10);
+                        int total = s_scrollerStringWidth[i] + SCROLLER_GAP;
+                        if (s_scrollerOffset[i] >= total)
+                        {
+                            s_scrollerOffset[i] -= total;
+                            s_scrollerTime[i] -= (total << 10) / SCROLLER_GAP;
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// A changed string id restarts that slot's scroll. Strings that fit in width are drawn
+        /// once without clipping. Otherwise two copies 20 px apart are drawn inside a clip the size
+        /// of width, so the text loops seamlessly. The caller's clip is restored afterwards.
+        /// </summary>
+        public void renderScroller(int index, Graphics g, int stringid, int font, int anchorX, int anchorY, int width, int anchorFlags)
+        {
+            if (index >= s_scrollerStringId.Length)
+                return;
+
+            if (s_scrollerStringId[index] != stringid)
+            {
+                setupScroller(index, font, stringid);
+            }
+
+            if (s_scrollerStringWidth[index] <= width)
+            {
+                drawString(g, stringid, font, anchorX, anchorY, anchorFlags);
+                return;
+            }
+
+            int cx = g.getClipX();
+            int cy = g.getClipY();
+            int cw = g.getClipWidth();
+            int ch = g.getClipHeight();
+
+            int x = anchorX;
+            // Turns the anchor into the clip's left edge: bit 2 means centred, bit 4 means
+            // right-aligned.
+            if ((anchorFlags & 2) != 0)
+                x = anchorX - (width >> 1);
+            else if ((anchorFlags & 4) != 0)
+                x = anchorX - width;
+            g.setClip(x, cy, width, ch);
+
+            drawString(g, s_scrollerStringId[index], font, anchorX - s_scrollerOffset[index], anchorY, anchorFlags);
+            drawString(g, s_scrollerStringId[index], font, anchorX - s_scrollerOffset[index] + s_scrollerStringWidth[index] + 20, anchorY, anchorFlags);
+
+            g.setClip(cx, cy, cw, ch);
+        }
+
+        public void renderScroller(int index, Graphics g, SDKStringIM stringid, int font, int anchorX, int anchorY, int width, int anchorFlags)
+        {
+            if (index >= s_scrollerStringArray.Length)
+                return;
+
+            // Slots are matched by reference, so passing a new buffer with the same text restarts
+            // the scroll.
+            if ((object)s_scrollerStringArray[index] != (object)stringid)
+            {
+                setupScroller(index, font, stringid);
+            }
+
+            if (s_scrollerStringWidth[index] <= width)
+            {
+                drawString(g, stringid, font, anchorX, anchorY, anchorFlags);
+                return;
+            }
+
+            int cx = g.getClipX();
+            int cy = g.getClipY();
+            int cw = g.getClipWidth();
+            int ch = g.getClipHeight();
+
+            int x = anchorX;
+            if ((anchorFlags & 2) != 0)
+                x = anchorX - (width >> 1);
+            else if ((anchorFlags & 4) != 0)
+                x = anchorX - width;
+            g.setClip(x, cy, width, ch);
+
+            drawString(g, s_scrollerStringArray[index], font, anchorX - s_scrollerOffset[index], anchorY, anchorFlags);
+            drawString(g, s_scrollerStringArray[index], font, anchorX - s_scrollerOffset[index] + s_scrollerStringWidth[index] + 20, anchorY, anchorFlags);
+
+            g.setClip(cx, cy, cw, ch);
+        }
+
+        public int getScrollerWidth(int index)
+        {
+            return s_scrollerStringWidth[index];
+        }
+
+        //////////////////////////////////////
+        // Fading
+        //////////////////////////////////////
+        public void startFadeOut()
+        {
+            s_fadeColour = 0xFFFFFF;
+            s_fadeDir = -1;
+            s_fading = true;
+            s_fadeColorReached = false;
+        }
+
+        public void startFadeOutDim()
+        {
+            s_fadeColour = 0xaaaaaa;
+            s_fadeDir = -1;
+            s_fading = true;
+            s_fadeColorReached = false;
+        }
+
+
+        public void startFadeIn()
+        {
+            s_fadeColour = 0x000000;
+            s_fadeDir = 1;
+            s_fading = true;
+            s_fadeColorReached = false;
+        }
+
+        public void stopFade()
+        {
+            s_fadeColour = 0xFFFFFF;
+            s_fadeDir = 1;
+            s_fading = false;
+            s_fadeColorReached = true;
+        }
+
+        public bool fadeColourReached()
+        {
+            return s_fadeColorReached;
+        }
+
+        /// <summary>
+        /// A fade counts as finished as soon as its colour is reached, even while s_fading is still
+        /// true.
+        /// </summary>
+        public bool isFading()
+        {
+            return s_fading && !(fadeColourReached());
+        }
+
+        public bool isFadingOut()
+        {
+            return isFading() && s_fadeDir == -1;
+        }
+
+        public bool isFadingIn()
+        {
+            return isFading() && s_fadeDir == 1;
+        }
+
+        public bool isFadedOut()
+        {
+            return !isFading() && s_fadeDir == -1;
+        }
+
+        public bool isFadedIn()
+        {
+            return !isFading() && s_fadeDir == 1;
+        }
+
+        public int getFadeDir()
+        {
+            return s_fadeDir;
+        }
+
+        public void setFadeStep(int step)
+        {
+            s_fadeStep = step;
+        }
+
+        public void renderFade(Graphics g)
+        {
+            s_postEffects.setBlendMode(66);
+            s_postEffects.setColor(s_fadeColour);
+            s_postEffects.apply(g);
+        }
+
+        /// <summary>
+        /// x, y, w and h are not used; the effect covers what apply(g) draws.
+        /// </summary>
+        public void renderFade(Graphics g, int blendMode, int color, int x, int y, int w, int h)
+        {
+            s_postEffects.setBlendMode(blendMode);
+            s_postEffects.setColor(color);
+            s_postEffects.apply(g);
+        }
+
+        //////////////////////////////////////
+        // Rendering
+        //////////////////////////////////////
+        public void renderBackgroundDim(Graphics g)
+        {
+            renderBackgroundDim(g, false);
+        }
+
+        public void renderBackgroundDim(Graphics g, bool fullscreen)
+        {
+            s_postEffects.setBlendMode(66);
+            s_postEffects.setColor(0x888888);
+
+            s_postEffects.apply(g);
+        }
+
+        //////////////////////////////////////
+        // Garbage collect
+        //////////////////////////////////////
+        public static void doGC()
+        {
+        }
+
+        public void requestGC(bool immediate)
+        {
+        }
+
+        //////////////////////////////////////
+        // Switch scene
+        //////////////////////////////////////
+        public Scene getCurrentScene()
+        {
+            return m_currentScene;
+        }
+
+        public SceneGame getSceneGame()
+        {
+            if (m_curScene != 1)
+                return null;
+
+            return (SceneGame)m_currentScene;
+        }
+
+        public SceneMenu getSceneMenu()
+        {
+            if (m_curScene != 0)
+                return null;
+
+            return (SceneMenu)m_currentScene;
+        }
+
+        /// <summary>
+        /// Only queues the switch, which leaves the current scene running until the queued request
+        /// is acted on elsewhere.
+        /// </summary>
+        public void changeScene(int sceneID)
+        {
+            changeScene(sceneID, -1);
+        }
+
+        public void changeScene(int sceneID, int state)
+        {
+            s_nextScene = sceneID;
+            s_nextSceneState = state;
+        }
+
+        /// <summary>
+        /// The old scene is ended, disposed and its content freed before the new one is built, so
+        /// the two scenes' resources are never loaded together. IDs other than 0 and 1 leave
+        /// m_currentScene null and the start call throws.
+        /// </summary>
+        private void performChangeScene(int sceneID, int state)
+        {
+            timerBegin();
+
+            if (m_currentScene != null)
+            {
+                m_currentScene.end();
+                m_currentScene.Dispose();
+                m_currentScene = null;
+
+                m_resourceManager.freeContentManager();
+                requestGC(true);
+            }
+
+            stopFade();
+
+            m_curScene = sceneID;
+            switch (sceneID)
+            {
+                case 0:
+                    m_currentScene = new SceneMenu(this);
+                    break;
+                case 1:
+                    m_currentScene = new SceneGame(this, m_animationManager3D);
+                    break;
+            }
+
+            m_currentScene.start(state);
+
+            /////////////////////////
+            // Clean
+            /////////////////////////
+            clearKeysPressedDown();
+            clearCommandKeys();
+
+            repaint();
+            timerEnd("performSceneChange");
+        }
+
+        //////////////////////////////////////
+        // Sound
+        //////////////////////////////////////
+        public int rand(int randLow, int randHigh)
+        {
+            // Masks off the sign bit so the modulo is never negative. The result is inclusive of
+            // both bounds, e.g. rand(0,99) gives 0..99. It has a slight bias toward lower values
+            // when the range does not divide 2^31.
+            int r = m_randomInstance.nextInt() & 0x7fffffff;
+            int range = randHigh - randLow + 1;
+            return randLow + (r % range);
+        }
+
+        public int randPercent()
+        {
+            return rand(0, 99);
+        }
+
+        public float getSFXVolume()
+        {
+            return m_sfxVolume;
+        }
+
+        public float getMusicVolume()
+        {
+            return m_musicVolume;
+        }
+
+        public void setSoundVolume(float volume)
+        {
+            m_sfxVolume = volume;
+            getMediaManager().setSFXVolume(volume);
+        }
+
+        public void setMusicVolume(float volume)
+        {
+            m_musicVolume = volume;
+            // Music is played at 75% of the stored setting; getMusicVolume returns the unscaled
+            // value.
+            getMediaManager().setMusicVolume(0.75f * volume);
+        }
+
+        //////////////////////////////////////
+        // Vibration
+        //////////////////////////////////////
+        public void vibrate(int duration)
+        {
+        }
+
+        public bool isVibrationEnabled()
+        {
+            return s_rmsVibrationEnabled;
+        }
+
+        public void setVibrationEnabled(bool enabled)
+        {
+            s_rmsVibrationEnabled = enabled;
+        }
+
+        public void setJukeboxToRestartAfterVideo()
+        {
+            m_jukeboxWasPlayingAtVideoStart = true;
+        }
+
+        /// <summary>
+        /// Combines the camera projection with the inverse of the camera transform turned -90
+        /// degrees about Z, ready for helperWorldToScreen.
+        /// </summary>
+        public static void helperWorldToScreenPrepTrans(Camera camera, Transform cameraTransform, Transform trans)
+        {
+            camera.getProjection(trans);
+            Transform t = getCanvas().s_tempTransform2;
+            t.set(cameraTransform);
+            t.postRotate(-90, 0.0f, 0.0f, 1.0f);
+            t.invert();
+            trans.postMultiply(ref t);
+        }
+
+        /// <summary>
+        /// Input is 16.16 fixed point. Points behind the camera (w &lt;= 0) give int.MaxValue for
+        /// both coordinates, which callers must treat as off-screen. The divisors 3 and 1.5 scale
+        /// the NDC result before it is mapped to the centre of the viewport.
+        /// </summary>
+        public static void helperWorldToScreen(ref int[] xyout, ref int[] xyzin,
+                                               int viewW, int viewH,
+                                               Transform trans)
+        {
+            const float f16 = 1.0f / 65536.0f;
+            float[] r = getCanvas().s_tempFloat4;
+            r[0] = xyzin[0] * f16;
+            r[1] = xyzin[1] * f16;
+            r[2] = xyzin[2] * f16;
+            r[3] = 1;
+            trans.transform(ref r);
+            float rW = r[3];
+            if (rW > 0)
+            {
+                float inv_rW = 1.0f / rW;
+                float rX = r[0] * inv_rW / 3f;
+                float rY = (float)(r[1] * inv_rW / 1.5);
+                xyout[0] = (int)(rX * viewW + (viewW >> 1));
+                xyout[1] = (int)(-rY * viewH + (viewH >> 1));
+            }
+            else
+            {
+                xyout[0] = int.MaxValue;
+                xyout[1] = int.MaxValue;
+            }
+        }
+
+        /// <summary>
+        /// These listed ids go to group 16. Car textures and body kits share one group, and car
+        /// models are matched by the merged mesh owner of each chassis. Everything else is
+        /// temporary.
+        /// </summary>
+        public int getCacheFlags(int resourceID)
+        {
+            if ((resourceID == 111) ||
+                (resourceID == 44) ||
+                (resourceID == 57) ||
+                (resourceID == 5) ||
+                (resourceID == 341) ||
+                (resourceID == 326) ||
+                (resourceID == 327))
+            {
+                return 16;
+            }            
+            else if (indexOf(resourceID, m_carTextureResIDs) != -1)
+            {
+                return AppEngine.CACHE_GROUP_CAR_TEXTURES;
+            }
+            else if (indexOf(resourceID, m_carTextureBodykitResIDs) != -1)
+            { 
+                return AppEngine.CACHE_GROUP_CAR_TEXTURES;
+            }
+            else
+            {
+                for (int i = 0; i < m_carMeshChassisResIDs.Length; ++i)
+                {
+                    if (m_resourceManager.getMergedM3GOwner(m_carMeshChassisResIDs[i]) == resourceID)
+                    {
+                        return CACHE_GROUP_CAR_MODELS;
+                    }
+                }
+            }
+            
+            return CACHE_GROUP_TEMPORARY;
+        }
+
+        public void initCache()
+        {
+            ResourceManager rm = m_resourceManager;
+
+            rm.setCacheGroupLimit(CACHE_GROUP_CAR_MODELS, 12);
+            rm.setCacheGroupLimit(CACHE_GROUP_CAR_TEXTURES, 12);
+            // A limit of -1 is passed for the temporary group.
+            rm.setCacheGroupLimit(CACHE_GROUP_TEMPORARY, -1);
+        }
+
+        public void setPSADone()
+        {
+            s_rmsPSADone = true;
+            saveRMSAppSettings();
+        }
+
+        private bool getPSADone()
+        {
+            return s_rmsPSADone;
+        }
+
+        public bool getTrackingEnabled()
+        {
+            return s_rmsTrackingEnabled;
+        }
+
+        public UpgradeType getTunershopType(int type)
+        {
+            return m_careerTunershopTypeArray[type];
+        }
+
+        public UpgradeGroup getTunershopGroup(int type, int group)
+        {
+            return m_careerTunershopTypeArray[type].groupArray[group];
+        }
+
+        public UpgradeItem getTunershopItem(int type, int group, int item)
+        {
+            return m_careerTunershopTypeArray[type].groupArray[group].itemArray[item];
+        }
+
+        private bool shouldShowCallToAction()
+        {
+            return s_rmsNumTimesCallToActionShown < 3;
+        }
+
+        public void callToActionShown()
+        {
+            s_rmsNumTimesCallToActionShown++;
+            saveRMSAppSettings();
+        }
+
+        public void onTutorialStart()
+        {
+            m_activeCarIndexOnTutorialStart = (int)s_rmsActiveCarIndex;
+        }
+        /// <summary>
+        /// Restores the car that was active before the tutorial, since the tutorial may switch
+        /// cars.
+        /// </summary>
+        public void onTutorialFinished()
+        {
+            s_rmsActiveCarIndex = (sbyte)m_activeCarIndexOnTutorialStart;
+            m_activeCarIndexOnTutorialStart = 0;
+        }
+        public bool shouldStartupInTutorial()
+        {
+            return m_rmsNumTimesTutorialStartup < 1;
+        }
+        public void startupTutorialPlayed()
+        {
+            m_rmsNumTimesTutorialStartup++;
+            saveRMSGameData();
+        }
+        public int rmsGetCurrentCarColor()
+        {
+            return m_rmsCarColors[(int)s_rmsActiveCarIndex];
+        }
+
+        public void rmsSetCurrentCarColor(int carColor)
+        {
+            m_rmsCarColors[(int)s_rmsActiveCarIndex] = carColor;
+        }
+
+        /*
+         * State retrieval/alteration methods
+         */
+        public bool isIconMenuShowing()
+        {
+            return (m_iconMenuState != IconMenuState.ICON_MENU_NONE);
+        }
+
+        /* Checks to see if the icon menu is animating */
+        public bool isIconMenuAnimating()
+        {
+            return (m_iconMenuState != IconMenuState.ICON_MENU_NONE && m_iconMenuState != IconMenuState.ICON_MENU_IDLE);
+        }
+
+        public bool isIconMenuDragging()
+        {
+            return (m_iconMenuState == IconMenuState.ICON_MENU_PRESSED_ON || m_iconMenuState == IconMenuState.ICON_MENU_PRESSED_OFF);
+        }
+
+        public IconMenuState getIconMenuState()
+        {
+            return m_iconMenuState;
+        }
+
+        private int getCarMenuState()
+        {
+            return (int)m_carMenuState;
+        }
+
+        private short[] getCarMenuMenu()
+        {
+            return m_carMenu;
+        }
+
+        public bool isCarMenuAnimating()
+        {
+            return (m_carMenuState != CarMenuState.CAR_MENU_IDLE);
+        }
+
+        public bool isCarMenuInterruptable()
+        {
+            return (m_carMenuState == CarMenuState.CAR_MENU_IDLE || m_carMenuState == CarMenuState.CAR_MENU_SLIDE_RELEASED);
+        }
+
+        public bool isCarMenuShowing()
+        {
+            return m_quadEffectManager.getGroupVisible(17);
+        }
+
+        private bool windowOnFirstPage()
+        {
+            return (m_windowCurPage == 0);
+        }
+    }
+}

@@ -1,0 +1,1141 @@
+using System;
+using common;
+using m3g;
+using midp;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+namespace nf9_xna
+{
+	public partial class SceneGame : Scene
+	{
+		/// <summary>
+		/// Builds the track from two sources: the M3G file named by environmentID supplies section
+		/// meshes, and the binary file resID supplies section placement, the meshes per section and
+		/// the placed object references. Both are read in one fixed order, so the field reads below
+		/// must stay in sequence with the file layout.
+		/// </summary>
+		private void loadTrack(int resID, int environmentID)
+		{
+			AppEngine appEngine = m_engine;
+			ResourceManager resourceManager = appEngine.getResourceManager();
+
+			// The spline is cleared first because every section appends its nodes to it; without
+			// this, a reload would chain onto the previous track.
+			m_trackRailSpline.clear();
+
+			Image2D[] array = null;
+			// Only these five environment IDs get preloaded textures; any other ID passes a null
+			// texture array to loadM3GFile.
+			switch (environmentID)
+			{
+			case 38:
+				{
+					array = new Image2D[LOAD_TRACK_ARRAYS[0].Length];
+					for (int i = 0; i < LOAD_TRACK_ARRAYS[0].Length; i++)
+					{
+						array[i] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[0][i], 0);
+					}
+					break;
+				}
+			case 42:
+				{
+					array = new Image2D[LOAD_TRACK_ARRAYS[1].Length];
+					for (int j = 0; j < LOAD_TRACK_ARRAYS[1].Length; j++)
+					{
+						array[j] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[1][j], 0);
+					}
+					break;
+				}
+			case 59:
+				{
+					array = new Image2D[LOAD_TRACK_ARRAYS[2].Length];
+					for (int k = 0; k < LOAD_TRACK_ARRAYS[2].Length; k++)
+					{
+						array[k] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[2][k], 0);
+					}
+					break;
+				}
+			case 60:
+				{
+					array = new Image2D[LOAD_TRACK_ARRAYS[3].Length];
+					for (int l = 0; l < LOAD_TRACK_ARRAYS[3].Length; l++)
+					{
+						array[l] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[3][l], 0);
+					}
+					break;
+				}
+			case 65:
+				{
+					array = new Image2D[LOAD_TRACK_ARRAYS[4].Length];
+					for (int m = 0; m < LOAD_TRACK_ARRAYS[4].Length; m++)
+					{
+						array[m] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[4][m], 0);
+					}
+					break;
+				}
+			}
+
+			// The texture array is only needed while the M3G file resolves its images, so it is
+			// dropped straight after.
+			Object3D[] array2 = resourceManager.loadM3GFile(environmentID, array);
+			array = null;
+			World world = null;
+			// The first Object3D that casts to World is used. If none is found, world stays null
+			// and the first section mesh lookup below throws.
+			if (array2 != null)
+			{
+				for (int n = 0; n < array2.Length; n++)
+				{
+					world = World.m3g_cast(array2[n]);
+					if (world != null)
+					{
+						break;
+					}
+				}
+			}
+
+			InputStream stream = ResourceManager.loadBinaryFile(resID);
+			DataInputStream dataInputStream = new DataInputStream(stream);
+			int[] array3 = s_tempInt4_1;
+			int[][] array4 = s_tempInt4x4;
+			// Per section the file holds two floats for X and Z, two shorts for rotation and
+			// flags, one unsigned short for the section type, and then a count-prefixed list of
+			// meshes.
+			m_numTrackSections = (byte)dataInputStream.readUnsignedByte();
+			m_trackGroup = new Group();
+			m_trackSectionGroups = new Group[(int)m_numTrackSections];
+			m_world.addChild(m_trackGroup);
+			m_trackBoundingBoxes = new BoundingRectangle[(int)m_numTrackSections];
+			Transform s_tempTransform = SceneGame.s_tempTransform;
+			for (int num = 0; num < (int)m_numTrackSections; num++)
+			{
+				float num2 = dataInputStream.readFloat();
+				float num3 = dataInputStream.readFloat();
+				int num4 = (int)dataInputStream.readShort();
+				int num5 = (int)dataInputStream.readShort();
+				int num6 = 0;
+				// Bit 0 of the section flags mirrors the section. The mirror is applied as a
+				// negative X scale and also negates the spline node values below.
+				bool flag = (num5 & 1) != 0;
+				// id is the section type after remapping through the lookup table. It selects the
+				// spline nodes and bounding box used further down.
+				int id = ResourceManager.TRACK_SECTION_LOOKUPS[dataInputStream.readUnsignedShort()];
+				midp.System.println("section" + num + ": " + num2 / 65536f + ", " + num3 / 65536f + " rot=" + num4);
+				s_tempTransform.setIdentity();
+				s_tempTransform.postTranslate(num2, 0f, num3);
+				if (flag)
+				{
+					// Scale values are 16.16 fixed point with 65536 meaning 1.0. 65601 is about
+					// 1.001, a slight widening in X and Z, and -65601 additionally flips X for
+					// mirrored sections.
+					AppEngine.postScalex(s_tempTransform, -65601, 65536, 65601);
+				}
+				else
+				{
+					AppEngine.postScalex(s_tempTransform, 65601, 65536, 65601);
+				}
+				// The rotation is stored in whole degrees, so shifting left by 16 turns it into
+				// fixed point; for example, 90 becomes 5898240. It is negated around the Y axis.
+				AppEngine.postRotatex(s_tempTransform, -(num4 << 16), 0, 65536, 0);
+				Group node = new Group();
+				node.setTransform(ref s_tempTransform);
+				// Sections are built hidden. Visibility is switched on later, per section, during
+				// play.
+				node.setRenderingEnable(false);
+				for (int num7 = dataInputStream.readUnsignedByte(); num7 > 0; num7--)
+				{
+					int num8 = ResourceManager.TRACK_SECTION_LOOKUPS[(int)dataInputStream.readShort()];
+					int num9 = dataInputStream.readUnsignedShort();
+					int num10 = num8;
+					// Each mesh type ORs feature bits into num6. Those bits are stored on every
+					// spline node of the section. Types not listed here add nothing.
+					switch (num10)
+					{
+						case 0:
+							{
+								num6 |= 66560;
+								break;
+							}
+						case 3:
+							{
+								num6 |= 2048;
+								break;
+							}
+						case 24:
+							{
+								num6 |= 1025;
+								break;
+							}
+						case 38:
+							{
+								num6 |= 18432;
+								break;
+							}
+						case 48:
+							{
+								num6 |= 9216;
+								break;
+							}
+						case 51:
+							{
+								num6 |= 2048;
+								break;
+							}
+						case 54:
+							{
+								num6 |= 67584;
+								break;
+							}
+						case 61:
+							{
+								num6 |= 131072;
+								break;
+							}
+						case 68:
+							{
+								num6 |= 33792;
+								break;
+							}
+						case 92:
+						case 207:
+						case 237:
+						case 248:
+						case 503:
+						case 515:
+						case 523:
+							{
+								num6 |= 513;
+								break;
+							}
+						case 106:
+							{
+								num6 |= 69632;
+								break;
+							}
+						case 112:
+							{
+								num6 |= 136;
+								break;
+							}
+						case 114:
+							{
+								num6 |= 130;
+								break;
+							}
+						case 116:
+							{
+								num6 |= 128;
+								break;
+							}
+						case 118:
+							{
+								num6 |= 144;
+								break;
+							}
+						case 143:
+							{
+								num6 |= 132;
+								break;
+							}
+						case 145:
+							{
+								num6 |= 36864;
+								break;
+							}
+						case 159:
+							{
+								num6 |= 32;
+								break;
+							}
+						case 389:
+							{
+								num6 |= 264;
+								break;
+							}
+						case 392:
+							{
+								num6 |= 258;
+								break;
+							}
+						case 394:
+							{
+								num6 |= 256;
+								break;
+							}
+						case 396:
+							{
+								num6 |= 272;
+								break;
+							}
+						case 536:
+							{
+								num6 |= 72;
+								break;
+							}
+						case 539:
+							{
+								num6 |= 64;
+								break;
+							}
+						case 541:
+							{
+								num6 |= 80;
+								break;
+							}
+					}
+					// num9 is a child index into the loaded World. The mesh is duplicated, so the
+					// same source mesh can be placed in several sections.
+					Group group = (Group)world.getChild(num9);
+					Mesh mesh = (Mesh)group.getChild(0).duplicate();
+					Appearance appearance = mesh.getAppearance(0);
+					CompositingMode compositingMode = appearance.getCompositingMode();
+					if (compositingMode != null)
+					{
+						// Blend mode 65 is drawn late on layer 10, depth-tested but not
+						// depth-written, so it does not hide geometry behind it. Blend mode 64
+						// goes on layer 4.
+						if (compositingMode.getBlending() == 65)
+						{
+							compositingMode.setDepthTestEnable(true);
+							compositingMode.setDepthWriteEnable(false);
+							appearance.setLayer(10);
+						}
+						else if (compositingMode.getBlending() == 64)
+						{
+							appearance.setLayer(4);
+						}
+					}
+					// 6553 is about 0.1 in 16.16 fixed point, so every track mesh is shrunk to a
+					// tenth.
+					AppEngine.setScalex(mesh, 6553, 6553, 6553);
+					AppEngine.helperCommitMesh(mesh);
+					node.addChild(mesh);
+				}
+				m_trackGroup.addChild(node);
+				m_trackSectionGroups[num] = node;
+				int num11 = 0;
+				int[][] splineNodes = appEngine.getSplineNodes(id);
+				for (int num12 = 0; num12 < splineNodes.Length; num12++)
+				{
+					// The spline node's X, Y and Z are copied into a homogeneous vector with w set
+					// to 1.0 (65536), so the section transform applies translation as well as
+					// rotation and scale.
+					Array.Copy(splineNodes[num12], 0, array3, 0, 3);
+					array3[3] = 65536;
+					AppEngine.transformx(s_tempTransform, array3);
+					// The fourth value of a node is negated for mirrored sections, to match the X
+					// flip.
+					int num13 = splineNodes[num12][3];
+					if (flag)
+					{
+						num13 = -num13;
+					}
+					// Each node records its section flags, the feature bits and the section index,
+					// so later lookups can map spline positions back to sections.
+					m_trackRailSpline.addNode(array3[0], array3[1], array3[2], num13, (int)num5 | num11, num6, num);
+				}
+				int[] splineBoundingBox = appEngine.getSplineBoundingBox(id);
+				// The four corners of the section's local X/Z box are transformed into world
+				// space. The min and max of the results give an axis-aligned world box that still
+				// covers the section after rotation.
+				array4[0] = new int[4];
+				array4[0][0] = splineBoundingBox[0];
+				array4[0][1] = 0;
+				array4[0][2] = splineBoundingBox[1];
+				array4[0][3] = 65536;
+				array4[1] = new int[4];
+				array4[1][0] = splineBoundingBox[0];
+				array4[1][1] = 0;
+				array4[1][2] = splineBoundingBox[3];
+				array4[1][3] = 65536;
+				array4[2] = new int[4];
+				array4[2][0] = splineBoundingBox[2];
+				array4[2][1] = 0;
+				array4[2][2] = splineBoundingBox[1];
+				array4[2][3] = 65536;
+				array4[3] = new int[4];
+				array4[3][0] = splineBoundingBox[2];
+				array4[3][1] = 0;
+				array4[3][2] = splineBoundingBox[3];
+				array4[3][3] = 65536;
+				AppEngine.transformx(s_tempTransform, array4[0]);
+				AppEngine.transformx(s_tempTransform, array4[1]);
+				AppEngine.transformx(s_tempTransform, array4[2]);
+				AppEngine.transformx(s_tempTransform, array4[3]);
+				m_trackBoundingBoxes[num] = new BoundingRectangle();
+				int num14 = midp.Math.min(midp.Math.min(array4[0][0], array4[1][0]), midp.Math.min(array4[2][0], array4[3][0]));
+				int num15 = midp.Math.min(midp.Math.min(array4[0][2], array4[1][2]), midp.Math.min(array4[2][2], array4[3][2]));
+				int num16 = midp.Math.max(midp.Math.max(array4[0][0], array4[1][0]), midp.Math.max(array4[2][0], array4[3][0]));
+				int num17 = midp.Math.max(midp.Math.max(array4[0][2], array4[1][2]), midp.Math.max(array4[2][2], array4[3][2]));
+				m_trackBoundingBoxes[num].set(num14, num15, num16, num17);
+			}
+			world = null;
+			// Bit 1 of m_trackFlags marks a point-to-point track. Bit 1 clear passes true, which
+			// this code treats as the looped case, consistent with the lap handling below.
+			m_trackRailSpline.buildSpline((m_trackFlags & 2) == 0);
+			// The object list holds X and Z as ints, a rotation short, and a type short that is
+			// remapped through the lookup table.
+			int num18 = (int)dataInputStream.readShort();
+			array3 = s_tempInt4_1;
+			int[] array5 = new int[num18];
+			int[] array6 = new int[num18];
+			byte[] array7 = new byte[num18];
+			short[] array8 = new short[num18];
+			short[] array9 = new short[num18];
+			bool[] array10 = new bool[num18];
+			for (int num19 = 0; num19 < num18; num19++)
+			{
+				int num20 = dataInputStream.readInt();
+				int num21 = dataInputStream.readInt();
+				array8[num19] = dataInputStream.readShort();
+				array7[num19] = (byte)ResourceManager.TRACK_SECTION_LOOKUPS[(int)dataInputStream.readShort()];
+				// A negative section means the object lies outside every section box. It is logged
+				// and still kept, with -1 as its section.
+				int num22 = determineObjectTrackSection(num20, num21);
+				array9[num19] = (short)num22;
+				if (num22 < 0)
+				{
+					midp.System.println(string.Concat(new object[]
+					{
+						"object outside bounding box: index, refType, section, x, z: ",
+						num19,
+						", ",
+						array7[num19],
+						", ",
+						num22,
+						", ",
+						num20 >> 16,
+						", ",
+						num21 >> 16
+					}));
+				}
+				// World X and Z are converted to spline coordinates. The Z slot (array3[1]) is
+				// used later as a distance along the track.
+				m_trackRailSpline.coordWorldToSpline(ref array3, num20, num21, num22);
+				array5[num19] = array3[0];
+				array6[num19] = array3[1];
+				array10[num19] = false;
+			}
+			m_objectRefXs = array5;
+			m_objectRefZs = array6;
+			m_objectRefRotations = array8;
+			m_objectRefSections = array9;
+			m_objectRefTypes = array7;
+			m_objectRefSpawned = array10;
+			int trackStartLineDistF = 0;
+			int trackFinishLineDistF = m_trackRailSpline.getMaxDistance();
+			// On point-to-point tracks, the start and finish distances come from the objects of
+			// type 45 and 46, and the race is forced to one lap. If either object is missing,
+			// indexOf's result is used as an index unchecked.
+			if ((m_trackFlags & 2) != 0)
+			{
+				int num23 = AppEngine.indexOf(45, m_objectRefTypes);
+				trackStartLineDistF = m_objectRefZs[num23];
+				num23 = AppEngine.indexOf(46, m_objectRefTypes);
+				trackFinishLineDistF = m_objectRefZs[num23];
+				m_raceMaxLaps = 1;
+			}
+			m_trackStartLineDistF = trackStartLineDistF;
+			m_trackFinishLineDistF = trackFinishLineDistF;
+			// Counts objects with flag 4 set. loadCarModels builds one attacker model for each of
+			// these objects.
+			for (int num24 = 0; num24 < m_objectRefTypes.Length; num24++)
+			{
+				if ((m_engine.getObjectFlags((int)m_objectRefTypes[num24]) & 4) != 0)
+				{
+					m_attackerCount++;
+				}
+			}
+		}
+
+		public int getNitroLevel()
+		{
+			return m_nitroLevel;
+		}
+
+		/// <summary>
+		/// Loads shared effect meshes and then creates car models. The shared meshes must be loaded
+		/// first because the car models attach them.
+		/// </summary>
+		private void loadCarModels()
+		{
+			AppEngine engine = m_engine;
+			ResourceManager resourceManager = engine.getResourceManager();
+			QuadEffectManager quadEffectManager = engine.getQuadEffectManager();
+			Image2D image2D = resourceManager.cachedLoadM3GImage2D(POST_DRIFT_BOOST_TIME_MULT, 2);
+			m_masterTexture = image2D;
+			m_nitroMeshes = new Node[5];
+			m_nitroMeshes[0] = resourceManager.cachedLoadMergedM3GNode(526);
+			m_nitroMeshes[1] = resourceManager.cachedLoadMergedM3GNode(527);
+			m_nitroMeshes[2] = resourceManager.cachedLoadMergedM3GNode(528);
+			m_nitroMeshes[3] = resourceManager.cachedLoadMergedM3GNode(529);
+			m_nitroMeshes[4] = resourceManager.cachedLoadMergedM3GNode(530);
+			AppEngine.helperApplyTexture(m_nitroMeshes[0], image2D);
+			AppEngine.helperApplyTexture(m_nitroMeshes[1], image2D);
+			AppEngine.helperApplyTexture(m_nitroMeshes[2], image2D);
+			AppEngine.helperApplyTexture(m_nitroMeshes[3], image2D);
+			AppEngine.helperApplyTexture(m_nitroMeshes[4], image2D);
+			AppEngine.helperApplyObjectAppearance(m_nitroMeshes[0]);
+			AppEngine.helperApplyObjectAppearance(m_nitroMeshes[1]);
+			AppEngine.helperApplyObjectAppearance(m_nitroMeshes[2]);
+			AppEngine.helperApplyObjectAppearance(m_nitroMeshes[3]);
+			AppEngine.helperApplyObjectAppearance(m_nitroMeshes[4]);
+			AppEngine.helperCommitMesh(m_nitroMeshes[0]);
+			AppEngine.helperCommitMesh(m_nitroMeshes[1]);
+			AppEngine.helperCommitMesh(m_nitroMeshes[2]);
+			AppEngine.helperCommitMesh(m_nitroMeshes[3]);
+			AppEngine.helperCommitMesh(m_nitroMeshes[4]);
+			quadEffectManager.setMeshVisible(29, true);
+			m_brakesMesh = resourceManager.cachedLoadMergedM3GNode(512);
+			AppEngine.helperApplyTexture(m_brakesMesh, image2D);
+			AppEngine.helperApplyObjectAppearance(m_brakesMesh);
+			AppEngine.helperCommitMesh(m_brakesMesh);
+			m_headlightsMesh = resourceManager.cachedLoadMergedM3GNode(522);
+			AppEngine.helperApplyTexture(m_headlightsMesh, image2D);
+			AppEngine.helperApplyObjectAppearance(m_headlightsMesh);
+			AppEngine.helperCommitMesh(m_headlightsMesh);
+			Image2D image2D2 = resourceManager.loadImage2D(120, 0);
+			m_healthMesh = resourceManager.cachedLoadMergedM3GNode(523);
+			AppEngine.helperApplyTexture(m_healthMesh, image2D2);
+			AppEngine.helperApplyAppearance(m_healthMesh, STATE_CHANGESCENE);
+			AppEngine.helperCommitMesh(m_healthMesh);
+			short[] array = new short[]
+			{
+				513,
+				514,
+				515,
+				516,
+				517,
+				518,
+				519,
+				520
+			};
+			m_carMarkers = new Node[array.Length];
+			for (int i = 0; i < m_carMarkers.Length; i++)
+			{
+				Node node = resourceManager.cachedLoadMergedM3GNode(array[i]);
+				AppEngine.helperApplyTexture(node, image2D2);
+				AppEngine.helperApplyAppearance(node, STATE_CHANGESCENE);
+				m_carMarkers[i] = node;
+				node.setScalex(196608, 196608, 196608);
+				quadEffectManager.addRawChild(node);
+				node.setRenderingEnable(false);
+			}
+			// num sets how many civilian models are made per civilian car type. num2 is the car
+			// flag that marks a civilian type.
+			int num = 2;
+			int num2 = 8;
+			int num3 = MAX_COLLISION_PAIRS;
+			int num4 = 0;
+			int num5 = 0;
+			// These event types need at least two attackers of the default type
+			// MAX_COLLISION_PAIRS. Any missing are created in the padding loop below.
+			if (m_eventType == 6 || m_eventType == 3 || m_eventType == 5)
+			{
+				num5 = 2;
+			}
+			m_civyCarModels = new midp.Vector();
+			m_racerCarModels = new midp.Vector();
+			m_attackerCarModels = new midp.Vector();
+			int[] opponentArray = engine.getCurrentEvent().opponentArray;
+			int[] opponentColorArray = engine.getCurrentEvent().opponentColorArray;
+			int numCars = engine.getNumCars();
+			for (int j = 0; j < numCars; j++)
+			{
+				if (engine.getCarFlags(j, num2))
+				{
+					for (int k = 0; k < num; k++)
+					{
+						CarModel carModel = new CarModel();
+						carModel.loadInGameCar(j);
+						carModel.addHeadlights(m_headlightsMesh);
+						carModel.addBrakeLights(m_brakesMesh);
+						carModel.commit();
+						m_civyCarModels.addElement(carModel);
+					}
+				}
+				int num6 = -1;
+				// A model is made once for each appearance of car j in the opponent list, so
+				// duplicate opponents each get their own model.
+				while ((num6 = AppEngine.indexOf(j, opponentArray, num6 + 1)) != -1)
+				{
+					CarModel carModel = new CarModel();
+					carModel.loadInGameCar(j);
+					carModel.addBrakeLights(m_brakesMesh);
+					// rand(0, 3) only picks from the first nitro variants. The exact upper bound
+					// depends on whether rand includes it.
+					carModel.addNitro(m_nitroMeshes[m_engine.rand(0, 3)]);
+					carModel.addReflections(m_reflectionMap);
+					if (m_eventType != 4)
+					{
+						carModel.addCarMarkers(ref m_carMarkers);
+					}
+					if (opponentColorArray[num6] != -1)
+					{
+						carModel.setCarColor(opponentColorArray[num6]);
+					}
+					if (m_eventType == 4)
+					{
+						carModel.addHealthbar(m_healthMesh);
+					}
+					carModel.commit();
+					m_racerCarModels.addElement(carModel);
+				}
+			}
+			for (int l = 0; l < m_objectRefTypes.Length; l++)
+			{
+				int refType = (int)m_objectRefTypes[l];
+				if ((engine.getObjectFlags(refType) & 4) != 0)
+				{
+					int objectCarType = engine.getObjectCarType(refType);
+					CarModel carModel2 = new CarModel();
+					carModel2.loadInGameCar(objectCarType);
+					carModel2.addBrakeLights(m_brakesMesh);
+					carModel2.addReflections(m_reflectionMap);
+					if (m_eventType != 5)
+					{
+						carModel2.addHealthbar(m_healthMesh);
+						carModel2.setVisibilityHealthbar(false);
+					}
+					int objectColor = m_engine.getObjectColor(refType);
+					// -16777216 is 0xFF000000, which means keep the model's default colour.
+					if (objectColor != -16777216)
+					{
+						carModel2.setCarColor(objectColor);
+					}
+					carModel2.commit();
+					m_attackerCarModels.addElement(carModel2);
+					if (objectCarType == num3)
+					{
+						num4++;
+					}
+				}
+			}
+			for (; num4 < num5; num4++)
+			{
+				CarModel carModel = new CarModel();
+				carModel.loadInGameCar(num3);
+				carModel.addBrakeLights(m_brakesMesh);
+				carModel.addReflections(m_reflectionMap);
+				carModel.commit();
+				m_attackerCarModels.addElement(carModel);
+			}
+			// The markers were built with STATE_CHANGESCENE appearance; once every car has taken
+			// them, they are switched to STATE_UPLOAD and committed.
+			for (int m = 0; m < m_carMarkers.Length; m++)
+			{
+				AppEngine.helperApplyAppearance(m_carMarkers[m], STATE_UPLOAD);
+				AppEngine.helperCommitMesh(m_carMarkers[m]);
+			}
+		}
+
+		public BoundingRectangle getTrackSectionBoundingRect(int trackSection)
+		{
+			return m_trackBoundingBoxes[trackSection];
+		}
+
+		private void setCarParameters()
+		{
+			m_playerCarSteeringIncF = m_engine.getCarNowRacingParamSteeringInc();
+			m_playerCarSteeringMaxF = m_engine.getCarNowRacingParamSteeringMax();
+			m_playerCarSteeringRecentreIncF = m_engine.getCarNowRacingParamSteeringRecentreInc();
+			// Gears 0 and 1 have a low-rev speed of zero, and gear i takes the top speed of gear
+			// i-2 as its floor. This assumes at least two gears.
+			int[] array = new int[m_engine.getCarNumGears()];
+			array[0] = 0;
+			array[1] = 0;
+			for (int i = 2; i < array.Length; i++)
+			{
+				array[i] = m_playerCar.getGearMaxSpeed(i - 2);
+			}
+			m_playerCarLowRevSpeedsF = array;
+			int[] array2 = new int[m_engine.getCarNumGears()];
+			for (int j = 0; j < array2.Length; j++)
+			{
+				// Each entry is 1.0 divided by the width of the gear's speed band, so the rev
+				// fraction can be found by multiplying. A band width of zero would divide by zero.
+				array2[j] = MathExt.Fdiv(65536, m_playerCar.getGearMaxSpeed(j) - m_playerCarLowRevSpeedsF[j]);
+			}
+			m_playerCarRevDivsF = array2;
+		}
+
+		public override void pause()
+		{
+			// While loading, pausing sets the loading thread state to 1 unless it is already 2.
+			// resume only clears it from 1 back to 0.
+			if (m_state == 0 && m_loadingThreadState != 2)
+			{
+				m_loadingThreadState = 1;
+			}
+			setGameSoundEnabled(false);
+		}
+
+		public override void resume()
+		{
+			if (m_state == 0 && m_loadingThreadState == 1)
+			{
+				m_loadingThreadState = 0;
+			}
+			hudRedraw(-1);
+			updateHUD(0);
+			if (m_menuState != 0)
+			{
+				return;
+			}
+			// If the game is in one of these race or post-race states, resuming opens the pause
+			// menu instead of turning the sound back on.
+			if (m_state != 6 && m_state != 3 && m_state != 8 && m_state != 9)
+			{
+				setGameSoundEnabled(true);
+				return;
+			}
+			menuStateTransition(1);
+		}
+
+		public override void end()
+		{
+			ResourceManager resourceManager = m_engine.getResourceManager();
+			QuadEffectManager quadEffectManager = m_engine.getQuadEffectManager();
+			m_engine.flushAppearanceLibrary();
+			resourceManager.cacheClear(AppEngine.CACHE_GROUP_CAR_MODELS);
+			resourceManager.cacheClear(AppEngine.CACHE_GROUP_CAR_TEXTURES);
+			resourceManager.cacheClear(AppEngine.CACHE_GROUP_TEMPORARY);
+			// The mask has every bit set except bits 1 and 2, so those two image groups stay
+			// loaded.
+			m_engine.unloadImages(18446744073709551609uL);
+			m_engine.unloadSceneGame();
+			unloadSounds();
+			m_engine.requestGC(false);
+			quadEffectManager.playAnim(POPUP_BODY_OFFSET_Y, 0);
+			quadEffectManager.setMeshVisible(37, false);
+			quadEffectManager.setMeshVisible(38, false);
+			quadEffectManager.setMeshVisible(39, false);
+		}
+
+		public override void update(int timeStep)
+		{
+			QuadEffectManager quadEffectManager = m_engine.getQuadEffectManager();
+			if (m_resetMusicTimer > 0)
+			{
+				m_resetMusicTimer -= timeStep;
+				if (m_resetMusicTimer <= 0)
+				{
+					m_engine.getMediaManager().setGroupVolume(0, 1f);
+				}
+			}
+			// While a fade is pending, nothing else updates. Once the fade colour is reached, the
+			// queued state is entered, and state 13 skips the fade-in because it leaves the scene.
+			if (m_afterFadeState != -1)
+			{
+				if (m_engine.fadeColourReached())
+				{
+					int afterFadeState = m_afterFadeState;
+					m_afterFadeState = -1;
+					if (afterFadeState != 13)
+					{
+						m_engine.startFadeIn();
+					}
+					stateTransition(afterFadeState);
+				}
+				return;
+			}
+			int menuState = m_menuState;
+			switch (menuState)
+			{
+			case 1:
+				{
+					updateMainMenu(timeStep);
+					break;
+				}
+			case 9:
+				{
+					updateLeaderboards();
+					break;
+				}
+			case 4:
+				{
+					updateRotateMenu(ref m_menuOptions, timeStep);
+					break;
+				}
+			case 5:
+				{
+					updateVolumes(timeStep);
+					if (!isVolumesRendering())
+					{
+						menuStateTransition(m_menuNextState);
+					}
+					break;
+				}
+			case 2:
+			case 3:
+				{
+					m_engine.updateWindow(timeStep);
+					m_engine.updateTitle(timeStep);
+					quadEffectManager.updateAnim(124, timeStep);
+					if (!m_engine.isWindowEnabled() && !m_engine.titleVisible())
+					{
+						quadEffectManager.setGroupVisible(STEERING_RIGHT, false);
+						menuStateTransition(1);
+					}
+					break;
+				}
+			case 7:
+				{
+					int windowState = m_engine.getWindowState();
+					m_engine.updateWindow(timeStep);
+					int windowState2 = m_engine.getWindowState();
+					int windowButtonPressed = m_engine.getWindowButtonPressed();
+					// Fading out starts only on the frame the window first reaches state 3 after
+					// button 1. The state change waits until the window is closed and fully faded.
+					if (windowState != 3 && windowState2 == 3 && windowButtonPressed == 1)
+					{
+						m_engine.startFadeOut();
+					}
+					int num = windowButtonPressed;
+					switch (num)
+					{
+					case 1:
+						{
+							if (!m_engine.isWindowEnabled() && m_engine.isFadedOut())
+							{
+								menuStateTransition(0);
+								stateTransition(1);
+							}
+							break;
+						}
+					case 2:
+						{
+							if (!m_engine.isWindowEnabled())
+							{
+								menuStateTransition(1);
+							}
+							break;
+						}
+					}
+					break;
+				}
+			case 6:
+				{
+					m_engine.updateWindow(timeStep);
+					int windowState3 = m_engine.getWindowState();
+					int windowButtonPressed2 = m_engine.getWindowButtonPressed();
+					if (windowState3 == 0 && windowButtonPressed2 == 2)
+					{
+						menuStateTransition(1);
+					}
+					else
+					{
+						if (windowState3 == 3 && windowButtonPressed2 == 1)
+						{
+							fadeStateTransition(13);
+							m_engine.clearWindowButtonPressed();
+						}
+						else
+						{
+							if (m_state == 13 && windowState3 == 0)
+							{
+								menuStateTransition(0);
+								m_engine.clearWindow(true);
+							}
+							else
+							{
+								if (m_state == 13 && m_engine.fadeColourReached())
+								{
+									menuStateTransition(0);
+								}
+							}
+						}
+					}
+					break;
+				}
+			}
+			updateAccelerometer();
+			if (m_menuState != 0)
+			{
+				updateHUD(timeStep);
+				// Back acts on release: the press sets a flag, and the action runs on the next
+				// frame the button reads as released. This stops one press from triggering twice.
+				if (backWasPressed)
+				{
+					GamePadState state = GamePad.GetState(PlayerIndex.One);
+					GamePadButtons buttons = state.Buttons;
+					if (buttons.Back == ButtonState.Released)
+					{
+						if (m_menuState == 1)
+						{
+							m_engine.getMediaManager().playMedia(1, 5, 100);
+							scrollState = 2;
+							itemToProcess = -1;
+						}
+						else if (acheivementPopup)
+						{
+							acheivementPopup = false;
+							backWasPressed = false;
+						}
+						else
+						{
+							processMenuBack();
+							int num = m_menuState;
+							switch (num)
+							{
+							case 6:
+							case 7:
+								{
+									m_engine.confirmBackPressed();
+									break;
+								}
+							}
+						}
+					}
+				}
+				GamePadState state2 = GamePad.GetState(PlayerIndex.One);
+				if (state2.Buttons.Back == ButtonState.Pressed)
+				{
+					backWasPressed = true;
+					return;
+				}
+				backWasPressed = false;
+				return;
+			}
+			switch (m_state)
+			{
+			case 0:
+			case 2:
+				updateLoading(timeStep);
+				m_engine.updateScrollers(timeStep);
+				m_engine.updateLoading(timeStep);
+				break;
+			case 1:
+				updateMain(timeStep);
+				break;
+			case 3:
+				updatePointerDriving(timeStep);
+				updateIntroObjects(timeStep);
+				updateIntroReving(timeStep);
+				if (m_cameraAnimating)
+				{
+					updateCameraAnim(timeStep);
+				}
+				updateCamera(timeStep);
+				updateTrackVisibility();
+				updateAmbient(timeStep);
+				break;
+			case 4:
+			case 7:
+				updateIntroObjects(timeStep);
+				updateIntroReving(timeStep);
+				updateCutscene(timeStep);
+				updateAmbient(timeStep);
+				break;
+			case 5:
+				updateIntroReving(timeStep);
+				// Until the scheduled race time is within 3000 ms, only the engine revving runs. A
+				// next_race of 0 means no wait.
+				if (UDP.next_race == 0L || UDP.currentTimeMillis() > UDP.next_race - 3000L)
+				{
+					updateLightning(timeStep);
+					updatePointerDriving(timeStep);
+					updateMain(timeStep);
+				}
+				break;
+			case 6:
+				if (m_eventType == 9)
+				{
+					updateTutorial(timeStep);
+				}
+				updatePointerDriving(timeStep);
+				updateMain(timeStep);
+				break;
+			case 8:
+			case 9:
+			case 10:
+				updateIntroObjects(timeStep);
+				if (m_cameraAnimating)
+				{
+					updateCameraAnim(timeStep);
+				}
+				updateCamera(timeStep);
+				updateAllNodes();
+				if (m_state == 10)
+				{
+					for (int i = m_trackObjects.Length - 1; i != -1; i--)
+					{
+						TrackObject trackObject = m_trackObjects[i];
+						if (trackObject.isInitialised() && trackObject.getFlags(4) && trackObject.getCarModel() != null)
+						{
+							trackObject.getCarModel().animateLights(timeStep);
+						}
+					}
+					if (m_cameraAnimationHolding)
+					{
+						endState();
+					}
+				}
+				updatePostRace(timeStep);
+				quadEffectManager.updateAnim(22, timeStep);
+				break;
+			case 11:
+				updatePostRace(timeStep);
+				if (m_postRaceScreenState == 6)
+				{
+					if (m_postRaceScreenList == 0)
+					{
+						m_engine.setSoftKeys(0, 0);
+						endState();
+					}
+					else
+					{
+						// Post-race screens are a bit list. Each time one finishes, the lowest
+						// remaining bit is taken and cleared, and the screen restarts at state 0.
+						// When no bits are left, the scene ends.
+						for (int j = 0; j != 8; j++)
+						{
+							m_postRaceScreen = 1 << j;
+							if ((m_postRaceScreenList & m_postRaceScreen) != 0)
+							{
+								m_postRaceScreenList &= ~m_postRaceScreen;
+								m_postRaceScreenState = 0;
+								break;
+							}
+						}
+					}
+					if (m_engine.isGameFinished())
+					{
+						awardAchievement(5);
+					}
+				}
+				break;
+			case 13:
+				m_engine.getMediaManager().setGroupVolume(0, 1f);
+				if (m_engine.isCurrentRaceCareer())
+				{
+					if (m_bossUnlocked)
+					{
+						int currentRaceSectorIndex = m_engine.getCurrentRaceSectorIndex();
+						if (currentRaceSectorIndex == 2)
+						{
+							m_engine.changeScene(0, 46);
+						}
+						else
+						{
+							if (currentRaceSectorIndex == 3)
+							{
+								m_engine.changeScene(0, 12);
+							}
+							else
+							{
+								m_engine.changeScene(0, 40);
+							}
+						}
+					}
+					else
+					{
+						if (Game1.IsTrialMode)
+						{
+							m_engine.changeScene(0, 49);
+						}
+						else
+						{
+							m_engine.changeScene(0, 37);
+						}
+					}
+				}
+				else
+				{
+					if (m_eventType == 9)
+					{
+						m_engine.onTutorialFinished();
+						m_engine.saveRMSGameData();
+						if (m_engine.rmsGetActiveCarIndex() == -1)
+						{
+							m_engine.changeScene(0, 7);
+						}
+						else
+						{
+							m_engine.changeScene(0, 13);
+						}
+					}
+					else
+					{
+						m_engine.changeScene(0, 13);
+					}
+				}
+				break;
+			case 12:
+			{
+				int windowState4 = m_engine.getWindowState();
+				m_engine.updateWindow(timeStep);
+				int windowState5 = m_engine.getWindowState();
+				if (windowState4 != 3 && windowState5 == 3)
+				{
+					m_engine.clearWindow(false);
+					m_engine.startFadeOut();
+				}
+				else if (windowState5 == 0 && m_engine.fadeColourReached())
+				{
+					int windowButtonPressed3 = m_engine.getWindowButtonPressed();
+					if (windowButtonPressed3 == 1)
+					{
+						stateTransition(1);
+					}
+					else if (windowButtonPressed3 == 2)
+					{
+						stateTransition(STATE_CHANGESCENE);
+					}
+				}
+				break;
+			}
+			}
+			if (m_lapDisplayTime > 0)
+			{
+				m_lapDisplayTime -= timeStep;
+			}
+			updateHUD(timeStep);
+			if (backWasPressed)
+			{
+				GamePadState state3 = GamePad.GetState(PlayerIndex.One);
+				GamePadButtons buttons2 = state3.Buttons;
+				if (buttons2.Back == ButtonState.Released)
+				{
+					// Back in loading does nothing. During cutscenes it skips a page unless a
+					// transition is running. Any state without its own case opens the pause menu.
+					switch (m_state)
+					{
+					case 0:
+						break;
+					case 12:
+						m_engine.confirmBackPressed();
+						break;
+					case 4:
+					case 7:
+						if (m_engine.transitioningOut())
+						{
+							break;
+						}
+						m_smsDismissed = true;
+						m_engine.nextPage();
+						break;
+					case 8:
+					case 9:
+					case 10:
+					case 11:
+						processBackPostRace();
+						break;
+					default:
+						pointerStateTransition(0);
+						midp.System.println("pause!");
+						menuStateTransition(1);
+						break;
+					}
+				}
+			}
+			if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+			{
+				backWasPressed = true;
+				return;
+			}
+			backWasPressed = false;
+		}
+	}
+}

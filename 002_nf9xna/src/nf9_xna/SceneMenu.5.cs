@@ -1,0 +1,901 @@
+namespace nf9_xna
+{
+	public partial class SceneMenu : Scene
+	{
+		/// <summary>
+		/// Restores the garage scene the game-complete screen changed: car shadow, reflection and
+		/// environment 0, then hides and frees quad group 12.
+		/// </summary>
+		private void uninitGameComplete()
+		{
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			m_carGarage.getCarModel().setVisibilityShadow(true);
+			m_carGarage.getCarModelReflection().getRenderGroup().setRenderingEnable(true);
+			m_carGarage.setEnvironment(0);
+			qem.setGroupVisible(12, false);
+			qem.freeQuads(12);
+		}
+		
+		private void updateGameComplete(int timeStep)
+		{
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			// The camera transform is rebuilt every frame, so the pre-rotate copy and the 90
+			// degree roll about Z never build up.
+			AppEngine.helperCreateLookAtTransform(m_carCameraTransform, -398456, 162528, 340784, 0, 94368, 26208);
+			m_carCameraTransformPreRotate.@set(m_carCameraTransform);
+			m_carCameraTransform.postRotate(90f, 0f, 0f, 1f);
+			switch (m_gameCompleteState)
+			{
+			// States 0 and 1 wait for the animation to end, then run a 1000 ms timer. State 0 then
+			// moves to 2 and state 1 moves to 3.
+			case 0:
+			case 1:
+				if (qem.isAnimating(STATE_CAREER_TUNERSHOP_VINYLS))
+				{
+					qem.updateAnim(STATE_CAREER_TUNERSHOP_VINYLS, timeStep);
+					if (!qem.isAnimating(STATE_CAREER_TUNERSHOP_VINYLS))
+					{
+						if (m_gameCompleteState == 0)
+						{
+							m_gameCompleteTimer = 1000;
+						}
+						else
+						{
+							m_gameCompleteTimer = 1000;
+						}
+					}
+				}
+				// The timer only counts when positive, so it does nothing until an animation end
+				// or state change arms it.
+				if (m_gameCompleteTimer > 0)
+				{
+					m_gameCompleteTimer -= timeStep;
+					if (m_gameCompleteTimer <= 0)
+					{
+						if (m_gameCompleteState == 0)
+						{
+							m_gameCompleteState = 2;
+						}
+						else
+						{
+							m_gameCompleteTimer = GAME_COMPLETE_FINAL_DELAY;
+							m_gameCompleteState = 3;
+						}
+					}
+				}
+				break;
+			// Slides mesh 80 left each frame. Its left edge is shifted to 16.16 fixed point so the
+			// speed can be fractional.
+			case 2:
+			{
+				// timeStep << 6 scales milliseconds before the fixed-point multiply. For example,
+				// a 16 ms step gives 1024 times the speed constant, divided by 65536.
+				int bannerSpeed = MathExt.Fmul(GAME_COMPLETE_BANNER_SPEED_F, timeStep << 6);
+				int left = qem.getMeshLeft(80) << 16;
+				int newLeft = left - bannerSpeed;
+				// Clamps at 0 so the banner never goes past the left edge. Reaching 0 plays the
+				// animation and enters state 1, which waits for it to finish.
+				if (newLeft < 0)
+				{
+					newLeft = 0;
+					qem.playAnim(STATE_CAREER_TUNERSHOP_VINYLS, 0);
+					m_gameCompleteState = 1;
+				}
+				qem.setMeshPosition(80, newLeft, 16, 9);
+				break;
+			}
+			// Final state. Once its delay runs out, softkeys are set, because the state entry
+			// skipped setupSoftkeys for STATE_GAME_COMPLETE.
+			case 3:
+				if (m_gameCompleteTimer > 0)
+				{
+					m_gameCompleteTimer -= timeStep;
+					if (m_gameCompleteTimer <= 0)
+					{
+						setupSoftkeys();
+					}
+				}
+				break;
+			}
+		}
+		
+		private void renderGameComplete(midp.Graphics g)
+		{
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			qem.render(g);
+			int left = qem.getMeshLeft(80);
+			int top = qem.getMeshTop(80);
+			// Text is placed relative to the mesh, so it moves with the banner as it slides in.
+			int textX = left + GAME_COMPLETE_TEXT_X;
+			int textY = top + 30;
+			// The wrapped string is drawn between Begin and End, after the quads, so the text sits
+			// over the banner.
+			g.Begin();
+			m_engine.drawWrappedString(g, 11, textX, textY, 10);
+			g.End();
+			renderCarWindow(g);
+		}
+
+		private void initStateOptions()
+		{
+			bool enabledCarMarkers = m_engine.areCarMarkersEnabled();
+			bool enabledMiles = m_engine.areUnitsMiles();
+			// The options menu is built once. Later visits only refresh the toggle icons and
+			// checked states read above.
+			if (m_menuOptions == null)
+			{
+				m_menuOptions = AppEngine.menuMake(6);
+				m_menuOptionsIcons = new int[6];
+				AppEngine.menuClear(m_menuOptions);
+				AppEngine.menuAppendItem(m_menuOptions, 56, true, enabledCarMarkers);
+				AppEngine.menuAppendItem(m_menuOptions, 529, true, enabledMiles);
+				AppEngine.menuAppendItem(m_menuOptions, 230, false, false);
+				// Entry 2 is a plain item. Its icon is set by hand because no icon array is passed
+				// when it is added.
+				m_menuOptionsIcons[2] = 183;
+				AppEngine.menuAppendItem(m_menuOptions, 184, m_menuOptionsIcons, 184);
+				AppEngine.menuAppendItem(m_menuOptions, 191, m_menuOptionsIcons, 174);
+				AppEngine.menuAppendItem(m_menuOptions, 28, m_menuOptionsIcons, 185);
+			}
+			// Icon slots 0 and 1 show the current on or off state, so they are reassigned on every
+			// entry.
+			m_menuOptionsIcons[0] = (enabledCarMarkers ? 180 : 179);
+			m_menuOptionsIcons[1] = (enabledMiles ? 181 : 182);
+			int y = m_engine.getHeight() - 40;
+			m_engine.initIconMenu(ref m_menuOptions, ref m_menuOptionsIcons, y);
+			m_engine.initTitle(181, 176);
+		}
+		
+		private void initStateOptionsSound()
+		{
+			initVolumesState();
+		}
+		
+		private void initStateHelp()
+		{
+			m_engine.initWindowMultiPageText(157, 176, 485);
+			m_engine.initTitle(157, 176);
+		}
+		
+		private void initStateAbout()
+		{
+			m_engine.initWindowMultiPageText(28, 176, STATE_CAREER_TUNERSHOP_PERFORMANCE);
+			m_engine.initTitle(28, 181);
+		}
+		
+		private void initStateAboutMenu()
+		{
+			m_engine.initWindowMultiPageText(28, 176, 176);
+			m_engine.initTitle(28, 181);
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			qem.loadQuads(72);
+			qem.setGroupVisible(72, true);
+			qem.playAnim(130, 2);
+		}
+		
+		private void initStateCarSelect()
+		{
+			// Multiplayer car select keeps whatever car is loaded.
+			if (m_state == STATE_MULTIPLAYER_CARSELECT)
+			{
+				return;
+			}
+			if (m_state == STATE_CAREER_CHOOSE_CAR || m_state == 24)
+			{
+				initMenuCarSelect();
+				return;
+			}
+			// With no saved game or no active car, car 11 is shown and marked as not owned.
+			if (m_state == 0 || m_state == 2)
+			{
+				if (!m_engine.rmsGameExists() || m_engine.rmsGetActiveCarIndex() == -1)
+				{
+					m_carSelectOwned = false;
+					m_carGarage.loadCar(11);
+				}
+				else
+				{
+					m_carSelectOwned = true;
+					// This branch only runs when m_state is 0 or 2, so this test for 8 never holds
+					// here and driveIn is not reached.
+					if (m_state == 8)
+					{
+						m_carGarage.driveIn(m_engine.rmsGetActiveCarIndex());
+					}
+					else
+					{
+						m_carGarage.loadCar(m_engine.rmsGetActiveCarIndex());
+					}
+				}
+				return;
+			}
+		}
+		
+		private void initStateCareerGarage()
+		{
+			// Coming back from buying (23 or 8) fades in and snaps the camera. Other entries
+			// rotate the camera smoothly.
+			if (m_prevState == STATE_CAREER_BUY_CAR || m_prevState == 8)
+			{
+				m_engine.startFadeIn();
+			}
+			m_carSelectOwned = true;
+			m_carGarage.setEnvironment(0);
+			m_carGarage.loadCar(m_engine.rmsGetActiveCarIndex());
+			if (m_menuGarage == null)
+			{
+				m_menuGarage = AppEngine.menuMake(4);
+				m_menuGarageIcons = new int[4];
+			}
+			// The garage menu is rebuilt on every entry because the buy and change-car items
+			// depend on current ownership counts.
+			AppEngine.menuClear(m_menuGarage);
+			AppEngine.menuAppendItem(m_menuGarage, 85, m_menuGarageIcons, 186);
+			// Buy is offered only while some buyable car is still not owned. Change car is offered
+			// only when more than one car is owned.
+			if (m_engine.getNumCarsBuyable() - m_engine.getCareerNumCarsOwned() > 0)
+			{
+				AppEngine.menuAppendItem(m_menuGarage, STATE_CAREER_BOSSBEATEN, m_menuGarageIcons, 187);
+			}
+			if (m_engine.getCareerNumCarsOwned() > 1)
+			{
+				AppEngine.menuAppendItem(m_menuGarage, 499, m_menuGarageIcons, 188);
+			}
+			AppEngine.menuAppendItem(m_menuGarage, 87, m_menuGarageIcons, 189);
+			int y = m_engine.getHeight() - 40;
+			m_engine.initIconMenu(ref m_menuGarage, ref m_menuGarageIcons, y);
+			m_engine.initTitle(84, 176);
+			bool snap = m_prevState == STATE_CAREER_BUY_CAR || m_prevState == 8;
+			cameraRotate(snap, ROTATE_FROM_HEIGHT_TUNERSHOP, ROTATE_AT_HEIGHT_TUNERSHOP, 65536);
+		}
+		
+		private void initStateCareerBuyCar()
+		{
+			// With nothing left to buy, the selected entry is not used for price or stats, and the
+			// car is treated as locked.
+			if (!m_noMoreCarsToPurchase)
+			{
+				int carIndex = AppEngine.menuGetSelectedItem(m_menuCarBuy);
+				setCarPrice((byte)carIndex);
+				initCarStats(carIndex);
+			}
+			bool carUnlocked = m_engine.isCarUnlocked(m_carGarage.getCarIndex()) && !m_noMoreCarsToPurchase;
+			m_engine.initCarMenu(ref m_menuCarBuy, carUnlocked);
+			m_engine.initTitle(STATE_CAREER_BOSSBEATEN, 84);
+			setPlayerCashString();
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			qem.setGroupVisible(STATE_PURCHASE_FULL_VERSION, true);
+			qem.playAnim(93, 0);
+			qem.playAnimTo(STATE_CAREER_EVENTSELECTPLAYMOVIE, (showPadlock() ? 1 : 0));
+		}
+
+		/// <summary>
+		/// The previous state is saved before m_state is overwritten, because init methods such as
+		/// garage and view-car read m_prevState.
+		/// </summary>
+		private void stateTransitionIn()
+		{
+			m_prevState = m_state;
+			m_state = m_nextState;
+			m_statePhase = 0;
+			m_stateTime = 0;
+			switch (m_state)
+			{
+			case 0:
+				m_engine.initLoadingCycling();
+				break;
+			case 1:
+				AnimationManager.loadImage(m_engine.getResourceManager(), 328);
+				m_engine.startFadeIn();
+				break;
+			case 2:
+				initIntro();
+				break;
+			case 3:
+				initStateFileSaveError();
+				break;
+			case 4:
+				initConfirmBlankBg();
+				break;
+			case 5:
+				initStatePSA();
+				break;
+			case 6:
+				initStateCallToAction();
+				break;
+			case 9:
+				m_engine.playVideo(539);
+				break;
+			case 10:
+				m_carSelectOwned = true;
+				m_carGarage.setEnvironment(0);
+				m_carGarage.driveIn(m_engine.rmsGetActiveCarIndex());
+				showSms(380, 6, 5);
+				m_engine.startFadeIn();
+				break;
+			case 11:
+				m_engine.startFadeIn();
+				showSms(545, 4, 3);
+				break;
+			case 12:
+				m_engine.startFadeIn();
+				showSms(546, 4, 3);
+				break;
+			case 13:
+				initStateMainMenu();
+				break;
+			case 47:
+				initLeaderBoards();
+				break;
+			case 48:
+				initAchievements();
+				break;
+			case 14:
+				initStateOptions();
+				break;
+			case 15:
+				initStateOptionsSound();
+				break;
+			case 16:
+				// Opens the platform Marketplace. This state has no menu setup of its own.
+				Microsoft.Xna.Framework.GamerServices.Guide.ShowMarketplace(Microsoft.Xna.Framework.PlayerIndex.One);
+				break;
+			case 17:
+				initStateHelp();
+				break;
+			case 18:
+				initStateAbout();
+				break;
+			case 19:
+				initStateAboutMenu();
+				break;
+			case 25:
+			case 42:
+				initStateCarSelect();
+				cameraMoveToFixedPoint(1, false);
+				m_engine.initCarMenu(ref m_menuCarSelect, true);
+				m_engine.initTitle(85, 84);
+				break;
+			case 24:
+				initStateCarSelect();
+				cameraMoveToFixedPoint(1, false);
+				m_engine.initCarMenu(ref m_menuCarSelect, true);
+				m_engine.initTitle(499, 84);
+				{
+					QuadEffectManager qem = m_engine.getQuadEffectManager();
+					qem.setGroupVisible(STATE_PURCHASE_FULL_VERSION, true);
+					qem.playAnim(93, 0);
+				}
+				setPlayerCashString();
+				setCarPrice((byte)AppEngine.menuGetSelectedItem(m_menuCarSelect));
+				break;
+			case 36:
+			case 39:
+			case 40:
+				initSectorSelect();
+				break;
+			case 37:
+				initEventSelect();
+				break;
+			case 22:
+				initStateCareerGarage();
+				break;
+			case 23:
+				initMenuCareerBuyCar();
+				initStateCareerBuyCar();
+				m_engine.startFadeIn();
+				cameraMoveToFixedPoint(1, true);
+				break;
+			case 7:
+				m_carSelectOwned = false;
+				initMenuCareerBuyCar();
+				initStateCareerBuyCar();
+				m_engine.startFadeIn();
+				cameraMoveToFixedPoint(1, true);
+				updateCamera(0);
+				showSms(495, 6, 5);
+				break;
+			case 8:
+				m_carSelectOwned = false;
+				initMenuCareerBuyCar();
+				initStateCareerBuyCar();
+				cameraMoveToFixedPoint(1, false);
+				break;
+			case 26:
+				// The car to view comes from the car-select menu only when entering from
+				// choose-car or state 24. Otherwise the last m_viewCarIdx is kept.
+				if (m_prevState == STATE_CAREER_CHOOSE_CAR || m_prevState == 24)
+				{
+					m_viewCarIdx = AppEngine.menuGetSelectedItem(m_menuCarSelect);
+				}
+				cameraFreeLook();
+				break;
+			case 27:
+				initCareerTunerShop();
+				break;
+			case 28:
+				initCareerTunerShopSubMenu();
+				break;
+			case 29:
+				initTunerShopPerformanceUpgrade();
+				break;
+			case 30:
+				initCareerTunerShopBodyKit();
+				break;
+			case 31:
+				initCareerTunerShopPaintJob();
+				break;
+			case 32:
+				initCareerTunerShopSpoiler();
+				break;
+			case 33:
+				initCareerTunerShopSusHeight();
+				break;
+			case 34:
+				initCareerTunerShopVinyls();
+				break;
+			case 35:
+				initCareerTunerShopWheels();
+				break;
+			case 44:
+				m_engine.initUpsell();
+				break;
+			case 45:
+				initLeaderboard();
+				break;
+			case 46:
+				initGameComplete();
+				break;
+			}
+			// Game complete sets its softkeys only after the final delay, in updateGameComplete.
+			if (m_state != STATE_EXITGAME && m_state != STATE_GAME_COMPLETE)
+			{
+				setupSoftkeys();
+			}
+		}
+		
+		private void stateActive()
+		{
+			m_statePhase = 1;
+			m_stateTime = 0;
+		}
+
+		private bool waitingForConfirm()
+		{
+			// -1 means no confirm dialog is open. confirm() sets the type and setupSoftkeys checks
+			// it.
+			return !(m_confirmType == -1);
+		}
+		
+		private void confirm(byte confirmState)
+		{
+			int promptId = 0;
+			// twoButtonConfirm is never cleared, so the message-box branch below is never used.
+			bool twoButtonConfirm = true;
+			bool twoButtonDecline = false;
+			switch (confirmState)
+			{
+			case 12:
+				promptId = 375;
+				break;
+			case 0:
+				promptId = 91;
+				break;
+			case 1:
+				promptId = 190;
+				break;
+			case 2:
+			case 3:
+			case 4:
+			case 5:
+			case 6:
+				promptId = 92;
+				break;
+			case 7:
+				promptId = 97;
+				twoButtonDecline = true;
+				break;
+			case 14:
+				promptId = 504;
+				twoButtonDecline = true;
+				break;
+			case 8:
+				promptId = 98;
+				break;
+			case 9:
+			case 10:
+				promptId = 92;
+				break;
+			case 11:
+				promptId = PURCHASE_SFX_DELAY;
+				break;
+			case 13:
+				promptId = 487;
+				break;
+			case 15:
+				promptId = 552;
+				break;
+			case 16:
+				promptId = 96;
+				break;
+			case 17:
+				promptId = 556;
+				break;
+			// Prompt 581 is used when tracking is on, and 582 when it is off.
+			case 18:
+				promptId = 582;
+				if (m_engine.getTrackingEnabled())
+				{
+					promptId = 581;
+				}
+				break;
+			}
+			m_confirmType = confirmState;
+			if (twoButtonDecline)
+			{
+				// The window sits 64 pixels from the left, 55 above a 64-pixel bottom margin. For
+				// example, on 800 height y is 681.
+				m_engine.initWindowDecline(promptId, 64, m_engine.getHeight() - 64 - 55);
+			}
+			else if (twoButtonConfirm)
+			{
+				m_engine.initWindowConfirm(promptId, 64, m_engine.getHeight() - 64 - 55);
+			}
+			else
+			{
+				m_engine.initWindowMessageBox(promptId);
+			}
+			setupSoftkeys();
+		}
+		
+		private void setupSoftkeys()
+		{
+			int leftState = 0;
+			int rightState = 0;
+			// Both softkeys and the fire key stay off while a confirm dialog or SMS is shown.
+			m_fireKeyEnabled = false;
+			if (!waitingForConfirm() && (!m_showingSms))
+			{
+				switch (m_state)
+				{
+				case 7:
+				case 8:
+				case 9:
+				case 10:
+				case 11:
+				case 12:
+				case 13:
+					break;
+				case 14:
+					if (m_statePhase == 2)
+					{
+						break;
+					}
+					rightState = 1;
+					break;
+				case 15:
+				case 42:
+					rightState = 1;
+					break;
+				case 24:
+				case 25:
+					// Softkeys stay hidden while the garage is driving a car in or out. They come
+					// back on a later setupSoftkeys call.
+					if (!m_carGarage.isIdle())
+					{
+						break;
+					}
+					rightState = 1;
+					break;
+				case 36:
+					if (m_statePhase != 1)
+					{
+						break;
+					}
+					rightState = 4;
+					leftState = 16;
+					break;
+				case 37:
+					if (m_statePhase != 1)
+					{
+						break;
+					}
+					// Sector 3 uses the same softkeys as sector select.
+					if (m_engine.getCurrentRaceSectorIndex() == 3)
+					{
+						rightState = 4;
+						leftState = 16;
+					}
+					else
+					{
+						rightState = 1;
+						leftState = 2;
+					}
+					break;
+				case 43:
+					rightState = 1;
+					leftState = 2;
+					break;
+				case 22:
+					rightState = 1;
+					break;
+				case 23:
+					if (!m_carGarage.isIdle())
+					{
+						break;
+					}
+					rightState = 1;
+					break;
+				case 26:
+					rightState = 1;
+					break;
+				case 27:
+					rightState = 1;
+					break;
+				case 28:
+					rightState = 1;
+					break;
+				case 29:
+					rightState = 1;
+					// The left softkey is offered only when the selected upgrade still has levels
+					// to buy.
+					if (!selectedUpgradesLeft())
+					{
+						break;
+					}
+					leftState = 8;
+					break;
+				case 30:
+				case 31:
+				case 32:
+				case 33:
+				case 34:
+				case 35:
+					rightState = 1;
+					leftState = 8;
+					break;
+				case 17:
+				case 18:
+				case 19:
+					rightState = 1;
+					break;
+				case 46:
+					leftState = 2;
+					break;
+				case 47:
+				case 48:
+					rightState = 1;
+					break;
+				}
+			}
+			m_engine.setSoftKeys(rightState, leftState);
+		}
+
+		private void initializeCarSelect()
+		{
+			int screenWidth = m_engine.getWidth();
+			int screenHeight = m_engine.getHeight();
+			CARSELECT_LEFT = 0;
+			CARSELECT_TOP = 0;
+			CARSELECT_WIDTH = screenWidth;
+			CARSELECT_HEIGHT = screenHeight;
+			// The 3D width and height are swapped on purpose. The view is drawn rotated 90
+			// degrees, as the postRotate in update shows.
+			CARSELECT_WIDTH_3D = screenHeight;
+			CARSELECT_HEIGHT_3D = screenWidth;
+			// Aspect is a 16.16 quotient. For example, 800x480 gives 800/480, which is about
+			// 109226.
+			ASPECT_RATIO = MathExt.Fdiv(CARSELECT_WIDTH_3D << 16, CARSELECT_HEIGHT_3D << 16);
+			m_carCamera = new m3g.Camera();
+			AppEngine.setPerspectivex(m_carCamera, CAMERA_FOV_NORMAL, ASPECT_RATIO, CARCAM_NEARCLIP, CARCAM_FARCLIP);
+			m_carCameraTransform = new m3g.Transform();
+			m_carCameraTransformPreRotate = new m3g.Transform();
+			m_carBackground = new m3g.Background();
+			int fromHeight = ROTATE_FROM_HEIGHT_STANDARD;
+			int atHeight = ROTATE_AT_HEIGHT_STANDARD;
+			cameraRotate(true, fromHeight, atHeight, 65536);
+			// One 1 ms update places the camera before the first frame is drawn.
+			updateCarSelect(1);
+		}
+		
+		public bool isCurrentCarOwned()
+		{
+			return m_carSelectOwned;
+		}
+		
+		private void updateCarSelect(int timeStep)
+		{
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			m_stateTime += timeStep;
+			m_carGarage.update(timeStep);
+			if (m_carGarage.isIdle())
+			{
+				updateCamera(timeStep);
+			}
+			qem.updateAnim(STATE_CAREER_EVENTSELECTPLAYMOVIE, timeStep);
+		}
+		
+		public bool showPadlock()
+		{
+			bool showPadlock;
+			int nNextState = m_state;
+			// Multiplayer selection never shows a padlock, whatever the lock state.
+			if (nNextState == STATE_MULTIPLAYER_CARSELECT)
+			{
+				return false;
+			}
+			showPadlock = !m_engine.isCarUnlocked(m_carGarage.getCarIndex());
+			return showPadlock;
+		}
+		
+		private void startRace()
+		{
+			common.Event currentEvent = m_engine.getCurrentEvent();
+			m_engine.setCarNowRacingParameters();
+			m_engine.setNextRaceNumLaps(currentEvent.laps);
+			m_engine.loadTrack(currentEvent.trackId);
+			stateTransitionOut(STATE_START_GAME);
+		}
+		
+		private void startRace(int raceType, bool restartRace)
+		{
+			// Clears any earlier multiplayer race id before a new start.
+			UDP.next_race = 0L;
+			UDP.nw_id = -1;
+			if (!restartRace)
+			{
+				switch (raceType)
+				{
+				case 0:
+					m_engine.onTutorialStart();
+					// The tutorial always uses car 17 in sector 4, event 0.
+					m_engine.rmsSetActiveCarIndex(17);
+					m_engine.setCurrentRaceSectorIndex(4);
+					m_engine.setCurrentRaceEventIndex(0);
+					break;
+				case 1:
+					m_engine.setRandomCurrentRaceEvent();
+					break;
+				case 3:
+					// Restarts the network link and sends this car's setup, then waits in the
+					// multiplayer state without loading a track.
+					UDP.shutMeDown();
+					UDP.startMeUp();
+					UDP.sendReady(m_carGarage.getCarIndex(), m_engine.rmsGetCurrentCarColor(), m_engine.rmsGetCurrentCarWheelIndex(), m_engine.getTunershopCurrentGroupLevel(1, 2), m_engine.getTunershopCurrentGroupLevel(1, 4), m_engine.rmsGetCurrentCarBodyKit() ? 1 : 0, m_engine.rmsGetCurrentCarSusHeight());
+					m_state = STATE_MULTIPLAYER_WAIT;
+					setupSoftkeys();
+					return;
+				}
+			}
+			common.Event currentEvent = m_engine.getCurrentEvent();
+			m_engine.setRaceParameters(raceType);
+			m_engine.setNextRaceNumLaps(currentEvent.laps);
+			m_engine.loadTrack(currentEvent.trackId);
+			// The race-in-progress flag is saved before leaving the menu, so a career race is
+			// recorded even if it never finishes.
+			if (m_engine.isCurrentRaceCareer())
+			{
+				m_engine.rmsSetRaceInProgress(true);
+				m_engine.saveRMSGameData();
+			}
+			// Multiplayer restarts load the track but wait for peers instead of starting the game.
+			if (raceType == 3)
+			{
+				m_state = STATE_MULTIPLAYER_WAIT;
+				return;
+			}
+			stateTransitionOut(STATE_START_GAME);
+		}
+
+		private void startNewCareer()
+		{
+			m_engine.resetRMSGameData();
+			m_engine.setCurrentRaceSectorIndex(0);
+			m_engine.setCurrentRaceEventIndex(0);
+			m_engine.rmsSetGameExists(true);
+			m_engine.saveRMSGameData();
+			m_noMoreCarsToPurchase = false;
+			initMapScreen();
+		}
+		
+		private bool selectedUpgradesLeft()
+		{
+			common.UpgradeType type = m_engine.getTunershopType(m_tunershopUpgradeType);
+			int playerCarIndex = m_engine.rmsGetActiveCarIndex();
+			int selectedIndex = AppEngine.menuGetSelection(type.menu);
+			common.UpgradeGroup group = type.groupArray[selectedIndex];
+			int level = group.carLevelArray[playerCarIndex];
+			int numLevels = group.itemArray.Length;
+			// For upgrade type 1, any group other than 0 always counts as having levels left.
+			if (m_tunershopUpgradeType == 1 && selectedIndex != 0)
+			{
+				return true;
+			}
+			// True while the car's level for the group is below the number of items in it.
+			return !(numLevels - level == 0);
+		}
+
+		private enum CameraState
+		{
+			CAM_STATE_ROTATING,
+			CAM_STATE_FIXED,
+			CAM_STATE_FREE_LOOK,
+			/// <summary>
+			/// The interpolating states have bit 4 set, so a mask with 4 tells them apart from
+			/// rotating, fixed and free-look.
+			/// </summary>
+			CAM_STATE_INTERPOLATING_LINEAR = 4,
+			CAM_STATE_INTERPOLATING_AROUND,
+			CAM_STATE_INTERPOLATING_OVER,
+			CAM_STATE_INTERPOLATING_MASK = 4
+		};
+
+		internal static class DefineConstants
+		{
+			public const int M3G_TRANSFORM_FIXED = 0;
+			public const int M3G_TRANSFORMABLE_FIXED = 0;
+		}
+
+		private static readonly int ROTATE_FROM_HEIGHT_STANDARD = 16384;
+		private static readonly int ROTATE_AT_HEIGHT_STANDARD = 4587;
+		/// <summary>
+		/// Camera heights are 16.16 fixed point. For example, 16384 is 0.25 and 3276 is about 0.05.
+		/// </summary>
+		private static readonly int ROTATE_FROM_HEIGHT_TUNERSHOP = CARCAM_NEARCLIP;
+		private static readonly int ROTATE_AT_HEIGHT_TUNERSHOP = 3276;
+		private static readonly int ROTATE_FROM_HEIGHT_TUNERSHOP_VISUALS_MENU = 13107;
+		private static readonly int ROTATE_AT_HEIGHT_TUNERSHOP_VISUALS_MENU = 5242;
+		private static readonly int ROTATE_FROM_HEIGHT_TUNERSHOP_VISUALS_NOMENU = 16384;
+		private static readonly int ROTATE_AT_HEIGHT_TUNERSHOP_VISUALS_NOMENU = 6553;
+		private static readonly int[] CAR_STAT_TRANS_ANIM = new int[2]{51,72};
+		private static readonly int[] CAR_STAT_X_OFFSET = new int[2]{170,206};
+		private static readonly int[] CAR_STAT_ORIENTATION_MESH = new int[2]{92,125};
+		private static readonly int[][] CAR_STAT_BAR_GROUPS = new int[][]
+		{
+			new int[]{STATE_CAREER_CHOOSE_CAR, STATE_CAREER_VIEW_CAR, STATE_CAREER_TUNERSHOP, 28},
+			new int[]{STATE_CAREER_TUNERSHOP_PERFORMANCE, 30, STATE_CAREER_TUNERSHOP_PAINTJOB, 32}
+		};
+		private static readonly int[][][] CAR_STAT_BAR_ANIMS;
+		private static readonly int[][] CARCAMERA_ANIMS;
+		private static readonly int[] PAINT_JOB_SLIDER_IDS = new int[3]{304,306,308};
+		private static readonly int[] QUAD_STARTPOINT_INCOMPLETE = new int[2]{104,107};
+		private static readonly int[] QUAD_STARTPOINT_CLEARED = new int[2]{110,112};
+
+		static SceneMenu()
+		{
+			CAR_STAT_BAR_ANIMS = new int[][][]
+			{
+				new int[][]
+				{
+					new int[]{STATE_CAREER_BOSSBEATEN, 40, STATE_START_GAME, -1, -1},
+					new int[]{STATE_MULTIPLAYER_CARSELECT, STATE_MULTIPLAYER_WAIT, STATE_UPSELL, -1, -1},
+					new int[]{STATE_LEADERBOARD, STATE_GAME_COMPLETE, STATE_LEADERBOARDS, -1, -1},
+					new int[]{STATE_ACHIEVEMENTS, STATE_PURCHASE_FULL_VERSION, MENU_SCROLL_SPEED, -1, -1}
+				},
+				new int[][]
+				{
+					new int[]{52, 53, 54, 55, 56},
+					new int[]{57, 58, 59, MARGIN_STATBAR_WIDTH, 61},
+					new int[]{62, 63, 64, 65, 66},
+					new int[]{67, 68, 69, 70, 71}
+				}
+			};
+			// Each row holds two 16.16 points (x, y, z). The order matches the
+			// helperCreateLookAtTransform call above, from point then target point.
+			CARCAMERA_ANIMS = new int[][]
+			{
+				new int[]{-52428, CARCAM_NEARCLIP, 42598, 13107, 9830, 3276},
+				new int[]{-68812, 13107, 0, 0, 6553, 0},
+				new int[]{50135, 20971, 27852, 98304, 20971, 27852},
+				new int[]{-6553, 13107, 58982, 13107, 6553, 0},
+				new int[]{-3276, 13107, 42598, 6553, 6553, 13107},
+				new int[]{-29491, 9830, 29491, -7864, 3932, 18350},
+				new int[]{-32768, 7864, -36044, 0, 6553, -13107},
+				new int[]{-16384, 14417, -29491, 0, 11796, -19660},
+				new int[]{-16384, 18350, -26214, 0, 15728, -16384},
+				new int[]{-36700, 9175, -18350, 0, 4587, 655},
+				new int[]{-13107, 0, 9175, 0, 0, 0}
+			};
+		}
+	}
+}
