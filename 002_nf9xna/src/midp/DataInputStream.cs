@@ -23,7 +23,7 @@ namespace midp
 		/// Wraps a byte array directly by setting up a MemoryInputStream over it that starts at pos
 		/// and ends at end.
 		/// </summary>
-		public DataInputStream(byte[] buffer, System.Int64 pos, System.Int64 end)
+		public DataInputStream(byte[] buffer, global::System.Int64 pos, global::System.Int64 end)
 		{
 			MemoryInputStream stream = new MemoryInputStream();
 			stream.setBuffer(buffer);
@@ -32,37 +32,37 @@ namespace midp
 			input = stream;
 		}
 		
-		public static System.String readUTF(DataInput input)
+		public static global::System.String readUTF(DataInput input)
 		{
 			return input.readUTF();
 		}
 		
-		public  override System.Int32 available()
+		public  override global::System.Int32 available()
 		{
 			return input.available();
 		}
 		
-		public  override System.Int32 read()
+		public  override global::System.Int32 read()
 		{
 			return input.read();
 		}
 		
-		public  override System.Int32 read(sbyte[] b)
+		public  override global::System.Int32 read(sbyte[] b)
 		{
 			return input.read(b, 0, b.Length);
 		}
 		
-		public  override System.Int32 read(sbyte[] b, System.Int32 off, System.Int32 len)
+		public  override global::System.Int32 read(sbyte[] b, global::System.Int32 off, global::System.Int32 len)
 		{
 			return input.read(b, off, len);
 		}
 		
-		public  override System.Int64 getPos()
+		public  override global::System.Int64 getPos()
 		{
 			return input.getPos();
 		}
 		
-		public  override void setPos(System.Int64 pos)
+		public  override void setPos(global::System.Int64 pos)
 		{
 			input.setPos(pos);
 		}
@@ -77,13 +77,13 @@ namespace midp
 			input.setBuffer(buf);
 		}
 		
-		public  override System.Int64 getEnd()
+		public  override global::System.Int64 getEnd()
 		{
 			return input.getEnd();
 		}
 
 		// DataInput
-		public  System.Boolean readBoolean()
+		public  global::System.Boolean readBoolean()
 		{
 			if (readByte() != 0)
 				return true;
@@ -91,78 +91,78 @@ namespace midp
 				return false;
 		}
 		
-		public  System.SByte readByte()
+		public  global::System.SByte readByte()
 		{
-			System.Int32 c = read();
-			return (System.SByte) c;
+			global::System.Int32 c = read();
+			return (global::System.SByte) c;
 		}
 		
-		public  System.Int32 readUnsignedByte()
+		public  global::System.Int32 readUnsignedByte()
 		{
-			System.Int32 c = read();
-			return (System.Int32) c;
+			global::System.Int32 c = read();
+			return (global::System.Int32) c;
 		}
 		
-		public  System.Char readChar()
+		public  global::System.Char readChar()
 		{
-			return (System.Char) readUnsignedShort();
+			return (global::System.Char) readUnsignedShort();
 		}
 		
-		public  System.Int16 readShort()
+		public  global::System.Int16 readShort()
 		{
-			return (System.Int16) readUnsignedShort();
+			return (global::System.Int16) readUnsignedShort();
 		}
 		
-		public  System.Single readFloat()
+		public  global::System.Single readFloat()
 		{
-			System.Int32 i = readInt();
+			global::System.Int32 i = readInt();
 			// GetBytes and ToSingle use the same machine byte order, so the int's 32 bits are
 			// reinterpreted unchanged as a float.
 			return BitConverter.ToSingle(BitConverter.GetBytes(i), 0);
 		}
 		
-		public  System.Int32 readUnsignedShort()
+		public  global::System.Int32 readUnsignedShort()
 		{
 			// Casting to Byte keeps only the low eight bits of each read, so bytes 0x12 then 0x34
 			// give 0x1234.
-			System.Byte ch1 = (System.Byte) read();
-			System.Byte ch2 = (System.Byte) read();
+			global::System.Byte ch1 = (global::System.Byte) read();
+			global::System.Byte ch2 = (global::System.Byte) read();
 			return (ch1 << 8) | ch2;
 		}
 		
-		public  System.Int32 readInt()
+		public  global::System.Int32 readInt()
 		{
 			// The high byte stays Int32, so a value of 0x80 or more shifted 24 places lands in the
 			// sign bit and gives the negative two's-complement result.
-			System.Int32 ch1 = read();
-			System.Byte ch2 = (System.Byte) read();
-			System.Byte ch3 = (System.Byte) read();
-			System.Byte ch4 = (System.Byte) read();
+			global::System.Int32 ch1 = read();
+			global::System.Byte ch2 = (global::System.Byte) read();
+			global::System.Byte ch3 = (global::System.Byte) read();
+			global::System.Byte ch4 = (global::System.Byte) read();
 			return ((ch1 << 24) + (ch2 << 16) + (ch3 << 8) + ch4);
 		}
 		
-		public  System.Int64 readLong()
+		public  global::System.Int64 readLong()
 		{
 			// The low half is masked to 32 bits so that a negative second int does not sign-extend
 			// over the high half.
-			return (((System.Int64) (readInt())) << 32) | ((System.Int64) (readInt()) & 0xFFFFFFFFL);
+			return (((global::System.Int64) (readInt())) << 32) | ((global::System.Int64) (readInt()) & 0xFFFFFFFFL);
 		}
 		
-		public  System.String readUTF()
+		public  global::System.String readUTF()
 		{
 			// The length counts encoded bytes, not characters, and each decoded char uses at least
 			// one byte, so strBuf is large enough.
-			System.Int32 utfLen = readUnsignedShort();
+			global::System.Int32 utfLen = readUnsignedShort();
 			char[] strBuf = new char[utfLen];
 			sbyte[] utfBuf = new sbyte[utfLen];
-			System.Int32 utfCount = 0;
-			System.Int32 strLen = 0;
+			global::System.Int32 utfCount = 0;
+			global::System.Int32 strLen = 0;
 			readFully(utfBuf, 0, utfLen);
 			
 			while (utfCount < utfLen)
 			{
 				// convert UTF-8 to Unicode
-				System.Int32 c = utfBuf[utfCount] & 0xff;
+				global::System.Int32 c = utfBuf[utfCount] & 0xff;
 				switch (c >> 4)
 				{
 					
@@ -183,20 +183,20 @@ namespace midp
 					case 12: 
 					case 13: 
 						utfCount += 2;
-						System.Int32 ch2 = utfBuf[utfCount - 1];
+						global::System.Int32 ch2 = utfBuf[utfCount - 1];
 						strBuf[strLen++] = (char) (((c & 0x1F) << 6) | (ch2 & 0x3F));
 						break;
 					
 					case 14: 
 						utfCount += 3;
-						System.Int32 ch3 = utfBuf[utfCount - 2];
-						System.Int32 ch4 = utfBuf[utfCount - 1];
+						global::System.Int32 ch3 = utfBuf[utfCount - 2];
+						global::System.Int32 ch4 = utfBuf[utfCount - 1];
 						strBuf[strLen++] = (char) (((c & 0x0F) << 12) | ((ch3 & 0x3F) << 6) | ((ch4 & 0x3F) << 0));
 						break;
 					}
 			}
 			
-			return new System.String(strBuf, 0, strLen);
+			return new global::System.String(strBuf, 0, strLen);
 		}
 		
 		public  void  readFully(sbyte[] b)
@@ -204,26 +204,26 @@ namespace midp
 			readFully(b, 0, b.Length);
 		}
 		
-		public  void  readFully(sbyte[] b, System.Int32 len)
+		public  void  readFully(sbyte[] b, global::System.Int32 len)
 		{
 			readFully(b, 0, len);
 		}
 		
-		public  void  readFully(sbyte[] b, System.Int32 off, System.Int32 len)
+		public  void  readFully(sbyte[] b, global::System.Int32 off, global::System.Int32 len)
 		{
-			System.Int32 n = 0;
+			global::System.Int32 n = 0;
 			// Loops until len bytes are stored, because one read call may return fewer than
 			// requested.
 			while (n < len)
 			{
-				System.Int32 count = read(b, off + n, len - n);
+				global::System.Int32 count = read(b, off + n, len - n);
 				n += count;
 			}
 		}
 		
-		public  System.Int32 skipBytes(System.Int32 n)
+		public  global::System.Int32 skipBytes(global::System.Int32 n)
 		{
-			return (System.Int32) input.skip(n);
+			return (global::System.Int32) input.skip(n);
 		}
 	}
 }

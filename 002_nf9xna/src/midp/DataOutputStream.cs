@@ -81,7 +81,7 @@ namespace midp
 
 		public  void writeFloat(float f)
 		{
-			byte[] b = System.BitConverter.GetBytes( f );
+			byte[] b = global::System.BitConverter.GetBytes( f );
 			for ( int i = b.Length - 1; i >= 0; i-- )
 				os.write(b[i]);
 		}

@@ -142,8 +142,8 @@ namespace midp
             if (angle == 0.0) return 1.0;
 
             // remove multiples of 2*PI (optional)
-            double b = System.Math.Round(angle / (2*System.Math.PI));
-            double a = angle - (2*System.Math.PI)*b;
+            double b = global::System.Math.Round(angle / (2*global::System.Math.PI));
+            double a = angle - (2*global::System.Math.PI)*b;
 
             // cos(x) = 1 - 1/2! * x^2 + 1/4! * x^4 - 1/6! * x^6 ...
             double cos = 1.0;
@@ -187,8 +187,8 @@ namespace midp
                 return angle;
 
             // remove multiples of 2*PI (optional)
-            double b = System.Math.Round(angle / (2*System.Math.PI));
-            double a = angle - (2*System.Math.PI)*b;
+            double b = global::System.Math.Round(angle / (2*global::System.Math.PI));
+            double a = angle - (2*global::System.Math.PI)*b;
 
             // sin(x) = x - x^3/3! + x^5/5! - x^7/7! + x^9/9! - ...
             double sin = a;
@@ -220,7 +220,7 @@ namespace midp
         /// </summary>
         internal static float Atan2(int p, int p_2)
         {
-            return (float)System.Math.Atan2((double)p,(double)p_2);
+            return (float)global::System.Math.Atan2((double)p,(double)p_2);
         }
     }
 }

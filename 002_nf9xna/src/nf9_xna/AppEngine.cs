@@ -506,7 +506,7 @@ public partial class AppEngine : Canvas {
     // Tuner shop settings
     private UpgradeType[] m_careerTunershopTypeArray;
 
-    public static AppEngine AppEngine_instance;
+    //public static AppEngine AppEngine_instance;
 
     // Tutorial
     private int m_rmsNumTimesTutorialStartup;
@@ -515,6 +515,7 @@ public partial class AppEngine : Canvas {
     // Career RMS
 
     private bool s_rmsGameExists = false;
+    public bool rmsGameExists() { return s_rmsGameExists; }
 
     // First level, most detailed, mapping to CAR_XXX
     private sbyte s_rmsActiveCarIndex;

@@ -6,7 +6,7 @@
  * and heading, rescales the arrows and draws the World over what is already on screen.
  */
 using midp;
-using midp.JavaLib;
+using static midp.JavaLib;
 using nwshared;
 using common;
 using m3g;

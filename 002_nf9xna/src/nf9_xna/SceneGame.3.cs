@@ -25,7 +25,7 @@ namespace nf9_xna
 {
 	public partial class SceneGame : Scene
 	{
-		private enum DriftMsgState
+		private enum DriftMsgStateDetail
 		{
 			STATE_DRIFT_NODRIFT,
 			STATE_DRIFT_UNDER_MINIMUM,

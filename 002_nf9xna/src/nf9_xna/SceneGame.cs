@@ -726,7 +726,7 @@ namespace nf9_xna
       private int m_takenPoliceSoundGroups;
 
       // the loading thread
-      private Thread m_loadingThread;
+      private global::System.Threading.Thread m_loadingThread;
 
       /// <summary>
       /// Starts in WAIT rather than IDLE. Any check of this state before the thread runs sees WAIT.
@@ -1064,6 +1064,7 @@ namespace nf9_xna
 
       int MENU_MAIN_NUM_ICONS = 3;
       int m_driftScoreThisRace;
+      static Transform s_tempTransform = new Transform();
       int[] s_tempInt4_1 = { 0, 0, 0, 0 };
       int[] s_tempInt4_2 = { 0, 0, 0, 0 };
       int[] s_tempInt4_3 = { 0, 0, 0, 0 };

@@ -11,7 +11,7 @@ using dravonix;
 
 namespace nf9_xna
 {
-    public class SceneMenu : Scene
+    public partial class SceneMenu : Scene
     {
         #region Camera Helpers
         /// <summary>

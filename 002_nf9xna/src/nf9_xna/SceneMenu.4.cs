@@ -428,7 +428,7 @@ namespace nf9_xna
 					}
 					break;
 				}
-				case CONFIRM_SELL_CAR: {
+				case CONFIRM_SELLCAR: {
 					if (positive) {
 						// The selection is moved back before selling. If the car being sold is the
 						// active one, the car now selected becomes active, so the active index
@@ -1081,7 +1081,7 @@ namespace nf9_xna
 			MediaManager mm = m_engine.getMediaManager();
 			QuadEffectManager E = m_engine.getQuadEffectManager();
 			E.setGroupVisible(GROUP_MAP_BUTTONS, true);
-			E.setGroupVisible(GROUP_MAP, true);
+			E.setGroupVisible(QuadEffectManager.GROUP_MAP, true);
 			m_engine.setRaceParameters(2);
 			if (m_prevState == STATE_MAIN_MENU) {
 				cameraMoveToFixedPoint(CAM_STATE_GARAGE_TO_MAP, false);

@@ -441,7 +441,7 @@ namespace nf9_xna
 				m_engine.initUpsell();
 				break;
 			case 45:
-				initLeaderboard();
+				initLeaderBoards();
 				break;
 			case 46:
 				initGameComplete();

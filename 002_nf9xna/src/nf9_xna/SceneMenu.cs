@@ -38,6 +38,7 @@ public partial class SceneMenu : Scene
 	public const int STATE_SAFEHOUSE_DRIFT_INTRO			= 11;
 	public const int STATE_SAFEHOUSE_DRIFT_FINISHED			= 12;
 	public const int STATE_MAINMENU							= 13;
+	public const int STATE_MAIN_MENU							= STATE_MAINMENU;
 	public const int STATE_OPTIONS							= 14;
 	public const int STATE_OPTIONS_SOUND					= 15;
 	public const int STATE_MOREGAMES						= 16;
@@ -351,7 +352,7 @@ public partial class SceneMenu : Scene
 
 	private int m_numSmoothQuadsLoaded;
 
-	private System.Threading.Thread m_loadingThread;
+	private global::System.Threading.Thread m_loadingThread;
 	private int m_loadingThreadState;
 
 	private bool m_introQuadsLoaded;
@@ -417,17 +418,6 @@ public partial class SceneMenu : Scene
 
 	private bool m_showingSms;
 	 
-	/// <summary>
-	/// Heights in 16.16 fixed point, e.g. 102505 is about 1.56 and 65536 is 1.0.
-	/// </summary>
-	private static readonly int	ROTATE_FROM_HEIGHT_STANDARD										= 102505;
-	private static readonly int	ROTATE_AT_HEIGHT_STANDARD										= 65536;
-	private static readonly int	ROTATE_FROM_HEIGHT_TUNERSHOP									= 99942;
-	private static readonly int	ROTATE_AT_HEIGHT_TUNERSHOP										= 60000;
-	private static readonly int	ROTATE_FROM_HEIGHT_TUNERSHOP_VISUALS_MENU						= 102400;
-	private static readonly int	ROTATE_AT_HEIGHT_TUNERSHOP_VISUALS_MENU							= 65536;
-	private static readonly int	ROTATE_FROM_HEIGHT_TUNERSHOP_VISUALS_NOMENU						= 104000;
-	private static readonly int	ROTATE_AT_HEIGHT_TUNERSHOP_VISUALS_NOMENU						= 65536;
 
 	int UPGRADE_MIN_VALUE_TOP_SPEED = 0;
 	int UPGRADE_MAX_VALUE_TOP_SPEED = 0;
@@ -441,7 +431,6 @@ public partial class SceneMenu : Scene
 
 	private int	m_carStatsState,
 		m_carStatsTypeIndex;
-	private static readonly int[]	CAR_STAT_ORIENTATION_MESH;
 
 	private const int	MENU_ITEM_Y												= 436;
 	private const int	MENU_ITEM_WIDTH											= 106;
@@ -467,12 +456,11 @@ public partial class SceneMenu : Scene
 	private int itemToProcess							= -1;
 
 	private int MENU_BACKER_Y_POS;
-	public static System.Threading.Thread cyleNorThread				= null;
+	public static global::System.Threading.Thread cyleNorThread				= null;
 					 
 	private int m_tunershopUpgradeType,
 				m_tunershopPaintJobPressedSlider = -1;
 	private m3g.Mesh[] m_tunershopPaintJobScale;
-	public static readonly int[]	PAINT_JOB_SLIDER_IDS = { 1, 3, 0 };
 
 	// hacks to allow sys render in during tunershop tutorial
 	private int m_tunershopSusHeightDragStartY = -1,
@@ -486,19 +474,6 @@ public partial class SceneMenu : Scene
 
 	public const int ROTATE_MENU_ICON_VCENTER			= 40;
 
-	private static readonly int[] QUAD_STARTPOINT_INCOMPLETE						= {
-		QuadEffectConstants.QUAD_STARTPOINT_INCOMPLETE_1, 		QuadEffectConstants.QUAD_STARTPOINT_INCOMPLETE_2,
-		QuadEffectConstants.QUAD_STARTPOINT_INCOMPLETE_3,		QuadEffectConstants.QUAD_STARTPOINT_INCOMPLETE_4,
-		QuadEffectConstants.QUAD_STARTPOINT_INCOMPLETE_5,		QuadEffectConstants.QUAD_STARTPOINT_INCOMPLETE_6,
-		QuadEffectConstants.QUAD_STARTPOINT_INCOMPLETE_7
-	};
-
-	private static readonly int[] QUAD_STARTPOINT_CLEARED							= {
-		QuadEffectConstants.QUAD_STARTPOINT_CLEARED_1, 			QuadEffectConstants.QUAD_STARTPOINT_CLEARED_2,
-		QuadEffectConstants.QUAD_STARTPOINT_CLEARED_3,			QuadEffectConstants.QUAD_STARTPOINT_CLEARED_4,
-		QuadEffectConstants.QUAD_STARTPOINT_CLEARED_5,			QuadEffectConstants.QUAD_STARTPOINT_CLEARED_6,
-		QuadEffectConstants.QUAD_STARTPOINT_CLEARED_7
-	};
 
 	/// <summary>
 	/// One selected event index per sector; -1 means none.
@@ -589,99 +564,6 @@ public partial class SceneMenu : Scene
 
 	private const int TSHOP_SUSHEIGHT_NO_DRAG										= -1;
 
-	public static readonly int[][] CARCAMERA_ANIMS									= {
-		new int[] { QuadEffectConstants.ANCHOR_HCENTER |
-				QuadEffectConstants.ANCHOR_BOTTOM, 0, -15, 0 },
-		new int[] { QuadEffectConstants.ANCHOR_HCENTER |
-				QuadEffectConstants.ANCHOR_BOTTOM, 0, 0, 0 },
-		new int[] { QuadEffectConstants.ANCHOR_HCENTER |
-				QuadEffectConstants.ANCHOR_BOTTOM, 916 * 262, 0, 0 },
-		new int[] { QuadEffectConstants.ANCHOR_HCENTER |
-				QuadEffectConstants.ANCHOR_BOTTOM, 0, 10, 0 },
-		new int[] { QuadEffectConstants.ANCHOR_HCENTER |
-				QuadEffectConstants.ANCHOR_BOTTOM, 0, 10, 0 },
-		new int[] { QuadEffectConstants.ANCHOR_HCENTER |
-				QuadEffectConstants.ANCHOR_BOTTOM, 0, 10, 0 },
-		new int[] { QuadEffectConstants.ANCHOR_HCENTER |
-				QuadEffectConstants.ANCHOR_BOTTOM, 0, 10, 0 },
-		new int[] { QuadEffectConstants.ANCHOR_HCENTER |
-				QuadEffectConstants.ANCHOR_BOTTOM, 0, 5, 0 },
-		new int[] { QuadEffectConstants.ANCHOR_HCENTER |
-				QuadEffectConstants.ANCHOR_BOTTOM, 0, 10, 0 },
-		new int[] { QuadEffectConstants.ANCHOR_HCENTER |
-				QuadEffectConstants.ANCHOR_BOTTOM, 0, -10, 0 },
-		new int[] { QuadEffectConstants.ANCHOR_HCENTER |
-				QuadEffectConstants.ANCHOR_BOTTOM, 0, -5, 0 },
-	};
-
-	// hacky - must match constants in scenemenu mainmenu and careermenu
-	private static readonly int[][] CAR_STAT_BAR_GROUPS								= {
-		new int[] { StatsConstants.ARRAY_TOP_SPEED_STATS, symbian.Definitions.CAR_STAT_TOP_SPEED },
-		new int[] { StatsConstants.ARRAY_ACCELERATION_STATS, symbian.Definitions.CAR_STAT_ACCELERATION },
-		new int[] { StatsConstants.ARRAY_HANDLING_STATS, symbian.Definitions.CAR_STAT_HANDLING },
-		new int[] { StatsConstants.ARRAY_NITRO_STATS, symbian.Definitions.CAR_STAT_NITRO }
-	};
-	
-	/// <summary>
-	/// Five entries indexed like CAR_STAT_X_OFFSET and CAR_STAT_BAR_ANIMS.
-	/// </summary>
-	private static readonly int[] CAR_STAT_TRANS_ANIM								= {
-		1, symbian.Definitions.ANIM_INTRO_STAT_BAR_SPEED, 
-		symbian.Definitions.ANIM_INTRO_STAT_BAR_ACCEL,
-		symbian.Definitions.ANIM_INTRO_STAT_BAR_HANDLING, 
-		symbian.Definitions.ANIM_INTRO_STAT_BAR_NITROS };
-	
-	private static readonly int[] CAR_STAT_X_OFFSET									= { 
-		66, 76, 76, 64, 0 };
-	
-	private static readonly int[][][] CAR_STAT_BAR_ANIMS							= {
-		new int[][] {
-			new int[] { anim.Definitions.TimelineConstants.TRACK_VISIBILITY,
-					1, 0, 1,
-					Const.FIXED + anim.Definitions.TimelineConstants.EXTRAPOLATE
-					+ anim.Definitions.TimelineConstants.LOW_ENDPOINT_HOLD +
-					Const.CONSTANT_INTERPOLATION
-			}, new int[]
-				{ anim.Definitions.TimelineConstants.TRACK_INT_POSITION,
-					0, 0, 1, 0 }
-		}, new int[][]{ new int[]
-				{ anim.Definitions.TimelineConstants.TRACK_VISIBILITY,
-					1, 0, 1,
-					Const.FIXED + anim.Definitions.TimelineConstants.EXTRAPOLATE
-					+ anim.Definitions.TimelineConstants.LOW_ENDPOINT_HOLD +
-					Const.CONSTANT_INTERPOLATION
-			}, new int[]
-				{ anim.Definitions.TimelineConstants.TRACK_INT_POSITION,
-					0, 0, 1, 0 }
-		}, new int[][] { new int[]
-				{ anim.Definitions.TimelineConstants.TRACK_VISIBILITY,
-					1, 0, 1,
-					Const.FIXED + anim.Definitions.TimelineConstants.EXTRAPOLATE
-					+ anim.Definitions.TimelineConstants.LOW_ENDPOINT_HOLD +
-					Const.CONSTANT_INTERPOLATION
-			}, new int[]
-				{ anim.Definitions.TimelineConstants.TRACK_INT_POSITION,
-					0, 0, 1, 0 }
-		}, new int[][] {
-			new int[] { anim.Definitions.TimelineConstants.TRACK_VISIBILITY,
-					1, 0, 1,
-					Const.FIXED + anim.Definitions.TimelineConstants.EXTRAPOLATE
-					+ anim.Definitions.TimelineConstants.LOW_ENDPOINT_HOLD +
-					Const.CONSTANT_INTERPOLATION
-			}, new int[]
-				{ anim.Definitions.TimelineConstants.TRACK_INT_POSITION,
-					0, 0, 1, 0 }
-		}, new int[][]{ new int[]
-				{ anim.Definitions.TimelineConstants.TRACK_VISIBILITY,
-					1, 0, 1,
-					Const.FIXED + anim.Definitions.TimelineConstants.EXTRAPOLATE
-					+ anim.Definitions.TimelineConstants.LOW_ENDPOINT_HOLD +
-					Const.CONSTANT_INTERPOLATION
-			}, new int[]
-				{ anim.Definitions.TimelineConstants.TRACK_INT_POSITION,
-					0, 0, 1, 0 }
-		}
-	};
 
 	public SceneMenu(AppEngine engine) : base(engine)
 	{
@@ -900,7 +782,7 @@ public partial class SceneMenu : Scene
 				// The loading thread is created only once no fade and no video is running, so
 				// content loading never competes with a transition or intro movie; until then each
 				// update just polls.
-				m_loadingThread = new System.Threading.Thread(run);
+				m_loadingThread = new global::System.Threading.Thread(run);
 
 				// The state is set to idle before Start so the new thread never reads a stale wait
 				// or quit value left by a previous pass.
@@ -927,7 +809,7 @@ public partial class SceneMenu : Scene
 
             // A full collection after loading reclaims the temporary allocations made while
             // loading before the menu starts running.
-            System.GC.Collect();
+            global::System.GC.Collect();
 		}
 	}
 }

@@ -3,9 +3,9 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Media;
-using XLSContentLibrary;
+using XLSLoader;
 
-namespace midp.midp
+namespace midp
 {
     /// <summary>
     /// Base for media player event listeners; subclasses override playerUpdate.
