@@ -1126,5 +1126,225 @@ namespace nf9_xna
             return flags;
         }
         #endregion
+
+        #region Rendering of the remaining screens
+
+        private m3g.World m_carWorld;
+        private m3g.Group m_carWorldGroup;
+
+        private void clearScreen(midp.Graphics g)
+        {
+            g.Begin();
+            g.setColor(-16777216);
+            g.fillRect(0, 0, m_engine.getWidth(), m_engine.getHeight());
+            g.End();
+        }
+
+        /// <summary>
+        /// The start-up logo screen: the quads of the splash over black.
+        /// </summary>
+        private void renderCyleNor(midp.Graphics g)
+        {
+            clearScreen(g);
+            m_engine.getQuadEffectManager().render(g);
+        }
+
+        /// <summary>
+        /// The garage with the current car, seen through the menu camera, under the quads of the
+        /// menus. The car's render group holds its reflection and the setting.
+        /// </summary>
+        private void renderCarWindow(midp.Graphics g)
+        {
+            clearScreen(g);
+            CarModel car = m_carGarage.getCarModel();
+            if (car == null || m_carCamera == null)
+            {
+                return;
+            }
+            if (m_carWorld == null)
+            {
+                m_carWorld = new m3g.World();
+            }
+            m3g.Group group = car.getRenderGroup();
+            if (group != m_carWorldGroup)
+            {
+                if (m_carWorldGroup != null)
+                {
+                    m_carWorld.removeChild(m_carWorldGroup);
+                }
+                m_carWorld.addChild(group);
+                m_carWorldGroup = group;
+            }
+            m3g.Graphics3D g3D = m_engine.getGraphics3D();
+            g3D.bindTarget(g, midp.JavaLib.GraphicsDevice);
+            g3D.setCamera(m_carCamera, ref m_carCameraTransform);
+            g3D.render(m_carWorld);
+            g3D.releaseTarget();
+        }
+
+        private void renderConfirm(midp.Graphics g)
+        {
+            m_engine.renderWindow(g);
+        }
+
+        private void renderOptionsSound(midp.Graphics g)
+        {
+            renderCarWindow(g);
+            m_engine.getQuadEffectManager().render(g);
+            g.Begin();
+            m_engine.renderTitle(g);
+            g.End();
+        }
+
+        /// <summary>
+        /// The tuner shop screens: the car, the icon menu or the quads of the upgrade, the stat
+        /// bars where the state shows them, and the cash and cost.
+        /// </summary>
+        private void renderCareerTunerShop(midp.Graphics g)
+        {
+            renderCarWindow(g);
+            m_engine.renderIconMenu(g);
+            renderTunerShopOverlay(g);
+        }
+
+        private void renderCareerTunerShopSubmenu(midp.Graphics g)
+        {
+            renderCarWindow(g);
+            m_engine.renderIconMenu(g);
+            renderTunerShopOverlay(g);
+        }
+
+        private void renderTunerShopPerformanceUpgrade(midp.Graphics g)
+        {
+            renderCarWindow(g);
+            m_engine.renderIconMenu(g);
+            renderCarStats(g);
+            renderTunerShopOverlay(g);
+        }
+
+        private void renderCareerTunerShopBodyKit(midp.Graphics g)
+        {
+            renderCarWindow(g);
+            renderTunerShopOverlay(g);
+        }
+
+        private void renderCareerTunerShopPaintJob(midp.Graphics g)
+        {
+            renderCarWindow(g);
+            renderTunerShopOverlay(g);
+        }
+
+        private void renderCareerTunerShopSpoiler(midp.Graphics g)
+        {
+            renderCarWindow(g);
+            renderTunerShopOverlay(g);
+        }
+
+        private void renderCareerTunerShopSusHeight(midp.Graphics g)
+        {
+            renderCarWindow(g);
+            renderTunerShopOverlay(g);
+        }
+
+        private void renderCareerTunerShopVinyls(midp.Graphics g)
+        {
+            renderCarWindow(g);
+            renderTunerShopOverlay(g);
+        }
+
+        private void renderCareerTunerShopWheels(midp.Graphics g)
+        {
+            renderCarWindow(g);
+            renderTunerShopOverlay(g);
+        }
+
+        private void renderTunerShopOverlay(midp.Graphics g)
+        {
+            m_engine.getQuadEffectManager().render(g);
+            g.Begin();
+            m_engine.renderTitle(g);
+            if (m_state != STATE_CAREER_TUNERSHOP && m_state != STATE_CAREER_TUNERSHOP_TYPEMENU)
+            {
+                renderCarPurseCostTextOnBacking(g);
+            }
+            g.End();
+        }
+
+        /// <summary>
+        /// The player's cash on the purse backing and, when there is one, the price on the cost
+        /// backing; a locked item shows the unknown price.
+        /// </summary>
+        private void renderCarPurseCostTextOnBacking(midp.Graphics g)
+        {
+            QuadEffectManager qm = m_engine.getQuadEffectManager();
+            int purseY = qm.getMeshY(QuadEffectManager.MESH_PURSE_BACKING);
+            int purseX = qm.getMeshLeft(QuadEffectManager.MESH_PURSE_BACKING);
+            m_engine.drawString(g, m_stringBufferTotalCash, 1, purseX + STAT_PURSE_LABEL_X, purseY, 1 | 16);
+            if (m_carPriceOffset == COST_NONE)
+            {
+                return;
+            }
+            int costX = qm.getMeshX(QuadEffectManager.MESH_CAR_COST_BACKING_MIDDLE);
+            int costY = qm.getMeshY(QuadEffectManager.MESH_CAR_COST_BACKING_MIDDLE);
+            SDKStringIM price = (m_carPriceOffset == COST_BACKING_LOCKED) ? m_stringBufferUnknownCash : m_stringBufferCarPrice;
+            m_engine.drawString(g, price, 1, costX, costY + STAT_COST_Y, 2 | 16);
+        }
+
+        /// <summary>
+        /// The map of the chosen sector with its events, and the details of the chosen event.
+        /// </summary>
+        private void renderEventSelect(midp.Graphics g)
+        {
+            QuadEffectManager qm = m_engine.getQuadEffectManager();
+            qm.render(g);
+            g.Begin();
+            common.Sector sector = m_engine.getCurrentSector();
+            m_engine.drawString(g, (int) sector.nameId, 10, MAP_SECTOR_TITLE_TEXT_X, MAP_SECTOR_TITLE_TEXT_Y, 65);
+            common.Event evt = m_engine.getCurrentEvent();
+            int flags = getEventStatsRenderFlags(evt.type) | RENDER_TITLE | RENDER_CASH_REWARD;
+            int x = m_engine.getWidth() - 24;
+            int y = 96;
+            int line = m_engine.getLineHeight(1);
+            if ((flags & RENDER_TITLE) != 0)
+            {
+                m_engine.drawString(g, (int) evt.titleId, 10, x, y, 4 | 8);
+                y += m_engine.getLineHeight(10);
+            }
+            m_engine.drawString(g, m_stringBufferEventNum, 1, x, y, 4 | 8);
+            y += line;
+            SDKStringIM[] values = { m_stringBufferLength, m_stringBufferLaps, m_stringBufferBestTime, m_stringBufferBestRaceTime,
+                                     m_stringBufferFastestLap, m_stringBufferCashReward, m_stringBufferReqTakedowns,
+                                     m_stringBufferTargetBounty, m_stringBufferBestBounty };
+            int[] valueFlags = { RENDER_LENGTH, RENDER_NUM_LAPS, RENDER_BEST_TIME, RENDER_BEST_RACE_TIME, RENDER_FASTEST_LAP,
+                                 RENDER_CASH_REWARD, RENDER_REQ_TAKEDOWNS, RENDER_TARGET_BOUNTY, RENDER_BEST_BOUNTY };
+            for (int i = 0; i < values.Length; i++)
+            {
+                if ((flags & valueFlags[i]) != 0)
+                {
+                    m_engine.drawString(g, values[i], 1, x, y, 4 | 8);
+                    y += line;
+                }
+            }
+            g.End();
+            qm.render(g, 64);
+        }
+
+        private void renderAchievementsMenu(midp.Graphics g)
+        {
+            m_engine.renderWindow(g);
+            g.Begin();
+            m_engine.renderTitle(g);
+            g.End();
+        }
+
+        private void renderLeaderboardsMenu(midp.Graphics g)
+        {
+            m_engine.renderWindow(g);
+            g.Begin();
+            m_engine.renderTitle(g);
+            g.End();
+        }
+
+        #endregion
     }
 }

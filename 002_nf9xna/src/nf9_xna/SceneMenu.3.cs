@@ -13,7 +13,7 @@ namespace nf9_xna
         /// fixed order: SMS screen, state transition, then confirm dialog, and each one swallows
         /// the input before the per-state switch sees it.
         /// </summary>
-        public void processPointer(int message, int x, int y, int pointerNum, int tapCount)
+        public override void processPointer(int message, int x, int y, int pointerNum, int tapCount)
         {
             MediaManager mgrMedia = m_engine.getMediaManager();
             QuadEffectManager mgrFX = m_engine.getQuadEffectManager();
@@ -57,6 +57,10 @@ namespace nf9_xna
                 case STATE_CAREER_GARAGE:
                 case STATE_CAREER_TUNERSHOP:
                 case 28:
+                    if (m_state == STATE_MAINMENU)
+                    {
+                        processMainMenu(message, x, y);
+                    }
                     // A release that ends an icon-menu drag belongs to the icon menu, so it must
                     // not also count as a soft key press.
                     if (m_engine.isIconMenuDragging())

@@ -897,5 +897,570 @@ namespace nf9_xna
 				new int[]{-13107, 0, 9175, 0, 0, 0}
 			};
 		}
+
+		/// <summary>
+		/// Leaves the current state: its menus and overlays are put away, and the next update brings
+		/// nextState in (after a running fade has reached its colour).
+		/// </summary>
+		public void stateTransitionOut(int nextState)
+		{
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			if (m_engine.isIconMenuShowing())
+			{
+				m_engine.clearIconMenu(true);
+			}
+			m_engine.clearTitle();
+			if (carStatsVisible() && !showsCarStats(nextState))
+			{
+				clearCarStats();
+			}
+			if (nextState != STATE_CAREER_SECTORSELECT && nextState != STATE_CAREER_EVENTSELECT
+				&& (m_state == STATE_CAREER_SECTORSELECT || m_state == STATE_CAREER_EVENTSELECT))
+			{
+				qem.setGroupVisible(GROUP_MAP_BUTTONS, false);
+				qem.setGroupVisible(QuadEffectManager.GROUP_MAP, false);
+			}
+			if (m_state == STATE_MAINMENU)
+			{
+				qem.setGroupVisible(GROUP_MENU_BARS, false);
+			}
+			if (m_state == STATE_ABOUT_MENU)
+			{
+				qem.setGroupVisible(QuadEffectManager.GROUP_ABOUT_BUTTONS, false);
+			}
+			if (m_state == STATE_OPTIONS_SOUND)
+			{
+				qem.setGroupVisible(QuadEffectManager.GROUP_VOLUMES, false);
+			}
+			if (m_state == STATE_GAME_COMPLETE)
+			{
+				uninitGameComplete();
+			}
+			m_nextState = nextState;
+			m_statePhase = STATE_PHASE_POST;
+			m_stateTime = 0;
+		}
+
+		/// <summary>
+		/// As stateTransitionOut, behind a fade to black.
+		/// </summary>
+		private void stateTransitionFade(int nextState)
+		{
+			m_engine.startFadeOut();
+			stateTransitionOut(nextState);
+		}
+
+		private bool inStateTransition()
+		{
+			return m_statePhase != STATE_PHASE_ACTIVE;
+		}
+
+		private bool showsCarStats(int state)
+		{
+			return state == STATE_CAREER_BUY_CAR || state == STATE_INITIAL_BUY_CAR || state == STATE_CAREER_SELL_CAR
+				|| state == STATE_CAREER_CHOOSE_CAR || state == STATE_CAREER_TUNERSHOP_PERFORMANCE;
+		}
+
+		public override void pause()
+		{
+			if (m_state == STATE_LOADING && m_loadingThreadState != LOADINGTHREAD_STATE_QUIT)
+			{
+				m_loadingThreadState = LOADINGTHREAD_STATE_WAIT;
+			}
+		}
+
+		public override void resume()
+		{
+			if (m_loadingThreadState == LOADINGTHREAD_STATE_WAIT)
+			{
+				m_loadingThreadState = LOADINGTHREAD_STATE_IDLE;
+			}
+		}
+
+		public override void end()
+		{
+			m_loadingThreadState = LOADINGTHREAD_STATE_QUIT;
+			m_engine.clearTitle();
+			if (m_engine.isIconMenuShowing())
+			{
+				m_engine.clearIconMenu(true);
+			}
+			unloadSounds();
+			m_carGarage.Dispose();
+		}
+
+		private bool isCameraInterpolating()
+		{
+			return ((int) m_camState & (int) CameraState.CAM_STATE_INTERPOLATING_MASK) != 0;
+		}
+
+		/// <summary>
+		/// Moves the menu camera one step: the orbit turns, free look follows its velocity and zoom,
+		/// an interpolation runs over m_camInterpolationDuration and then hands over to the next
+		/// camera state. The eye and target end in m_cameraCoords and the camera transform.
+		/// </summary>
+		private void updateCamera(int timeStep)
+		{
+			m_camStateTime += timeStep;
+			int[] c = m_cameraCoords;
+			switch (m_camState)
+			{
+			case CameraState.CAM_STATE_ROTATING:
+				calculateRotationPositionFromAzimuth(ref m_cameraCoordsDest, m_initialRotateAzimuthF + m_camStateTime * ROTATE_SPEED_F, m_cameraDist);
+				midp.System.arraycopy(m_cameraCoordsDest, 0, c, 0, 6);
+				break;
+			case CameraState.CAM_STATE_FIXED:
+				midp.System.arraycopy(m_cameraCoordsDest, 0, c, 0, 6);
+				break;
+			case CameraState.CAM_STATE_FREE_LOOK:
+				{
+					m_freeLookVelocityCurrent += (m_freeLookVelocityDest - m_freeLookVelocityCurrent) >> 2;
+					m_cameraInterpFromCoords[0] += MathExt.Fmul(m_freeLookVelocityCurrent, timeStep << 6) >> 6;
+					m_cameraInterpFromCoords[2] += (m_cameraInterpToCoords[2] - m_cameraInterpFromCoords[2]) >> 2;
+					int az = MathExt.Fmul(m_cameraInterpFromCoords[0], DEG_TO_RAD_F);
+					int el = MathExt.Fmul(midp.Math.max(MIN_PITCH, midp.Math.min(MAX_PITCH, m_cameraInterpFromCoords[1])), DEG_TO_RAD_F);
+					int xz = MathExt.Fmul(m_cameraInterpFromCoords[2], MathExt.Fcos(el));
+					c[0] = MathExt.Fmul(xz, MathExt.Fcos(az));
+					c[1] = MathExt.Fmul(m_cameraInterpFromCoords[2], MathExt.Fsin(el));
+					c[2] = MathExt.Fmul(xz, MathExt.Fsin(az));
+					c[3] = m_cameraInterpToCoords[3];
+					c[4] = m_cameraInterpToCoords[4];
+					c[5] = m_cameraInterpToCoords[5];
+					midp.System.arraycopy(c, 0, m_cameraCoordsDest, 0, 6);
+					break;
+				}
+			default:
+				{
+					int t = (m_camInterpolationDuration <= 0) ? 65536
+						: midp.Math.min(65536, MathExt.Fdiv(m_camStateTime << 16, m_camInterpolationDuration << 16));
+					int[] f = m_cameraInterpFromCoords;
+					int[] to = m_cameraInterpToCoords;
+					if (m_camState == CameraState.CAM_STATE_INTERPOLATING_AROUND)
+					{
+						// eye on a sphere: angles and radius interpolate, the target moves straight
+						int r = MathExt.Fmul(MathExt.Fmul(m_interpolateAroundParaAF, t), t) + MathExt.Fmul(m_interpolateAroundParaBF, t) + f[2];
+						int az = f[0] + MathExt.Fmul(to[0] - f[0], t);
+						int el = f[1] + MathExt.Fmul(to[1] - f[1], t);
+						int xz = MathExt.Fmul(r, MathExt.Fcos(el));
+						c[0] = MathExt.Fmul(xz, MathExt.Fcos(az));
+						c[1] = MathExt.Fmul(r, MathExt.Fsin(el));
+						c[2] = MathExt.Fmul(xz, MathExt.Fsin(az));
+						for (int i = 3; i < 6; i++)
+						{
+							c[i] = f[i] + MathExt.Fmul(to[i] - f[i], t);
+						}
+					}
+					else
+					{
+						// eye moves straight (over a curve in height for OVER), the view turns by angle
+						for (int i = 0; i < 3; i++)
+						{
+							c[i] = f[i] + MathExt.Fmul(to[i] - f[i], t);
+						}
+						if (m_camState == CameraState.CAM_STATE_INTERPOLATING_OVER)
+						{
+							c[1] = MathExt.Fmul(MathExt.Fmul(m_interpolateAroundParaAF, t), t) + MathExt.Fmul(m_interpolateAroundParaBF, t) + f[1];
+						}
+						int az = f[3] + MathExt.Fmul(to[3] - f[3], t);
+						int el = f[4] + MathExt.Fmul(to[4] - f[4], t);
+						int dist = f[5] + MathExt.Fmul(to[5] - f[5], t);
+						int xz = MathExt.Fmul(dist, MathExt.Fcos(el));
+						c[3] = c[0] + MathExt.Fmul(xz, MathExt.Fcos(az));
+						c[4] = c[1] + MathExt.Fmul(dist, MathExt.Fsin(el));
+						c[5] = c[2] + MathExt.Fmul(xz, MathExt.Fsin(az));
+					}
+					midp.System.arraycopy(c, 0, m_cameraCoordsDest, 0, 6);
+					if (t == 65536)
+					{
+						m_camState = m_camNextState;
+						m_camStateTime = 0;
+					}
+					break;
+				}
+			}
+			if (m_carCameraTransform != null)
+			{
+				AppEngine.helperCreateLookAtTransform(m_carCameraTransform, c[0], c[1], c[2], c[3], c[4], c[5]);
+				m_carCameraTransformPreRotate.@set(m_carCameraTransform);
+				m_carCameraTransform.postRotate(90f, 0f, 0f, 1f);
+			}
+		}
+
+		private void initStateMainMenu()
+		{
+			if (m_prevState != STATE_MAINMENU)
+			{
+				m_carSelectOwned = true;
+				m_carGarage.setEnvironment(SceneMenuGarage.ENV_GARAGE);
+				if (m_engine.rmsGetActiveCarIndex() != -1)
+				{
+					m_carGarage.loadCar(m_engine.rmsGetActiveCarIndex());
+				}
+				cameraRotate(false, ROTATE_FROM_HEIGHT_STANDARD, ROTATE_AT_HEIGHT_STANDARD, DEFAULT_CAMERA_DIST);
+			}
+			// the string items that processMenuSelect acts on: race, quick race, garage, options,
+			// help, more games, and the drift events once open
+			AppEngine.menuClear(m_menuMain);
+			AppEngine.menuAppendItem(m_menuMain, MAIN_MENU_STRINGS[MENU_ICON_RACE]);
+			AppEngine.menuAppendItem(m_menuMain, 188);
+			AppEngine.menuAppendItem(m_menuMain, MAIN_MENU_STRINGS[MENU_ICON_MY_CARS]);
+			AppEngine.menuAppendItem(m_menuMain, MAIN_MENU_STRINGS[MENU_ICON_OPTIONS]);
+			AppEngine.menuAppendItem(m_menuMain, MAIN_MENU_STRINGS[MENU_ICON_HELP]);
+			AppEngine.menuAppendItem(m_menuMain, MAIN_MENU_STRINGS[MENU_ICON_MORE_GAMES]);
+			if (m_engine.getEventClearedCount() >= EXIT_CASE_FLOW_EVENT_UNLOCK)
+			{
+				AppEngine.menuAppendItem(m_menuMain, MAIN_MENU_STRINGS[MENU_ICON_DRIFTMODE]);
+			}
+			AppEngine.menuSetSelection(m_menuMain, 0);
+			if (Game1.IsTrialMode && btnUnlock == null)
+			{
+				btnUnlock = new XNAUnlockFullVersion.Button(618, m_engine.getWidth() - 70, 40, showUnlockFullGamePopup);
+			}
+			initMenuMain();
+			itemSelected = -1;
+			itemToProcess = -1;
+			scrollState = SCROLL_STATE_SCROLL_ON;
+			curX = -SCROLL_X_SPACING * curNumIcons;
+		}
+
+		private void initVolumesState()
+		{
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			qem.setGroupVisible(QuadEffectManager.GROUP_VOLUMES, true);
+			qem.playAnim(QuadEffectManager.ANIM_VOLUMES_FADE, 0);
+			setVolumeBars();
+			m_volumePressedBar = -1;
+			m_engine.initTitle(230, 181);
+		}
+
+		private void initIntro()
+		{
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			m_introQuadsLoaded = qem.loadQuads(QuadEffectManager.GROUP_LOAD_INTRO, 0);
+			qem.setGroupVisible(QuadEffectManager.GROUP_LOAD_INTRO, true);
+			qem.playAnim(QuadEffectManager.ANIM_LOAD_INTRO_START, 0);
+			qem.playAnim(QuadEffectManager.ANIM_LOAD_INTRO_COP_LIGHTS, 0);
+			m_engine.startFadeIn();
+		}
+
+		/// <summary>
+		/// Saving failed: the answer to the file-save-error confirm goes on with the race or back
+		/// to the menu.
+		/// </summary>
+		private void initStateFileSaveError()
+		{
+			confirm(CONFIRM_FILESAVEERROR);
+		}
+
+		private void initConfirmBlankBg()
+		{
+			if (m_confirmTypeBlankBg != CONFIRM_INVALID)
+			{
+				confirm((byte) m_confirmTypeBlankBg);
+				m_confirmTypeBlankBg = CONFIRM_INVALID;
+			}
+		}
+
+		private void initStatePSA()
+		{
+			m_engine.startFadeIn();
+		}
+
+		private void initStateCallToAction()
+		{
+			m_engine.startFadeIn();
+		}
+
+		/// <summary>
+		/// Shows an SMS window with the text stringId; the state goes on when it is dismissed.
+		/// </summary>
+		private void showSms(int stringId, int p1, int p2)
+		{
+			m_showingSms = true;
+			m_smsDismissed = false;
+			m_engine.initWindowMultiPageText(stringId, p1, p2);
+		}
+
+		/// <summary>
+		/// The cars on sale: every buyable car not owned, selected at the first.
+		/// </summary>
+		private void initMenuCareerBuyCar()
+		{
+			int numTotal = m_engine.getNumCarsBuyable();
+			if (m_menuCarBuy == null)
+			{
+				m_menuCarBuy = AppEngine.menuMake(numTotal);
+			}
+			AppEngine.menuClear(m_menuCarBuy);
+			for (int i = 0; i < numTotal; i++)
+			{
+				bool owned = false;
+				for (int j = 0; j < m_engine.getCareerNumCarsOwned(); j++)
+				{
+					owned |= m_engine.getNthOwnedCar((sbyte) j) == i;
+				}
+				if (!owned)
+				{
+					AppEngine.menuAppendItem(m_menuCarBuy, i);
+				}
+			}
+			m_noMoreCarsToPurchase = AppEngine.menuGetLength(m_menuCarBuy) == 0;
+			m_menuCarChoose = m_menuCarBuy;
+			if (!m_noMoreCarsToPurchase)
+			{
+				AppEngine.menuSetSelection(m_menuCarBuy, 0);
+				m_carGarage.loadCar(AppEngine.menuGetSelectedItem(m_menuCarBuy));
+			}
+		}
+
+		/// <summary>
+		/// The price of carIndex on the cost backing, or the locked mark for a locked car.
+		/// </summary>
+		private void setCarPrice(byte carIndex)
+		{
+			if (!m_engine.isCarUnlocked(carIndex))
+			{
+				m_carPriceOffset = COST_BACKING_LOCKED;
+				return;
+			}
+			m_carPriceOffset = COST_BACKING_NO_STRING;
+			int price = (m_state == STATE_CAREER_SELL_CAR) ? m_engine.getCareerCarWorth(carIndex) : m_engine.getCarPrice(carIndex);
+			m_stringBufferCarPrice.toString();
+			m_engine.copyString(m_stringBufferCarPrice, "");
+			m_engine.moneyToSDKString(price, m_stringBufferCarPrice);
+		}
+
+		private void setPlayerCashString()
+		{
+			m_engine.copyString(m_stringBufferTotalCash, "");
+			m_engine.moneyToSDKString(m_engine.rmsGetCareerMoney(), m_stringBufferTotalCash);
+		}
+
+		private void initCareerTunerShop()
+		{
+			m_engine.initIconMenu(ref m_menuTunershop, ref m_menuTunershopIcons, m_engine.getHeight() - 40);
+			m_engine.initTitle(250, 84);
+			cameraRotate(false, ROTATE_FROM_HEIGHT_TUNERSHOP, ROTATE_AT_HEIGHT_TUNERSHOP, TUNER_CAMERA_DIST);
+		}
+
+		private void initCareerTunerShopSubMenu()
+		{
+			common.UpgradeType type = m_engine.getTunershopType(m_tunershopUpgradeType);
+			int[] icons = new int[type.groupArray.Length];
+			m_engine.initIconMenu(ref type.menu, ref icons, m_engine.getHeight() - 40);
+			m_engine.initTitle(m_tunershopUpgradeType == TUNERSHOP_GROUP_PERFORMANCE ? 251 : 252, 250);
+			cameraRotate(false, ROTATE_FROM_HEIGHT_TUNERSHOP_VISUALS_MENU, ROTATE_AT_HEIGHT_TUNERSHOP_VISUALS_MENU, TUNER_CAMERA_DIST);
+		}
+
+		private void initTunerShopPerformanceUpgrade()
+		{
+			setPlayerCashString();
+			initCarUpgradeStats(m_engine.rmsGetActiveCarIndex());
+			m_engine.initTitle(251, 250);
+		}
+
+		/// <summary>
+		/// The visual upgrades start from what the car has fitted, seen from the camera of the
+		/// part, with the cash and the price shown.
+		/// </summary>
+		private void initCareerTunerShopVisual(int titleId, int level, int camera)
+		{
+			m_tunershopLastValue = level;
+			setPlayerCashString();
+			m_carPriceOffset = COST_BACKING_NO_STRING;
+			m_engine.copyString(m_stringBufferCarPrice, "");
+			m_engine.moneyToSDKString(getCurrentCarUpgradePrice(), m_stringBufferCarPrice);
+			m_engine.initTitle(titleId, 252);
+			if (camera == -1)
+			{
+				cameraRotate(false, ROTATE_FROM_HEIGHT_TUNERSHOP_VISUALS_NOMENU, ROTATE_AT_HEIGHT_TUNERSHOP_VISUALS_NOMENU, TUNER_CAMERA_DIST);
+			}
+			else
+			{
+				cameraMoveToFixedPoint(camera, false);
+			}
+		}
+
+		private void initCareerTunerShopBodyKit()
+		{
+			bool bodyKit = m_engine.rmsGetCurrentCarBodyKit();
+			m_carGarage.getCarModel().setVisibilityBodykit(!bodyKit);
+			m_carGarage.getCarModelReflection().setVisibilityBodykit(!bodyKit);
+			initCareerTunerShopVisual(bodyKit ? 543 : 274, bodyKit ? 1 : 0, -1);
+		}
+
+		private void initCareerTunerShopPaintJob()
+		{
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			qem.setGroupVisible(QuadEffectManager.GROUP_UPGRADE_PAINTJOB, true);
+			qem.playAnim(QuadEffectManager.ANIM_UPGRADE_PAINTJOB_TRANS_IN, 0);
+			m_tunershopPaintJobPressedSlider = -1;
+			initCareerTunerShopVisual(276, m_engine.rmsGetCurrentCarColor(), -1);
+		}
+
+		private void initCareerTunerShopSpoiler()
+		{
+			initCareerTunerShopVisual(278, m_engine.getTunershopCurrentGroupLevel(TUNERSHOP_GROUP_STYLE, SUPER_GROUP_GENERIC_LEVEL), CAM_ANIM_TSHOP_SPOILER);
+		}
+
+		private void initCareerTunerShopSusHeight()
+		{
+			m_tunershopSusHeightDragStartY = -1;
+			initCareerTunerShopVisual(296, m_engine.rmsGetCurrentCarSusHeight(), CAM_ANIM_WALL);
+		}
+
+		private void initCareerTunerShopVinyls()
+		{
+			initCareerTunerShopVisual(298, m_engine.getTunershopCurrentGroupLevel(TUNERSHOP_GROUP_STYLE, TUNERSHOP_GROUP_STYLE_VINYLS), CAM_ANIM_TSHOP_VINYLS);
+		}
+
+		private void initCareerTunerShopWheels()
+		{
+			initCareerTunerShopVisual(313, m_engine.rmsGetCurrentCarWheelIndex(), CAM_ANIM_TSHOP_WHEELS);
+		}
+
+		/// <summary>
+		/// A visual part is locked until the events that unlock its level are cleared: one level per
+		/// sector of 8 events.
+		/// </summary>
+		private bool isVisUpgradeLocked(int group, int level)
+		{
+			return (m_engine.getEventClearedCount() >> 3) < level && group != TUNERSHOP_GROUP_STYLE_COLOR;
+		}
+
+		/// <summary>
+		/// The colour from the three sliders: hue, saturation and value, each the knob's place on
+		/// its bar from the bottom.
+		/// </summary>
+		private void applyPaintJobSlidersToCarColor()
+		{
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			int[] hsv = new int[TSHOP_COLOR_BAR_NUM];
+			for (int i = 0; i < TSHOP_COLOR_BAR_NUM; i++)
+			{
+				int bar = PAINT_JOB_SLIDER_IDS[i] - 1;
+				int half = qem.getMeshHeight(PAINT_JOB_SLIDER_IDS[i]) >> 1;
+				int range = midp.Math.max(1, qem.getMeshHeight(bar) - (half << 1));
+				hsv[i] = ((qem.getMeshBottom(bar) - half - qem.getMeshY(PAINT_JOB_SLIDER_IDS[i])) * 255) / range;
+			}
+			int h = hsv[TSHOP_COLOR_BAR_H] * 6;
+			int s = hsv[TSHOP_COLOR_BAR_S];
+			int v = hsv[TSHOP_COLOR_BAR_V];
+			int sector = midp.Math.min(5, h / 256);
+			int frac = h - sector * 256;
+			int p = v * (255 - s) / 255;
+			int q = v * (255 - s * frac / 255) / 255;
+			int t = v * (255 - s * (255 - frac) / 255) / 255;
+			int[][] rgb = { new int[] { v, t, p }, new int[] { q, v, p }, new int[] { p, v, t },
+			                new int[] { p, q, v }, new int[] { t, p, v }, new int[] { v, p, q } };
+			int color = (rgb[sector][0] << 16) | (rgb[sector][1] << 8) | rgb[sector][2];
+			m_tunershopLastValue = color;
+			m_carGarage.getCarModel().setCarColor(color);
+			m_carGarage.getCarModelReflection().setCarColor(color);
+		}
+
+		private void initEventSelect()
+		{
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			int secIndex = m_engine.getCurrentRaceSectorIndex();
+			common.Sector sector = m_engine.getSector(secIndex);
+			qem.setGroupVisible(QuadEffectManager.GROUP_MAP, true);
+			qem.setGroupVisible(sector.mapGroup, true);
+			qem.playAnim(sector.mapTransEventInAnim, 0);
+			int evtIndex = m_sectorSelectedEventIndex[secIndex];
+			if (evtIndex == -1)
+			{
+				// the first event still to clear, else the last one
+				evtIndex = 0;
+				while (evtIndex < sector.eventArray.Length - 1 && m_engine.getEventClearedStatus(secIndex, evtIndex)
+					&& m_engine.isEventUnlocked(secIndex, evtIndex + 1))
+				{
+					evtIndex++;
+				}
+			}
+			m_engine.setCurrentRaceEventIndex(evtIndex);
+			m_sectorSelectedEventIndex[secIndex] = evtIndex;
+			resetEventSelectTrackDisplay();
+			setEventSelectWindowValues();
+			m_engine.getMediaManager().playMedia(1, 4, 100);
+		}
+
+		/// <summary>
+		/// Only the chosen event shows its track and end point; every event shows its start.
+		/// </summary>
+		private void resetEventSelectTrackDisplay()
+		{
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			common.Sector sector = m_engine.getCurrentSector();
+			int chosen = m_engine.getCurrentRaceEventIndex();
+			for (int i = 0; i < sector.eventArray.Length; i++)
+			{
+				common.Event evt = sector.eventArray[i];
+				qem.setMeshVisible(evt.mapTrackStart, true);
+				qem.setMeshVisible(evt.mapTrackMesh, i == chosen);
+				qem.setMeshVisible(evt.mapTrackEnd, i == chosen);
+			}
+			qem.playAnim(QuadEffectManager.ANIM_MAP_EVENT_TRACK, 0);
+		}
+
+		/// <summary>
+		/// The texts of the chosen event's details: number, laps, reward and the records.
+		/// </summary>
+		private void setEventSelectWindowValues()
+		{
+			int secIndex = m_engine.getCurrentRaceSectorIndex();
+			int evtIndex = m_engine.getCurrentRaceEventIndex();
+			common.Event evt = m_engine.getCurrentEvent();
+			m_engine.copyString(m_stringBufferEventNum, 226);
+			m_engine.appendString(m_stringBufferEventNum, " ");
+			m_engine.appendInt(m_stringBufferEventNum, evtIndex + 1);
+			m_engine.copyString(m_stringBufferLaps, 222);
+			m_engine.appendString(m_stringBufferLaps, " ");
+			m_engine.appendInt(m_stringBufferLaps, evt.laps);
+			m_engine.copyString(m_stringBufferCashReward, 223);
+			m_engine.appendString(m_stringBufferCashReward, " ");
+			dravonix.SDKStringIM money = AppEngine.getStringBuffer();
+			m_engine.moneyToSDKString(evt.purse, money);
+			m_engine.appendString(m_stringBufferCashReward, money);
+			AppEngine.releaseStringBuffer(money);
+			m_engine.copyString(m_stringBufferReqTakedowns, "");
+			m_engine.appendInt(m_stringBufferReqTakedowns, evt.requiredTakedowns);
+			m_engine.copyString(m_stringBufferTargetBounty, "");
+			m_engine.appendInt(m_stringBufferTargetBounty, evt.costTarget);
+			m_engine.copyString(m_stringBufferBestTime, "");
+			m_engine.setRecordForEventToString(m_stringBufferBestTime, secIndex, evtIndex);
+			m_engine.copyString(m_stringBufferBestRaceTime, m_stringBufferBestTime);
+			m_engine.copyString(m_stringBufferFastestLap, m_stringBufferBestTime);
+			m_engine.copyString(m_stringBufferBestBounty, m_stringBufferBestTime);
+			m_engine.copyString(m_stringBufferLength, "");
+		}
+
+		/// <summary>
+		/// The last career event is cleared: the banner of group 12 slides in over the garage seen
+		/// from the roof camera of updateGameComplete.
+		/// </summary>
+		private void initGameComplete()
+		{
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			qem.loadQuads(QuadEffectManager.GROUP_GAME_COMPLETE);
+			qem.setGroupVisible(QuadEffectManager.GROUP_GAME_COMPLETE, true);
+			qem.setMeshPosition(QuadEffectManager.MESH_GAME_COMPLETE_BANNER, m_engine.getWidth() << 16, GAME_COMPLETE_BANNER_TOP, GAME_COMPLETE_BANNER_ANCHOR);
+			qem.playAnim(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH, 0);
+			m_carGarage.getCarModel().setVisibilityShadow(false);
+			m_carGarage.getCarModelReflection().getRenderGroup().setRenderingEnable(false);
+			m_carGarage.setEnvironment(SceneMenuGarage.ENV_ALLEY);
+			m_gameCompleteState = GAME_COMPLETE_STATE_INITIAL_FLASH;
+			m_gameCompleteTimer = 0;
+			m_engine.wrapString(562, GAME_COMPLETE_FONT, GAME_COMPLETE_LINE_WIDTH);
+		}
+
+		/// <summary>
+		/// The about links open in the browser screen; the task opens the address set on the WebView.
+		/// </summary>
+		private void initAboutBrowser()
+		{
+			m_browserTask = new BrowserTask(m_webView);
+			stateTransitionOut(STATE_ABOUT_BROWSER);
+		}
 	}
 }

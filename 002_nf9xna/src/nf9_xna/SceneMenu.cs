@@ -812,5 +812,759 @@ public partial class SceneMenu : Scene
             global::System.GC.Collect();
 		}
 	}
+
+	// Names the handlers read, pointed at the declared states and confirm types.
+	public const int STATE_CAREER_TUNERSHOP_PAINT				= STATE_CAREER_TUNERSHOP_PAINTJOB;
+	private const int STATE_CONFIRM_EXIT_CASE_SKIP				= STATE_NEW_CAREER_TRANSITION;
+	private const int PHASE_TRANSITION_IN						= STATE_PHASE_ACTIVE;
+	private const int CONFIRM_DEFAULT							= CONFIRM_INVALID;
+	private const int CONFIRM_EXIT_GAME_FLOW					= CONFIRM_NEWCAREER;
+	private const int CONFIRM_EXIT_GAME_TRIAL					= CONFIRM_FILESAVEERROR;
+	private const int CONFIRM_EXIT_GAME_SAFE					= CONFIRM_EXIT;
+	private const int CONFIRM_PURCHASE							= CONFIRM_BUYUPGRADE_PERF;
+	private const int CONFIRM_PURCHASE_BODYKIT					= CONFIRM_BUYUPGRADE_BODYKIT;
+	private const int CONFIRM_PURCHASE_COLOR					= CONFIRM_BUYUPGRADE_PAINT;
+	private const int CONFIRM_PURCHASE_SUSHEIGHT				= CONFIRM_BUYUPGRADE_SUSHEIGHT;
+	private const int CONFIRM_PURCHASE_SPOILER					= CONFIRM_BUYUPGRADE_VISUAL;
+	private const int CONFIRM_PURCHASE_CAR						= CONFIRM_BUYCAR;
+	private const int CONFIRM_PURCHASE_INSUFFICIENT				= CONFIRM_BUY_INITIAL;
+	private const int CONFIRM_LOSE_PROGRESS						= CONFIRM_CONTINUE;
+	private const int CONFIRM_REMOVE_BODYKIT					= CONFIRM_SELL_BODYKIT;
+	private const int CONFIRM_REPLAY_RACE						= CONFIRM_RACEAGAIN;
+	private const int CONFIRM_SELL_CAR_AND_BUY_CAR				= CONFIRM_TRADEIN_CAR;
+	private const int CONFIRM_TRACKING							= CONFIRM_OPTOUT;
+
+	// race types handed to AppEngine.setRaceParameters: 0 tutorial, 1 quick race, 2 career, 3 multiplayer
+	private const int RACE_LOAD_TRIAL_CONTINUE					= 1;
+	private const int RACE_LOAD_CAREER_CONTINUE					= 2;
+	private const int RACE_LOAD_REPLAY							= RACE_LOAD_CAREER_CONTINUE;
+
+	// sectors of the career map; the bonus sector holds the drift events
+	private const byte SECTOR_DESERT							= 1;
+	private const byte SECTOR_BAY								= 2;
+	private const int SECTOR_BONUS_BOSS							= 3;
+	/// <summary>
+	/// Events cleared before the drift events (the secret main menu item) open: three sectors of 8.
+	/// </summary>
+	private const int EXIT_CASE_FLOW_EVENT_UNLOCK				= 24;
+
+	// main menu items, indexes into MAIN_MENU_ICONS and MAIN_MENU_STRINGS
+	private const int MENU_NEW_GAME								= MENU_ICON_RACE;
+	private const int MENU_LOAD_GAME							= MENU_ICON_MY_CARS;
+	private const int MENU_ABOUT								= MENU_ICON_OPTIONS;
+	private const int MENU_XBOX_LIVE							= MENU_ICON_MORE_GAMES;
+	private const int SECRET									= MENU_ICON_DRIFTMODE;
+	private const int NUM_MENU_ICONS							= 6;
+	private const int NUM_MENU_ICONS_CHEAT						= 7;
+	private const int NUM_MENU_ICONS_VISIBLE					= 6;
+	private const int NUM_MENU_ICONS_AFTER_ADD					= 7;
+	private const int SCROLL_X_SPACING							= 122;
+	private const int SCROLL_CENTER								= 0;
+	private const int SCROLLING_STOP							= SCROLL_STATE_NONE;
+
+	// quad table ids (QuadEffectManager)
+	private const int ANIM_MAP_TRANS_MENU						= QuadEffectManager.ANIM_MAP_TRANS_IN;
+	/// <summary>
+	/// Play property of the map transitions: hide the group when the animation ends.
+	/// </summary>
+	private const int ANIM_DURATION								= 2;
+	private const int CAM_STATE_GARAGE_TO_MAP					= CAM_ANIM_WALL;
+	private const int GROUP_MENU_BARS							= QuadEffectManager.GROUP_ICON_MENU;
+	private const int GROUP_MAP_BUTTONS							= QuadEffectManager.GROUP_MAP_SECTOR;
+	private const int QUAD_BACK_MENU							= QuadEffectManager.MESH_ICON_MENU_BACKING;
+	private const int QUAD_BACK_MENU_2							= QuadEffectManager.MESH_ICON_MENU_BUTTON_MG_SELECTED;
+	private const int QUAD_SELECT_HIGHLIGHT						= QuadEffectManager.MESH_ICON_MENU_BUTTON_SELECTED;
+	private const int QUAD_MAP_BACK								= QuadEffectManager.MESH_MAP_SECTOR_BG;
+	private const int QUAD_MAP_BACK_2							= QuadEffectManager.MESH_MAP_TRANS_BG;
+	private const int QUAD_MAP_SECTOR_DESERT_UNKNOWN			= QuadEffectManager.MESH_SECTOR_2_LOCK;
+	private const int QUAD_MAP_SECTOR_BAY_UNKNOWN				= QuadEffectManager.MESH_SECTOR_3_LOCK;
+	private const int QUAD_MAP_CHOOSE_TRACK_TEXT				= QuadEffectManager.MESH_MAP_SECTOR_ACTIVE_PULSE;
+	private const int IMAGE_MAP_DESERT_BAY						= QuadEffectManager.TEXTURE_MAP_1_SECTOR_BG;
+	private const int IMAGE_MAP_DESERT_MOUNTAIN					= QuadEffectManager.TEXTURE_MAP_2_SECTOR_BG;
+	private const int IMAGE_MAP_DESERT_MOUNTAIN_BAY				= QuadEffectManager.TEXTURE_MAP_3_SECTOR_BG;
+	private const int SPRITE_MAP_SELECTPOINT					= QuadEffectManager.TEXTURE_MAP_EVENT_STARTPOINT_INCOMPLETE_BASE;
+	private const int SPRITE_MAP_STARTPOINT_CLEARED				= QuadEffectManager.TEXTURE_MAP_EVENT_ENDPOINT_CLEARED;
+	private const int SPRITE_MAP_STARTPOINT_INCOMPLETE			= QuadEffectManager.TEXTURE_MAP_EVENT_ENDPOINT_INCOMPLETE;
+	private const int SPRITE_MAP_STARTPOINT_LOCKED				= QuadEffectManager.TEXTURE_MAP_EVENT_STARTPOINT_LOCKED;
+	private const int CHOOSE_TRACK_TEXT_Y_OFFSET				= 30;
+	/// <summary>
+	/// Anchor handed to the quad positioning calls: 0 places the quad by its centre.
+	/// </summary>
+	private const int MAX_Z_DEPTH								= 0;
+
+	// car stat bars: rows of CAR_STAT_BAR_GROUPS and the performance upgrade groups
+	private const int CAR_STAT_SPEED							= 0;
+	private const int CAR_STAT_ACCELERATION						= 1;
+	private const int CAR_STAT_HANDLING							= 2;
+	private const int CAR_STAT_BRAKES							= 3;
+	private const int CAR_STAT_STATE_INCOMPLETE					= CAR_STATS_STATE_NONE;
+	private const int CAR_STAT_STATE_FADE_IN					= CAR_STATS_STATE_TRANS_IN;
+	private const int CAR_STAT_STATE_COMPLETE					= CAR_STATS_STATE_ACTIVE;
+	private const int CAR_STAT_STATE_FADE_OUT					= CAR_STATS_STATE_TRANS_OUT;
+	private const int CAR_STAT_TYPE_INDEX_PERFORMANCE			= CAR_STAT_NO_UPGRADES_INDEX;
+	private const int CAR_STAT_TYPE_INDEX_UPGRADE				= CAR_STAT_UPGRADES_INDEX;
+	private const int CAR_STAT_TYPE_TEMP_INDEX					= CAR_STAT_BAR_NEXT_FLASH_INDEX;
+	/// <summary>
+	/// The labels end left of the bars (CAR_STAT_X_OFFSET), on the bar rows of updateCarStats.
+	/// </summary>
+	private const int CAR_STAT_TEXT_X							= 170 - STAT_BAR_PADDING;
+	private const int CAR_STAT_TEXT_Y_SPEED						= -33;
+	private const int CAR_STAT_TEXT_Y_ACCEL						= -10;
+	private const int CAR_STAT_TEXT_Y_HANDLE					= 13;
+	private const int CAR_STAT_TEXT_Y_BRAKES					= 36;
+	private const int STR_MAINMENU_SPEED						= 253;
+	private const int STR_MAINMENU_ACCEL						= 264;
+	private const int STR_MAINMENU_HANDLE						= 269;
+	private const int STR_MAINMENU_BRAKES						= 258;
+	private const int STR_MAINMENU_SELECT_CAR					= 228;
+	private const int STR_MAINMENU_YOUR_CAR						= 84;
+	// text: font and anchors of the string calls (LEFT 1, HCENTER 2, RIGHT 4, TOP 8, VCENTER 16)
+	private const int TEXT_SIZE_SMALL							= AppEngine.FONT_STAT;
+	private const int TEXT_JUSTIFY_RIGHT						= 4;
+	private const int TEXT_JUSTIFY_VCENTER						= 16;
+	/// <summary>
+	/// Soft key state with no key shown.
+	/// </summary>
+	private const int TEXT_INVALID								= 0;
+	// the about window that the opt-out confirm rebuilds, as initStateAboutMenu builds it
+	private const int MESSAGE_BOX_DEBUG_FONT_SIZE				= 28;
+	private const int INFO_BOX_X								= 176;
+	private const int INFO_BOX_Y								= 176;
+
+	// tuner shop: upgrade types, groups of the style type and levels
+	private const int TUNERSHOP_GROUP_PERFORMANCE				= 0;
+	private const int TUNERSHOP_GROUP_STYLE						= 1;
+	private const int TUNERSHOP_GROUP_STYLE_BODYKIT				= 0;
+	private const int TUNERSHOP_GROUP_STYLE_COLOR				= 1;
+	private const int SUPER_GROUP_GENERIC_LEVEL					= 2;
+	private const int TUNERSHOP_GROUP_STYLE_SUSHEIGHT			= 3;
+	private const int TUNERSHOP_GROUP_STYLE_VINYLS				= 4;
+	private const int TUNERSHOP_GROUP_STYLE_WHEELS				= 5;
+	private const int TUNERSHOP_LEVEL_NONE						= 0;
+	private const int TUNERSHOP_LEVEL_BODYKIT					= 1;
+	private const int TUNERSHOP_UPGRADE_INCREMENT				= 1;
+	private const int TUNERSHOP_MAX_BAR_FIXED					= UnsafeMath.ONE_FIXED;
+	/// <summary>
+	/// Nitro has no stat bar; its top value starts at zero like the others.
+	/// </summary>
+	private const int KEY_VOL_DOWN								= 0;
+
+	private const int MAIN_MENU_BACK_SOUND						= 5;
+	private const int ROTATE_SPEED_F							= 10;	// radians (16.16) per ms, about one turn in 40 s
+	private const int DEG_TO_RAD_F								= 1144;	// pi / 180 in 16.16
+
+	/// <summary>
+	/// The running menu loader, so Game1 can drop it when the player leaves during loading.
+	/// </summary>
+	public static global::System.Threading.Thread eaLogoThread				= null;
+	private int m_loadingProgress;
+	private XNAUnlockFullVersion.Button btnUnlock;
+	protected midp.Image imgButtonMoreGamesOn;
+	protected midp.Image imgButtonMoreGamesOff;
+	protected midp.Image imgMainMenuArrow;
+	private int m_volumePressedBar = -1;
+
+	/// <summary>
+	/// The stat ranges of the bars: the lowest stock value and the highest fully upgraded value of
+	/// any car, and the menus that do not depend on the language.
+	/// </summary>
+	private void initValues()
+	{
+		UPGRADE_MIN_VALUE_TOP_SPEED = int.MaxValue;
+		UPGRADE_MIN_VALUE_ACCELERATION = int.MaxValue;
+		UPGRADE_MIN_VALUE_HANDLING = int.MaxValue;
+		for (int i = 0; i < m_engine.getNumCars(); i++)
+		{
+			int topSpeed = m_engine.getCarGearMaxSpeed(i, (sbyte) (m_engine.getCarNumGears(i) - 1));
+			int accel = m_engine.getCarGearAccel(i, 0);
+			int handling = m_engine.getCarParamSteeringInc(i);
+			UPGRADE_MIN_VALUE_TOP_SPEED = midp.Math.min(UPGRADE_MIN_VALUE_TOP_SPEED, topSpeed);
+			UPGRADE_MIN_VALUE_ACCELERATION = midp.Math.min(UPGRADE_MIN_VALUE_ACCELERATION, accel);
+			UPGRADE_MIN_VALUE_HANDLING = midp.Math.min(UPGRADE_MIN_VALUE_HANDLING, handling);
+			UPGRADE_MAX_VALUE_TOP_SPEED = midp.Math.max(UPGRADE_MAX_VALUE_TOP_SPEED, MathExt.Fmul(topSpeed, m_engine.getMaxCareerAccessoryAdjustment(CAR_STAT_SPEED)));
+			UPGRADE_MAX_VALUE_ACCELERATION = midp.Math.max(UPGRADE_MAX_VALUE_ACCELERATION, MathExt.Fmul(accel, m_engine.getMaxCareerAccessoryAdjustment(CAR_STAT_ACCELERATION)));
+			UPGRADE_MAX_VALUE_HANDLING = midp.Math.max(UPGRADE_MAX_VALUE_HANDLING, MathExt.Fmul(handling, m_engine.getMaxCareerAccessoryAdjustment(CAR_STAT_HANDLING)));
+		}
+		m_menuMain = AppEngine.menuMake(MAIN_MENU_STRINGS.Length + 2);
+		m_menuTunershop = AppEngine.menuMake(3);
+		m_menuTunershopIcons = new int[3];
+		AppEngine.menuAppendItem(m_menuTunershop, 251, m_menuTunershopIcons, 190);
+		AppEngine.menuAppendItem(m_menuTunershop, 252, m_menuTunershopIcons, 191);
+		AppEngine.menuAppendItem(m_menuTunershop, 566, m_menuTunershopIcons, 176);
+	}
+
+	/// <summary>
+	/// The strings the menus show without rebuilding them: the cash of a car not yet known.
+	/// </summary>
+	private void initLanguageDependantValues()
+	{
+		m_engine.copyString(m_stringBufferUnknownCash, "???");
+	}
+
+	/// <summary>
+	/// The menu loader thread: walks the loading states, one step each pass, until FINISHED sets
+	/// the progress to 100. While the scene is paused it waits; quit ends it at once.
+	/// </summary>
+	private void run()
+	{
+		eaLogoThread = m_loadingThread;
+		QuadEffectManager qem = m_engine.getQuadEffectManager();
+		while (m_loadingState != LOADING_STATE_FINISHED && m_loadingThreadState != LOADINGTHREAD_STATE_QUIT)
+		{
+			if (m_loadingThreadState == LOADINGTHREAD_STATE_WAIT)
+			{
+				midp.Thread.sleep(10);
+				continue;
+			}
+			switch (m_loadingState)
+			{
+			case LOADING_STATE_INIT:
+				m_numSmoothQuadsLoaded = 0;
+				break;
+			case LOADING_STATE_APPENGINE:
+			case LOADING_STATE_APPENGINE_ANIMS:
+				// the engine's own quads and images stay loaded across scenes
+				qem.loadQuads(QuadEffectManager.GROUP_APPENGINE);
+				break;
+			case LOADING_STATE_ANIMS:
+				loadMainMenuImages();
+				imgButtonMoreGamesOn = midp.Image.createImage("menu_button_moregames_on");
+				imgButtonMoreGamesOff = midp.Image.createImage("menu_button_moregames_off");
+				imgMainMenuArrow = midp.Image.createImage("menu_arrow_main");
+				menu_gradient = midp.Image.createImage("menu_gradient");
+				break;
+			case LOADING_STATE_QUADS:
+				qem.loadQuads(QuadEffectManager.GROUP_SCENE_MENU);
+				break;
+			case LOADING_STATE_PRECACHE:
+				while (m_numSmoothQuadsLoaded < NUM_SMOOTH_LOAD_QUADS)
+				{
+					qem.loadQuads(SMOOTH_LOAD_QUADS[m_numSmoothQuadsLoaded++]);
+				}
+				break;
+			case LOADING_STATE_3D:
+				m_carGarage.load();
+				initializeCarSelect();
+				initStateCarSelect();
+				break;
+			case LOADING_STATE_MAP_QUADS:
+				qem.loadQuads(QuadEffectManager.GROUP_MAP);
+				break;
+			case LOADING_STATE_SOUNDS:
+				loadSounds();
+				break;
+			}
+			m_loadingState++;
+			m_loadingProgress = (m_loadingState * 100) / LOADING_STATE_FINISHED;
+		}
+		eaLogoThread = null;
+	}
+
+	/// <summary>
+	/// Loading is over: the loading screen goes on to the state start asked for, the start-up
+	/// screens go on by their own timers.
+	/// </summary>
+	private void doneLoading()
+	{
+		m_loadingProgress = 0;
+		m_loadingState = LOADING_STATE_FINISHED;
+		if (m_state == STATE_LOADING)
+		{
+			stateTransitionOut(m_initialState);
+		}
+	}
+
+	private bool loadingDone()
+	{
+		return m_loadingState == LOADING_STATE_FINISHED && m_loadingThread == null;
+	}
+
+	/// <summary>
+	/// After the logo, the intro and the one-time PSA and call-to-action screens: a new career when
+	/// there is no saved game, else the main menu.
+	/// </summary>
+	private void nextStartupState()
+	{
+		if ((m_startupStatesDone & STARTUP_DONE_PSA_MESSAGE) == 0)
+		{
+			stateTransitionOut(STATE_PSA_MESSAGE);
+		}
+		else if ((m_startupStatesDone & STARTUP_DONE_CALLTOACTION) == 0)
+		{
+			stateTransitionOut(STATE_CALLTOACTION);
+		}
+		else if (!m_engine.rmsGameExists())
+		{
+			stateTransitionOut(STATE_NEW_CAREER_TRANSITION);
+		}
+		else
+		{
+			stateTransitionOut(STATE_MAINMENU);
+		}
+	}
+
+	public override void update(int timeStep)
+	{
+		QuadEffectManager qem = m_engine.getQuadEffectManager();
+		if (m_state == STATE_LOADING || (m_loadingState != LOADING_STATE_FINISHED && m_state <= STATE_INTRO))
+		{
+			updateLoading(timeStep);
+			m_engine.updateLoading(timeStep);
+		}
+		if (m_tunershopPurchaseSfxIndex != -1)
+		{
+			m_tunershopPurchaseSfxTime -= timeStep;
+			if (m_tunershopPurchaseSfxTime <= 0)
+			{
+				m_engine.getMediaManager().playMedia(1, m_tunershopPurchaseSfxIndex, 100);
+				m_tunershopPurchaseSfxIndex = -1;
+			}
+		}
+
+		// phases: PRE waits for the fade or transition out to end, then the next state comes in;
+		// a state that comes in is active at once
+		if (m_statePhase == STATE_PHASE_POST)
+		{
+			if (!m_engine.isFading() || m_engine.fadeColourReached())
+			{
+				stateTransitionIn();
+			}
+			return;
+		}
+		if (m_statePhase == STATE_PHASE_PRE)
+		{
+			stateActive();
+			setupSoftkeys();
+		}
+		m_stateTime += timeStep;
+
+		if (m_state >= STATE_INITIAL_BUY_CAR_SMS && m_state != STATE_GAME_COMPLETE && m_carCamera != null)
+		{
+			updateCarSelect(timeStep);
+			updateCarStats(timeStep);
+		}
+		if (waitingForConfirm())
+		{
+			m_engine.updateWindow(timeStep);
+			int pressed = m_engine.getWindowButtonPressed();
+			if (pressed != AppEngine.WINDOW_BUTTON_NONE && !m_engine.isWindowEnabled())
+			{
+				m_engine.clearWindowButtonPressed();
+				processActionConfirm(true, pressed == AppEngine.WINDOW_BUTTON_YES);
+			}
+			return;
+		}
+		if (m_showingSms)
+		{
+			m_engine.updateWindow(timeStep);
+			if (m_smsDismissed && !m_engine.isWindowEnabled())
+			{
+				m_showingSms = false;
+				switch (m_state)
+				{
+				case STATE_INITIAL_BUY_CAR_SMS:
+					stateTransitionOut(STATE_INITIAL_BUY_CAR);
+					break;
+				default:
+					stateTransitionOut(STATE_MAINMENU);
+					break;
+				}
+			}
+			return;
+		}
+
+		switch (m_state)
+		{
+		case STATE_CYLENOR:
+			if (m_stateTime >= STATE_TIME_CYLENOR)
+			{
+				stateTransitionOut(STATE_INTRO);
+			}
+			break;
+		case STATE_INTRO:
+			qem.updateAnim(QuadEffectManager.ANIM_LOAD_INTRO_START, timeStep);
+			qem.updateAnim(QuadEffectManager.ANIM_LOAD_INTRO_COP_LIGHTS, timeStep);
+			if (m_stateTime >= STATE_TIME_LOGO && loadingDone())
+			{
+				nextStartupState();
+			}
+			break;
+		case STATE_PSA_MESSAGE:
+			if (m_stateTime >= STATE_TIME_PSA)
+			{
+				m_startupStatesDone |= STARTUP_DONE_PSA_MESSAGE;
+				m_engine.setPSADone();
+				nextStartupState();
+			}
+			break;
+		case STATE_CALLTOACTION:
+			if (m_stateTime >= STATE_TIME_CALLTOACTION)
+			{
+				m_startupStatesDone |= STARTUP_DONE_CALLTOACTION;
+				m_engine.callToActionShown();
+				nextStartupState();
+			}
+			break;
+		case STATE_NEW_CAREER_TRANSITION:
+			if (m_stateTime >= STATE_TIME_NEW_CAREER && !m_engine.isVideoPlaying())
+			{
+				startNewCareer();
+				stateTransitionOut(STATE_INITIAL_BUY_CAR_SMS);
+			}
+			break;
+		case STATE_MAINMENU:
+			updateMainMenu(timeStep);
+			break;
+		case STATE_MOREGAMES:
+			// no store here: the marketplace call returns at once, the task reports no error
+			m_moreGamesTask = new MoreGamesTask();
+			m_moreGamesTask.run();
+			m_moreGamesTask = null;
+			stateTransitionOut(STATE_MAINMENU);
+			break;
+		case STATE_ABOUT_BROWSER:
+			if (m_browserTask != null)
+			{
+				m_browserTask.run();
+				m_browserTask = null;
+			}
+			if (!m_webView.isActive())
+			{
+				stateTransitionOut(STATE_ABOUT_MENU);
+			}
+			break;
+		case STATE_HELP:
+		case STATE_ABOUT:
+		case STATE_ABOUT_MENU:
+		case STATE_ACHIEVEMENTS:
+		case STATE_LEADERBOARDS:
+			m_engine.updateWindow(timeStep);
+			m_engine.updateTitle(timeStep);
+			qem.updateAnim(QuadEffectManager.ANIM_TOUCH_FLASH, timeStep);
+			qem.updateAnim(QuadEffectManager.ANIM_ABOUT_BUTTONS_FADE, timeStep);
+			break;
+		case STATE_OPTIONS_SOUND:
+			qem.updateAnim(QuadEffectManager.ANIM_VOLUMES_FADE, timeStep);
+			break;
+		case STATE_CAREER_SECTORSELECT:
+		case STATE_CAREER_EVENTSELECT:
+			qem.updateAnim(ANIM_MAP_TRANS_MENU, timeStep);
+			qem.updateAnim(QuadEffectManager.ANIM_MAP_SECTOR_ACTIVE_PULSE, timeStep);
+			qem.updateAnim(QuadEffectManager.ANIM_MAP_EVENT_ENDPOINTS_PULSE, timeStep);
+			qem.updateAnim(QuadEffectManager.ANIM_MAP_EVENT_TRACK, timeStep);
+			for (int i = 0; i < m_engine.getNumSectorsInCareerIncludingBonuses(); i++)
+			{
+				common.Sector sector = m_engine.getSector(i);
+				qem.updateAnim(sector.mapTransFlashAnim, timeStep);
+				qem.updateAnim(sector.mapTransSectorOutAnim, timeStep);
+				qem.updateAnim(sector.mapTransEventInAnim, timeStep);
+			}
+			break;
+		case STATE_UPSELL:
+			qem.updateAnim(QuadEffectManager.ANIM_UPSELL_RIGHT_FLASH, timeStep);
+			qem.updateAnim(QuadEffectManager.ANIM_UPSELL_LEFT_FLASH, timeStep);
+			break;
+		case STATE_LEADERBOARD:
+			qem.updateAnim(QuadEffectManager.ANIM_TOUCH_FLASH, timeStep);
+			break;
+		case STATE_GAME_COMPLETE:
+			updateGameComplete(timeStep);
+			break;
+		case STATE_CAREER_EVENTSELECTPLAYMOVIE:
+			// the chosen event loads once the screen has faded out
+			if (m_engine.fadeColourReached())
+			{
+				startRace();
+			}
+			break;
+		case STATE_START_GAME:
+			m_engine.changeScene(1);
+			break;
+		case STATE_EXITGAME:
+			if (m_engine.fadeColourReached())
+			{
+				Game1.exitGame = true;
+			}
+			break;
+		}
+		if (m_state >= STATE_OPTIONS && m_state <= STATE_CAREER_TUNERSHOP_WHEELS)
+		{
+			m_engine.updateTitle(timeStep);
+		}
+	}
+
+	/// <summary>
+	/// Advances the icon strip of the main menu: scrolling in, and scrolling out before the item
+	/// released on is processed.
+	/// </summary>
+	private void updateMainMenu(int timeStep)
+	{
+		if (scrollState == SCROLL_STATE_SCROLL_ON)
+		{
+			curX = midp.Math.min(curX + MENU_SCROLL_SPEED, 0);
+			if (curX == 0)
+			{
+				scrollState = SCROLL_STATE_NONE;
+			}
+		}
+		else if (scrollState == SCROLL_STATE_SCROLL_OFF)
+		{
+			int endPos = -SCROLL_X_SPACING * curNumIcons;
+			curX = midp.Math.max(curX - MENU_SCROLL_SPEED, endPos);
+			if (curX == endPos)
+			{
+				scrollState = SCROLL_STATE_NONE;
+				processMainMenuItem(itemToProcess);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Acts on a main menu item: its string is the item of m_menuMain that processMenuSelect acts
+	/// on; achievements and leaderboards open their own states.
+	/// </summary>
+	private void processMainMenuItem(int item)
+	{
+		itemSelected = -1;
+		itemToProcess = -1;
+		curX = 0;
+		if (item == MENU_ACHIEVEMENTS)
+		{
+			stateTransitionOut(STATE_ACHIEVEMENTS);
+		}
+		else if (item == MENU_LEADERBOARDS)
+		{
+			stateTransitionOut(STATE_LEADERBOARDS);
+		}
+		else if (item >= 0)
+		{
+			AppEngine.menuSelectFromString(m_menuMain, (short) MAIN_MENU_STRINGS[item]);
+			processMenuSelect();
+		}
+	}
+
+	/// <summary>
+	/// Touches on the main menu's icon strip: a press or drag highlights the icon under the finger,
+	/// a release on it scrolls the strip out and then acts on it. Icons sit SCROLL_X_SPACING apart
+	/// from START_X on the row MENU_ITEM_Y, each MENU_ITEM_WIDTH by MENU_ITEM_HEIGHT.
+	/// </summary>
+	private void processMainMenu(int message, int x, int y)
+	{
+		if (Game1.IsTrialMode && btnUnlock != null)
+		{
+			btnUnlock.handleInput(message, x, y);
+		}
+		if (scrollState != SCROLL_STATE_NONE || menuItems == null)
+		{
+			return;
+		}
+		if (message == (int) PointerEvent.POINTER_EVENT_RELEASED)
+		{
+			itemSelected = -1;
+		}
+		int n = midp.Math.min(menuItems.Count, MENU_MAIN_NUM_ICONS);
+		int pos = curX + START_X;
+		for (int i = 1; i < n; i++)
+		{
+			if (x >= pos - (MENU_ITEM_WIDTH >> 1) && x <= pos + (MENU_ITEM_WIDTH >> 1)
+				&& y >= MENU_ITEM_Y - (MENU_ITEM_HEIGHT >> 1) && y <= MENU_ITEM_Y + (MENU_ITEM_HEIGHT >> 1))
+			{
+				if (message == (int) PointerEvent.POINTER_EVENT_RELEASED)
+				{
+					scrollState = SCROLL_STATE_SCROLL_OFF;
+					itemToProcess = menuItems[i];
+					playSoundSelect();
+					m_engine.playTransOutSound();
+				}
+				else if (itemSelected != menuItems[i] || message == (int) PointerEvent.POINTER_EVENT_PRESSED)
+				{
+					itemSelected = menuItems[i];
+					playSoundNavigate();
+				}
+			}
+			pos += SCROLL_X_SPACING;
+		}
+	}
+
+	/// <summary>
+	/// Keys: back answers no to a confirm, dismisses an SMS, or goes back as processMenuBack says;
+	/// fire answers yes or selects; left and right move the selection of the state's menu.
+	/// </summary>
+	public override void processKeys(int keysPressedDown, int[] keyBuffer, int keyBufferCount)
+	{
+		for (int i = 0; i < keyBufferCount; i++)
+		{
+			int key = keyBuffer[i];
+			if (inStateTransition())
+			{
+				return;
+			}
+			if (m_showingSms)
+			{
+				if (!m_smsDismissed && (key == AppEngine.KEY_FIRE || key == AppEngine.KEY_BACK))
+				{
+					m_smsDismissed = true;
+					m_engine.nextPage();
+				}
+				continue;
+			}
+			if (waitingForConfirm())
+			{
+				if (key == AppEngine.KEY_FIRE || key == AppEngine.KEY_BACK)
+				{
+					m_engine.clearWindow(true);
+					processActionConfirm(true, key == AppEngine.KEY_FIRE);
+				}
+				continue;
+			}
+			switch (key)
+			{
+			case AppEngine.KEY_BACK:
+				if (m_state == STATE_MAINMENU)
+				{
+					m_engine.getMediaManager().playMedia(1, MAIN_MENU_BACK_SOUND, 100);
+					confirm(CONFIRM_EXIT);
+				}
+				else if (m_state == STATE_PURCHASE_FULL_VERSION)
+				{
+					stateTransitionOut(STATE_MAINMENU);
+				}
+				else
+				{
+					processMenuBack();
+				}
+				break;
+			case AppEngine.KEY_FIRE:
+				if (m_state == STATE_HELP || m_state == STATE_ABOUT)
+				{
+					m_engine.nextPage();
+				}
+				else
+				{
+					playSoundSelect();
+					processMenuSelect();
+				}
+				break;
+			case AppEngine.KEY_LEFT:
+			case AppEngine.KEY_RIGHT:
+				{
+					short[] menu = getStateMenu();
+					if (m_state == STATE_CAREER_BUY_CAR || m_state == STATE_INITIAL_BUY_CAR || m_state == STATE_CAREER_SELL_CAR
+						|| m_state == STATE_CAREER_CHOOSE_CAR || m_state == STATE_MULTIPLAYER_CARSELECT)
+					{
+						if (key == AppEngine.KEY_LEFT)
+						{
+							processMenuLeft();
+						}
+						else
+						{
+							processMenuRight();
+						}
+					}
+					else if (menu != null)
+					{
+						playSoundNavigate();
+						if (key == AppEngine.KEY_LEFT)
+						{
+							AppEngine.menuSelectPrev(menu);
+						}
+						else
+						{
+							AppEngine.menuSelectNext(menu);
+						}
+						if (m_state == STATE_MAINMENU)
+						{
+							itemSelected = global::System.Array.IndexOf(MAIN_MENU_STRINGS, (int) AppEngine.menuGetSelectedItem(menu));
+						}
+					}
+				}
+				break;
+			}
+		}
+	}
+
+	/// <summary>
+	/// The menu that the select of the current state reads.
+	/// </summary>
+	private short[] getStateMenu()
+	{
+		switch (m_state)
+		{
+		case STATE_MAINMENU:
+			return m_menuMain;
+		case STATE_OPTIONS:
+			return m_menuOptions;
+		case STATE_CAREER_GARAGE:
+			return m_menuGarage;
+		case STATE_CAREER_TUNERSHOP:
+			return m_menuTunershop;
+		case STATE_CAREER_TUNERSHOP_TYPEMENU:
+		case STATE_CAREER_TUNERSHOP_PERFORMANCE:
+			return m_engine.getTunershopType(m_tunershopUpgradeType).menu;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Touching or dragging along a volume bar sets that volume to the touched fraction of the bar:
+	/// music on the first bar, sound effects on the second.
+	/// </summary>
+	private void processPointerVolumes(int _event, int x, int y, int pointerNum)
+	{
+		QuadEffectManager qem = m_engine.getQuadEffectManager();
+		if (_event == (int) PointerEvent.POINTER_EVENT_PRESSED)
+		{
+			m_volumePressedBar = -1;
+			if (qem.isPointWithinMesh(QuadEffectManager.MESH_MUSIC_VOLUME_BACKING, x, y))
+			{
+				m_volumePressedBar = QuadEffectManager.MESH_MUSIC_VOLUME_BACKING;
+			}
+			else if (qem.isPointWithinMesh(QuadEffectManager.MESH_SFX_VOLUME_BACKING, x, y))
+			{
+				m_volumePressedBar = QuadEffectManager.MESH_SFX_VOLUME_BACKING;
+			}
+		}
+		if (m_volumePressedBar == -1)
+		{
+			return;
+		}
+		int left = qem.getMeshLeft(m_volumePressedBar);
+		int width = qem.getMeshWidth(m_volumePressedBar);
+		float volume = midp.Math.max(0, midp.Math.min(width, x - left)) / (float) width;
+		if (m_volumePressedBar == QuadEffectManager.MESH_MUSIC_VOLUME_BACKING)
+		{
+			m_engine.setMusicVolume(volume);
+		}
+		else
+		{
+			m_engine.setSoundVolume(volume);
+			if (_event == (int) PointerEvent.POINTER_EVENT_RELEASED)
+			{
+				playSoundNavigate();
+			}
+		}
+		setVolumeBars();
+		if (_event == (int) PointerEvent.POINTER_EVENT_RELEASED)
+		{
+			m_volumePressedBar = -1;
+		}
+	}
+
+	/// <summary>
+	/// Each active bar covers its backing as far as the volume reaches, from the left.
+	/// </summary>
+	private void setVolumeBars()
+	{
+		QuadEffectManager qem = m_engine.getQuadEffectManager();
+		setVolumeBar(qem, QuadEffectManager.MESH_MUSIC_VOLUME_BACKING, QuadEffectManager.MESH_MUSIC_VOLUME_ACTIVE, m_engine.getMusicVolume());
+		setVolumeBar(qem, QuadEffectManager.MESH_SFX_VOLUME_BACKING, QuadEffectManager.MESH_SFX_VOLUME_ACTIVE, m_engine.getSFXVolume());
+	}
+
+	private void setVolumeBar(QuadEffectManager qem, int backing, int active, float volume)
+	{
+		int width = (int) (qem.getMeshWidth(backing) * volume);
+		qem.setMeshBounds(active, qem.getMeshLeft(backing) << 16, qem.getMeshTop(backing) << 16,
+			width << 16, qem.getMeshHeight(backing) << 16, 0x01 | 0x08);
+	}
 }
 }
