@@ -93,7 +93,6 @@ namespace nf9_xna
             int y = m_engine.getHeight() - BUTTON_Y_FROM_BOTTOM;
             btnMenu = new Button(STRING_RETURN_TO_MAIN_MENU, m_engine.getHalfWidth() - BUTTON_SPACING, y, backToMenu);
             btnStore = new Button(STRING_UNLOCK, m_engine.getHalfWidth() + BUTTON_SPACING, y, openStore);
-            m_engine.wrapString(STRING_DEMO_ONLY, AppEngine.FONT_MENU_ITEM_SELECTED, m_engine.getWidth() - 80);
         }
 
         private void openStore()
@@ -112,6 +111,7 @@ namespace nf9_xna
             g.setColor(-16777216);
             g.fillRect(0, 0, m_engine.getWidth(), m_engine.getHeight());
             m_engine.drawString(g, STRING_UNLOCK, AppEngine.FONT_MENU_TITLE, m_engine.getHalfWidth(), 40, 2 | 8);
+            m_engine.wrapString(STRING_DEMO_ONLY, AppEngine.FONT_MENU_ITEM_SELECTED, m_engine.getWidth() - 80);
             m_engine.drawWrappedString(g, AppEngine.FONT_MENU_ITEM_SELECTED, m_engine.getHalfWidth(), 120, 2 | 8);
             btnMenu.render(g);
             btnStore.render(g);
