@@ -7,7 +7,6 @@
  */
 using System;
 using System.Collections.Generic;
-using Microsoft.Phone.Controls;
 using Microsoft.Xna.Framework;
 using Microsoft.Phone.Tasks;
 

@@ -6,11 +6,8 @@ using midp;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Phone.Net.NetworkInformation;
-using Microsoft.Devices;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Devices.Sensors;
 using Microsoft.Xna.Framework.GamerServices;
 
 namespace nf9_xna

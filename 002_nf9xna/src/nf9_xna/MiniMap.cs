@@ -7,7 +7,6 @@
  */
 using midp;
 using static midp.JavaLib;
-using nwshared;
 using common;
 using m3g;
 

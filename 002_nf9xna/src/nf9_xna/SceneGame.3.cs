@@ -9,7 +9,6 @@
  * draws from the same positions.
  */
 using System;
-using Microsoft.Phone.Controls;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -19,7 +18,6 @@ using Microsoft.Xna.Framework.Input.Touch;
 using midp;
 using m3g;
 using Microsoft.Phone.Tasks;
-using Microsoft.Devices;
 
 namespace nf9_xna
 {

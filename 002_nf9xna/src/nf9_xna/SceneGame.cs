@@ -8,12 +8,6 @@ using m3g;
 using midp;
 using common;
 
-using NFSU_SG.Tracking;
-using NFSU_SG.CarModels;
-using NFSU_SG.Racers;
-using NFSU_SG.Cops;
-using NFSU_SG.Roaming;
-using NFSU_SG.Waypoints;
 
 
 namespace nf9_xna

@@ -3,7 +3,6 @@ namespace nf9_xna
 using System.Collections.Generic;
 using dravonix;
 using m3g;
-using MFGx;
 
 using midp;
 using Microsoft.Xna.Framework;

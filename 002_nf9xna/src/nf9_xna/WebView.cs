@@ -5,7 +5,6 @@
 using midp;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Phone.Tasks;
-using Microsoft.Phone.Controls;
 
 namespace nf9_xna
 {

@@ -1,0 +1,35 @@
+/*
+ * Stands in for the M3G Camera: a Node that keeps its projection matrix. setParallel builds the
+ * M3G parallel projection (fovy is the height of the view volume); the default is identity.
+ */
+namespace m3g
+{
+    public class Camera : Node
+    {
+        private Transform m_projection = new Transform();
+
+        internal override void duplicated()
+        {
+            base.duplicated();
+            Transform projection = new Transform();
+            projection.set(m_projection);
+            m_projection = projection;
+        }
+
+        public void setParallel(float fovy, float aspect, float near, float far)
+        {
+            float[] m = new float[16];
+            m[0] = 2.0f / (aspect * fovy);
+            m[5] = 2.0f / fovy;
+            m[10] = -2.0f / (far - near);
+            m[11] = -(near + far) / (far - near);
+            m[15] = 1.0f;
+            m_projection.set(m);
+        }
+
+        public void getProjection(Transform transform)
+        {
+            transform.set(m_projection);
+        }
+    }
+}
