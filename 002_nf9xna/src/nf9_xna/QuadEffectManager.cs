@@ -325,6 +325,9 @@ namespace nf9_xna
     public const int GROUP_TITLE_BACKING_NO_SUB = 70;
     public const int GROUP_LOADING_SCREEN = 71;
     public const int GROUP_ABOUT_BUTTONS = 72;
+    // the main menu's button tag and back button are the icon menu's text and the softkeys
+    public const int GROUP_MAIN_MENU_BUTTONTAG = GROUP_ICON_MENU_TEXT;
+    public const int GROUP_BTN_BACK = GROUP_SOFTKEYS;
 
     public const int MESH_LOAD_INTRO_TITLE = 0;
     public const int MESH_LOAD_INTRO_SPLASH_FADE = 1;
@@ -873,6 +876,11 @@ namespace nf9_xna
     public const int ANIM_ABOUT_BUTTON_TOS_FLASH = 128;
     public const int ANIM_ABOUT_BUTTON_OPTOUT_FLASH = 129;
     public const int ANIM_ABOUT_BUTTONS_FADE = 130;
+
+    // play properties of the car stat panel (AnimPlayerQuad.PLAY_*): the panel fades from where it
+    // is; the next-upgrade bar flashes over and over
+    public const int ANIM_SECTION_UPGRADE_STATS = 0;
+    public const int ANIM_SECTION_UPGRADE_STATS_BAR_TEMP = AnimPlayerQuad.PLAY_LOOP | AnimPlayerQuad.PLAY_RESTART;
     
 
     // ===============================================================================

@@ -5,6 +5,8 @@
  * duplicate, so several cars can hang the same model in their trees.
  */
 using System.Collections.Generic;
+using System.IO;
+using Microsoft.Xna.Framework;
 using m3g;
 using midp;
 
@@ -39,18 +41,28 @@ namespace nf9_xna
             m_contentManager.Unload();
         }
 
+        private static byte[] readContentFile(string name)
+        {
+            using (Stream stream = TitleContainer.OpenStream(CONTENT_DIR + name))
+            {
+                MemoryStream bytes = new MemoryStream();
+                stream.CopyTo(bytes);
+                return bytes.ToArray();
+            }
+        }
+
         public Object3D[] loadM3GFile(int resId)
         {
-            return Loader.load(ID_TO_FILENAME(resId));
+            return Loader.load(readContentFile(ID_TO_FILENAME(resId)));
         }
 
         /// <summary>
-        /// images stand in for the file's own images, in the order the file lists them; null keeps
-        /// the file's.
+        /// images would stand in for the file's own textures; the placeholder model files hold no
+        /// textures, so there is nothing for them to replace.
         /// </summary>
         public Object3D[] loadM3GFile(int resId, Image2D[] images)
         {
-            return Loader.load(ID_TO_FILENAME(resId), images);
+            return loadM3GFile(resId);
         }
 
         /// <summary>
@@ -79,11 +91,16 @@ namespace nf9_xna
         }
 
         /// <summary>
-        /// name is the image's file in Content. flags is not used: every image loads the same way.
+        /// name is a PNG file in Content. The image keeps its format and size, read from the PNG
+        /// header; flags is not used, every image loads the same way.
         /// </summary>
         public Image2D loadImage2D(string name, int flags)
         {
-            return (Image2D)Loader.load(name)[0];
+            byte[] png = readContentFile(name);
+            int width = (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19];
+            int height = (png[20] << 24) | (png[21] << 16) | (png[22] << 8) | png[23];
+            // colour type 6 has alpha: M3G's RGBA (100), else RGB (99)
+            return new Image2D(png[25] == 6 ? 100 : 99, width, height);
         }
 
         public int getMergedM3GOwner(short resId)
