@@ -1,0 +1,56 @@
+/* Resources and the quad overlay: the shipped quad table, quad animation, missing resources. */
+using System.IO;
+using midp;
+using nf9_xna;
+using Xunit;
+
+namespace nf9xna.Tests
+{
+    public class ResourceTests
+    {
+        private const int QUAD_TABLE = 404;
+
+        [Fact]
+        public void TheShippedQuadTableHitsATouchInsideAMeshAndNoneOutside()
+        {
+            QuadEffectManager qem = new QuadEffectManager();
+            qem.loadQuadData(ResourceManager.loadBinaryFile(QUAD_TABLE));
+            qem.loadQuads(QuadEffectManager.GROUP_WINDOW);
+            int mesh = QuadEffectManager.MESH_WINDOW_BUTTON_POSITIVE;
+            int x = (qem.getMeshLeft(mesh) + qem.getMeshRight(mesh)) / 2;
+            int y = (qem.getMeshTop(mesh) + qem.getMeshBottom(mesh)) / 2;
+
+            Assert.True(qem.isPointWithinMesh(mesh, x, y));
+            Assert.False(qem.isPointWithinMesh(mesh, x, qem.getMeshBottom(mesh) + 40));
+        }
+
+        [Fact]
+        public void AQuadAnimationPlayedAcrossTwoKeyframesInterpolatesAndEnds()
+        {
+            QuadMesh mesh = new QuadMesh();
+            AnimPlayerQuad anim = new AnimPlayerQuad(new QuadEffectManager(), 0);
+            anim.setNumAttributes(1);
+            anim.setupAttribute(0, mesh, 4);
+            anim.setNumKeyframes(2);
+            anim.setKeyframeTime(0, 0);
+            anim.setKeyframeTime(1, 1000);
+            anim.setAttribValue(0, 0, 0);
+            anim.setAttribValue(0, 1, 65536);
+
+            anim.playAnimAcross(AnimPlayerQuad.PLAY_RESTART, 0, 1);
+            anim.update(500);
+            Assert.Equal(32768, mesh.attribF[4]);
+            Assert.True(anim.isAnimating());
+
+            anim.update(600);
+            Assert.Equal(65536, mesh.attribF[4]);
+            Assert.False(anim.isAnimating());
+        }
+
+        [Fact]
+        public void ABinaryFileWithoutAFileFailsWithAnIOException()
+        {
+            Assert.ThrowsAny<IOException>(() => ResourceManager.loadBinaryFile(9999));
+        }
+    }
+}
