@@ -35,7 +35,7 @@ namespace nf9_xna
         /// </summary>
         public static readonly int[] QUAD_BLENDING = { CompositingMode.ALPHA, CompositingMode.ALPHA_ADD };
         public static readonly int[] QUAD_TEXTURE = { 400 };
-        public static readonly int[] QUAD_FILTER = { Texture2D.FILTER_NEAREST, Texture2D.FILTER_LINEAR };
+        public static readonly int[] QUAD_FILTER = { Texture2D.FILTER_NEAREST };
 
         private static readonly Dictionary<int, string> s_fileNames = new Dictionary<int, string>();
         private static readonly Dictionary<int, int> s_mergedOwners = new Dictionary<int, int>();
