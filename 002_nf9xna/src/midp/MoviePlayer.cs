@@ -63,7 +63,7 @@ namespace midp
         public void start()
         {
             mpl.Show();
-            playing = false;
+            playing = true;
             startTime = System.currentTimeMillis();
         }
 

@@ -6,7 +6,11 @@ using m3g;
 using midp;
 
 public partial class AppEngine : Canvas {
-    public static void createAppEngine(MonkeyApp m) => AppEngine_instance = new AppEngine(m);
+    public static void createAppEngine(MonkeyApp m) {
+        AppEngine_instance = new AppEngine(m);
+        // The startup load needs getCanvas(), so it runs once the instance is published.
+        AppEngine_instance.load(LOAD_APPENGINE_STARTUP | LOAD_APPENGINE);
+    }
     private AppEngine(MonkeyApp m) {
         m_mutex = midp.Thread.createMutex();
         m_lastFrameTime = 0;
@@ -278,12 +282,12 @@ public partial class AppEngine : Canvas {
     // pointerqueue arrays
     private const int MAX_POINTER_QUEUE = 50;
     /// <summary>
-    /// Counts queued events waiting to go to the current scene; it is reset to 0 in the
-    /// constructor.
+    /// The bank the input callbacks fill while runLoop hands the other to the scene; it is reset
+    /// to 0 in the constructor.
     /// </summary>
-    private int m_pointerQueueBuffer; // number of events ready to be pushed to current scene	
+    private int m_pointerQueueBuffer; // bank (0 or 1) the input callbacks are filling
 
-    private int[] m_pointerQueueIndexes; // starting array index into the above arrays of events ready for the current scene
+    private int[] m_pointerQueueIndexes; // number of events queued in each bank
     private int[][] m_pointerQueueEvents; // event array of processed pointer queue values
     private int[][] m_pointerQueueXs; // x coord array of processed pointer queue values 
     private int[][] m_pointerQueueYs; // y coord array of processed pointer queue values 
@@ -1018,4 +1022,877 @@ public partial class AppEngine : Canvas {
     private float[] s_tempFloat16;
     private Transform s_tempTransform = new();
     private Transform s_tempTransform2 = new();
+
+    #region Loop
+
+    // Game keys handed to Scene.processKeys, as bits of the held-keys mask and as buffered presses.
+    public const int KEY_UP = 1;
+    public const int KEY_DOWN = 2;
+    public const int KEY_LEFT = 4;
+    public const int KEY_RIGHT = 8;
+    public const int KEY_FIRE = 16;
+    public const int KEY_BACK = 32;
+
+    public bool m_gameRunning;
+    public bool m_paused;
+    public MonkeyApp m_midlet;
+
+    public static AppEngine getCanvas() => AppEngine_instance;
+    public MediaManager getMediaManager() => m_mediaManager;
+    public QuadEffectManager getQuadEffectManager() => m_quadEffectManager;
+    public ResourceManager getResourceManager() => m_resourceManager;
+    public AnimationManager3D getAnimationManager3D() => m_animationManager3D;
+    public Graphics3D getGraphics3D() => m_graphics3D;
+    public int getHalfWidth() => getWidth() >> 1;
+
+    /// <summary>
+    /// One step of the game: a queued scene change is performed first, then the pointer events and
+    /// key presses gathered since the last step go to the scene, which is updated, followed by the
+    /// menus, fades and media. SceneGame steps the window, title and loading screen itself.
+    /// </summary>
+    public void runLoop(int milliseconds) {
+        if (!m_gameRunning) {
+            if (m_midlet != null && m_startupDone) {
+                m_midlet.destroyApp(true);
+            }
+            return;
+        }
+        m_startupDone = true;
+        if (s_nextScene != -1) {
+            int sceneID = s_nextScene;
+            s_nextScene = -1;
+            performChangeScene(sceneID, s_nextSceneState);
+        }
+        if (m_paused || m_currentScene == null) {
+            return;
+        }
+        int timeStep = Math.min(milliseconds, MAX_FRAMETIME);
+
+        // The filled bank is swapped out under the lock, so the callbacks go on filling the other.
+        m_mutex.@lock();
+        int bank = m_pointerQueueBuffer;
+        m_pointerQueueBuffer = bank ^ 1;
+        m_pointerQueueIndexes[bank ^ 1] = 0;
+        int keysDown = s_keysPressedDown;
+        int keyCount = s_keyBufferIndex;
+        int[] keys = s_tempInt16;
+        for (int i = 0; i < keyCount; i++) {
+            keys[i] = s_keyBuffer[i];
+        }
+        s_keyBufferIndex = 0;
+        m_mutex.unlock();
+
+        if (isVideoPlaying()) {
+            // Any release or back/fire press leaves the video, which has no player of its own here.
+            for (int i = 0; i < m_pointerQueueIndexes[bank]; i++) {
+                if (m_pointerQueueEvents[bank][i] == 2) {
+                    m_videoPlayer.stop();
+                }
+            }
+            for (int i = 0; i < keyCount; i++) {
+                if ((keys[i] & (KEY_BACK | KEY_FIRE)) != 0) {
+                    m_videoPlayer.stop();
+                }
+            }
+        } else {
+            for (int i = 0; i < m_pointerQueueIndexes[bank]; i++) {
+                m_currentScene.processPointer(m_pointerQueueEvents[bank][i], m_pointerQueueXs[bank][i], m_pointerQueueYs[bank][i],
+                    m_pointerQueuePointerNums[bank][i], m_pointerQueueTapCounts[bank][i]);
+            }
+            m_currentScene.processKeys(keysDown, keys, keyCount);
+        }
+        m_pointerQueueIndexes[bank] = 0;
+
+        m_currentScene.update(timeStep);
+        if (m_curScene != 1) {
+            updateTitle(timeStep);
+            updateWindow(timeStep);
+            updateLoading(timeStep);
+        }
+        updateIconMenu(timeStep);
+        updateCarMenu(timeStep);
+        updateFade(timeStep);
+        updateVideo(timeStep);
+        if (m_mediaJukebox != null) {
+            m_mediaJukebox.update();
+        }
+    }
+
+    /// <summary>
+    /// Reached through Game1's repaint/serviceRepaints: the scene draws itself with its title,
+    /// window and menus, then the fade goes over everything.
+    /// </summary>
+    protected override void paint(Graphics g) {
+        SDKUtils.setGraphics(g);
+        if (m_currentScene != null) {
+            m_currentScene.render(g);
+        }
+        if (s_fading) {
+            renderFade(g);
+        }
+    }
+
+    private void updateFade(int timeStep) {
+        if (!s_fading || s_fadeColorReached) {
+            return;
+        }
+        // s_fadeStep is the share of the full 0..255 range covered per second, in 16.16.
+        int level = s_fadeColour & 0xFF;
+        int delta = Math.max(1, (int)(((long)s_fadeStep * timeStep * 255) / (1000L << 16)));
+        level += s_fadeDir * delta;
+        if (level <= 0 || level >= 255) {
+            level = Math.max(0, Math.min(255, level));
+            s_fadeColorReached = true;
+        }
+        s_fadeColour = (level << 16) | (level << 8) | level;
+    }
+
+    public void stopThread() {
+        m_gameRunning = false;
+        if (m_gameThread is AppEngineThread thread) {
+            thread.setDone();
+        }
+        m_gameThread = null;
+    }
+
+    public void pauseGame() {
+        if (m_paused) {
+            return;
+        }
+        m_paused = true;
+        if (m_currentScene != null) {
+            m_currentScene.pause();
+        }
+        if (m_mediaJukebox != null) {
+            m_mediaJukebox.suspend();
+        }
+        if (m_mediaManager != null) {
+            m_mediaManager.suspend();
+        }
+    }
+
+    public void resumeGame() {
+        if (!m_paused) {
+            return;
+        }
+        m_paused = false;
+        if (m_mediaManager != null) {
+            m_mediaManager.resume();
+        }
+        if (m_mediaJukebox != null && m_mediaJukebox.getTrackCount() > 0) {
+            m_mediaJukebox.resume();
+        }
+        if (m_currentScene != null) {
+            m_currentScene.resume();
+        }
+    }
+
+    public void endGame() {
+        saveRMSAppSettings();
+        saveRMSGameData();
+        // runLoop destroys the app on its next step.
+        m_gameRunning = false;
+    }
+
+    #endregion
+
+    #region Input
+
+    private static int toGameKey(int keyCode) {
+        switch ((Microsoft.Xna.Framework.Input.Keys)keyCode) {
+            case Microsoft.Xna.Framework.Input.Keys.Up:
+            case Microsoft.Xna.Framework.Input.Keys.W:
+                return KEY_UP;
+            case Microsoft.Xna.Framework.Input.Keys.Down:
+            case Microsoft.Xna.Framework.Input.Keys.S:
+                return KEY_DOWN;
+            case Microsoft.Xna.Framework.Input.Keys.Left:
+            case Microsoft.Xna.Framework.Input.Keys.A:
+                return KEY_LEFT;
+            case Microsoft.Xna.Framework.Input.Keys.Right:
+            case Microsoft.Xna.Framework.Input.Keys.D:
+                return KEY_RIGHT;
+            case Microsoft.Xna.Framework.Input.Keys.Enter:
+            case Microsoft.Xna.Framework.Input.Keys.Space:
+                return KEY_FIRE;
+            case Microsoft.Xna.Framework.Input.Keys.Back:
+                return KEY_BACK;
+        }
+        return 0;
+    }
+
+    internal override void keyPressed(int keyCode) {
+        int key = toGameKey(keyCode);
+        if (key == 0) {
+            return;
+        }
+        m_mutex.@lock();
+        s_keysPressedDown |= key;
+        if (s_keyBufferIndex < KEY_BUFFER_LENGTH) {
+            s_keyBuffer[s_keyBufferIndex++] = key;
+        }
+        m_mutex.unlock();
+    }
+
+    internal override void keyReleased(int keyCode) {
+        m_mutex.@lock();
+        s_keysPressedDown &= ~toGameKey(keyCode);
+        m_mutex.unlock();
+    }
+
+    public override void pointerPressed(int x, int y, int pointerNum, int tapCount) => queuePointer(1, x, y, pointerNum, tapCount);
+    public override void pointerReleased(int x, int y, int pointerNum, int tapCount) => queuePointer(2, x, y, pointerNum, tapCount);
+    public override void pointerDragged(int x, int y, int pointerNum, int tapCount) => queuePointer(3, x, y, pointerNum, tapCount);
+
+    /// <summary>
+    /// Adds a Scene.PointerEvent message to the bank being filled; once the bank is full further
+    /// events of that step are dropped.
+    /// </summary>
+    private void queuePointer(int message, int x, int y, int pointerNum, int tapCount) {
+        m_mutex.@lock();
+        int bank = m_pointerQueueBuffer;
+        int index = m_pointerQueueIndexes[bank];
+        if (index < MAX_POINTER_QUEUE) {
+            m_pointerQueueEvents[bank][index] = message;
+            m_pointerQueueXs[bank][index] = x;
+            m_pointerQueueYs[bank][index] = y;
+            m_pointerQueuePointerNums[bank][index] = pointerNum;
+            m_pointerQueueTapCounts[bank][index] = tapCount;
+            m_pointerQueueIndexes[bank] = index + 1;
+        }
+        m_mutex.unlock();
+    }
+
+    public void clearKeysPressedDown() {
+        s_keysPressedDown = 0;
+        s_keyBufferIndex = 0;
+    }
+
+    public void clearCommandKeys() {
+        s_commandPressedDown = 0;
+        s_rightCommandFlashID = 0;
+        s_leftCommandFlashID = 0;
+    }
+
+    #endregion
+
+    #region Loading
+
+    // Shared interface sounds every scene plays (group SOUND_GROUP_UI) and the music tracks of the
+    // jukebox (group SOUND_GROUP_BGM), as media event IDs.
+    private static readonly int[] UI_SOUND_EVENTS = { 4, 5, 6, 7 };
+    private const int SOUND_TRANS_IN = 6;
+    private const int SOUND_TRANS_OUT = 7;
+    private static readonly int[] BGM_TRACK_EVENTS = { 0, 1, 2, 3 };
+
+    private static readonly long[] s_timerStarts = new long[16];
+    private static int s_timerDepth;
+
+    public static void timerBegin() {
+        if (s_timerDepth < s_timerStarts.Length) {
+            s_timerStarts[s_timerDepth] = midp.System.currentTimeMillis();
+        }
+        s_timerDepth++;
+    }
+
+    public static void timerEnd(string label) {
+        s_timerDepth--;
+        if (s_timerDepth >= 0 && s_timerDepth < s_timerStarts.Length) {
+            midp.System.println(label + ": " + (midp.System.currentTimeMillis() - s_timerStarts[s_timerDepth]) + " ms");
+        }
+        s_timerDepth = Math.max(0, s_timerDepth);
+    }
+
+    /// <summary>
+    /// Loads what the mask names. LOAD_APPENGINE_STARTUP: fonts in FONT_* order, the string table,
+    /// the string buffers, the game tables, the saved stores and the media manager.
+    /// LOAD_APPENGINE: the caches and the appearance library. Images of IMAGE_IDS whose mask
+    /// shares a bit with loadMask are loaded as well.
+    /// </summary>
+    private void load(int loadMask) {
+        timerBegin();
+        if ((loadMask & LOAD_APPENGINE_STARTUP) != 0) {
+            s_fonts = new object[NUM_FONTS];
+            for (int i = 0; i < NUM_FONTS; i++) {
+                s_fonts[i] = SDKFont.load("font" + i + ".txt");
+            }
+            SDKUtils.loadStringTable("strings.txt");
+            for (int i = 0; i < MAX_GETSTRING_BUFFERS; i++) {
+                m_sdkStringInstances[i] = new SDKStringIM();
+            }
+            initTempStringBuffers();
+            initWraps();
+            m_windowCurPageString = new SDKStringIM();
+            m_windowNumPageString = new SDKStringIM();
+            resetScrollers();
+
+            loadCars();
+            loadUpgrades();
+            loadSectors();
+            loadSplines();
+            loadObjects();
+
+            loadRMSAppSettings();
+            loadRMSGameData();
+
+            m_mediaManager = new MediaManager(SOUND_GROUP_COUNT);
+            m_mediaManager.setMusicGroup(SOUND_GROUP_BGM);
+            m_mediaManager.setVolume(1.0f);
+            m_mediaManager.setSFXVolume(m_sfxVolume);
+            m_mediaManager.setMusicVolume(0.75f * m_musicVolume);
+            m_mediaJukebox = new JukeboxBGM(m_mediaManager, SOUND_GROUP_BGM);
+        }
+        if ((loadMask & LOAD_APPENGINE) != 0) {
+            initCache();
+            initAppearanceLibrary();
+        }
+        for (int i = 0; IMAGE_IDS[i] != -1; i += 2) {
+            if ((IMAGE_IDS[i + 1] & loadMask) != 0) {
+                AnimationManager.loadImage(m_resourceManager, (int)IMAGE_IDS[i]);
+                IMAGE_COUNT++;
+            }
+        }
+        timerEnd("AppEngine.load");
+    }
+
+    /// <summary>
+    /// Drops the images of IMAGE_IDS whose mask shares a bit with unloadMask; UNLOAD_SCENEGAME keeps
+    /// those of LOAD_APPENGINE and LOAD_SCENEMENU.
+    /// </summary>
+    public void unloadImages(ulong unloadMask) {
+        for (int i = 0; IMAGE_IDS[i] != -1; i += 2) {
+            if (((ulong)IMAGE_IDS[i + 1] & unloadMask) != 0) {
+                AnimationManager.unloadImage((int)IMAGE_IDS[i]);
+                IMAGE_COUNT--;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Releases what the race scene loaded into the engine: its images and the race car's tables.
+    /// </summary>
+    public void unloadSceneGame() {
+        unloadImages((ulong)UNLOAD_SCENEGAME);
+        m_carNowRacingGearAccels = new int[0];
+        m_carNowRacingGearMaxSpeeds = new int[0];
+        m_carNowRacingGearMinSpeeds = new int[0];
+    }
+
+    public void loadAnimManager3D() {
+        m_animationManager3D.load(m_resourceManager);
+    }
+
+    public void loadSounds() {
+        for (int i = 0; i < UI_SOUND_EVENTS.Length; i++) {
+            m_mediaManager.loadMedia(SOUND_GROUP_UI, UI_SOUND_EVENTS[i], 1);
+        }
+        if (m_mediaJukebox.getTrackCount() == 0) {
+            for (int i = 0; i < BGM_TRACK_EVENTS.Length; i++) {
+                m_mediaJukebox.addTrack(BGM_TRACK_EVENTS[i]);
+            }
+        }
+        m_mediaJukebox.resume();
+    }
+
+    public void unloadSounds() {
+        m_mediaJukebox.suspend();
+        for (int i = 0; i < UI_SOUND_EVENTS.Length; i++) {
+            m_mediaManager.freeMedia(SOUND_GROUP_UI, UI_SOUND_EVENTS[i]);
+        }
+    }
+
+    public void playTransInSound() => m_mediaManager.playMedia(SOUND_GROUP_UI, SOUND_TRANS_IN, 100);
+    public void playTransOutSound() => m_mediaManager.playMedia(SOUND_GROUP_UI, SOUND_TRANS_OUT, 100);
+
+    /// <summary>
+    /// Reads a table of Content/data: one entry per line of whitespace-separated values, '#' lines
+    /// and blank lines skipped.
+    /// </summary>
+    private static string[][] readDataFile(string name) {
+        System.Collections.Generic.List<string[]> lines = new();
+        using (System.IO.StreamReader reader = new(Microsoft.Xna.Framework.TitleContainer.OpenStream("Content/data/" + name))) {
+            string line;
+            while ((line = reader.ReadLine()) != null) {
+                line = line.Trim();
+                if (line.Length != 0 && line[0] != '#') {
+                    lines.Add(line.Split((char[])null, global::System.StringSplitOptions.RemoveEmptyEntries));
+                }
+            }
+        }
+        return lines.ToArray();
+    }
+
+    private static int parseInt(string value) {
+        if (value.StartsWith("0x")) {
+            return (int)uint.Parse(value.Substring(2), global::System.Globalization.NumberStyles.HexNumber);
+        }
+        return int.Parse(value);
+    }
+
+    private void loadCars() {
+        string[][] rows = readDataFile("cars.txt");
+        int n = rows.Length;
+        m_carMakes = new short[n]; m_carDescriptions = new short[n]; m_carSectors = new short[n];
+        m_carMeshChassisResIDs = new short[n]; m_carMeshLODResIDs = new short[n];
+        m_carTextureResIDs = new short[n]; m_carTextureBodykitResIDs = new short[n];
+        m_carLockSector = new short[n]; m_carLockEvent = new short[n]; m_carLockStylepoints = new int[n];
+        m_carPrices = new int[n]; m_carUpgradeScales = new int[n]; m_carFlags = new int[n];
+        m_carDefaultColor = new int[n]; m_carDefaultWheelMeshId = new int[n];
+        m_carChassisYMin = new int[n]; m_carChassisYMax = new int[n];
+        m_carChassisBodykitYMin = new int[n]; m_carChassisBodykitYMax = new int[n];
+        m_carParamTyres = new int[n]; m_carParamSteeringInc = new int[n]; m_carParamSteeringRecentreInc = new int[n];
+        m_carParamSteeringMax = new int[n]; m_carParamRollOffset = new int[n]; m_carParamRollSlope = new int[n];
+        m_carParamRollSteer = new int[n]; m_carEngineSoundHi = new int[n]; m_carEngineSoundMed = new int[n];
+        m_carEngineSoundLo = new int[n]; m_carNumGears = new sbyte[n];
+        m_carGearAccels = new int[n][]; m_carGearMaxSpeeds = new int[n][]; m_carGearMinSpeeds = new int[n][];
+        for (int i = 0; i < n; i++) {
+            string[] r = rows[i];
+            int f = 0;
+            m_carMakes[i] = (short)parseInt(r[f++]);
+            m_carDescriptions[i] = (short)parseInt(r[f++]);
+            m_carSectors[i] = (short)parseInt(r[f++]);
+            m_carMeshChassisResIDs[i] = (short)parseInt(r[f++]);
+            m_carMeshLODResIDs[i] = (short)parseInt(r[f++]);
+            m_carTextureResIDs[i] = (short)parseInt(r[f++]);
+            m_carTextureBodykitResIDs[i] = (short)parseInt(r[f++]);
+            m_carLockSector[i] = (short)parseInt(r[f++]);
+            m_carLockEvent[i] = (short)parseInt(r[f++]);
+            m_carLockStylepoints[i] = parseInt(r[f++]);
+            m_carPrices[i] = parseInt(r[f++]);
+            m_carUpgradeScales[i] = parseInt(r[f++]);
+            m_carFlags[i] = parseInt(r[f++]);
+            m_carDefaultColor[i] = parseInt(r[f++]);
+            m_carDefaultWheelMeshId[i] = parseInt(r[f++]);
+            m_carChassisYMin[i] = parseInt(r[f++]);
+            m_carChassisYMax[i] = parseInt(r[f++]);
+            m_carChassisBodykitYMin[i] = parseInt(r[f++]);
+            m_carChassisBodykitYMax[i] = parseInt(r[f++]);
+            m_carParamTyres[i] = parseInt(r[f++]);
+            m_carParamSteeringInc[i] = parseInt(r[f++]);
+            m_carParamSteeringRecentreInc[i] = parseInt(r[f++]);
+            m_carParamSteeringMax[i] = parseInt(r[f++]);
+            m_carParamRollOffset[i] = parseInt(r[f++]);
+            m_carParamRollSlope[i] = parseInt(r[f++]);
+            m_carParamRollSteer[i] = parseInt(r[f++]);
+            m_carEngineSoundHi[i] = parseInt(r[f++]);
+            m_carEngineSoundMed[i] = parseInt(r[f++]);
+            m_carEngineSoundLo[i] = parseInt(r[f++]);
+            int gears = parseInt(r[f++]);
+            m_carNumGears[i] = (sbyte)gears;
+            m_carGearAccels[i] = new int[gears];
+            m_carGearMaxSpeeds[i] = new int[gears];
+            m_carGearMinSpeeds[i] = new int[gears];
+            for (int g = 0; g < gears; g++) {
+                m_carGearAccels[i][g] = parseInt(r[f++]);
+                m_carGearMaxSpeeds[i][g] = parseInt(r[f++]);
+                m_carGearMinSpeeds[i][g] = parseInt(r[f++]);
+            }
+        }
+    }
+
+    private void loadUpgrades() {
+        System.Collections.Generic.List<UpgradeType> types = new();
+        System.Collections.Generic.List<UpgradeGroup> groups = null;
+        System.Collections.Generic.List<UpgradeItem> items = null;
+        int numCars = getNumCars();
+        foreach (string[] r in readDataFile("upgrades.txt")) {
+            switch (r[0]) {
+                case "type":
+                    types.Add(new UpgradeType());
+                    groups = new();
+                    break;
+                case "group":
+                    UpgradeGroup group = new UpgradeGroup();
+                    group.nameId = (short)parseInt(r[1]);
+                    group.sfxPurchase = parseInt(r[2]);
+                    group.carLevelArray = new int[numCars];
+                    groups.Add(group);
+                    items = new();
+                    break;
+                case "item":
+                    UpgradeItem item = new UpgradeItem();
+                    item.price = parseInt(r[1]);
+                    item.adjustmentF = parseInt(r[2]);
+                    item.meshId = parseInt(r[3]);
+                    items.Add(item);
+                    break;
+            }
+            if (r[0] != "type" && groups.Count != 0) {
+                groups[groups.Count - 1].itemArray = items.ToArray();
+            }
+            UpgradeType type = types[types.Count - 1];
+            type.groupArray = groups.ToArray();
+        }
+        m_careerTunershopTypeArray = types.ToArray();
+        foreach (UpgradeType type in m_careerTunershopTypeArray) {
+            type.menu = menuMake(type.groupArray.Length);
+            foreach (UpgradeGroup group in type.groupArray) {
+                menuAppendItem(type.menu, group.nameId);
+            }
+        }
+    }
+
+    private void loadSectors() {
+        System.Collections.Generic.List<Sector> sectors = new();
+        System.Collections.Generic.List<Event> events = null;
+        foreach (string[] r in readDataFile("sectors.txt")) {
+            int f = 1;
+            if (r[0] == "sector") {
+                Sector s = new Sector();
+                s.nameId = (short)parseInt(r[f++]);
+                s.mapMinimarkerGroup = (short)parseInt(r[f++]);
+                s.mapGroup = (short)parseInt(r[f++]);
+                s.mapTransFlashAnim = (short)parseInt(r[f++]);
+                s.mapTransSectorOutAnim = (short)parseInt(r[f++]);
+                s.mapTransEventInAnim = (short)parseInt(r[f++]);
+                s.mapStartPointIncompleteGroup = (short)parseInt(r[f++]);
+                s.mapStartPointClearedGroup = (short)parseInt(r[f++]);
+                s.mapStartPointPulseAnim = (short)parseInt(r[f++]);
+                s.mapStartPointRotateAnim = (short)parseInt(r[f++]);
+                s.mapTouchX = parseInt(r[f++]);
+                s.mapTouchY = parseInt(r[f++]);
+                s.mapTouchW = parseInt(r[f++]);
+                s.mapTouchH = parseInt(r[f++]);
+                sectors.Add(s);
+                events = new();
+                continue;
+            }
+            Event e = new Event();
+            e.titleId = (short)parseInt(r[f++]);
+            e.type = (byte)parseInt(r[f++]);
+            e.trackId = (byte)parseInt(r[f++]);
+            e.laps = (byte)parseInt(r[f++]);
+            e.purse = parseInt(r[f++]);
+            e.hotCarDamageLimit = parseInt(r[f++]);
+            e.hotCarPlayerCar = parseInt(r[f++]);
+            e.hotCarPlayerCarColor = parseInt(r[f++]);
+            e.costTarget = parseInt(r[f++]);
+            e.timerInterval = (short)parseInt(r[f++]);
+            e.attackerDiffF = parseInt(r[f++]);
+            e.requiredTakedowns = (short)parseInt(r[f++]);
+            e.mapMiniMarker = (short)parseInt(r[f++]);
+            e.mapTrackMesh = (short)parseInt(r[f++]);
+            e.mapTrackStart = (short)parseInt(r[f++]);
+            e.mapTrackEnd = (short)parseInt(r[f++]);
+            e.diffMinF = parseInt(r[f++]);
+            e.diffMaxF = parseInt(r[f++]);
+            e.trafficScaleF = parseInt(r[f++]);
+            e.trafficMax = (byte)parseInt(r[f++]);
+            e.trafficFlags = (byte)parseInt(r[f++]);
+            int opponents = parseInt(r[f++]);
+            e.opponentArray = new int[opponents];
+            e.opponentColorArray = new int[opponents];
+            e.opponentSpoilerIndexArray = new int[opponents];
+            for (int i = 0; i < opponents; i++) {
+                e.opponentArray[i] = parseInt(r[f++]);
+                e.opponentColorArray[i] = parseInt(r[f++]);
+                e.opponentSpoilerIndexArray[i] = parseInt(r[f++]);
+            }
+            events.Add(e);
+            sectors[sectors.Count - 1].eventArray = events.ToArray();
+        }
+        m_sectorArray = sectors.ToArray();
+        m_numTracks = 0;
+        foreach (Sector s in m_sectorArray) {
+            foreach (Event e in s.eventArray) {
+                m_numTracks = (sbyte)Math.max(m_numTracks, e.trackId + 1);
+            }
+        }
+    }
+
+    private void loadSplines() {
+        System.Collections.Generic.List<int[]> boxes = new();
+        System.Collections.Generic.List<int[][]> splines = new();
+        System.Collections.Generic.List<int[]> nodes = null;
+        foreach (string[] r in readDataFile("splines.txt")) {
+            int[] values = new int[r.Length - 1];
+            for (int i = 0; i < values.Length; i++) {
+                values[i] = parseInt(r[i + 1]);
+            }
+            if (r[0] == "spline") {
+                boxes.Add(values);
+                nodes = new();
+                splines.Add(null);
+            } else {
+                nodes.Add(values);
+            }
+            splines[splines.Count - 1] = nodes.ToArray();
+        }
+        m_splineBoundingBoxes = boxes.ToArray();
+        m_splineNodes = splines.ToArray();
+    }
+
+    private void loadObjects() {
+        string[][] rows = readDataFile("objects.txt");
+        int n = 0;
+        foreach (string[] r in rows) {
+            n = Math.max(n, parseInt(r[0]) + 1);
+        }
+        m_objectCarTypes = new short[n]; m_objectMeshIds = new short[n]; m_objectFlags = new short[n];
+        m_objectCosts = new short[n]; m_objectWeights = new int[n]; m_objectHealthMultipliers = new int[n];
+        m_objectColors = new int[n];
+        for (int i = 0; i < n; i++) {
+            m_objectCarTypes[i] = -1;
+            m_objectMeshIds[i] = -1;
+            m_objectColors[i] = unchecked((int)0xFF000000);
+        }
+        foreach (string[] r in rows) {
+            int id = parseInt(r[0]);
+            m_objectCarTypes[id] = (short)parseInt(r[1]);
+            m_objectMeshIds[id] = (short)parseInt(r[2]);
+            m_objectFlags[id] = (short)parseInt(r[3]);
+            m_objectCosts[id] = (short)parseInt(r[4]);
+            m_objectWeights[id] = parseInt(r[5]);
+            m_objectHealthMultipliers[id] = parseInt(r[6]);
+            m_objectColors[id] = parseInt(r[7]);
+        }
+    }
+
+    public int[][] getSplineNodes(int id) => m_splineNodes[id];
+    public int[] getSplineBoundingBox(int id) => m_splineBoundingBoxes[id];
+    public int getObjectCarType(int refType) => m_objectCarTypes[refType];
+    public int getObjectColor(int refType) => m_objectColors[refType];
+    public int getObjectFlags(int refType) => m_objectFlags[refType];
+
+    #endregion
+
+    #region Record stores
+
+    /// <summary>
+    /// Opens a store and returns its first record, or null when the store or record is missing.
+    /// </summary>
+    private static DataInputStream openRecord(string name) {
+        RecordStore rs = RecordStore.openRecordStore(name, false);
+        if (rs == null) {
+            return null;
+        }
+        byte[] data = rs.getNumRecords() > 0 ? rs.getRecord(1) : null;
+        rs.closeRecordStore();
+        return data == null ? null : new DataInputStream(data, 0, data.Length);
+    }
+
+    private static void writeRecord(string name, ByteArrayOutputStream bytes) {
+        byte[] data = bytes.toUnsignedByteArray();
+        RecordStore rs = RecordStore.openRecordStore(name, true);
+        if (rs.getNumRecords() > 0) {
+            rs.setRecord(1, data, 0, data.Length);
+        } else {
+            rs.addRecord(data, 0, data.Length);
+        }
+        rs.closeRecordStore();
+    }
+
+    /// <summary>
+    /// Reads "gamesett". A missing store, or one older than MINIMUM_SUPPORTED_SETTINGS_VERSION or
+    /// newer than this build, keeps the defaults; the tracking flag exists from version 58 on.
+    /// </summary>
+    private void loadRMSAppSettings() {
+        DataInputStream dis = openRecord(RMS_SETTINGS);
+        if (dis == null) {
+            return;
+        }
+        int version = dis.readInt();
+        if (version < MINIMUM_SUPPORTED_SETTINGS_VERSION || version > SETTINGS_VERSION) {
+            return;
+        }
+        s_rmsLastVersion = version;
+        if (version >= SETTINGS_VERSION_FOR_TRACKING) {
+            s_rmsTrackingEnabled = dis.readBoolean();
+        }
+        s_rmsPSADone = dis.readBoolean();
+        s_rmsVibrationEnabled = dis.readBoolean();
+        s_rmsCarMarkersEnabled = dis.readBoolean();
+        s_rmsUnitsMiles = dis.readBoolean();
+        m_sfxVolume = dis.readFloat();
+        m_musicVolume = dis.readFloat();
+        s_rmsNumTimesCallToActionShown = dis.readInt();
+    }
+
+    public void saveRMSAppSettings() {
+        ByteArrayOutputStream bytes = new ByteArrayOutputStream();
+        DataOutputStream dos = new DataOutputStream(bytes);
+        dos.writeInt(SETTINGS_VERSION);
+        dos.writeBoolean(s_rmsTrackingEnabled);
+        dos.writeBoolean(s_rmsPSADone);
+        dos.writeBoolean(s_rmsVibrationEnabled);
+        dos.writeBoolean(s_rmsCarMarkersEnabled);
+        dos.writeBoolean(s_rmsUnitsMiles);
+        dos.writeFloat(m_sfxVolume);
+        dos.writeFloat(m_musicVolume);
+        dos.writeInt(s_rmsNumTimesCallToActionShown);
+        writeRecord(RMS_SETTINGS, bytes);
+    }
+
+    /// <summary>
+    /// Reads "gamedata" over the defaults of resetRMSGameData; a missing or unsupported store
+    /// leaves the defaults. Every table is preceded by its length, and only the entries that fit
+    /// the current tables are kept.
+    /// </summary>
+    private void loadRMSGameData() {
+        resetRMSGameData();
+        DataInputStream dis = openRecord(RMS_DATA);
+        if (dis == null) {
+            return;
+        }
+        int version = dis.readInt();
+        if (version < MINIMUM_SUPPORTED_SETTINGS_VERSION || version > SETTINGS_VERSION) {
+            return;
+        }
+        s_rmsGameExists = dis.readBoolean();
+        s_rmsActiveCarIndex = dis.readByte();
+        s_rmsCareerMoney = dis.readInt();
+        s_rmsCareerStylePoints = dis.readInt();
+        s_rmsSectorUnlockedQuickRace = dis.readByte();
+        m_rmsRaceInProgress = dis.readBoolean();
+        m_rmsNumTimesTutorialStartup = dis.readInt();
+        m_currentRaceSectorIndex = dis.readByte();
+        m_currentRaceEventIndex = dis.readByte();
+        int n = dis.readInt();
+        for (int i = 0; i < n; i++) {
+            bool shown = dis.readBoolean();
+            if (i < s_rmsEventTypeLoadHintShown.Length) s_rmsEventTypeLoadHintShown[i] = shown;
+        }
+        n = dis.readInt();
+        for (int s = 0; s < n; s++) {
+            int m = dis.readInt();
+            for (int e = 0; e < m; e++) {
+                bool cleared = dis.readBoolean();
+                if (s < s_rmsEventsCleared.Length && e < s_rmsEventsCleared[s].Length) s_rmsEventsCleared[s][e] = cleared;
+            }
+        }
+        n = dis.readInt();
+        for (int c = 0; c < n; c++) {
+            short owned = dis.readShort();
+            int color = dis.readInt();
+            bool heightSet = dis.readBoolean();
+            int height = dis.readInt();
+            if (c < getNumCars()) {
+                s_rmsCarsOwned[c] = owned;
+                m_rmsCarColors[c] = color;
+                m_rmsCarSuspensionHeightSet[c] = heightSet;
+                m_rmsCarSuspensionHeightValue[c] = height;
+            }
+        }
+        n = dis.readInt();
+        for (int t = 0; t < n; t++) {
+            int groups = dis.readInt();
+            for (int g = 0; g < groups; g++) {
+                int cars = dis.readInt();
+                for (int c = 0; c < cars; c++) {
+                    int level = dis.readByte();
+                    if (t < m_careerTunershopTypeArray.Length && g < m_careerTunershopTypeArray[t].groupArray.Length && c < getNumCars()) {
+                        m_careerTunershopTypeArray[t].groupArray[g].carLevelArray[c] = level;
+                    }
+                }
+            }
+        }
+        readInts(dis, s_rmsTrackBestLapTimes);
+        readInts(dis, s_rmsTrackBestRaceTimes);
+        readInts(dis, s_rmsTrackBiggestStylepoints);
+        readInts(dis, s_rmsTrackBiggestDriftEventScores);
+        countCarsOwned();
+    }
+
+    private static void readInts(DataInputStream dis, int[] values) {
+        int n = dis.readInt();
+        for (int i = 0; i < n; i++) {
+            int v = dis.readInt();
+            if (i < values.Length) values[i] = v;
+        }
+    }
+
+    private static void writeInts(DataOutputStream dos, int[] values) {
+        dos.writeInt(values.Length);
+        for (int i = 0; i < values.Length; i++) {
+            dos.writeInt(values[i]);
+        }
+    }
+
+    public void saveRMSGameData() {
+        ByteArrayOutputStream bytes = new ByteArrayOutputStream();
+        DataOutputStream dos = new DataOutputStream(bytes);
+        dos.writeInt(SETTINGS_VERSION);
+        dos.writeBoolean(s_rmsGameExists);
+        dos.writeByte(s_rmsActiveCarIndex);
+        dos.writeInt(s_rmsCareerMoney);
+        dos.writeInt(s_rmsCareerStylePoints);
+        dos.writeByte(s_rmsSectorUnlockedQuickRace);
+        dos.writeBoolean(m_rmsRaceInProgress);
+        dos.writeInt(m_rmsNumTimesTutorialStartup);
+        dos.writeByte(m_currentRaceSectorIndex);
+        dos.writeByte(m_currentRaceEventIndex);
+        dos.writeInt(s_rmsEventTypeLoadHintShown.Length);
+        foreach (bool shown in s_rmsEventTypeLoadHintShown) {
+            dos.writeBoolean(shown);
+        }
+        dos.writeInt(s_rmsEventsCleared.Length);
+        foreach (bool[] sector in s_rmsEventsCleared) {
+            dos.writeInt(sector.Length);
+            foreach (bool cleared in sector) {
+                dos.writeBoolean(cleared);
+            }
+        }
+        dos.writeInt(getNumCars());
+        for (int c = 0; c < getNumCars(); c++) {
+            dos.writeShort(s_rmsCarsOwned[c]);
+            dos.writeInt(m_rmsCarColors[c]);
+            dos.writeBoolean(m_rmsCarSuspensionHeightSet[c]);
+            dos.writeInt(m_rmsCarSuspensionHeightValue[c]);
+        }
+        dos.writeInt(m_careerTunershopTypeArray.Length);
+        foreach (UpgradeType type in m_careerTunershopTypeArray) {
+            dos.writeInt(type.groupArray.Length);
+            foreach (UpgradeGroup group in type.groupArray) {
+                dos.writeInt(group.carLevelArray.Length);
+                foreach (int level in group.carLevelArray) {
+                    dos.writeByte(level);
+                }
+            }
+        }
+        writeInts(dos, s_rmsTrackBestLapTimes);
+        writeInts(dos, s_rmsTrackBestRaceTimes);
+        writeInts(dos, s_rmsTrackBiggestStylepoints);
+        writeInts(dos, s_rmsTrackBiggestDriftEventScores);
+        writeRecord(RMS_DATA, bytes);
+    }
+
+    /// <summary>
+    /// The career of a new game: the starting wallet, no car, nothing cleared, bought or recorded.
+    /// The tutorial start-up count is kept, so a new career does not replay it.
+    /// </summary>
+    public void resetRMSGameData() {
+        int numCars = getNumCars();
+        s_rmsGameExists = false;
+        s_rmsActiveCarIndex = NULL_VALUE;
+        s_rmsCareerMoney = CAREER_INITIAL_WALLET;
+        s_rmsCareerStylePoints = 0;
+        s_rmsSectorUnlockedQuickRace = 0;
+        m_rmsRaceInProgress = false;
+        m_currentRaceSectorIndex = 0;
+        m_currentRaceEventIndex = 0;
+        s_rmsEventTypeLoadHintShown = new bool[10];
+        s_rmsEventsCleared = new bool[m_sectorArray.Length][];
+        for (int s = 0; s < m_sectorArray.Length; s++) {
+            s_rmsEventsCleared[s] = new bool[m_sectorArray[s].eventArray.Length];
+        }
+        s_rmsCarsOwned = new short[numCars];
+        m_rmsCarColors = new int[numCars];
+        m_rmsCarSuspensionHeightSet = new bool[numCars];
+        m_rmsCarSuspensionHeightValue = new int[numCars];
+        for (int c = 0; c < numCars; c++) {
+            m_rmsCarColors[c] = m_carDefaultColor[c];
+        }
+        foreach (UpgradeType type in m_careerTunershopTypeArray) {
+            foreach (UpgradeGroup group in type.groupArray) {
+                fillArray(group.carLevelArray, 0);
+            }
+        }
+        s_rmsTrackBestLapTimes = new int[m_numTracks];
+        s_rmsTrackBestRaceTimes = new int[m_numTracks];
+        s_rmsTrackBiggestStylepoints = new int[m_numTracks];
+        s_rmsTrackBiggestDriftEventScores = new int[m_sectorArray[NUM_CAREER_SECTORS].eventArray.Length];
+        countCarsOwned();
+    }
+
+    #endregion
 }

@@ -26,6 +26,10 @@ namespace nf9_xna
 		public const int MEDIATYPE_IMA4 = 5;
 		public const int MEDIATYPE_PMD_MIDI = 6;
 		public const int MEDIATYPE_PMD_QCP = 7;
+
+		// Playing groups: the music group (AppEngine.SOUND_GROUP_BGM) and the interface sounds.
+		public const int GROUP_GAME = 0;
+		public const int GROUP_MENU = 1;
 		
 		private float m_globalVolume;
 		private float m_musicVolume;
