@@ -1524,5 +1524,592 @@ namespace nf9_xna
         {
             return (m_windowCurPage == 0);
         }
+
+        //////////////////////////////////////
+        // Strings
+        //////////////////////////////////////
+
+        /// <summary>
+        /// The string from the ring of MAX_GETSTRING_BUFFERS buffers, valid until that many further
+        /// calls.
+        /// </summary>
+        public SDKStringIM getString(int stringId)
+        {
+            SDKStringIM str = m_sdkStringInstances[m_getStringInstance];
+            m_getStringInstance = (m_getStringInstance + 1) % MAX_GETSTRING_BUFFERS;
+            SDKUtils.getString(stringId, ref str);
+            return str;
+        }
+
+        public void drawString(Graphics g, int stringId, int font, int x, int y, int anchor)
+        {
+            drawString(g, getString(stringId), font, x, y, anchor);
+        }
+
+        public void drawString(Graphics g, SDKStringIM str, int font, int x, int y, int anchor)
+        {
+            SDKUtils.setGraphics(g);
+            SDKUtils.setFont(s_fonts[font]);
+            SDKUtils.drawString(str, x, y, anchor);
+        }
+
+        public int getStringWidth(int stringId, int font)
+        {
+            return getStringWidth(getString(stringId), font);
+        }
+
+        public int getStringWidth(SDKStringIM str, int font)
+        {
+            SDKUtils.setFont(s_fonts[font]);
+            return SDKUtils.getStringWidth(str);
+        }
+
+        public int getLineHeight(int font)
+        {
+            return ((SDKFont)s_fonts[font]).getLineHeight();
+        }
+
+        /// <summary>
+        /// The placeholder fonts have no descenders, so capitals fill the whole line.
+        /// </summary>
+        public int getLineHeightAllCaps(int font)
+        {
+            return getLineHeight(font);
+        }
+
+        /// <summary>
+        /// Writes number into si, with a ',' between groups of three digits when separators is set.
+        /// </summary>
+        public void intToSDKString(int number, bool separators, SDKStringIM si)
+        {
+            si.setLength(0);
+            si.append(separators ? number.ToString("#,0", global::System.Globalization.CultureInfo.InvariantCulture) : number.ToString());
+        }
+
+        /// <summary>
+        /// Writes a time in milliseconds as m:ss with the given number of decimals (up to
+        /// MAX_TIME_DECIMALS), e.g. 83456 with 1 decimal gives 1:23.4.
+        /// </summary>
+        public void timeToSDKString(int milliseconds, int decimals, SDKStringIM str)
+        {
+            int minutes = milliseconds / (MILLISECONDS_IN_SECOND * SECONDS_IN_MINUTE);
+            int seconds = (milliseconds / MILLISECONDS_IN_SECOND) % SECONDS_IN_MINUTE;
+            str.setLength(0);
+            str.append(minutes + ":" + (seconds < 10 ? "0" : "") + seconds);
+            if (decimals > 0)
+            {
+                decimals = midp.Math.min(decimals, MAX_TIME_DECIMALS);
+                int fraction = milliseconds % MILLISECONDS_IN_SECOND;
+                for (int i = decimals; i < MAX_TIME_DECIMALS; i++)
+                {
+                    fraction /= 10;
+                }
+                str.append("." + fraction.ToString().PadLeft(decimals, '0'));
+            }
+        }
+
+        //////////////////////////////////////
+        // Array helpers
+        //////////////////////////////////////
+        public static int indexOf(int value, short[] array)
+        {
+            for (int i = 0; i < array.Length; i++)
+            {
+                if (array[i] == value) return i;
+            }
+            return -1;
+        }
+
+        public static int indexOf(int value, byte[] array)
+        {
+            for (int i = 0; i < array.Length; i++)
+            {
+                if (array[i] == value) return i;
+            }
+            return -1;
+        }
+
+        public static int indexOf(int value, int[] array, int startIndex)
+        {
+            for (int i = startIndex; i < array.Length; i++)
+            {
+                if (array[i] == value) return i;
+            }
+            return -1;
+        }
+
+        public static void fillArray(int[] array, int value)
+        {
+            for (int i = 0; i < array.Length; i++)
+            {
+                array[i] = value;
+            }
+        }
+
+        //////////////////////////////////////
+        // Settings
+        //////////////////////////////////////
+        public bool areCarMarkersEnabled() { return s_rmsCarMarkersEnabled; }
+        public void setCarMarkersEnabled(bool enabled) { s_rmsCarMarkersEnabled = enabled; }
+        public bool areUnitsMiles() { return s_rmsUnitsMiles; }
+        public void setUnitsMiles(bool miles) { s_rmsUnitsMiles = miles; }
+
+        //////////////////////////////////////
+        // Career RMS values
+        //////////////////////////////////////
+        public int rmsGetActiveCarIndex() { return s_rmsActiveCarIndex; }
+        public void rmsSetActiveCarIndex(sbyte carIndex) { s_rmsActiveCarIndex = carIndex; }
+        public int rmsGetCareerMoney() { return s_rmsCareerMoney; }
+        public int rmsGetCareerStylepoints() { return s_rmsCareerStylePoints; }
+        public void rmsSetGameExists(bool exists) { s_rmsGameExists = exists; }
+        public void rmsSetRaceInProgress(bool inProgress) { m_rmsRaceInProgress = inProgress; }
+        public int rmsGetTrackBestRaceTime(byte trackId) { return s_rmsTrackBestRaceTimes[trackId]; }
+        public int rmsGetTrackBiggestStylepoints(byte trackId) { return s_rmsTrackBiggestStylepoints[trackId]; }
+        public int rmsGetDriftEventScore(int eventIndex) { return s_rmsTrackBiggestDriftEventScores[eventIndex]; }
+
+        public bool rmsGetCurrentCarBodyKit()
+        {
+            return getTunershopCurrentGroupLevel(ACC_TYPE_VISUALS, ACC_VIS_BODYKIT) != 0;
+        }
+
+        public int rmsGetCurrentCarWheelIndex()
+        {
+            return getTunershopCurrentGroupLevel(ACC_TYPE_VISUALS, ACC_VIS_WHEELS);
+        }
+
+        public int rmsGetCurrentCarSusHeight() { return m_rmsCarSuspensionHeightValue[s_rmsActiveCarIndex]; }
+        public bool rmsGetCurrentCarSusHeightSet() { return m_rmsCarSuspensionHeightSet[s_rmsActiveCarIndex]; }
+
+        public void rmsSetCurrentCarSusHeight(int susHeightF)
+        {
+            m_rmsCarSuspensionHeightValue[s_rmsActiveCarIndex] = susHeightF;
+            m_rmsCarSuspensionHeightSet[s_rmsActiveCarIndex] = true;
+        }
+
+        //////////////////////////////////////
+        // Cars
+        //////////////////////////////////////
+        public int getNumCars() { return m_carPrices.Length; }
+
+        /// <summary>
+        /// Buyable cars are those with a price; the tables list them first.
+        /// </summary>
+        public int getNumCarsBuyable()
+        {
+            int n = 0;
+            while (n < m_carPrices.Length && m_carPrices[n] > 0)
+            {
+                n++;
+            }
+            return n;
+        }
+
+        public int getCarPrice(int carIndex) { return m_carPrices[carIndex]; }
+        public int getCarUnlockSector(int carIndex) { return m_carLockSector[carIndex]; }
+        public int getCarUnlockEvent(int carIndex) { return m_carLockEvent[carIndex]; }
+        public int getRequiredStylePointsForCar(int carIndex) { return m_carLockStylepoints[carIndex]; }
+        public int getCarDefaultColor(int carIndex) { return m_carDefaultColor[carIndex]; }
+        public int getCarDefaultWheelMeshId(int carIndex) { return m_carDefaultWheelMeshId[carIndex]; }
+        public bool getCarFlags(int carIndex, int mask) { return (m_carFlags[carIndex] & mask) != 0; }
+        public int getCarMeshChassisResID(int carIndex) { return m_carMeshChassisResIDs[carIndex]; }
+        public int getCarTextureResID(int carIndex) { return m_carTextureResIDs[carIndex]; }
+        public int getCarTextureBodykitResID(int carIndex) { return m_carTextureBodykitResIDs[carIndex]; }
+        public int getCarNumGears(int carIndex) { return m_carNumGears[carIndex]; }
+        public int getCarGearAccel(int carIndex, int gear) { return m_carGearAccels[carIndex][gear]; }
+        public int getCarGearMaxSpeed(int carIndex, sbyte gear) { return m_carGearMaxSpeeds[carIndex][gear]; }
+        public int getCarParamSteeringInc(int carIndex) { return m_carParamSteeringInc[carIndex]; }
+
+        public int getCarChassisYMinF(int carIndex, bool bodyKit)
+        {
+            return bodyKit ? m_carChassisBodykitYMin[carIndex] : m_carChassisYMin[carIndex];
+        }
+
+        public int getCarChassisYMaxF(int carIndex, bool bodyKit)
+        {
+            return bodyKit ? m_carChassisBodykitYMax[carIndex] : m_carChassisYMax[carIndex];
+        }
+
+        /// <summary>
+        /// A style-point requirement takes priority; otherwise the car opens when its unlock event
+        /// is cleared. Cars with neither are always open.
+        /// </summary>
+        public bool isCarUnlocked(int carIndex)
+        {
+            if (m_carLockStylepoints[carIndex] > 0)
+            {
+                return s_rmsCareerStylePoints >= m_carLockStylepoints[carIndex];
+            }
+            if (m_carLockSector[carIndex] >= 0)
+            {
+                return getEventClearedStatus(m_carLockSector[carIndex], m_carLockEvent[carIndex]);
+            }
+            return true;
+        }
+
+        private void countCarsOwned()
+        {
+            int owned = 0;
+            int numBuyable = getNumCarsBuyable();
+            for (int i = 0; i < s_rmsCarsOwned.Length; i++)
+            {
+                owned += (s_rmsCarsOwned[i] != 0) ? 1 : 0;
+            }
+            s_careerNumCarsOwned = (sbyte)owned;
+            s_carsNotOwned = new short[midp.Math.max(0, numBuyable - owned)];
+            for (int i = 0, n = 0; i < numBuyable; i++)
+            {
+                if (s_rmsCarsOwned[i] == 0 && n < s_carsNotOwned.Length)
+                {
+                    s_carsNotOwned[n++] = (short)i;
+                }
+            }
+        }
+
+        public int getCareerNumCarsOwned() { return s_careerNumCarsOwned; }
+
+        public int getNthOwnedCar(sbyte n)
+        {
+            for (int i = 0; i < s_rmsCarsOwned.Length; i++)
+            {
+                if (s_rmsCarsOwned[i] != 0 && n-- == 0)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// Pays the car's price from the career wallet and adds it to the owned cars; without
+        /// enough money, or for a car already owned, nothing changes.
+        /// </summary>
+        public void purchaseCareerCar(sbyte carIndex)
+        {
+            int price = m_carPrices[carIndex];
+            if (s_rmsCarsOwned[carIndex] != 0 || s_rmsCareerMoney < price)
+            {
+                return;
+            }
+            s_rmsCareerMoney -= price;
+            s_rmsCarsOwned[carIndex] = 1;
+            m_rmsCarColors[carIndex] = m_carDefaultColor[carIndex];
+            countCarsOwned();
+        }
+
+        /// <summary>
+        /// Half the car's price is paid back; its upgrades go with it.
+        /// </summary>
+        public int getCareerCarWorth(int carIndex)
+        {
+            return m_carPrices[carIndex] >> 1;
+        }
+
+        public void sellCareerCar(sbyte carIndex)
+        {
+            if (s_rmsCarsOwned[carIndex] == 0)
+            {
+                return;
+            }
+            s_rmsCareerMoney = midp.Math.min(MAX_CASH, s_rmsCareerMoney + getCareerCarWorth(carIndex));
+            s_rmsCarsOwned[carIndex] = 0;
+            m_rmsCarSuspensionHeightSet[carIndex] = false;
+            foreach (UpgradeType type in m_careerTunershopTypeArray)
+            {
+                foreach (UpgradeGroup group in type.groupArray)
+                {
+                    group.carLevelArray[carIndex] = 0;
+                }
+            }
+            countCarsOwned();
+        }
+
+        //////////////////////////////////////
+        // Tuner shop
+        //////////////////////////////////////
+        public int getCarAccessoryLevel(int carIndex, int type, int group)
+        {
+            return m_careerTunershopTypeArray[type].groupArray[group].carLevelArray[carIndex];
+        }
+
+        public int getTunershopCurrentGroupLevel(int type, int group)
+        {
+            return getCarAccessoryLevel(s_rmsActiveCarIndex, type, group);
+        }
+
+        /// <summary>
+        /// The price of the next level after carUpgradeLevel (the last level when none is left),
+        /// scaled by the car's upgrade scale.
+        /// </summary>
+        public int getCarAccessoryCost(int carIndex, int type, int group, int carUpgradeLevel)
+        {
+            UpgradeItem[] items = m_careerTunershopTypeArray[type].groupArray[group].itemArray;
+            int level = midp.Math.min(carUpgradeLevel + 1, items.Length - 1);
+            return (int)(((long)items[level].price * m_carUpgradeScales[carIndex]) >> 16);
+        }
+
+        /// <summary>
+        /// Buys level nextLevel of a group for a car at the price of the step to it; refused
+        /// without the money.
+        /// </summary>
+        public void purchaseCareerTunerAccessory(int carIndex, int type, int group, int nextLevel)
+        {
+            int cost = getCarAccessoryCost(carIndex, type, group, nextLevel - 1);
+            if (s_rmsCareerMoney < cost)
+            {
+                return;
+            }
+            s_rmsCareerMoney -= cost;
+            m_careerTunershopTypeArray[type].groupArray[group].carLevelArray[carIndex] = nextLevel;
+        }
+
+        /// <summary>
+        /// Takes the body kit off the active car and pays back half of what it cost.
+        /// </summary>
+        public void sellBodyKit()
+        {
+            int carIndex = s_rmsActiveCarIndex;
+            UpgradeGroup group = m_careerTunershopTypeArray[ACC_TYPE_VISUALS].groupArray[ACC_VIS_BODYKIT];
+            if (group.carLevelArray[carIndex] == 0)
+            {
+                return;
+            }
+            int refund = getCarAccessoryCost(carIndex, ACC_TYPE_VISUALS, ACC_VIS_BODYKIT, group.carLevelArray[carIndex] - 1) >> 1;
+            s_rmsCareerMoney = midp.Math.min(MAX_CASH, s_rmsCareerMoney + refund);
+            group.carLevelArray[carIndex] = 0;
+        }
+
+        /// <summary>
+        /// The 16.16 multiplier that level gives the performance group (ACC_PERF_*).
+        /// </summary>
+        public int getUpgradeAdjustment(int perfGroup, int level)
+        {
+            UpgradeItem[] items = m_careerTunershopTypeArray[ACC_TYPE_PERF].groupArray[perfGroup].itemArray;
+            return items[midp.Math.min(level, items.Length - 1)].adjustmentF;
+        }
+
+        public int getCareerAccessoryAdjustment(int perfGroup, int carIndex)
+        {
+            return getUpgradeAdjustment(perfGroup, getCarAccessoryLevel(carIndex, ACC_TYPE_PERF, perfGroup));
+        }
+
+        public int getMaxCareerAccessoryAdjustment(int perfGroup)
+        {
+            return getUpgradeAdjustment(perfGroup, int.MaxValue);
+        }
+
+        //////////////////////////////////////
+        // Career
+        //////////////////////////////////////
+        public Sector getSector(int sectorIndex) { return m_sectorArray[sectorIndex]; }
+        public Event getEvent(int sectorIndex, int eventIndex) { return m_sectorArray[sectorIndex].eventArray[eventIndex]; }
+        public Sector getCurrentSector() { return m_sectorArray[m_currentRaceSectorIndex]; }
+        public Event getCurrentEvent() { return getEvent(m_currentRaceSectorIndex, m_currentRaceEventIndex); }
+        public int getCurrentRaceSectorIndex() { return m_currentRaceSectorIndex; }
+        public int getCurrentRaceEventIndex() { return m_currentRaceEventIndex; }
+        public void setCurrentRaceSectorIndex(int sectorIndex) { m_currentRaceSectorIndex = (sbyte)sectorIndex; }
+        public void setCurrentRaceEventIndex(int eventIndex) { m_currentRaceEventIndex = (sbyte)eventIndex; }
+        public int getNumSectorsInCareer() { return NUM_CAREER_SECTORS; }
+        public int getNumSectorsInCareerIncludingBonuses() { return NUM_CAREER_SECTORS_WITH_BONUS; }
+        public bool isCurrentRaceCareer() { return m_currentRaceType == RACE_TYPE_CAREER; }
+
+        public bool getEventClearedStatus(int sectorIndex, int eventIndex)
+        {
+            return s_rmsEventsCleared[sectorIndex][eventIndex];
+        }
+
+        /// <summary>
+        /// Events cleared in the career sectors, bonus sector not counted.
+        /// </summary>
+        public int getEventClearedCount()
+        {
+            int count = 0;
+            for (int s = 0; s < NUM_CAREER_SECTORS; s++)
+            {
+                foreach (bool cleared in s_rmsEventsCleared[s])
+                {
+                    count += cleared ? 1 : 0;
+                }
+            }
+            return count;
+        }
+
+        public int getTotalEvents()
+        {
+            int total = 0;
+            for (int s = 0; s < NUM_CAREER_SECTORS; s++)
+            {
+                total += m_sectorArray[s].eventArray.Length;
+            }
+            return total;
+        }
+
+        public int getTotalEventsAndDrift()
+        {
+            return getTotalEvents() + m_sectorArray[NUM_CAREER_SECTORS].eventArray.Length;
+        }
+
+        public bool isGameFinished()
+        {
+            return getEventClearedCount() >= NUM_CAREER_EVENTS;
+        }
+
+        /// <summary>
+        /// A career sector opens after every eight events cleared (the bonus sector after all 24);
+        /// inside it an event opens once the events its CAREER_PROGRESSION mask names (LEVEL_n = event
+        /// n-1 of that sector) are all cleared. Sectors past the bonus one are always open.
+        /// </summary>
+        public bool isEventUnlocked(int sectorIndex, int eventIndex)
+        {
+            if (sectorIndex >= NUM_CAREER_SECTORS_WITH_BONUS)
+            {
+                return true;
+            }
+            if ((getEventClearedCount() >> 3) < sectorIndex)
+            {
+                return false;
+            }
+            int mask = CAREER_PROGRESSION[sectorIndex, eventIndex];
+            bool[] cleared = s_rmsEventsCleared[sectorIndex];
+            for (int i = 0; i < cleared.Length; i++)
+            {
+                if ((mask & (1 << i)) != 0 && !cleared[i])
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        // Name string of each event type.
+        private static readonly short[] EVENT_TYPE_NAMES = { 149, 146, 148, 150, 147, 151, 145, 144, 237, 334 };
+
+        public int getEventName(byte type)
+        {
+            return EVENT_TYPE_NAMES[type];
+        }
+
+        //////////////////////////////////////
+        // Race setup
+        //////////////////////////////////////
+        public void setRaceParameters(int raceType)
+        {
+            m_currentRaceType = raceType;
+            if (s_rmsActiveCarIndex >= 0)
+            {
+                setCarNowRacingParameters();
+            }
+        }
+
+        /// <summary>
+        /// A quick race takes a random open event of the career sectors opened so far.
+        /// </summary>
+        public void setRandomCurrentRaceEvent()
+        {
+            int numSectors = midp.Math.min(NUM_CAREER_SECTORS, (getEventClearedCount() >> 3) + 1);
+            int sectorIndex = rand(0, numSectors - 1);
+            Event[] events = m_sectorArray[sectorIndex].eventArray;
+            int eventIndex;
+            do
+            {
+                eventIndex = rand(0, events.Length - 1);
+            }
+            while (!isEventUnlocked(sectorIndex, eventIndex));
+            setCurrentRaceSectorIndex(sectorIndex);
+            setCurrentRaceEventIndex(eventIndex);
+        }
+
+        /// <summary>
+        /// Copies the active car's handling and gears for the race, scaled by its performance
+        /// upgrades: engine the top speeds, transmission the acceleration, tyres the steering and
+        /// nitro the nitro extra.
+        /// </summary>
+        public void setCarNowRacingParameters()
+        {
+            int car = s_rmsActiveCarIndex;
+            int engine = getCareerAccessoryAdjustment(ACC_PERF_ENGINE, car);
+            int transmission = getCareerAccessoryAdjustment(ACC_PERF_TRANSMISSION, car);
+            int tyres = getCareerAccessoryAdjustment(ACC_PERF_TYRES, car);
+            m_carNowRacingParamTyres = MathExt.Fmul(m_carParamTyres[car], tyres);
+            m_carNowRacingParamSteeringInc = MathExt.Fmul(m_carParamSteeringInc[car], tyres);
+            m_carNowRacingParamSteeringRecentreInc = MathExt.Fmul(m_carParamSteeringRecentreInc[car], tyres);
+            m_carNowRacingParamSteeringMax = m_carParamSteeringMax[car];
+            m_carNowRacingParamRollOffset = m_carParamRollOffset[car];
+            m_carNowRacingParamRollSlope = m_carParamRollSlope[car];
+            m_carNowRacingParamRollSteer = m_carParamRollSteer[car];
+            int gears = m_carNumGears[car];
+            m_carNowRacingGearAccels = new int[gears];
+            m_carNowRacingGearMaxSpeeds = new int[gears];
+            m_carNowRacingGearMinSpeeds = new int[gears];
+            for (int g = 0; g < gears; g++)
+            {
+                m_carNowRacingGearAccels[g] = MathExt.Fmul(m_carGearAccels[car][g], transmission);
+                m_carNowRacingGearMaxSpeeds[g] = MathExt.Fmul(m_carGearMaxSpeeds[car][g], engine);
+                m_carNowRacingGearMinSpeeds[g] = MathExt.Fmul(m_carGearMinSpeeds[car][g], engine);
+            }
+            m_carNowRacingNitroExtra = getCareerAccessoryAdjustment(ACC_PERF_NITRO, car) - 65536;
+        }
+
+        public int getCarNowRacingParamSteeringInc() { return m_carNowRacingParamSteeringInc; }
+        public int getCarNowRacingParamSteeringMax() { return m_carNowRacingParamSteeringMax; }
+        public int getCarNowRacingParamSteeringRecentreInc() { return m_carNowRacingParamSteeringRecentreInc; }
+        public int getCarNumGears() { return m_carNowRacingGearAccels.Length; }
+
+        /// <summary>
+        /// Quick races always run QUICKRACE_NUM_LAPS; other races the event's laps.
+        /// </summary>
+        public void setNextRaceNumLaps(byte laps)
+        {
+            m_nextRaceNumLaps = (sbyte)((m_currentRaceType == RACE_TYPE_QUICK) ? QUICKRACE_NUM_LAPS : laps);
+        }
+
+        public void loadTrack(byte trackId)
+        {
+            m_currentTrack = trackId;
+        }
+
+        //////////////////////////////////////
+        // Video
+        //////////////////////////////////////
+
+        // Movie file of each video id that is played.
+        private const int VIDEO_NEW_CAREER = 539;
+
+        public void playVideo(int videoId)
+        {
+            m_currentVideoId = videoId;
+            m_jukeboxWasPlayingAtVideoStart = m_mediaJukebox != null && !m_mediaJukebox.isPaused();
+            if (m_jukeboxWasPlayingAtVideoStart)
+            {
+                m_mediaJukebox.suspend();
+            }
+            m_videoPlayer = new MoviePlayer(videoId == VIDEO_NEW_CAREER ? "Movie01.wmv" : "Movie" + videoId + ".wmv");
+            m_videoPlayer.start();
+            m_videoPlaying = true;
+        }
+
+        public bool isVideoPlaying()
+        {
+            return m_videoPlaying;
+        }
+
+        private void updateVideo(int timeStep)
+        {
+            if (!m_videoPlaying)
+            {
+                return;
+            }
+            m_videoPlayer.update(timeStep);
+            if (!m_videoPlayer.isPlaying())
+            {
+                m_videoPlaying = false;
+                m_currentVideoId = -1;
+                m_videoPlayer = null;
+                if (m_jukeboxWasPlayingAtVideoStart)
+                {
+                    m_jukeboxWasPlayingAtVideoStart = false;
+                    m_mediaJukebox.resume();
+                }
+            }
+        }
     }
 }

@@ -510,6 +510,823 @@ namespace nf9_xna
             midp.System.println("AppEngine.setFullScreenMode() is not implemented");
         }
 
+        //////////////////////////////////////
+        // Fixed-point scene graph helpers
+        //////////////////////////////////////
+        public static void setTranslationx(Node node, int txF, int tyF, int tzF)
+        {
+            node.setTranslationx(txF, tyF, tzF);
+        }
+
+        public static void setScalex(Node node, int scaleF)
+        {
+            node.setScalex(scaleF, scaleF, scaleF);
+        }
+
+        public static void setScalex(Node node, int sxF, int syF, int szF)
+        {
+            node.setScalex(sxF, syF, szF);
+        }
+
+        /// <summary>
+        /// Scales the node evenly; a node the model does not have (null) is skipped.
+        /// </summary>
+        public static void setScaleSafex(Node node, int scaleF)
+        {
+            if (node != null)
+            {
+                setScalex(node, scaleF);
+            }
+        }
+
+        public static void setScaleSafeByJSR184_CAR_SCALE(Node node)
+        {
+            setScaleSafex(node, GlobalConstants.JSR184_CAR_SCALE);
+        }
+
+        public static void setOrientationx(Node node, int angleF, int axF, int ayF, int azF)
+        {
+            node.setOrientationx(angleF, axF, ayF, azF);
+        }
+
+        public static void postRotatex(Transform transform, int angleF, int axF, int ayF, int azF)
+        {
+            transform.postRotatex(angleF, axF, ayF, azF);
+        }
+
+        public static void postScalex(Transform transform, int sxF, int syF, int szF)
+        {
+            transform.postScalex(sxF, syF, szF);
+        }
+
+        public static void setPerspectivex(Camera camera, int fovyF, int aspectF, int nearF, int farF)
+        {
+            const float f16 = 1.0f / 65536.0f;
+            camera.setPerspective(fovyF * f16, aspectF * f16, nearF * f16, farF * f16);
+        }
+
+        /// <summary>
+        /// Transforms the 16.16 vector (x, y, z, w) in place.
+        /// </summary>
+        public static void transformx(Transform transform, int[] vectorF)
+        {
+            float[] v = getCanvas().s_tempFloat4;
+            for (int i = 0; i < 4; i++)
+            {
+                v[i] = vectorF[i] / 65536.0f;
+            }
+            transform.transform(ref v);
+            for (int i = 0; i < 4; i++)
+            {
+                vectorF[i] = (int)(v[i] * 65536.0f);
+            }
+        }
+
+        /// <summary>
+        /// Carries the 16.16 point in result from the space of node into that of target.
+        /// </summary>
+        public static void getTransformedPointx(Node node, Node target, ref int[] result)
+        {
+            Transform t = getCanvas().s_tempTransform;
+            node.getTransformTo(target, t);
+            transformx(t, result);
+        }
+
+        public static void helperApplyAlphax(Node node, int alphaF)
+        {
+            node.setAlphaFactorx(alphaF);
+        }
+
+        /// <summary>
+        /// Gives every mesh under node the colour (ARGB) as its vertex colour.
+        /// </summary>
+        public static void helperApplyColor(Node node, int color)
+        {
+            Mesh mesh = Mesh.m3g_cast(node);
+            Group group = Group.m3g_cast(node);
+            if (mesh != null)
+            {
+                mesh.getVertexBuffer().setDefaultColor(color);
+            }
+            else if (group != null)
+            {
+                for (int i = 0; i < group.getChildCount(); i++)
+                {
+                    helperApplyColor(group.getChild(i), color);
+                }
+            }
+        }
+
+        //////////////////////////////////////
+        // Soft keys
+        //////////////////////////////////////
+
+        // Soft key command IDs are bits: 1 back, 2 next, 4 home, 8 purchase/select, 16 leaderboards.
+        // Bit n shows the backing and button meshes MESH_SOFTKEY_BACK_BACKING + 4n and the one after.
+        private const int NUM_SOFTKEYS = 5;
+
+        /// <summary>
+        /// Shows the soft keys of both command sets; 0 hides them.
+        /// </summary>
+        public void setSoftKeys(int rightState, int leftState)
+        {
+            s_rightCommandID = rightState;
+            s_leftCommandID = leftState;
+            QuadEffectManager em = m_quadEffectManager;
+            em.loadQuads(QuadEffectManager.GROUP_SOFTKEYS);
+            int shown = rightState | leftState;
+            for (int i = 0; i < NUM_SOFTKEYS; i++)
+            {
+                bool visible = (shown & (1 << i)) != 0;
+                em.setMeshVisible(QuadEffectManager.MESH_SOFTKEY_BACK_BACKING + 4 * i, visible);
+                em.setMeshVisible(QuadEffectManager.MESH_SOFTKEY_BACK + 4 * i, visible);
+            }
+        }
+
+        /// <summary>
+        /// The command IDs of the shown soft keys under (x, y), 0 if none.
+        /// </summary>
+        public int getSoftKeyCommandIDAt(int x, int y)
+        {
+            int shown = s_rightCommandID | s_leftCommandID;
+            int ids = 0;
+            for (int i = 0; i < NUM_SOFTKEYS; i++)
+            {
+                if ((shown & (1 << i)) != 0 && m_quadEffectManager.isPointWithinMesh(QuadEffectManager.MESH_SOFTKEY_BACK_BACKING + 4 * i, x, y))
+                {
+                    ids |= 1 << i;
+                }
+            }
+            return ids;
+        }
+
+        //////////////////////////////////////
+        // Title
+        //////////////////////////////////////
+
+        // String 176 is the empty string: a title of 176 shows the logo instead of text.
+        private const int NO_STRING = 176;
+
+        public void initTitle(int titleId, int subTitleId)
+        {
+            QuadEffectManager em = m_quadEffectManager;
+            m_titleMainStringId = titleId;
+            m_titleSubStringId = subTitleId;
+            em.loadQuads(QuadEffectManager.GROUP_TITLE);
+            em.loadQuads(QuadEffectManager.GROUP_TITLE_LOGO);
+            em.setGroupVisible(QuadEffectManager.GROUP_TITLE, titleId != NO_STRING);
+            em.setGroupVisible(QuadEffectManager.GROUP_TITLE_LOGO, titleId == NO_STRING);
+            em.setMeshVisible(QuadEffectManager.MESH_TITLE_BACKING_WITH_SUB, subTitleId != NO_STRING);
+            em.setMeshVisible(QuadEffectManager.MESH_TITLE_BACKING_NO_SUB_TOP, subTitleId == NO_STRING);
+            em.setMeshVisible(QuadEffectManager.MESH_TITLE_BACKING_NO_SUB_BOTTOM, subTitleId == NO_STRING);
+            em.playAnim(QuadEffectManager.ANIM_TITLE_TRANS_IN, 0);
+        }
+
+        public void clearTitle()
+        {
+            m_titleMainStringId = NO_STRING;
+            m_titleSubStringId = NO_STRING;
+            m_quadEffectManager.setGroupVisible(QuadEffectManager.GROUP_TITLE, false);
+            m_quadEffectManager.setGroupVisible(QuadEffectManager.GROUP_TITLE_LOGO, false);
+        }
+
+        public bool titleVisible()
+        {
+            return m_quadEffectManager.getGroupVisible(QuadEffectManager.GROUP_TITLE)
+                || m_quadEffectManager.getGroupVisible(QuadEffectManager.GROUP_TITLE_LOGO);
+        }
+
+        public void updateTitle(int timeStep)
+        {
+            if (titleVisible())
+            {
+                m_quadEffectManager.updateAnim(QuadEffectManager.ANIM_TITLE_TRANS_IN, timeStep);
+            }
+        }
+
+        /// <summary>
+        /// Draws the title text over its backing; called between the scene's Begin and End.
+        /// </summary>
+        public void renderTitle(Graphics g)
+        {
+            if (m_titleMainStringId == NO_STRING || !titleVisible())
+            {
+                return;
+            }
+            int y = MENU_TITLE_TOP_MARGIN;
+            drawString(g, m_titleMainStringId, FONT_MENU_TITLE, MENU_TITLE_LEFT_MARGIN, y, 9);
+            if (m_titleSubStringId != NO_STRING)
+            {
+                y += getLineHeight(FONT_MENU_TITLE) + MENU_TITLE_BOTTOM_MARGIN;
+                drawString(g, m_titleSubStringId, FONT_SUB_TITLE, MENU_TITLE_LEFT_MARGIN, y, 9);
+            }
+        }
+
+        //////////////////////////////////////
+        // Windows
+        //////////////////////////////////////
+
+        private const int WINDOW_TRANS_TIME = 200;
+        private const int WINDOW_FLASH_TIME = 300;
+        private int m_windowParams;
+        private int m_windowTime;
+
+        public void initWindowConfirm(int promptId, int x, int y)
+        {
+            initWindow(promptId, WINDOW_PARAM_WRAP_STRING | WINDOW_PARAM_BUTTON_YES | WINDOW_PARAM_BUTTON_NO | WINDOW_PARAM_FADE_BG, x, y);
+        }
+
+        /// <summary>
+        /// The same yes/no window as initWindowConfirm; the scene reads a yes as declining.
+        /// </summary>
+        public void initWindowDecline(int promptId, int x, int y)
+        {
+            initWindow(promptId, WINDOW_PARAM_WRAP_STRING | WINDOW_PARAM_BUTTON_YES | WINDOW_PARAM_BUTTON_NO | WINDOW_PARAM_FADE_BG, x, y);
+        }
+
+        public void initWindowMessageBox(int promptId)
+        {
+            initWindow(promptId, WINDOW_PARAM_WRAP_STRING | WINDOW_PARAM_BUTTON_YES | WINDOW_PARAM_FADE_BG,
+                WINDOW_TEXT_SIDE_MARGIN, getHeight() >> 2);
+        }
+
+        /// <summary>
+        /// A text window paged by nextPage: the strings are shown one after the other, 176 for
+        /// none.
+        /// </summary>
+        public void initWindowMultiPageText(int stringId, int secondId, int thirdId)
+        {
+            SDKStringIM text = new SDKStringIM();
+            int[] ids = { stringId, secondId, thirdId };
+            for (int i = 0; i < ids.Length; i++)
+            {
+                if (ids[i] != NO_STRING)
+                {
+                    if (text.length() != 0)
+                    {
+                        text.append("|");
+                    }
+                    text.append(getString(ids[i]));
+                }
+            }
+            initWindow(-1, WINDOW_PARAM_MULTI_PAGE | WINDOW_PARAM_PAGE_NUM, WINDOW_TEXT_SIDE_MARGIN, WINDOW_TEXT_TOP_MARGIN + SOFTKEYBAR_HEIGHT);
+            SDKUtils.setFont(s_fonts[FONT_CONFIRM]);
+            s_wrapString = text;
+            SDKUtils.wrapString(ref s_wrapString, ref s_wrapOffsets, m_windowTextWidth, MENU_INNER_WIDTH);
+            m_windowNumPages = midp.Math.max(1, (s_wrapOffsets[0] + m_windowNumLinesPerPage - 1) / m_windowNumLinesPerPage);
+        }
+
+        private void initWindow(int promptId, int windowParams, int x, int y)
+        {
+            QuadEffectManager em = m_quadEffectManager;
+            m_windowParams = windowParams;
+            m_windowTextX = x;
+            m_windowTextY = y;
+            m_windowTextWidth = getWidth() - 2 * x;
+            m_windowTextHeight = getHeight() - y - WINDOW_BOTTOM_MARGIN - SOFTKEYBAR_HEIGHT;
+            m_windowNumLinesPerPage = midp.Math.max(1, m_windowTextHeight / getLineHeight(FONT_CONFIRM));
+            m_windowCurPage = 0;
+            m_windowNumPages = 1;
+            m_windowButton = WINDOW_BUTTON_NONE;
+            if (promptId >= 0)
+            {
+                wrapString(promptId, FONT_CONFIRM, m_windowTextWidth);
+            }
+            em.loadQuads(QuadEffectManager.GROUP_WINDOW);
+            em.setGroupVisible(QuadEffectManager.GROUP_WINDOW, true);
+            em.setGroupVisible(QuadEffectManager.GROUP_WINDOW_BUTTON_POSITIVE, (windowParams & WINDOW_PARAM_BUTTON_YES) != 0);
+            em.setGroupVisible(QuadEffectManager.GROUP_WINDOW_BUTTON_NEGATIVE, (windowParams & WINDOW_PARAM_BUTTON_NO) != 0);
+            em.setMeshVisible(QuadEffectManager.MESH_WINDOW_FADE, (windowParams & WINDOW_PARAM_FADE_BG) != 0);
+            em.setMeshVisible(QuadEffectManager.MESH_WINDOW_ICON_PADLOCK, (windowParams & WINDOW_PARAM_PADLOCK) != 0);
+            em.playAnim(QuadEffectManager.ANIM_WINDOW_FADE_IN, 0);
+            setWindowState(WindowState.WINDOW_STATE_TRANS_IN);
+        }
+
+        private void setWindowState(WindowState state)
+        {
+            m_windowState = state;
+            m_windowTime = 0;
+        }
+
+        public void updateWindow(int timeStep)
+        {
+            m_windowTime += timeStep;
+            switch (m_windowState)
+            {
+                case WindowState.WINDOW_STATE_TRANS_IN:
+                    m_quadEffectManager.updateAnim(QuadEffectManager.ANIM_WINDOW_FADE_IN, timeStep);
+                    if (m_windowTime >= WINDOW_TRANS_TIME)
+                    {
+                        setWindowState(WindowState.WINDOW_STATE_IDLE);
+                    }
+                    break;
+                case WindowState.WINDOW_STATE_BUTTON_FLASHING:
+                    if (m_windowTime >= WINDOW_FLASH_TIME)
+                    {
+                        setWindowState(WindowState.WINDOW_STATE_TRANS_OUT);
+                    }
+                    break;
+                case WindowState.WINDOW_STATE_TRANS_OUT:
+                    if (m_windowTime >= WINDOW_TRANS_TIME)
+                    {
+                        clearWindow(false);
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Closes the window at once; the button pressed stays readable unless clearButton.
+        /// </summary>
+        public void clearWindow(bool clearButton)
+        {
+            QuadEffectManager em = m_quadEffectManager;
+            em.setGroupVisible(QuadEffectManager.GROUP_WINDOW, false);
+            em.setGroupVisible(QuadEffectManager.GROUP_WINDOW_BUTTON_POSITIVE, false);
+            em.setGroupVisible(QuadEffectManager.GROUP_WINDOW_BUTTON_NEGATIVE, false);
+            setWindowState(WindowState.WINDOW_STATE_NONE);
+            if (clearButton)
+            {
+                m_windowButton = WINDOW_BUTTON_NONE;
+            }
+        }
+
+        public bool isWindowEnabled() { return m_windowState != WindowState.WINDOW_STATE_NONE; }
+        public int getWindowState() { return (int)m_windowState; }
+        public int getWindowButtonPressed() { return m_windowButton; }
+        public void clearWindowButtonPressed() { m_windowButton = WINDOW_BUTTON_NONE; }
+        public bool transitioningOut() { return m_windowState == WindowState.WINDOW_STATE_TRANS_OUT; }
+
+        private void pressWindowButton(int button)
+        {
+            m_windowButton = button;
+            m_quadEffectManager.playAnim(button == WINDOW_BUTTON_YES ? QuadEffectManager.ANIM_WINDOW_POSITIVE_FLASH : QuadEffectManager.ANIM_WINDOW_NEGATIVE_FLASH, 0);
+            setWindowState(WindowState.WINDOW_STATE_BUTTON_FLASHING);
+        }
+
+        public void windowPointerReleased(int x, int y)
+        {
+            if (m_windowState != WindowState.WINDOW_STATE_IDLE)
+            {
+                return;
+            }
+            QuadEffectManager em = m_quadEffectManager;
+            if ((m_windowParams & WINDOW_PARAM_BUTTON_YES) != 0 && em.isPointWithinMesh(QuadEffectManager.MESH_WINDOW_BUTTON_POSITIVE, x, y))
+            {
+                pressWindowButton(WINDOW_BUTTON_YES);
+            }
+            else if ((m_windowParams & WINDOW_PARAM_BUTTON_NO) != 0 && em.isPointWithinMesh(QuadEffectManager.MESH_WINDOW_BUTTON_NEGATIVE, x, y))
+            {
+                pressWindowButton(WINDOW_BUTTON_NO);
+            }
+            else if ((m_windowParams & WINDOW_PARAM_MULTI_PAGE) != 0 && em.isPointWithinMesh(QuadEffectManager.MESH_WINDOW_BACKING, x, y))
+            {
+                nextPage();
+            }
+        }
+
+        /// <summary>
+        /// Back answers no where the window has a no button, otherwise it takes the only button.
+        /// </summary>
+        public void confirmBackPressed()
+        {
+            if (m_windowState == WindowState.WINDOW_STATE_IDLE)
+            {
+                pressWindowButton((m_windowParams & WINDOW_PARAM_BUTTON_NO) != 0 ? WINDOW_BUTTON_NO : WINDOW_BUTTON_YES);
+            }
+        }
+
+        /// <summary>
+        /// Turns the page; past the last page the window closes.
+        /// </summary>
+        public void nextPage()
+        {
+            if (m_windowCurPage + 1 < m_windowNumPages)
+            {
+                m_windowCurPage++;
+            }
+            else if (isWindowEnabled())
+            {
+                setWindowState(WindowState.WINDOW_STATE_TRANS_OUT);
+            }
+        }
+
+        public void renderWindow(Graphics g)
+        {
+            if (m_windowState == WindowState.WINDOW_STATE_NONE)
+            {
+                return;
+            }
+            g.Begin();
+            int startLine = m_windowCurPage * m_windowNumLinesPerPage;
+            drawPartWrappedString(g, FONT_CONFIRM, getHalfWidth(), m_windowTextY, 10, startLine, m_windowNumLinesPerPage);
+            if ((m_windowParams & WINDOW_PARAM_PAGE_NUM) != 0 && m_windowNumPages > 1)
+            {
+                intToSDKString(m_windowCurPage + 1, false, m_windowCurPageString);
+                intToSDKString(m_windowNumPages, false, m_windowNumPageString);
+                m_windowCurPageString.append("/");
+                m_windowCurPageString.append(m_windowNumPageString);
+                drawString(g, m_windowCurPageString, FONT_HELPABOUT_PAGE_LABEL, getHalfWidth(),
+                    getHeight() - SOFTKEYBAR_HEIGHT - WINDOW_PAGE_LABEL_PADDING, 10);
+            }
+            g.End();
+        }
+
+        //////////////////////////////////////
+        // Icon menu
+        //////////////////////////////////////
+
+        private const int ICON_MENU_TRANS_TIME = 300;
+        private int[] m_iconMenuIcons;
+        private int m_iconMenuY;
+        private int m_iconMenuPressedIndex = -1;
+        private int m_iconMenuTime;
+
+        /// <summary>
+        /// Lays out one button per menu item along y, each showing its icon texture.
+        /// </summary>
+        public void initIconMenu(ref short[] menu, ref int[] icons, int y)
+        {
+            QuadEffectManager em = m_quadEffectManager;
+            m_iconMenu = menu;
+            m_iconMenuIcons = icons;
+            m_iconMenuY = y;
+            m_iconMenuPressedIndex = -1;
+            em.loadQuads(QuadEffectManager.GROUP_ICON_MENU);
+            em.setGroupVisible(QuadEffectManager.GROUP_ICON_MENU, true);
+            int n = menuGetLength(menu);
+            for (int i = 0; i < ICON_MENU_MAX_ITEMS; i++)
+            {
+                em.loadQuads(ICON_MENU_BUTTON_GROUPS[i]);
+                em.setGroupVisible(ICON_MENU_BUTTON_GROUPS[i], i < n);
+                if (i < n)
+                {
+                    em.setMeshTexture(ICON_MENU_ICON_MESHES[i], icons[i]);
+                    int x = (getWidth() * (2 * i + 1)) / (2 * n);
+                    em.setGroupPosition(ICON_MENU_BUTTON_GROUPS[i], x << 16, y << 16, 18);
+                    if (ICON_MENU_SLIDE_ON_ANIMS[i] != -1)
+                    {
+                        em.playAnim(ICON_MENU_SLIDE_ON_ANIMS[i], 0);
+                    }
+                }
+            }
+            em.playAnim(QuadEffectManager.ANIM_ICON_MENU_TRANS_IN, 0);
+            m_iconMenuState = IconMenuState.ICON_MENU_TRANS_IN;
+            m_iconMenuTime = 0;
+        }
+
+        public void clearIconMenu(bool animate)
+        {
+            if (m_iconMenuState == IconMenuState.ICON_MENU_NONE)
+            {
+                return;
+            }
+            if (animate)
+            {
+                for (int i = 0; i < menuGetLength(m_iconMenu) && i < ICON_MENU_MAX_ITEMS; i++)
+                {
+                    if (ICON_MENU_SLIDE_OFF_ANIMS[i] != -1)
+                    {
+                        m_quadEffectManager.playAnim(ICON_MENU_SLIDE_OFF_ANIMS[i], 0);
+                    }
+                }
+                m_iconMenuState = IconMenuState.ICON_MENU_TRANS_OUT;
+                m_iconMenuTime = 0;
+            }
+            else
+            {
+                hideIconMenu();
+            }
+        }
+
+        private void hideIconMenu()
+        {
+            m_quadEffectManager.setGroupVisible(QuadEffectManager.GROUP_ICON_MENU, false);
+            for (int i = 0; i < ICON_MENU_MAX_ITEMS; i++)
+            {
+                m_quadEffectManager.setGroupVisible(ICON_MENU_BUTTON_GROUPS[i], false);
+            }
+            m_iconMenuState = IconMenuState.ICON_MENU_NONE;
+            m_iconMenuDragPointer = -1;
+        }
+
+        private int iconMenuIndexAt(int x, int y)
+        {
+            for (int i = 0; i < menuGetLength(m_iconMenu) && i < ICON_MENU_MAX_ITEMS; i++)
+            {
+                if (m_quadEffectManager.isPointWithinMesh(ICON_MENU_BUTTON_MESHES[i], x, y))
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// Follows the pointer over the icon buttons between its press and the scene's
+        /// iconMenuReleased: a press on a button selects it (PRESSED_ON), leaving it turns to
+        /// PRESSED_OFF.
+        /// </summary>
+        private void iconMenuPointer(int message, int x, int y, int pointerNum)
+        {
+            if (m_iconMenuState == IconMenuState.ICON_MENU_IDLE && message == 1)
+            {
+                int index = iconMenuIndexAt(x, y);
+                if (index != -1)
+                {
+                    m_iconMenuPressedIndex = index;
+                    m_iconMenuDragPointer = pointerNum;
+                    menuSetSelection(m_iconMenu, (short)index);
+                    m_iconMenuState = IconMenuState.ICON_MENU_PRESSED_ON;
+                }
+            }
+            else if (isIconMenuDragging() && message == 3 && pointerNum == m_iconMenuDragPointer)
+            {
+                m_iconMenuState = (iconMenuIndexAt(x, y) == m_iconMenuPressedIndex) ? IconMenuState.ICON_MENU_PRESSED_ON : IconMenuState.ICON_MENU_PRESSED_OFF;
+            }
+        }
+
+        /// <summary>
+        /// A release on the pressed button flashes it; after the flash the menu hands the scene a
+        /// fire key for the selected item.
+        /// </summary>
+        public void iconMenuReleased(int x, int y, int pointerNum)
+        {
+            if (pointerNum != m_iconMenuDragPointer)
+            {
+                return;
+            }
+            m_iconMenuDragPointer = -1;
+            if (iconMenuIndexAt(x, y) == m_iconMenuPressedIndex)
+            {
+                m_iconMenuState = IconMenuState.ICON_MENU_FLASH;
+                m_iconMenuTime = 0;
+            }
+            else
+            {
+                m_iconMenuState = IconMenuState.ICON_MENU_IDLE;
+            }
+        }
+
+        private void updateIconMenu(int timeStep)
+        {
+            m_iconMenuTime += timeStep;
+            switch (m_iconMenuState)
+            {
+                case IconMenuState.ICON_MENU_TRANS_IN:
+                    m_quadEffectManager.updateAnim(QuadEffectManager.ANIM_ICON_MENU_TRANS_IN, timeStep);
+                    if (m_iconMenuTime >= ICON_MENU_TRANS_TIME)
+                    {
+                        m_iconMenuState = IconMenuState.ICON_MENU_IDLE;
+                    }
+                    break;
+                case IconMenuState.ICON_MENU_TRANS_OUT:
+                    if (m_iconMenuTime >= ICON_MENU_TRANS_TIME)
+                    {
+                        hideIconMenu();
+                    }
+                    break;
+                case IconMenuState.ICON_MENU_FLASH:
+                    if (m_iconMenuTime >= ICON_MENU_TRANS_TIME)
+                    {
+                        m_iconMenuState = IconMenuState.ICON_MENU_IDLE;
+                        m_mutex.@lock();
+                        if (s_keyBufferIndex < KEY_BUFFER_LENGTH)
+                        {
+                            s_keyBuffer[s_keyBufferIndex++] = KEY_FIRE;
+                        }
+                        m_mutex.unlock();
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The name of the selected item over the button row.
+        /// </summary>
+        public void renderIconMenu(Graphics g)
+        {
+            if (m_iconMenuState == IconMenuState.ICON_MENU_NONE || menuGetLength(m_iconMenu) == 0)
+            {
+                return;
+            }
+            g.Begin();
+            drawString(g, menuGetSelectedItem(m_iconMenu), FONT_MENU_ICON_DESC, getHalfWidth(),
+                m_iconMenuY - 2 * getLineHeight(FONT_MENU_ICON_DESC), 10);
+            g.End();
+        }
+
+        //////////////////////////////////////
+        // Car menu
+        //////////////////////////////////////
+
+        private const int CAR_MENU_TRANS_TIME = 300;
+        private int m_carMenuTime;
+
+        /// <summary>
+        /// Shows the car menu (GROUP_CAR_MENU) for a menu of car indices; the select button is
+        /// offered for an unlocked car only.
+        /// </summary>
+        public void initCarMenu(ref short[] menu, bool carUnlocked)
+        {
+            m_carMenu = menu;
+            m_quadEffectManager.loadQuads(QuadEffectManager.GROUP_CAR_MENU);
+            m_quadEffectManager.setGroupVisible(QuadEffectManager.GROUP_CAR_MENU, true);
+            enableCarSelectButton(carUnlocked);
+            setCarMenuState(CarMenuState.CAR_MENU_FADE_IN);
+        }
+
+        public void enableCarSelectButton(bool enabled)
+        {
+            m_carSelectEnabled = enabled;
+            m_quadEffectManager.setMeshVisible(QuadEffectManager.MESH_CAR_MENU_SELECT_IDLE, enabled);
+            m_quadEffectManager.setMeshVisible(QuadEffectManager.MESH_CAR_MENU_SELECT_SELECTED, false);
+        }
+
+        private void setCarMenuState(CarMenuState state)
+        {
+            m_carMenuState = state;
+            m_carMenuTime = 0;
+        }
+
+        public void carMenuPressed(int menuX, int menuY, int pointerNum)
+        {
+            if (!isCarMenuInterruptable())
+            {
+                return;
+            }
+            m_carMenuDragPointer = pointerNum;
+            m_carMenuDragOriginX = menuX;
+            m_carMenuDragOriginY = menuY;
+            if (m_carSelectEnabled && m_quadEffectManager.isPointWithinMesh(QuadEffectManager.MESH_CAR_MENU_SELECT_IDLE, menuX, menuY))
+            {
+                m_quadEffectManager.setMeshVisible(QuadEffectManager.MESH_CAR_MENU_SELECT_SELECTED, true);
+                setCarMenuState(CarMenuState.CAR_MENU_IDLE_PRESSED);
+            }
+        }
+
+        public void carMenuReleased(int menuX, int menuY, int pointerNum)
+        {
+            if (pointerNum != m_carMenuDragPointer)
+            {
+                return;
+            }
+            m_carMenuDragPointer = -1;
+            if (m_carMenuState == CarMenuState.CAR_MENU_IDLE_PRESSED)
+            {
+                m_quadEffectManager.setMeshVisible(QuadEffectManager.MESH_CAR_MENU_SELECT_SELECTED, false);
+                setCarMenuState(CarMenuState.CAR_MENU_FLASH);
+            }
+        }
+
+        /// <summary>
+        /// Ends the swipe of that pointer over the car menu.
+        /// </summary>
+        public void swipeRelease(int x, int y, int pointerNum)
+        {
+            if (pointerNum == m_swipeAltDragPointNum)
+            {
+                m_swipeAltDragPointNum = NO_SWIPE_DRAG;
+            }
+            if (pointerNum != m_swipeDragPointNum)
+            {
+                return;
+            }
+            m_swipeDragPointNum = NO_SWIPE_DRAG;
+            m_swipeDragPointX = x;
+            m_swipeDragPointY = y;
+            if (m_carMenuState == CarMenuState.CAR_MENU_SLIDE_PRESSED)
+            {
+                setCarMenuState(CarMenuState.CAR_MENU_SLIDE_RELEASED);
+            }
+        }
+
+        /// <summary>
+        /// Records the presses and drags that may become a swipe over the car menu.
+        /// </summary>
+        private void swipePointer(int message, int x, int y, int pointerNum)
+        {
+            if (message == 1)
+            {
+                if (m_swipeDragPointNum == NO_SWIPE_DRAG)
+                {
+                    m_swipeDragPointNum = pointerNum;
+                    m_swipePressPointX = m_swipeDragPointX = x;
+                    m_swipePressPointY = m_swipeDragPointY = y;
+                    m_swipeDragTimer = 0;
+                }
+                else if (m_swipeAltDragPointNum == NO_SWIPE_DRAG)
+                {
+                    m_swipeAltDragPointNum = pointerNum;
+                }
+            }
+            else if (message == 3 && pointerNum == m_swipeDragPointNum)
+            {
+                m_swipeDragPointX = x;
+                m_swipeDragPointY = y;
+                if (isCarMenuInterruptable() && midp.Math.abs(x - m_swipePressPointX) > DEFAULT_SWIPE_LENGTH)
+                {
+                    setCarMenuState(CarMenuState.CAR_MENU_SLIDE_PRESSED);
+                }
+            }
+        }
+
+        private void updateCarMenu(int timeStep)
+        {
+            m_carMenuTime += timeStep;
+            m_swipeDragTimer += timeStep;
+            switch (m_carMenuState)
+            {
+                case CarMenuState.CAR_MENU_FADE_IN:
+                case CarMenuState.CAR_MENU_FLASH:
+                case CarMenuState.CAR_MENU_SLIDE_RELEASED:
+                    if (m_carMenuTime >= CAR_MENU_TRANS_TIME)
+                    {
+                        setCarMenuState(CarMenuState.CAR_MENU_IDLE);
+                    }
+                    break;
+                case CarMenuState.CAR_MENU_FADE_OUT:
+                case CarMenuState.CAR_MENU_FLASH_THEN_CLEAR:
+                    if (m_carMenuTime >= CAR_MENU_TRANS_TIME)
+                    {
+                        m_quadEffectManager.setGroupVisible(QuadEffectManager.GROUP_CAR_MENU, false);
+                        setCarMenuState(CarMenuState.CAR_MENU_IDLE);
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The make of the selected car on the menu backing.
+        /// </summary>
+        public void renderCarMenu(Graphics g)
+        {
+            if (m_carMenu == null || menuGetLength(m_carMenu) == 0 || !isCarMenuShowing())
+            {
+                return;
+            }
+            int carIndex = menuGetSelectedItem(m_carMenu);
+            g.Begin();
+            drawString(g, m_carMakes[carIndex], FONT_MENU_TITLE, getHalfWidth(),
+                m_quadEffectManager.getMeshY(QuadEffectManager.MESH_CAR_MENU_BACKING), 18);
+            g.End();
+        }
+
+        //////////////////////////////////////
+        // Loading screen
+        //////////////////////////////////////
+
+        /// <summary>
+        /// Starts the loading screen on a random tip; updateLoading moves to the next tip every
+        /// MAX_LOADING_TUTE_TIME.
+        /// </summary>
+        public void initLoadingCycling()
+        {
+            m_loadingTuteRandomIndex = rand(0, TUTE_RANDOM_MESSAGE_NUM - 1);
+            m_loadingTuteTime = 0;
+            m_loadingTransitionTime = 0;
+            m_loadingTuteFixedText = LOADING_TUTES[m_loadingTuteRandomIndex, TUTE_INDEX_TEXT];
+        }
+
+        public void updateLoading(int timeStep)
+        {
+            if (m_loadingTuteRandomIndex == -1)
+            {
+                return;
+            }
+            m_loadingTuteTime += timeStep;
+            m_loadingTransitionTime = midp.Math.min(MAX_LOADING_TRANSITION_TIME, m_loadingTransitionTime + timeStep);
+            if (m_loadingTuteTime >= MAX_LOADING_TUTE_TIME)
+            {
+                m_loadingTuteTime = 0;
+                m_loadingTuteRandomIndex = (m_loadingTuteRandomIndex + 1) % TUTE_RANDOM_MESSAGE_NUM;
+                m_loadingTuteFixedText = LOADING_TUTES[m_loadingTuteRandomIndex, TUTE_INDEX_TEXT];
+            }
+        }
+
+        /// <summary>
+        /// The current tip wrapped in the middle of the screen and a bar of loadingProgress
+        /// (0..100) above the soft key bar.
+        /// </summary>
+        public void renderLoading(Graphics g, int loadingProgress)
+        {
+            int w = getWidth();
+            int h = getHeight();
+            g.Begin();
+            if (m_loadingTuteRandomIndex != -1)
+            {
+                wrapString(m_loadingTuteFixedText, FONT_LOADING, TUTE_TEXT_WIDTH);
+                drawPartWrappedString(g, FONT_LOADING, w >> 1, h >> 1, 18, 0, getNumWrappedLines());
+            }
+            int barWidth = w - 2 * WINDOW_TEXT_SIDE_MARGIN;
+            int barY = h - SOFTKEYBAR_HEIGHT;
+            g.setColor(0x444444);
+            g.fillRect(WINDOW_TEXT_SIDE_MARGIN, barY, barWidth, 8);
+            g.setColor(0xFFFFFF);
+            g.fillRect(WINDOW_TEXT_SIDE_MARGIN, barY, barWidth * midp.Math.max(0, midp.Math.min(100, loadingProgress)) / 100, 8);
+            g.End();
+        }
+
 
 
         public static readonly int CACHE_GROUP_CAR_TEXTURES = 1;
