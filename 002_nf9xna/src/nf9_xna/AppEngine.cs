@@ -1096,6 +1096,8 @@ public partial class AppEngine : Canvas {
             }
         } else {
             for (int i = 0; i < m_pointerQueueIndexes[bank]; i++) {
+                iconMenuPointer(m_pointerQueueEvents[bank][i], m_pointerQueueXs[bank][i], m_pointerQueueYs[bank][i], m_pointerQueuePointerNums[bank][i]);
+                swipePointer(m_pointerQueueEvents[bank][i], m_pointerQueueXs[bank][i], m_pointerQueueYs[bank][i], m_pointerQueuePointerNums[bank][i]);
                 m_currentScene.processPointer(m_pointerQueueEvents[bank][i], m_pointerQueueXs[bank][i], m_pointerQueueYs[bank][i],
                     m_pointerQueuePointerNums[bank][i], m_pointerQueueTapCounts[bank][i]);
             }
@@ -1409,8 +1411,8 @@ public partial class AppEngine : Canvas {
     /// and blank lines skipped.
     /// </summary>
     private static string[][] readDataFile(string name) {
-        System.Collections.Generic.List<string[]> lines = new();
-        using (System.IO.StreamReader reader = new(Microsoft.Xna.Framework.TitleContainer.OpenStream("Content/data/" + name))) {
+        global::System.Collections.Generic.List<string[]> lines = new();
+        using (global::System.IO.StreamReader reader = new(Microsoft.Xna.Framework.TitleContainer.OpenStream("Content/data/" + name))) {
             string line;
             while ((line = reader.ReadLine()) != null) {
                 line = line.Trim();
@@ -1491,9 +1493,9 @@ public partial class AppEngine : Canvas {
     }
 
     private void loadUpgrades() {
-        System.Collections.Generic.List<UpgradeType> types = new();
-        System.Collections.Generic.List<UpgradeGroup> groups = null;
-        System.Collections.Generic.List<UpgradeItem> items = null;
+        global::System.Collections.Generic.List<UpgradeType> types = new();
+        global::System.Collections.Generic.List<UpgradeGroup> groups = null;
+        global::System.Collections.Generic.List<UpgradeItem> items = null;
         int numCars = getNumCars();
         foreach (string[] r in readDataFile("upgrades.txt")) {
             switch (r[0]) {
@@ -1533,8 +1535,8 @@ public partial class AppEngine : Canvas {
     }
 
     private void loadSectors() {
-        System.Collections.Generic.List<Sector> sectors = new();
-        System.Collections.Generic.List<Event> events = null;
+        global::System.Collections.Generic.List<Sector> sectors = new();
+        global::System.Collections.Generic.List<Event> events = null;
         foreach (string[] r in readDataFile("sectors.txt")) {
             int f = 1;
             if (r[0] == "sector") {
@@ -1601,9 +1603,9 @@ public partial class AppEngine : Canvas {
     }
 
     private void loadSplines() {
-        System.Collections.Generic.List<int[]> boxes = new();
-        System.Collections.Generic.List<int[][]> splines = new();
-        System.Collections.Generic.List<int[]> nodes = null;
+        global::System.Collections.Generic.List<int[]> boxes = new();
+        global::System.Collections.Generic.List<int[][]> splines = new();
+        global::System.Collections.Generic.List<int[]> nodes = null;
         foreach (string[] r in readDataFile("splines.txt")) {
             int[] values = new int[r.Length - 1];
             for (int i = 0; i < values.Length; i++) {
