@@ -2059,7 +2059,7 @@ namespace nf9_xna
         /// </summary>
         public void setNextRaceNumLaps(byte laps)
         {
-            m_nextRaceNumLaps = (sbyte)((m_currentRaceType == RACE_TYPE_QUICK) ? QUICKRACE_NUM_LAPS : laps);
+            m_nextRaceNumLaps = (sbyte)((m_currentRaceType == RACE_TYPE_QUICK) ? QUICKRACE_NUM_LAPS : (sbyte)laps);
         }
 
         public void loadTrack(byte trackId)

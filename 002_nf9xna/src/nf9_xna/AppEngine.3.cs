@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
 using System.IO.IsolatedStorage;
 using Microsoft.Phone.Tasks;
+using dravonix;
 using midp;
 using m3g;
 using nf9_xna;

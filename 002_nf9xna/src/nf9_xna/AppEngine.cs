@@ -1051,13 +1051,11 @@ public partial class AppEngine : Canvas {
     /// menus, fades and media. SceneGame steps the window, title and loading screen itself.
     /// </summary>
     public void runLoop(int milliseconds) {
-        if (!m_gameRunning) {
-            if (m_midlet != null && m_startupDone) {
-                m_midlet.destroyApp(true);
-            }
+        // Once a game started by its MonkeyApp has ended, the app is destroyed.
+        if (!m_gameRunning && m_midlet != null && m_midlet.m_engine == this) {
+            m_midlet.destroyApp(true);
             return;
         }
-        m_startupDone = true;
         if (s_nextScene != -1) {
             int sceneID = s_nextScene;
             s_nextScene = -1;
@@ -1286,6 +1284,8 @@ public partial class AppEngine : Canvas {
     private const int SOUND_TRANS_IN = 6;
     private const int SOUND_TRANS_OUT = 7;
     private static readonly int[] BGM_TRACK_EVENTS = { 0, 1, 2, 3 };
+    // The quad table of every overlay group (soft keys, windows, title, menus, HUD).
+    private const int QUAD_TABLE_RES_ID = 404;
 
     private static readonly long[] s_timerStarts = new long[16];
     private static int s_timerDepth;
@@ -1343,8 +1343,10 @@ public partial class AppEngine : Canvas {
             m_mediaManager.setSFXVolume(m_sfxVolume);
             m_mediaManager.setMusicVolume(0.75f * m_musicVolume);
             m_mediaJukebox = new JukeboxBGM(m_mediaManager, SOUND_GROUP_BGM);
+            m_startupDone = true;
         }
         if ((loadMask & LOAD_APPENGINE) != 0) {
+            m_quadEffectManager.loadQuadData(ResourceManager.loadBinaryFile(QUAD_TABLE_RES_ID));
             initCache();
             initAppearanceLibrary();
         }
@@ -1364,7 +1366,7 @@ public partial class AppEngine : Canvas {
     public void unloadImages(ulong unloadMask) {
         for (int i = 0; IMAGE_IDS[i] != -1; i += 2) {
             if (((ulong)IMAGE_IDS[i + 1] & unloadMask) != 0) {
-                AnimationManager.unloadImage((int)IMAGE_IDS[i]);
+                m_animManData.images.Remove((int)IMAGE_IDS[i]);
                 IMAGE_COUNT--;
             }
         }
@@ -1374,14 +1376,17 @@ public partial class AppEngine : Canvas {
     /// Releases what the race scene loaded into the engine: its images and the race car's tables.
     /// </summary>
     public void unloadSceneGame() {
-        unloadImages((ulong)UNLOAD_SCENEGAME);
+        unloadImages(unchecked((ulong)UNLOAD_SCENEGAME));
         m_carNowRacingGearAccels = new int[0];
         m_carNowRacingGearMaxSpeeds = new int[0];
         m_carNowRacingGearMinSpeeds = new int[0];
     }
 
+    /// <summary>
+    /// (Re)reads the clip table of the 3D animations.
+    /// </summary>
     public void loadAnimManager3D() {
-        m_animationManager3D.load(m_resourceManager);
+        m_animationManager3D = new AnimationManager3D();
     }
 
     public void loadSounds() {
