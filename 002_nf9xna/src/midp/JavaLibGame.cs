@@ -1,0 +1,139 @@
+/*
+ * The XNA host of a MIDlet, the base of the game class. The constructor sets the back buffer
+ * size. After Initialize, a load thread creates the MIDlet through loadMIDlet, loads it on the
+ * graphics device and starts it, then sets isLoaded (the game shows its splash until then). From
+ * then on each Update hands the frame's touches (TouchPanel; a mouse button is a finger) and the
+ * back key (GamePad Back or Backspace, phone key code -8) to the Display's current Displayable:
+ * press, drag (only when the finger moved) and release, with a pointer number (0 or 1, the lowest
+ * free) and a tap count (presses less than 500 ms apart count up, from 1).
+ */
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Input.Touch;
+
+namespace midp
+{
+    public abstract class JavaLibGame : Game
+    {
+        private const int MAX_POINTERS = 2;
+        private const int TAP_TIME = 500;
+        private const int KEY_BACK = -8;
+
+        public static volatile bool isLoaded;
+        public static global::System.Threading.Thread loadThread;
+
+        private GraphicsDeviceManager m_graphics;
+        private MIDlet m_midlet;
+        private int[] m_pointerIds = new int[MAX_POINTERS];
+        private bool[] m_pointerDown = new bool[MAX_POINTERS];
+        private Vector2[] m_pointerPositions = new Vector2[MAX_POINTERS];
+        private long m_lastPressTime;
+        private int m_tapCount;
+        private bool m_backDown;
+
+        protected JavaLibGame(int width, int height)
+        {
+            m_graphics = new GraphicsDeviceManager(this);
+            m_graphics.PreferredBackBufferWidth = width;
+            m_graphics.PreferredBackBufferHeight = height;
+            JavaLib.Game = this;
+        }
+
+        protected abstract MIDlet loadMIDlet();
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            TouchPanel.EnableMouseTouchPoint = true;
+            loadThread = new global::System.Threading.Thread(load);
+            loadThread.IsBackground = true;
+            loadThread.Start();
+        }
+
+        private void load()
+        {
+            MIDlet midlet = loadMIDlet();
+            midlet.Load(GraphicsDevice);
+            midlet.startApp();
+            m_midlet = midlet;
+            isLoaded = true;
+        }
+
+        protected override void Update(GameTime gameTime)
+        {
+            base.Update(gameTime);
+            if (!isLoaded)
+                return;
+            Displayable current = m_midlet.getDisplay().getCurrent();
+            if (current == null)
+                return;
+
+            foreach (TouchLocation touch in TouchPanel.GetState())
+            {
+                int x = (int)touch.Position.X;
+                int y = (int)touch.Position.Y;
+                int pointer = findPointer(touch.Id);
+                if (touch.State == TouchLocationState.Pressed && pointer < 0)
+                {
+                    pointer = Array.IndexOf(m_pointerDown, false);
+                    if (pointer < 0)
+                        continue;
+                    m_pointerDown[pointer] = true;
+                    m_pointerIds[pointer] = touch.Id;
+                    m_pointerPositions[pointer] = touch.Position;
+                    long now = System.currentTimeMillis();
+                    m_tapCount = now - m_lastPressTime < TAP_TIME ? m_tapCount + 1 : 1;
+                    m_lastPressTime = now;
+                    current.OnPointerPressed(x, y, pointer, m_tapCount);
+                }
+                else if (touch.State == TouchLocationState.Moved && pointer >= 0)
+                {
+                    if (touch.Position != m_pointerPositions[pointer])
+                    {
+                        m_pointerPositions[pointer] = touch.Position;
+                        current.OnPointerDragged(x, y, pointer, m_tapCount);
+                    }
+                }
+                else if (touch.State == TouchLocationState.Released && pointer >= 0)
+                {
+                    m_pointerDown[pointer] = false;
+                    current.OnPointerReleased(x, y, pointer, m_tapCount);
+                }
+            }
+
+            bool backDown = GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed
+                            || Keyboard.GetState().IsKeyDown(Keys.Back);
+            if (backDown && !m_backDown)
+                current.OnKeyPressed(KEY_BACK);
+            else if (backDown)
+                current.OnKeyRepeated(KEY_BACK);
+            else if (m_backDown)
+                current.OnKeyReleased(KEY_BACK);
+            m_backDown = backDown;
+        }
+
+        private int findPointer(int id)
+        {
+            for (int i = 0; i < MAX_POINTERS; i++)
+            {
+                if (m_pointerDown[i] && m_pointerIds[i] == id)
+                    return i;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The XNA 4.0 form of Game.OnExiting, which the game class overrides.
+        /// </summary>
+        protected virtual void OnExiting(object sender, EventArgs args)
+        {
+            base.OnExiting(sender, (ExitingEventArgs)args);
+        }
+
+        protected override void OnExiting(object sender, ExitingEventArgs args)
+        {
+            OnExiting(sender, (EventArgs)args);
+        }
+    }
+}
