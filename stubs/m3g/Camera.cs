@@ -1,6 +1,7 @@
 /*
  * Stands in for the M3G Camera: a Node that keeps its projection matrix. setParallel builds the
- * M3G parallel projection (fovy is the height of the view volume); the default is identity.
+ * M3G parallel projection (fovy is the height of the view volume), setPerspective the M3G
+ * perspective one (fovy in degrees); the default is identity.
  */
 namespace m3g
 {
@@ -24,6 +25,18 @@ namespace m3g
             m[10] = -2.0f / (far - near);
             m[11] = -(near + far) / (far - near);
             m[15] = 1.0f;
+            m_projection.set(m);
+        }
+
+        public void setPerspective(float fovy, float aspect, float near, float far)
+        {
+            float h = (float)System.Math.Tan(fovy * System.Math.PI / 360.0);
+            float[] m = new float[16];
+            m[0] = 1.0f / (aspect * h);
+            m[5] = 1.0f / h;
+            m[10] = -(near + far) / (far - near);
+            m[11] = -2.0f * near * far / (far - near);
+            m[14] = -1.0f;
             m_projection.set(m);
         }
 

@@ -43,6 +43,10 @@ namespace midp
         {
         }
 
+        internal virtual void keyReleased(int key)
+        {
+        }
+
         internal virtual void pointerPressed(int x, int y)
         {
         }
@@ -81,6 +85,11 @@ namespace midp
         internal override void OnKeyPressed(int key)
         {
             keyPressed(key);
+        }
+
+        internal override void OnKeyReleased(int key)
+        {
+            keyReleased(key);
         }
 
         internal override void OnPointerPressed(int x, int y, int pointerNum, int tapCount)

@@ -3,11 +3,12 @@
  * size. After Initialize, a load thread creates the MIDlet through loadMIDlet, loads it on the
  * graphics device and starts it, then sets isLoaded (the game shows its splash until then). From
  * then on each Update hands the frame's touches (TouchPanel; a mouse button is a finger) and the
- * back key (GamePad Back or Backspace, phone key code -8) to the Display's current Displayable:
+ * keys (by their XNA Keys code; GamePad Back is the Back key) to the Display's current Displayable:
  * press, drag (only when the finger moved) and release, with a pointer number (0 or 1, the lowest
  * free) and a tap count (presses less than 500 ms apart count up, from 1).
  */
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
@@ -18,7 +19,6 @@ namespace midp
     {
         private const int MAX_POINTERS = 2;
         private const int TAP_TIME = 500;
-        private const int KEY_BACK = -8;
 
         public static volatile bool isLoaded;
         public static global::System.Threading.Thread loadThread;
@@ -30,7 +30,7 @@ namespace midp
         private Vector2[] m_pointerPositions = new Vector2[MAX_POINTERS];
         private long m_lastPressTime;
         private int m_tapCount;
-        private bool m_backDown;
+        private List<Keys> m_keysDown = new List<Keys>();
 
         protected JavaLibGame(int width, int height)
         {
@@ -102,15 +102,23 @@ namespace midp
                 }
             }
 
-            bool backDown = GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed
-                            || Keyboard.GetState().IsKeyDown(Keys.Back);
-            if (backDown && !m_backDown)
-                current.OnKeyPressed(KEY_BACK);
-            else if (backDown)
-                current.OnKeyRepeated(KEY_BACK);
-            else if (m_backDown)
-                current.OnKeyReleased(KEY_BACK);
-            m_backDown = backDown;
+            // Keys go by their XNA code; the phone's Back button is the Back key.
+            List<Keys> down = new List<Keys>(Keyboard.GetState().GetPressedKeys());
+            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed && !down.Contains(Keys.Back))
+                down.Add(Keys.Back);
+            foreach (Keys key in down)
+            {
+                if (m_keysDown.Contains(key))
+                    current.OnKeyRepeated((int)key);
+                else
+                    current.OnKeyPressed((int)key);
+            }
+            foreach (Keys key in m_keysDown)
+            {
+                if (!down.Contains(key))
+                    current.OnKeyReleased((int)key);
+            }
+            m_keysDown = down;
         }
 
         private int findPointer(int id)
