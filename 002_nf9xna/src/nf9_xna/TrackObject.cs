@@ -67,11 +67,11 @@ namespace nf9_xna
 
 		/// <summary>
 		/// Places the object at a distance along the spline and a lateral offset, standing still in
-		/// first gear with full health.
+		/// first gear with full health. raceDistanceF is its distance from the start line.
 		/// </summary>
-		public void init(int splineDistanceF, int lateralPosF, int flags)
+		public void init(int splineDistanceF, int raceDistanceF, int lateralPosF, int flags)
 		{
-			m_raceDistanceF = splineDistanceF;
+			m_raceDistanceF = raceDistanceF;
 			m_spline.setTrackingDistance(m_trackingId, splineDistanceF);
 			m_lateralPosF = lateralPosF;
 			m_targetLateralPosF = lateralPosF;
