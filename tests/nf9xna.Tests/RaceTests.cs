@@ -1,0 +1,110 @@
+/* The race through SceneGame as AppEngine creates it: a circuit driven to its end, a player slower
+   than every opponent, the tutorial's first goal. The car accelerates by itself, so "the
+   accelerator held" is no input at all; holding the brake (KEY_DOWN) keeps the player slowest.
+   Needs a GraphicsDevice (Xvfb). */
+using System.Reflection;
+using nf9_xna;
+using Xunit;
+
+namespace nf9xna.Tests
+{
+    public class RaceTests
+    {
+        const int STEP = 50;
+
+        static int field(SceneGame game, string name)
+        {
+            return (int)typeof(SceneGame).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+        }
+
+        // A career event started as the menu starts it, and the scene AppEngine makes for it.
+        static SceneGame startRace(AppEngine engine, int raceType, int sector, int eventIndex)
+        {
+            engine.setCurrentRaceSectorIndex(sector);
+            engine.setCurrentRaceEventIndex(eventIndex);
+            engine.setRaceParameters(raceType);
+            engine.setNextRaceNumLaps(engine.getCurrentEvent().laps);
+            engine.loadTrack(engine.getCurrentEvent().trackId);
+            engine.changeScene(1, -1);
+            engine.runLoop(16);
+            return engine.getSceneGame();
+        }
+
+        // Steps the scene with these keys held until it reaches a state of at least untilState.
+        static int drive(SceneGame game, int keys, int untilState)
+        {
+            int[] none = new int[0];
+            for (int i = 0; i < 20000 && field(game, "m_state") < untilState; i++)
+            {
+                game.processKeys(keys, none, 0);
+                game.update(STEP);
+            }
+            return field(game, "m_state");
+        }
+
+        static AppEngine newCareer()
+        {
+            AppEngine.createAppEngine(new MonkeyApp());
+            AppEngine engine = AppEngine.getCanvas();
+            engine.resetRMSGameData();
+            engine.rmsSetActiveCarIndex(0);
+            return engine;
+        }
+
+        [Fact]
+        public void ACircuitDrivenToItsLapsEndsByPositionAndARaceWonIsClearedPaidAndSaved()
+        {
+            AppEngine engine = newCareer();
+            int money = engine.rmsGetCareerMoney();
+            SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 0);
+
+            int state = drive(game, 0, 8);
+            Assert.True(state == 8 || state == 9);
+            Assert.Equal(state == 8, field(game, "m_playerPosition") == 1);
+            Assert.Equal(state == 8, engine.getEventClearedStatus(0, 0));
+            if (state == 8)
+            {
+                Assert.Equal(money + engine.getCurrentEvent().purse, engine.rmsGetCareerMoney());
+                AppEngine.createAppEngine(new MonkeyApp());
+                Assert.True(AppEngine.getCanvas().getEventClearedStatus(0, 0));
+            }
+        }
+
+        [Fact]
+        public void APlayerSlowerThanEveryOpponentFails()
+        {
+            AppEngine engine = newCareer();
+            SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 0);
+
+            Assert.Equal(9, drive(game, AppEngine.KEY_DOWN, 8));
+            Assert.False(engine.getEventClearedStatus(0, 0));
+        }
+
+        [Fact]
+        public void TheTutorialsFirstGoalIsReachedByBraking()
+        {
+            AppEngine engine = newCareer();
+            engine.onTutorialStart();
+            engine.rmsSetActiveCarIndex(17);
+            SceneGame game = startRace(engine, AppEngine.RACE_TYPE_TUTORIAL, 4, 0);
+            int[] none = new int[0];
+            for (int i = 0; i < 2000 && !(field(game, "m_tutorialState") == 3 && field(game, "m_tutorialMessageState") == 1); i++)
+            {
+                game.processKeys(0, none, 0);
+                game.update(STEP);
+            }
+            Assert.Equal(3, field(game, "m_tutorialState"));
+
+            for (int i = 0; i < 10; i++)
+            {
+                game.processKeys(0, none, 0);
+                game.update(STEP);
+            }
+            Assert.Equal(3, field(game, "m_tutorialState"));
+
+            game.processKeys(AppEngine.KEY_DOWN, none, 0);
+            game.update(STEP);
+            Assert.Equal(4, field(game, "m_tutorialState"));
+        }
+    }
+}
