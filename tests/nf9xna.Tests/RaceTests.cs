@@ -8,9 +8,15 @@ using Xunit;
 
 namespace nf9xna.Tests
 {
-    public class RaceTests
+    public class RaceTests : IClassFixture<GameFixture>
     {
         const int STEP = 50;
+        private readonly GameFixture m_fixture;
+
+        public RaceTests(GameFixture fixture)
+        {
+            m_fixture = fixture;
+        }
 
         static int field(SceneGame game, string name)
         {
@@ -54,57 +60,66 @@ namespace nf9xna.Tests
         [Fact]
         public void ACircuitDrivenToItsLapsEndsByPositionAndARaceWonIsClearedPaidAndSaved()
         {
-            AppEngine engine = newCareer();
-            int money = engine.rmsGetCareerMoney();
-            SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 0);
-
-            int state = drive(game, 0, 8);
-            Assert.True(state == 8 || state == 9);
-            Assert.Equal(state == 8, field(game, "m_playerPosition") == 1);
-            Assert.Equal(state == 8, engine.getEventClearedStatus(0, 0));
-            if (state == 8)
+            m_fixture.OnGameThread(() =>
             {
-                Assert.Equal(money + engine.getCurrentEvent().purse, engine.rmsGetCareerMoney());
-                AppEngine.createAppEngine(new MonkeyApp());
-                Assert.True(AppEngine.getCanvas().getEventClearedStatus(0, 0));
-            }
+                AppEngine engine = newCareer();
+                int money = engine.rmsGetCareerMoney();
+                SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 0);
+
+                int state = drive(game, 0, 8);
+                Assert.True(state == 8 || state == 9);
+                Assert.Equal(state == 8, field(game, "m_playerPosition") == 1);
+                Assert.Equal(state == 8, engine.getEventClearedStatus(0, 0));
+                if (state == 8)
+                {
+                    Assert.Equal(money + engine.getCurrentEvent().purse, engine.rmsGetCareerMoney());
+                    AppEngine.createAppEngine(new MonkeyApp());
+                    Assert.True(AppEngine.getCanvas().getEventClearedStatus(0, 0));
+                }
+            });
         }
 
         [Fact]
         public void APlayerSlowerThanEveryOpponentFails()
         {
-            AppEngine engine = newCareer();
-            SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 0);
+            m_fixture.OnGameThread(() =>
+            {
+                AppEngine engine = newCareer();
+                SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 0);
 
-            Assert.Equal(9, drive(game, AppEngine.KEY_DOWN, 8));
-            Assert.False(engine.getEventClearedStatus(0, 0));
+                Assert.Equal(9, drive(game, AppEngine.KEY_DOWN, 8));
+                Assert.False(engine.getEventClearedStatus(0, 0));
+            });
         }
 
         [Fact]
         public void TheTutorialsFirstGoalIsReachedByBraking()
         {
-            AppEngine engine = newCareer();
-            engine.onTutorialStart();
-            engine.rmsSetActiveCarIndex(17);
-            SceneGame game = startRace(engine, AppEngine.RACE_TYPE_TUTORIAL, 4, 0);
-            int[] none = new int[0];
-            for (int i = 0; i < 2000 && !(field(game, "m_tutorialState") == 3 && field(game, "m_tutorialMessageState") == 1); i++)
+            m_fixture.OnGameThread(() =>
             {
-                game.processKeys(0, none, 0);
-                game.update(STEP);
-            }
-            Assert.Equal(3, field(game, "m_tutorialState"));
+                AppEngine engine = newCareer();
+                engine.onTutorialStart();
+                engine.rmsSetActiveCarIndex(17);
+                SceneGame game = startRace(engine, AppEngine.RACE_TYPE_TUTORIAL, 4, 0);
+                int[] none = new int[0];
+                for (int i = 0; i < 2000 && !(field(game, "m_tutorialState") == 3 && field(game, "m_tutorialMessageState") == 1); i++)
+                {
+                    game.processKeys(0, none, 0);
+                    game.update(STEP);
+                }
+                Assert.Equal(3, field(game, "m_tutorialState"));
 
-            for (int i = 0; i < 10; i++)
-            {
-                game.processKeys(0, none, 0);
-                game.update(STEP);
-            }
-            Assert.Equal(3, field(game, "m_tutorialState"));
+                for (int i = 0; i < 10; i++)
+                {
+                    game.processKeys(0, none, 0);
+                    game.update(STEP);
+                }
+                Assert.Equal(3, field(game, "m_tutorialState"));
 
-            game.processKeys(AppEngine.KEY_DOWN, none, 0);
-            game.update(STEP);
-            Assert.Equal(4, field(game, "m_tutorialState"));
+                game.processKeys(AppEngine.KEY_DOWN, none, 0);
+                game.update(STEP);
+                Assert.Equal(4, field(game, "m_tutorialState"));
+            });
         }
     }
 }

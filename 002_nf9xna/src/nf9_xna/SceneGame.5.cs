@@ -4,6 +4,7 @@
  * steer, down (or two fingers) brakes, fire (or a tap) fires the nitro, up (or two fingers
  * dragging) works the speedbreaker. There is no tilt sensor here, so the accelerometer reads none.
  */
+using dravonix;
 using m3g;
 using midp;
 
