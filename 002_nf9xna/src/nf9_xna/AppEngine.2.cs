@@ -1666,6 +1666,12 @@ namespace nf9_xna
         public int rmsGetTrackBestRaceTime(byte trackId) { return s_rmsTrackBestRaceTimes[trackId]; }
         public int rmsGetTrackBiggestStylepoints(byte trackId) { return s_rmsTrackBiggestStylepoints[trackId]; }
         public int rmsGetDriftEventScore(int eventIndex) { return s_rmsTrackBiggestDriftEventScores[eventIndex]; }
+        public void rmsSetCareerMoney(int money) { s_rmsCareerMoney = midp.Math.min(MAX_CASH, money); }
+        public void rmsSetCareerStylepoints(int stylepoints) { s_rmsCareerStylePoints = stylepoints; }
+        public void rmsSetTrackBestRaceTime(byte trackId, int time) { s_rmsTrackBestRaceTimes[trackId] = time; }
+        public void rmsSetTrackBiggestStylepoints(byte trackId, int stylepoints) { s_rmsTrackBiggestStylepoints[trackId] = stylepoints; }
+        public void rmsSetDriftEventScore(int eventIndex, int score) { s_rmsTrackBiggestDriftEventScores[eventIndex] = score; }
+        public void setEventCleared(int sectorIndex, int eventIndex) { s_rmsEventsCleared[sectorIndex][eventIndex] = true; }
 
         public bool rmsGetCurrentCarBodyKit()
         {

@@ -1332,6 +1332,7 @@ public partial class AppEngine : Canvas {
             loadUpgrades();
             loadSectors();
             loadSplines();
+            loadTracks();
             loadObjects();
 
             loadRMSAppSettings();
@@ -1654,6 +1655,45 @@ public partial class AppEngine : Canvas {
             m_objectColors[id] = parseInt(r[7]);
         }
     }
+
+    /// <summary>
+    /// Reads the environments ('environment resID mapResID skyDomeMeshResID skyDomeTextureResID
+    /// fogColor', numbered in file order) and the tracks ('track environment dataResID flags
+    /// distance', numbered in file order).
+    /// </summary>
+    private void loadTracks() {
+        string[][] rows = readDataFile("tracks.txt");
+        global::System.Collections.Generic.List<string[]> environments = new(), tracks = new();
+        foreach (string[] r in rows) {
+            (r[0] == "environment" ? environments : tracks).Add(r);
+        }
+        m_numEnvironments = (sbyte)environments.Count;
+        m_environmentResIDs = new short[m_numEnvironments]; m_environmentMapResIDs = new short[m_numEnvironments];
+        m_environmentSkyDomeMeshResIDs = new short[m_numEnvironments]; m_environmentSkyDomeTextureResIDs = new short[m_numEnvironments];
+        m_environmentFogColors = new int[m_numEnvironments];
+        for (int i = 0; i < m_numEnvironments; i++) {
+            string[] r = environments[i];
+            m_environmentResIDs[i] = (short)parseInt(r[1]);
+            m_environmentMapResIDs[i] = (short)parseInt(r[2]);
+            m_environmentSkyDomeMeshResIDs[i] = (short)parseInt(r[3]);
+            m_environmentSkyDomeTextureResIDs[i] = (short)parseInt(r[4]);
+            m_environmentFogColors[i] = parseInt(r[5]);
+        }
+        m_trackEnvironments = new short[tracks.Count]; m_trackDataResIDs = new short[tracks.Count];
+        m_trackFlags = new sbyte[tracks.Count]; m_trackDistances = new int[tracks.Count];
+        for (int i = 0; i < tracks.Count; i++) {
+            string[] r = tracks[i];
+            m_trackEnvironments[i] = (short)parseInt(r[1]);
+            m_trackDataResIDs[i] = (short)parseInt(r[2]);
+            m_trackFlags[i] = (sbyte)parseInt(r[3]);
+            m_trackDistances[i] = parseInt(r[4]);
+        }
+    }
+
+    public int getCurrentTrackResID() => m_trackDataResIDs[m_currentTrack];
+    public int getCurrentTrackFlags() => m_trackFlags[m_currentTrack];
+    public int getCurrentEnvironmentResID() => m_environmentResIDs[m_trackEnvironments[m_currentTrack]];
+    public int getCurrentSkyDomeMeshResID() => m_environmentSkyDomeMeshResIDs[m_trackEnvironments[m_currentTrack]];
 
     public int[][] getSplineNodes(int id) => m_splineNodes[id];
     public int[] getSplineBoundingBox(int id) => m_splineBoundingBoxes[id];
