@@ -1,5 +1,6 @@
 /*
- * The phone API's 2D drawing on a SpriteBatch. Drawing goes between Begin and End; the clip is the
+ * The phone API's 2D drawing on a SpriteBatch. Drawing goes between Begin and End (a draw outside
+ * them is drawn at once, in a batch of its own); the clip is the
  * device's scissor rectangle, so setClip inside Begin/End first draws what is queued. Colours set
  * with setColor fill rectangles; images are drawn untinted. Anchors, as the game passes them:
  * 1 LEFT, 2 HCENTER, 4 RIGHT, 8 TOP, 16 VCENTER, 32 BOTTOM (no horizontal or vertical flag means
@@ -102,7 +103,12 @@ namespace midp
 
         public void fillRect(int x, int y, int w, int h)
         {
+            bool begun = m_begun;
+            if (!begun)
+                Begin();
             m_batch.Draw(m_pixel, new Rectangle(x, y, w, h), m_color);
+            if (!begun)
+                End();
         }
 
         public void drawImage(Image img, float x, float y, int anchor)
@@ -128,8 +134,13 @@ namespace midp
                 y -= h;
             Vector2 centre = new Vector2(w / 2, h / 2);
             SpriteEffects effects = (anchor & MIRROR) != 0 ? SpriteEffects.FlipHorizontally : SpriteEffects.None;
+            bool begun = m_begun;
+            if (!begun)
+                Begin();
             m_batch.Draw(img.m_texture, new Vector2(x, y) + centre, null, Color.White * (alpha / 255f),
                          rotation, centre, 1f, effects, 0f);
+            if (!begun)
+                End();
         }
     }
 }

@@ -82,7 +82,7 @@ namespace nf9_xna
         {
             if (!s_data.images.ContainsKey(imageId))
             {
-                s_data.images[imageId] = Image.createImage(ResourceManager.ID_TO_FILENAME(imageId));
+                s_data.images[imageId] = Image.createImage(global::System.IO.Path.ChangeExtension(ResourceManager.ID_TO_FILENAME(imageId), null));
             }
         }
 

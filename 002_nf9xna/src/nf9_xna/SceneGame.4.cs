@@ -48,7 +48,7 @@ namespace nf9_xna
 		/// Icon images and labels of the pause menu, indexed by MENU_ICON_*. No art ships: every icon
 		/// is the blank image.
 		/// </summary>
-		public static readonly string[] MAIN_MENU_ICONS = { "res/blank.png", "res/blank.png", "res/blank.png", "res/blank.png", "res/blank.png", "res/blank.png" };
+		public static readonly string[] MAIN_MENU_ICONS = { "menu_button_icon_restart", "menu_button_icon_exit", "menu_button_icon_options", "menu_button_icon_help", "menu_button_icon_achievements", "menu_button_icon_leaderboards" };
 		public static readonly int[] MAIN_MENU_STRINGS = { IStringConstants.STRING_RESTART, IStringConstants.STRING_EXIT, IStringConstants.STRING_OPTIONS, IStringConstants.STRING_HELP, IStringConstants.STRING_ACHIEVEMENTS, IStringConstants.STRING_LEADERBOARDS };
 
 		public bool acheivementPopup;

@@ -1105,7 +1105,7 @@ public partial class SceneMenu : Scene
 	public override void update(int timeStep)
 	{
 		QuadEffectManager qem = m_engine.getQuadEffectManager();
-		if (m_state == STATE_LOADING || (m_loadingState != LOADING_STATE_FINISHED && m_state <= STATE_INTRO))
+		if (m_state == STATE_LOADING || ((m_loadingState != LOADING_STATE_FINISHED || m_loadingThread != null) && m_state <= STATE_INTRO))
 		{
 			updateLoading(timeStep);
 			m_engine.updateLoading(timeStep);
