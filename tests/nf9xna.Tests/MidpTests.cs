@@ -125,115 +125,8 @@ namespace nf9xna.Tests
         }
     }
 
-    public class TestMIDlet : MIDlet
-    {
-        public readonly TestCanvas m_canvas = new TestCanvas();
-
-        protected internal override void startApp()
-        {
-            Display.getDisplay(this).setCurrent(m_canvas);
-        }
-
-        protected internal override void pauseApp()
-        {
-        }
-
-        protected internal override void destroyApp(bool unconditional)
-        {
-        }
-    }
-
-    /// <summary>
-    /// A game runs once per process, on a thread of its own (Run blocks, and graphics work of the
-    /// load thread is done in Run's loop). Tests hand it actions, which run at the start of an
-    /// Update, before JavaLibGame reads the input.
-    /// </summary>
-    public class GameFixture : IDisposable
-    {
-        private class TestGame : JavaLibGame
-        {
-            public readonly TestMIDlet m_midlet = new TestMIDlet();
-            public readonly ConcurrentQueue<Action> m_actions = new ConcurrentQueue<Action>();
-
-            public TestGame() : base(480, 800)
-            {
-            }
-
-            protected override MIDlet loadMIDlet()
-            {
-                return m_midlet;
-            }
-
-            protected override void Update(GameTime gameTime)
-            {
-                List<Action> actions = new List<Action>();
-                while (m_actions.TryDequeue(out Action action))
-                    actions.Add(action);
-                foreach (Action action in actions)
-                    action();
-                base.Update(gameTime);
-            }
-        }
-
-        private TestGame m_game;
-        private readonly global::System.Threading.Thread m_thread;
-
-        public GameFixture()
-        {
-            m_thread = new global::System.Threading.Thread(() =>
-            {
-                m_game = new TestGame();
-                m_game.Run();
-                m_game.Dispose();
-            });
-            m_thread.Start();
-            DateTime limit = DateTime.Now.AddSeconds(30);
-            while (!JavaLibGame.isLoaded && m_thread.IsAlive && DateTime.Now < limit)
-                global::System.Threading.Thread.Sleep(10);
-            Assert.True(JavaLibGame.isLoaded);
-        }
-
-        public TestCanvas Canvas
-        {
-            get { return m_game.m_midlet.m_canvas; }
-        }
-
-        /// <summary>
-        /// Runs action on the game thread and waits until the Update it ran in is over.
-        /// </summary>
-        public void OnGameThread(Action action)
-        {
-            ExceptionDispatchInfo error = null;
-            global::System.Threading.ManualResetEventSlim ran = new global::System.Threading.ManualResetEventSlim();
-            m_game.m_actions.Enqueue(() =>
-            {
-                try { action(); } catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
-            });
-            m_game.m_actions.Enqueue(() => ran.Set());
-            Assert.True(ran.Wait(10000));
-            error?.Throw();
-        }
-
-        /// <summary>
-        /// Puts a touch into the window's TouchPanel as the platform does for a finger or the mouse.
-        /// </summary>
-        public void Touch(int id, TouchLocationState state, int x, int y)
-        {
-            object panel = typeof(GameWindow).GetField("TouchPanelState", BindingFlags.NonPublic | BindingFlags.Instance)
-                                             .GetValue(m_game.Window);
-            panel.GetType().GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Instance, null,
-                                      new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) }, null)
-                 .Invoke(panel, new object[] { id, state, new Vector2(x, y) });
-        }
-
-        public void Dispose()
-        {
-            m_game.m_actions.Enqueue(() => m_game.Exit());
-            m_thread.Join(10000);
-        }
-    }
-
-    public class MidpGameTests : IClassFixture<GameFixture>
+    [Collection("Game")]
+    public class MidpGameTests
     {
         private readonly GameFixture m_fixture;
 
@@ -246,12 +139,14 @@ namespace nf9xna.Tests
         public void GraphicsFillsRectanglesAndDrawsAnchoredImagesIntoARenderTarget()
         {
             Color[] pixels = new Color[32 * 32];
-            m_fixture.OnGameThread(() =>
+            TestCanvas canvas = new TestCanvas();
+            m_fixture.Held(() =>
             {
+                m_fixture.SetCurrent(canvas);
                 GraphicsDevice device = JavaLib.GraphicsDevice;
                 Image image = Image.createImage("midp_blue");
                 RenderTarget2D target = new RenderTarget2D(device, 32, 32);
-                m_fixture.Canvas.m_paint = g =>
+                canvas.m_paint = g =>
                 {
                     g.Begin();
                     g.setColor(0xFF0000);
@@ -261,9 +156,10 @@ namespace nf9xna.Tests
                 };
                 device.SetRenderTarget(target);
                 device.Clear(Color.Black);
-                m_fixture.Canvas.repaint();
-                m_fixture.Canvas.serviceRepaints();
+                canvas.repaint();
+                canvas.serviceRepaints();
                 device.SetRenderTarget(null);
+                m_fixture.SetCurrent(null);
                 target.GetData(pixels);
                 target.Dispose();
             });
@@ -280,11 +176,14 @@ namespace nf9xna.Tests
         [Fact]
         public void JavaLibGameHandsPressDragAndReleaseToTheCurrentCanvas()
         {
-            TestCanvas canvas = m_fixture.Canvas;
+            TestCanvas canvas = new TestCanvas();
+            m_fixture.OnGameThread(() => m_fixture.SetCurrent(canvas));
+            global::System.Threading.Thread.Sleep(600);  // a press of its own, not one more tap of an earlier one
             m_fixture.OnGameThread(() => m_fixture.Touch(7, TouchLocationState.Pressed, 100, 120));
             m_fixture.OnGameThread(() => m_fixture.Touch(7, TouchLocationState.Moved, 150, 160));
             m_fixture.OnGameThread(() => { });
             m_fixture.OnGameThread(() => m_fixture.Touch(7, TouchLocationState.Released, 150, 160));
+            m_fixture.OnGameThread(() => m_fixture.SetCurrent(null));
 
             Assert.Equal(new[] { "pressed 100,120 0 1", "dragged 150,160 0 1", "released 150,160 0 1" },
                          canvas.m_events);

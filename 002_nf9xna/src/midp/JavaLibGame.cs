@@ -2,7 +2,7 @@
  * The XNA host of a MIDlet, the base of the game class. The constructor sets the back buffer
  * size. After Initialize, a load thread creates the MIDlet through loadMIDlet, loads it on the
  * graphics device and starts it, then sets isLoaded (the game shows its splash until then). From
- * then on each Update hands the frame's touches (TouchPanel; a mouse button is a finger) and the
+ * then on each Update hands the frame's touches (TouchPanel; the left mouse button is a finger) and the
  * keys (by their XNA Keys code; GamePad Back is the Back key) to the Display's current Displayable:
  * press, drag (only when the finger moved) and release, with a pointer number (0 or 1, the lowest
  * free) and a tap count (presses less than 500 ms apart count up, from 1).
@@ -19,6 +19,7 @@ namespace midp
     {
         private const int MAX_POINTERS = 2;
         private const int TAP_TIME = 500;
+        private const int MOUSE_ID = -1;
 
         public static volatile bool isLoaded;
         public static global::System.Threading.Thread loadThread;
@@ -31,6 +32,7 @@ namespace midp
         private long m_lastPressTime;
         private int m_tapCount;
         private List<Keys> m_keysDown = new List<Keys>();
+        private bool m_mouseDown;
 
         protected JavaLibGame(int width, int height)
         {
@@ -70,37 +72,14 @@ namespace midp
                 return;
 
             foreach (TouchLocation touch in TouchPanel.GetState())
-            {
-                int x = (int)touch.Position.X;
-                int y = (int)touch.Position.Y;
-                int pointer = findPointer(touch.Id);
-                if (touch.State == TouchLocationState.Pressed && pointer < 0)
-                {
-                    pointer = Array.IndexOf(m_pointerDown, false);
-                    if (pointer < 0)
-                        continue;
-                    m_pointerDown[pointer] = true;
-                    m_pointerIds[pointer] = touch.Id;
-                    m_pointerPositions[pointer] = touch.Position;
-                    long now = System.currentTimeMillis();
-                    m_tapCount = now - m_lastPressTime < TAP_TIME ? m_tapCount + 1 : 1;
-                    m_lastPressTime = now;
-                    current.OnPointerPressed(x, y, pointer, m_tapCount);
-                }
-                else if (touch.State == TouchLocationState.Moved && pointer >= 0)
-                {
-                    if (touch.Position != m_pointerPositions[pointer])
-                    {
-                        m_pointerPositions[pointer] = touch.Position;
-                        current.OnPointerDragged(x, y, pointer, m_tapCount);
-                    }
-                }
-                else if (touch.State == TouchLocationState.Released && pointer >= 0)
-                {
-                    m_pointerDown[pointer] = false;
-                    current.OnPointerReleased(x, y, pointer, m_tapCount);
-                }
-            }
+                handleTouch(current, touch.Id, touch.State, touch.Position);
+            // The mouse's left button is a finger too (DesktopGL's TouchPanel sees no mouse).
+            MouseState mouse = Mouse.GetState();
+            bool mouseDown = mouse.LeftButton == ButtonState.Pressed;
+            if (mouseDown || m_mouseDown)
+                handleTouch(current, MOUSE_ID, !m_mouseDown ? TouchLocationState.Pressed : mouseDown ? TouchLocationState.Moved : TouchLocationState.Released,
+                            new Vector2(mouse.X, mouse.Y));
+            m_mouseDown = mouseDown;
 
             // Keys go by their XNA code; the phone's Back button is the Back key.
             List<Keys> down = new List<Keys>(Keyboard.GetState().GetPressedKeys());
@@ -119,6 +98,39 @@ namespace midp
                     current.OnKeyReleased((int)key);
             }
             m_keysDown = down;
+        }
+
+        private void handleTouch(Displayable current, int id, TouchLocationState state, Vector2 position)
+        {
+            int x = (int)position.X;
+            int y = (int)position.Y;
+            int pointer = findPointer(id);
+            if (state == TouchLocationState.Pressed && pointer < 0)
+            {
+                pointer = Array.IndexOf(m_pointerDown, false);
+                if (pointer < 0)
+                    return;
+                m_pointerDown[pointer] = true;
+                m_pointerIds[pointer] = id;
+                m_pointerPositions[pointer] = position;
+                long now = System.currentTimeMillis();
+                m_tapCount = now - m_lastPressTime < TAP_TIME ? m_tapCount + 1 : 1;
+                m_lastPressTime = now;
+                current.OnPointerPressed(x, y, pointer, m_tapCount);
+            }
+            else if (state == TouchLocationState.Moved && pointer >= 0)
+            {
+                if (position != m_pointerPositions[pointer])
+                {
+                    m_pointerPositions[pointer] = position;
+                    current.OnPointerDragged(x, y, pointer, m_tapCount);
+                }
+            }
+            else if (state == TouchLocationState.Released && pointer >= 0)
+            {
+                m_pointerDown[pointer] = false;
+                current.OnPointerReleased(x, y, pointer, m_tapCount);
+            }
         }
 
         private int findPointer(int id)
