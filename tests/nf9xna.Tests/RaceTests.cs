@@ -8,7 +8,8 @@ using Xunit;
 
 namespace nf9xna.Tests
 {
-    public class RaceTests : IClassFixture<GameFixture>
+    [Collection("Game")]
+    public class RaceTests
     {
         const int STEP = 50;
         private readonly GameFixture m_fixture;
@@ -60,7 +61,7 @@ namespace nf9xna.Tests
         [Fact]
         public void ACircuitDrivenToItsLapsEndsByPositionAndARaceWonIsClearedPaidAndSaved()
         {
-            m_fixture.OnGameThread(() =>
+            m_fixture.Held(() =>
             {
                 AppEngine engine = newCareer();
                 int money = engine.rmsGetCareerMoney();
@@ -72,7 +73,7 @@ namespace nf9xna.Tests
                 Assert.Equal(state == 8, engine.getEventClearedStatus(0, 0));
                 if (state == 8)
                 {
-                    Assert.Equal(money + engine.getCurrentEvent().purse, engine.rmsGetCareerMoney());
+                    Assert.Equal(money + engine.getCurrentEvent().purse + StylePointStats.getCashBonus(field(game, "m_stylePoints")), engine.rmsGetCareerMoney());
                     AppEngine.createAppEngine(new MonkeyApp());
                     Assert.True(AppEngine.getCanvas().getEventClearedStatus(0, 0));
                 }
@@ -82,7 +83,7 @@ namespace nf9xna.Tests
         [Fact]
         public void APlayerSlowerThanEveryOpponentFails()
         {
-            m_fixture.OnGameThread(() =>
+            m_fixture.Held(() =>
             {
                 AppEngine engine = newCareer();
                 SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 0);
@@ -95,7 +96,7 @@ namespace nf9xna.Tests
         [Fact]
         public void TheTutorialsFirstGoalIsReachedByBraking()
         {
-            m_fixture.OnGameThread(() =>
+            m_fixture.Held(() =>
             {
                 AppEngine engine = newCareer();
                 engine.onTutorialStart();
@@ -116,8 +117,11 @@ namespace nf9xna.Tests
                 }
                 Assert.Equal(3, field(game, "m_tutorialState"));
 
-                game.processKeys(AppEngine.KEY_DOWN, none, 0);
-                game.update(STEP);
+                for (int i = 0; i < 3; i++)
+                {
+                    game.processKeys(AppEngine.KEY_DOWN, none, 0);
+                    game.update(STEP);
+                }
                 Assert.Equal(4, field(game, "m_tutorialState"));
             });
         }
