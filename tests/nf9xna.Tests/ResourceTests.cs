@@ -1,4 +1,5 @@
-/* Resources and the quad overlay: the shipped quad table, quad animation, missing resources. */
+/* Resources and the quad overlay: the shipped quad table, quad animation, missing resources.
+   Needs the program's engine for the screen size (Xvfb). */
 using System.IO;
 using midp;
 using nf9_xna;
@@ -6,22 +7,32 @@ using Xunit;
 
 namespace nf9xna.Tests
 {
+    [Collection("Game")]
     public class ResourceTests
     {
         private const int QUAD_TABLE = 404;
+        private readonly GameFixture m_fixture;
+
+        public ResourceTests(GameFixture fixture)
+        {
+            m_fixture = fixture;
+        }
 
         [Fact]
         public void TheShippedQuadTableHitsATouchInsideAMeshAndNoneOutside()
         {
-            QuadEffectManager qem = new QuadEffectManager();
-            qem.loadQuadData(ResourceManager.loadBinaryFile(QUAD_TABLE));
-            qem.loadQuads(QuadEffectManager.GROUP_WINDOW);
-            int mesh = QuadEffectManager.MESH_WINDOW_BUTTON_POSITIVE;
-            int x = (qem.getMeshLeft(mesh) + qem.getMeshRight(mesh)) / 2;
-            int y = (qem.getMeshTop(mesh) + qem.getMeshBottom(mesh)) / 2;
+            m_fixture.Held(() =>
+            {
+                QuadEffectManager qem = new QuadEffectManager();
+                qem.loadQuadData(ResourceManager.loadBinaryFile(QUAD_TABLE));
+                qem.loadQuads(QuadEffectManager.GROUP_WINDOW);
+                int mesh = QuadEffectManager.MESH_WINDOW_BUTTON_POSITIVE;
+                int x = (qem.getMeshLeft(mesh) + qem.getMeshRight(mesh)) / 2;
+                int y = (qem.getMeshTop(mesh) + qem.getMeshBottom(mesh)) / 2;
 
-            Assert.True(qem.isPointWithinMesh(mesh, x, y));
-            Assert.False(qem.isPointWithinMesh(mesh, x, qem.getMeshBottom(mesh) + 40));
+                Assert.True(qem.isPointWithinMesh(mesh, x, y));
+                Assert.False(qem.isPointWithinMesh(mesh, x, qem.getMeshBottom(mesh) + 40));
+            });
         }
 
         [Fact]
