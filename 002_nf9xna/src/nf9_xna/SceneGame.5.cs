@@ -869,11 +869,11 @@ namespace nf9_xna
 			{
 				renderHUD(g);
 			}
+			g.End();
 			if (m_menuState != MENU_STATE_NONE || m_state == STATE_RETRY || m_state == STATE_INTROCUTSCENE || m_state == STATE_CUTSCENE)
 			{
 				m_engine.renderWindow(g);
 			}
-			g.End();
 			if (m_eventType == EVENT_TYPE_TUTORIAL && m_tutorialMessage != -1 && m_state == STATE_MAIN)
 			{
 				renderTutorialMessage(g);

@@ -668,9 +668,10 @@ public partial class SceneMenu : Scene
 		}
 		else
 		{
-			// The unlock helper is created only once, and only when returning to event select in
-			// trial mode, so repeated entries reuse the same instance.
-			if (m_initialState == STATE_CAREER_EVENTSELECT && Game1.IsTrialMode && xnaUnlockFullVersion == null)
+			// The unlock helper is created only once, and only when returning to event select or to
+			// the purchase screen (after a trial career race) in trial mode, so repeated entries
+			// reuse the same instance.
+			if ((m_initialState == STATE_CAREER_EVENTSELECT || m_initialState == STATE_PURCHASE_FULL_VERSION) && Game1.IsTrialMode && xnaUnlockFullVersion == null)
 			{
 				xnaUnlockFullVersion = new XNAUnlockFullVersion(m_engine);
 				xnaUnlockFullVersion.Initialize();
