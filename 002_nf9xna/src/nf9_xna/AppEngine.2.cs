@@ -1805,11 +1805,11 @@ namespace nf9_xna
         }
 
         /// <summary>
-        /// Half the car's price is paid back; its upgrades go with it.
+        /// Half the car's price is paid back; its upgrades go with it. No car (a new career) is worth nothing.
         /// </summary>
         public int getCareerCarWorth(int carIndex)
         {
-            return m_carPrices[carIndex] >> 1;
+            return carIndex < 0 ? 0 : m_carPrices[carIndex] >> 1;
         }
 
         public void sellCareerCar(sbyte carIndex)

@@ -788,8 +788,8 @@ namespace nf9_xna
                             STATE_ABOUT_BROWSER);
             }
 
-            // The unlock button only appears in trial mode.
-            if (Game1.IsTrialMode)
+            // The unlock button only appears in trial mode, once the main menu has made it.
+            if (Game1.IsTrialMode && btnUnlock != null)
             {
                 btnUnlock.render(g);
             }
