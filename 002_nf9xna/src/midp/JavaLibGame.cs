@@ -144,10 +144,13 @@ namespace midp
         }
 
         /// <summary>
-        /// The XNA 4.0 form of Game.OnExiting, which the game class overrides.
+        /// The XNA 4.0 form of Game.OnExiting, which the game class overrides. The MIDlet goes with
+        /// the program, as a phone destroys it when the program ends.
         /// </summary>
         protected virtual void OnExiting(object sender, EventArgs args)
         {
+            if (isLoaded)
+                m_midlet.destroyApp(true);
             base.OnExiting(sender, (ExitingEventArgs)args);
         }
 
