@@ -173,16 +173,25 @@ namespace nf9xna.Tests
             Assert.Equal(Color.Black, pixels[22 * 32 + 21]);
         }
 
+        // Each touch is put in, then frames run until the canvas has it (a frame of an inactive
+        // window reads no input).
+        private void touch(TestCanvas canvas, TouchLocationState state, int x, int y)
+        {
+            int count = canvas.m_events.Count;
+            m_fixture.OnGameThread(() => m_fixture.Touch(7, state, x, y));
+            for (int i = 0; i < 100 && canvas.m_events.Count == count; i++)
+                m_fixture.OnGameThread(() => { });
+        }
+
         [Fact]
         public void JavaLibGameHandsPressDragAndReleaseToTheCurrentCanvas()
         {
             TestCanvas canvas = new TestCanvas();
             m_fixture.OnGameThread(() => m_fixture.SetCurrent(canvas));
             global::System.Threading.Thread.Sleep(600);  // a press of its own, not one more tap of an earlier one
-            m_fixture.OnGameThread(() => m_fixture.Touch(7, TouchLocationState.Pressed, 100, 120));
-            m_fixture.OnGameThread(() => m_fixture.Touch(7, TouchLocationState.Moved, 150, 160));
-            m_fixture.OnGameThread(() => { });
-            m_fixture.OnGameThread(() => m_fixture.Touch(7, TouchLocationState.Released, 150, 160));
+            touch(canvas, TouchLocationState.Pressed, 100, 120);
+            touch(canvas, TouchLocationState.Moved, 150, 160);
+            touch(canvas, TouchLocationState.Released, 150, 160);
             m_fixture.OnGameThread(() => m_fixture.SetCurrent(null));
 
             Assert.Equal(new[] { "pressed 100,120 0 1", "dragged 150,160 0 1", "released 150,160 0 1" },
