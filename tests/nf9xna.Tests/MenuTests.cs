@@ -1,46 +1,65 @@
-/* The menus through SceneMenu as AppEngine creates and drives it: main menu items, back, a car purchase
-   confirm, and the trial's event gate. Needs a GraphicsDevice (Xvfb). */
+/* The menus as the program runs them (issue 8): main menu items, back, a car purchase confirm and the
+   trial's event gate, driven through the engine's key callbacks while Game1 steps and paints. */
 using System;
+using Microsoft.Xna.Framework.Input;
 using nf9_xna;
 using Xunit;
 
 namespace nf9xna.Tests
 {
+    [Collection("Game")]
     public class MenuTests
     {
-        static AppEngine engine;
+        private readonly GameFixture m_fixture;
+        private readonly AppEngine m_engine;
 
-        static void run(Func<bool> until)
+        public MenuTests(GameFixture fixture)
         {
-            for (int i = 0; i < 3000 && !until(); i++)
-                engine.runLoop(16);
+            m_fixture = fixture;
+            m_engine = fixture.m_engine;
         }
 
-        static SceneMenu open(int state)
+        private int state()
         {
-            if (engine == null)
+            int s = -1;
+            m_fixture.OnGameThread(() => s = m_engine.getCurrentScene() is SceneMenu menu ? menu.getState() : -1);
+            return s;
+        }
+
+        private void waitFor(Func<bool> until)
+        {
+            DateTime limit = DateTime.Now.AddSeconds(30);
+            while (!until() && DateTime.Now < limit)
+                m_fixture.OnGameThread(() => { });
+        }
+
+        // a career with its first car; the menu scene starts at the given state, active a few steps later
+        private void open(int s)
+        {
+            m_fixture.Held(() =>
             {
-                AppEngine.createAppEngine(new MonkeyApp());
-                engine = AppEngine.getCanvas();
-            }
-            engine.changeScene(0, state);
-            run(() => engine.getSceneMenu() != null && engine.getSceneMenu().getState() == state);
+                m_engine.resetRMSGameData();
+                m_engine.rmsSetGameExists(true);
+                m_engine.purchaseCareerCar(0);
+                m_engine.rmsSetActiveCarIndex(0);
+                m_engine.changeScene(0, s);
+                m_engine.runLoop(16);
+            });
+            waitFor(() => state() == s);
+            Assert.Equal(s, state());
             settle();
-            Assert.Equal(state, engine.getSceneMenu().getState());
-            return engine.getSceneMenu();
         }
 
-        // a state that came in is active from the next step on
-        static void settle()
+        private void settle()
         {
             for (int i = 0; i < 5; i++)
-                engine.runLoop(16);
+                m_fixture.OnGameThread(() => { });
         }
 
-        static void press(SceneMenu menu, int key)
+        private void press(Keys key)
         {
-            menu.processKeys(key, new[] { key }, 1);
-            engine.runLoop(16);
+            m_fixture.OnGameThread(() => m_engine.keyPressed((int)key));
+            m_fixture.OnGameThread(() => m_engine.keyReleased((int)key));
         }
 
         [Theory]
@@ -48,67 +67,62 @@ namespace nf9xna.Tests
         [InlineData(2, SceneMenu.STATE_CAREER_GARAGE)]
         [InlineData(3, SceneMenu.STATE_OPTIONS)]
         [InlineData(4, SceneMenu.STATE_HELP)]
-        public void MainMenuItemsOpenTheirScreensAndBackReturns(int rights, int state)
+        public void MainMenuItemsOpenTheirScreensAndBackReturns(int rights, int s)
         {
-            SceneMenu menu = open(SceneMenu.STATE_MAINMENU);
+            open(SceneMenu.STATE_MAINMENU);
             for (int i = 0; i < rights; i++)
-                press(menu, AppEngine.KEY_RIGHT);
-            press(menu, AppEngine.KEY_FIRE);
-            run(() => menu.getState() == state);
-            Assert.Equal(state, menu.getState());
-
+                press(Keys.Right);
+            press(Keys.Enter);
+            waitFor(() => state() == s);
+            Assert.Equal(s, state());
             settle();
-            press(menu, AppEngine.KEY_BACK);
-            run(() => menu.getState() == SceneMenu.STATE_MAINMENU);
-            Assert.Equal(SceneMenu.STATE_MAINMENU, menu.getState());
+            press(Keys.Back);
+            waitFor(() => state() == SceneMenu.STATE_MAINMENU);
+            Assert.Equal(SceneMenu.STATE_MAINMENU, state());
         }
 
         [Fact]
         public void QuickRaceStartsARace()
         {
-            SceneMenu menu = open(SceneMenu.STATE_MAINMENU);
-            press(menu, AppEngine.KEY_RIGHT);
-            press(menu, AppEngine.KEY_FIRE);
-            run(() => engine.getCurrentScene() is SceneGame);
-            Assert.IsType<SceneGame>(engine.getCurrentScene());
+            open(SceneMenu.STATE_MAINMENU);
+            press(Keys.Right);
+            press(Keys.Enter);
+            waitFor(() => m_engine.getCurrentScene() is SceneGame);
+            Assert.IsType<SceneGame>(m_engine.getCurrentScene());
         }
 
         [Fact]
         public void BuyCarConfirmNoKeepsTheCarsYesBuysIt()
         {
-            SceneMenu menu = open(SceneMenu.STATE_CAREER_BUY_CAR);
-            int owned = engine.getCareerNumCarsOwned();
-
-            press(menu, AppEngine.KEY_FIRE);   // opens the purchase confirm
-            press(menu, AppEngine.KEY_BACK);   // no
+            open(SceneMenu.STATE_CAREER_BUY_CAR);
+            int owned = m_engine.getCareerNumCarsOwned();
+            press(Keys.Enter);   // the purchase confirm
+            press(Keys.Back);    // no
             settle();
-            Assert.Equal(SceneMenu.STATE_CAREER_BUY_CAR, menu.getState());
-            Assert.Equal(owned, engine.getCareerNumCarsOwned());
+            Assert.Equal(SceneMenu.STATE_CAREER_BUY_CAR, state());
+            Assert.Equal(owned, m_engine.getCareerNumCarsOwned());
 
-            press(menu, AppEngine.KEY_FIRE);
-            press(menu, AppEngine.KEY_FIRE);   // yes
-            run(() => menu.getState() == SceneMenu.STATE_CAREER_GARAGE);
-            Assert.Equal(SceneMenu.STATE_CAREER_GARAGE, menu.getState());
-            Assert.Equal(owned + 1, engine.getCareerNumCarsOwned());
+            press(Keys.Enter);
+            press(Keys.Enter);   // yes
+            waitFor(() => state() == SceneMenu.STATE_CAREER_GARAGE);
+            Assert.Equal(SceneMenu.STATE_CAREER_GARAGE, state());
+            Assert.Equal(owned + 1, m_engine.getCareerNumCarsOwned());
         }
 
         [Fact]
         public void TrialOpensThePurchaseScreenBeyondTheFirstEvent()
         {
             Assert.True(Game1.IsTrialMode);
-            engine?.setCurrentRaceSectorIndex(0);
-            SceneMenu menu = open(SceneMenu.STATE_CAREER_EVENTSELECT);
-            engine.setCurrentRaceSectorIndex(0);
-            engine.setCurrentRaceEventIndex(1);
-            press(menu, AppEngine.KEY_FIRE);
-            run(() => menu.getState() == SceneMenu.STATE_PURCHASE_FULL_VERSION);
-            Assert.Equal(SceneMenu.STATE_PURCHASE_FULL_VERSION, menu.getState());
+            open(SceneMenu.STATE_CAREER_EVENTSELECT);
+            m_fixture.OnGameThread(() => m_engine.setCurrentRaceEventIndex(1));
+            press(Keys.Enter);
+            waitFor(() => state() == SceneMenu.STATE_PURCHASE_FULL_VERSION);
+            Assert.Equal(SceneMenu.STATE_PURCHASE_FULL_VERSION, state());
 
-            menu = open(SceneMenu.STATE_CAREER_EVENTSELECT);
-            engine.setCurrentRaceEventIndex(0);
-            press(menu, AppEngine.KEY_FIRE);
-            run(() => engine.getCurrentScene() is SceneGame);
-            Assert.IsType<SceneGame>(engine.getCurrentScene());
+            open(SceneMenu.STATE_CAREER_EVENTSELECT);
+            press(Keys.Enter);
+            waitFor(() => m_engine.getCurrentScene() is SceneGame);
+            Assert.IsType<SceneGame>(m_engine.getCurrentScene());
         }
     }
 }

@@ -746,22 +746,22 @@ namespace nf9_xna
                         int len = imgLabel.getWidth() / 3;
                         int labelX = curX - (labelContainerLength >> 1) - (len >> 1);
                         int startLabelX = labelX;
-                        g.setClip(0, labelX, m_engine.getHeight(), len);
+                        g.setClip(labelX, 0, len, m_engine.getHeight());
                         g.drawImage(imgLabel, labelX, 361 - imgArrow.getHeight() - 2, 17);
                         startLabelX += len;
                         while (startLabelX < labelX + labelContainerLength)
                         {
-                            g.setClip(0, startLabelX, m_engine.getHeight(), len);
+                            g.setClip(startLabelX, 0, len, m_engine.getHeight());
                             g.drawImage(imgLabel, startLabelX - len, 361 - imgArrow.getHeight() - 2, 17);
                             startLabelX += len;
                         }
 
-                        g.setClip(0, startLabelX, m_engine.getHeight(), len);
+                        g.setClip(startLabelX, 0, len, m_engine.getHeight());
                         g.drawImage(imgLabel, startLabelX - (len * 2), 361 - imgArrow.getHeight() - 2, 17);
 
                         // Resets the clip so the arrow, text and icons that follow are not cut
                         // off.
-                        g.setClip(0, 0, m_engine.getHeight(), m_engine.getWidth());
+                        g.setClip(0, 0, m_engine.getWidth(), m_engine.getHeight());
                         g.drawImage(imgArrow, curX, 395, STATE_CAREER_TUNERSHOP_VINYLS);
                         m_engine.drawString(g, MAIN_MENU_STRINGS[menuItems[i]], 1, curX, 356, 66);
                     }
@@ -769,7 +769,7 @@ namespace nf9_xna
                     g.drawImage(imgIcons[menuItems[i]], curX, 436f, 18);
                     curX += iconOffsetX;
                 }
-                g.setClip(0, 0, m_engine.getHeight(), m_engine.getWidth());
+                g.setClip(0, 0, m_engine.getWidth(), m_engine.getHeight());
                 g.setColor(0);
 
                 g.fillRect(0, (MENU_BACKER_Y_POS >> 16) - (menu_gradient.getHeight() >> 1), 0, menu_gradient.getHeight());
