@@ -660,27 +660,27 @@ namespace nf9_xna
 						int label_width_width_3 = imgLabel.getWidth() / 3;
 						int p = curPos - ((wid) >> 1) - ((label_width_width_3) >> 1);
 						int p2 = p;
-						g.setClip(0, p, m_engine.getHeight(), label_width_width_3);
+						g.setClip(p, 0, label_width_width_3, m_engine.getHeight());
 						g.drawImage(imgLabel, p, 125 - imgArrow.getHeight() - 2, 17);
 						p2 += label_width_width_3;
 						while (p2 < p + wid)
 						{
-							g.setClip(0, p2, m_engine.getHeight(), label_width_width_3);
+							g.setClip(p2, 0, label_width_width_3, m_engine.getHeight());
 							g.drawImage(imgLabel, p2 - label_width_width_3, 125 - imgArrow.getHeight() - 2, 17);
 							p2 += label_width_width_3;
 						} // while p2
-						g.setClip(0, p2, m_engine.getHeight(), label_width_width_3);
+						g.setClip(p2, 0, label_width_width_3, m_engine.getHeight());
 						g.drawImage(imgLabel, p2 - label_width_width_3 * 2, 125 - imgArrow.getHeight() - 2, 17);
 						// The clip is reset before the arrow and caption are drawn, and again
 						// after the loop, so nothing drawn later stays clipped.
-						g.setClip(0, 0, m_engine.getHeight(), m_engine.getWidth());
+						g.setClip(0, 0, m_engine.getWidth(), m_engine.getHeight());
 						g.drawImage(imgArrow, curPos, 159, 34);
 						m_engine.drawString(g, MAIN_MENU_STRINGS[menuItems[i]], MIDP_FONT_STYLE_MEDIUM, curPos, 120, 66);
 					}
 					g.drawImage(imgIcons[menuItems[i]], curPos, 200, 18);
 					curPos += 122;
 				}
-				g.setClip(0, 0, m_engine.getHeight(), m_engine.getWidth());
+				g.setClip(0, 0, m_engine.getWidth(), m_engine.getHeight());
 			}
 			g.End();
 		}
