@@ -1405,7 +1405,7 @@ namespace nf9_xna
             saveRMSAppSettings();
         }
 
-        private bool getPSADone()
+        public bool getPSADone()
         {
             return s_rmsPSADone;
         }
@@ -1430,7 +1430,7 @@ namespace nf9_xna
             return m_careerTunershopTypeArray[type].groupArray[group].itemArray[item];
         }
 
-        private bool shouldShowCallToAction()
+        public bool shouldShowCallToAction()
         {
             return s_rmsNumTimesCallToActionShown < 3;
         }

@@ -441,6 +441,7 @@ namespace nf9_xna
 				m_engine.initUpsell();
 				break;
 			case 45:
+				m_leaderboardMaxPages = m_engine.getEventClearedCount() >= 24 ? m_engine.getNumSectorsInCareerIncludingBonuses() : m_engine.getNumSectorsInCareer();
 				initLeaderBoards();
 				break;
 			case 46:
@@ -662,6 +663,7 @@ namespace nf9_xna
 				case 46:
 					leftState = 2;
 					break;
+				case 45:
 				case 47:
 				case 48:
 					rightState = 1;

@@ -1085,11 +1085,11 @@ public partial class SceneMenu : Scene
 	/// </summary>
 	private void nextStartupState()
 	{
-		if ((m_startupStatesDone & STARTUP_DONE_PSA_MESSAGE) == 0)
+		if ((m_startupStatesDone & STARTUP_DONE_PSA_MESSAGE) == 0 && !m_engine.getPSADone())
 		{
 			stateTransitionOut(STATE_PSA_MESSAGE);
 		}
-		else if ((m_startupStatesDone & STARTUP_DONE_CALLTOACTION) == 0)
+		else if ((m_startupStatesDone & STARTUP_DONE_CALLTOACTION) == 0 && m_engine.shouldShowCallToAction())
 		{
 			stateTransitionOut(STATE_CALLTOACTION);
 		}
