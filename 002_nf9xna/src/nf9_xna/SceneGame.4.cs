@@ -405,6 +405,7 @@ namespace nf9_xna
 					if (prevState == STATE_RETRY || prevState == STATE_MAIN || prevState == STATE_STARTLIGHTS)
 					{
 						resetRace();
+						m_engine.startFadeIn();
 					}
 					break;
 				case STATE_INTROCAM:
