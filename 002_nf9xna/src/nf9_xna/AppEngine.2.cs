@@ -1115,9 +1115,7 @@ namespace nf9_xna
         {
             s_postEffects.setBlendMode(66);
             s_postEffects.setColor(s_fadeColour);
-            g.Begin();
             s_postEffects.apply(g);
-            g.End();
         }
 
         /// <summary>

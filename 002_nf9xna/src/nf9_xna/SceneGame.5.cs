@@ -215,19 +215,11 @@ namespace nf9_xna
 			{
 				return;
 			}
-			int[] pos = m_trackRailSpline.getTrackingPosition(m_playerCar.getTrackingId());
-			int[] tan = m_trackRailSpline.getTrackingTangent(m_playerCar.getTrackingId());
 			int[] dir = s_tempInt4_2;
-			dir[0] = tan[0];
-			dir[1] = 0;
-			dir[2] = tan[2];
-			if (dir[0] == 0 && dir[2] == 0)
-			{
-				dir[2] = 65536;
-			}
-			MathExt.normalise3(dir);
-			int px = pos[0] + MathExt.Fmul(dir[2], m_playerCar.getLateralPosF());
-			int pz = pos[2] - MathExt.Fmul(dir[0], m_playerCar.getLateralPosF());
+			int[] xz = s_tempInt4_3;
+			int[] pos = m_playerCar.getWorldPlacement(dir, xz);
+			int px = xz[0];
+			int pz = xz[1];
 			int bx = -dir[0];
 			int bz = -dir[2];
 			if (m_cameraAnimating)

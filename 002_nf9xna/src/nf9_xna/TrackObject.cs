@@ -196,17 +196,14 @@ namespace nf9_xna
 		}
 
 		/// <summary>
-		/// Places the CarModel at the object's spline position, turned along the track.
+		/// The object's place on the track: dir gets the unit track direction in the ground plane,
+		/// xz the world x and z (the spline position moved sideways by the lateral position); returns
+		/// the spline position.
 		/// </summary>
-		public void updateNode()
+		public int[] getWorldPlacement(int[] dir, int[] xz)
 		{
-			if (m_carModel == null)
-			{
-				return;
-			}
 			int[] pos = m_spline.getTrackingPosition(m_trackingId);
 			int[] tan = m_spline.getTrackingTangent(m_trackingId);
-			int[] dir = s_tempDir;
 			dir[0] = tan[0];
 			dir[1] = 0;
 			dir[2] = tan[2];
@@ -216,11 +213,26 @@ namespace nf9_xna
 			}
 			MathExt.normalise3(dir);
 			// the lateral axis is the tangent turned a quarter round in the ground plane
-			int x = pos[0] + MathExt.Fmul(dir[2], m_lateralPosF);
-			int z = pos[2] - MathExt.Fmul(dir[0], m_lateralPosF);
-			m_carModel.setCarTranslationx(x, pos[1], z);
+			xz[0] = pos[0] + MathExt.Fmul(dir[2], m_lateralPosF);
+			xz[1] = pos[2] - MathExt.Fmul(dir[0], m_lateralPosF);
+			return pos;
+		}
+
+		/// <summary>
+		/// Places the CarModel at the object's spline position, turned along the track.
+		/// </summary>
+		public void updateNode()
+		{
+			if (m_carModel == null)
+			{
+				return;
+			}
+			int[] dir = s_tempDir;
+			int[] xz = s_tempXZ;
+			int[] pos = getWorldPlacement(dir, xz);
+			m_carModel.setCarTranslationx(xz[0], pos[1], xz[1]);
 			m_carModel.setCarYawx(MathExt.getVectorYawDeg(dir[0], 0, dir[2]));
-			m_miniMapNode.setTranslationx(x, z);
+			m_miniMapNode.setTranslationx(xz[0], xz[1]);
 		}
 
 		public void setDistanceFromPlayerF(int distanceF)
@@ -378,5 +390,6 @@ namespace nf9_xna
 		}
 
 		private static int[] s_tempDir = new int[3];
+		private static int[] s_tempXZ = new int[2];
 	}
 }
