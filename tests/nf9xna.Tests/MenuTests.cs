@@ -1,5 +1,5 @@
-/* The menus as the program runs them (issue 8): main menu items, back, a car purchase confirm and the
-   trial's event gate, driven through the engine's key callbacks while Game1 steps and paints. */
+/* The menus as the program runs them (issue 8): main menu items, back, the about menu, a car purchase
+   confirm and the trial's event gate, driven through the engine's key callbacks while Game1 steps and paints. */
 using System;
 using Microsoft.Xna.Framework.Input;
 using nf9_xna;
@@ -107,6 +107,28 @@ namespace nf9xna.Tests
             waitFor(() => state() == SceneMenu.STATE_CAREER_GARAGE);
             Assert.Equal(SceneMenu.STATE_CAREER_GARAGE, state());
             Assert.Equal(owned + 1, m_engine.getCareerNumCarsOwned());
+        }
+
+        [Fact]
+        public void OptionsAboutOpensTheAboutMenuWhoseButtonsActOnTheRelease()
+        {
+            open(SceneMenu.STATE_OPTIONS);
+            for (int i = 0; i < 5; i++)
+                press(Keys.Right);
+            press(Keys.Enter);
+            waitFor(() => state() == SceneMenu.STATE_ABOUT_MENU);
+            Assert.Equal(SceneMenu.STATE_ABOUT_MENU, state());
+            settle();
+
+            QuadEffectManager qem = m_engine.getQuadEffectManager();
+            int x = qem.getMeshX(QuadEffectManager.MESH_ABOUT_BUTTON_ABOUT_MID);
+            int y = qem.getMeshY(QuadEffectManager.MESH_ABOUT_BUTTON_ABOUT_MID);
+            m_fixture.OnGameThread(() => m_engine.pointerPressed(x, y, 0, 1));
+            settle();
+            Assert.Equal(SceneMenu.STATE_ABOUT_MENU, state());
+            m_fixture.OnGameThread(() => m_engine.pointerReleased(x, y, 0, 1));
+            waitFor(() => state() == SceneMenu.STATE_ABOUT);
+            Assert.Equal(SceneMenu.STATE_ABOUT, state());
         }
 
         [Fact]

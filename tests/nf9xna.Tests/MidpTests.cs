@@ -150,8 +150,9 @@ namespace nf9xna.Tests
                 {
                     g.Begin();
                     g.setColor(0xFF0000);
-                    g.fillRect(0, 0, 10, 10);
-                    g.drawImage(image, 20, 20, 2 | 16);  // HCENTER | VCENTER
+                    // The canvas's bottom left corner is the buffer's top left (the canvas is turned).
+                    g.fillRect(0, 470, 10, 10);
+                    g.drawImage(image, 20, 460, 2 | 16);  // HCENTER | VCENTER
                     g.End();
                 };
                 device.SetRenderTarget(target);
@@ -166,7 +167,7 @@ namespace nf9xna.Tests
 
             Assert.Equal(Color.Red, pixels[9 * 32 + 9]);
             Assert.Equal(Color.Black, pixels[10 * 32 + 10]);
-            // The 4x4 image centred on (20, 20) covers 18 to 21 each way.
+            // The 4x4 image centred on (20, 460) covers 18 to 21 each way in the buffer.
             Assert.Equal(Color.Blue, pixels[18 * 32 + 18]);
             Assert.Equal(Color.Blue, pixels[21 * 32 + 21]);
             Assert.Equal(Color.Black, pixels[18 * 32 + 17]);
@@ -194,7 +195,8 @@ namespace nf9xna.Tests
             touch(canvas, TouchLocationState.Released, 150, 160);
             m_fixture.OnGameThread(() => m_fixture.SetCurrent(null));
 
-            Assert.Equal(new[] { "pressed 100,120 0 1", "dragged 150,160 0 1", "released 150,160 0 1" },
+            // Turned into the canvas: x from the buffer's y, y from the right edge of the 480-wide buffer.
+            Assert.Equal(new[] { "pressed 120,379 0 1", "dragged 160,329 0 1", "released 160,329 0 1" },
                          canvas.m_events);
         }
     }

@@ -2,7 +2,9 @@
  * A Displayable that the game paints itself. repaint asks for a paint and serviceRepaints does it
  * at once, calling paint with the Display's Graphics, once the canvas is current. Pointer events
  * arrive with the pointer number (0 for the first finger, 1 for a second) and the tap count; a
- * subclass that overrides only the two-argument methods gets the first finger's events.
+ * subclass that overrides only the two-argument methods gets the first finger's events. The game
+ * is laid out landscape on the portrait back buffer turned a quarter (as its quad camera and the
+ * mini map's viewport are), so the canvas is the buffer's height wide and its width high.
  */
 namespace midp
 {
@@ -10,17 +12,14 @@ namespace midp
     {
         private volatile bool m_repaintPending;
 
-        /// <summary>
-        /// The width of the screen, the back buffer.
-        /// </summary>
         public int getWidth()
         {
-            return JavaLib.GraphicsDevice.PresentationParameters.BackBufferWidth;
+            return JavaLib.GraphicsDevice.PresentationParameters.BackBufferHeight;
         }
 
         public int getHeight()
         {
-            return JavaLib.GraphicsDevice.PresentationParameters.BackBufferHeight;
+            return JavaLib.GraphicsDevice.PresentationParameters.BackBufferWidth;
         }
 
         public void repaint()

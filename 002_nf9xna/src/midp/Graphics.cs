@@ -5,7 +5,8 @@
  * with setColor fill rectangles; images are drawn untinted. Anchors, as the game passes them:
  * 1 LEFT, 2 HCENTER, 4 RIGHT, 8 TOP, 16 VCENTER, 32 BOTTOM (no horizontal or vertical flag means
  * left or top), and 64 draws the image mirrored left to right (the game anchors the left edge
- * gradient with it and the right one without).
+ * gradient with it and the right one without). The canvas is drawn turned a quarter onto the
+ * portrait back buffer: canvas x runs down the buffer and canvas y from its right edge leftwards.
  */
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -35,6 +36,8 @@ namespace midp
         private Color m_color = Color.Black;
         private Rectangle m_clip;
         private bool m_begun;
+        private int m_bufferWidth;
+        private Matrix m_turn;
 
         internal Graphics(GraphicsDevice device)
         {
@@ -42,14 +45,15 @@ namespace midp
             m_batch = new SpriteBatch(device);
             m_pixel = new Texture2D(device, 1, 1);
             m_pixel.SetData(new Color[] { Color.White });
-            m_clip = new Rectangle(0, 0, device.PresentationParameters.BackBufferWidth,
-                                   device.PresentationParameters.BackBufferHeight);
+            m_bufferWidth = device.PresentationParameters.BackBufferWidth;
+            m_clip = new Rectangle(0, 0, device.PresentationParameters.BackBufferHeight, m_bufferWidth);
+            m_turn = Matrix.CreateRotationZ(MathHelper.PiOver2) * Matrix.CreateTranslation(m_bufferWidth, 0, 0);
         }
 
         public void Begin()
         {
-            m_device.ScissorRectangle = m_clip;
-            m_batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, s_clipState);
+            m_device.ScissorRectangle = new Rectangle(m_bufferWidth - m_clip.Bottom, m_clip.X, m_clip.Height, m_clip.Width);
+            m_batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, s_clipState, null, m_turn);
             m_begun = true;
         }
 

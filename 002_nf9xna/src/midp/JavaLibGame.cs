@@ -5,7 +5,8 @@
  * then on each Update hands the frame's touches (TouchPanel; the left mouse button is a finger) and the
  * keys (by their XNA Keys code; GamePad Back is the Back key) to the Display's current Displayable:
  * press, drag (only when the finger moved) and release, with a pointer number (0 or 1, the lowest
- * free) and a tap count (presses less than 500 ms apart count up, from 1).
+ * free) and a tap count (presses less than 500 ms apart count up, from 1). Touches are turned into
+ * the canvas's landscape place (see Canvas).
  */
 using System;
 using System.Collections.Generic;
@@ -102,8 +103,8 @@ namespace midp
 
         private void handleTouch(Displayable current, int id, TouchLocationState state, Vector2 position)
         {
-            int x = (int)position.X;
-            int y = (int)position.Y;
+            int x = (int)position.Y;
+            int y = m_graphics.PreferredBackBufferWidth - 1 - (int)position.X;
             int pointer = findPointer(id);
             if (state == TouchLocationState.Pressed && pointer < 0)
             {

@@ -24,6 +24,19 @@ namespace nf9_xna
                 return;
             }
 
+            // A touch acts on its release (a press would act again on the screen it leads to);
+            // the main menu, the volume bars and the purchase buttons follow presses and drags
+            // themselves, and the tuner shop's sliders are dragged.
+            if (message != (int) PointerEvent.POINTER_EVENT_RELEASED && m_state != STATE_MAINMENU
+                && m_state != STATE_OPTIONS_SOUND && m_state != STATE_PURCHASE_FULL_VERSION)
+            {
+                if (m_statePhase == STATE_PHASE_ACTIVE && !waitingForConfirm())
+                {
+                    processPointerSliders(message, x, y);
+                }
+                return;
+            }
+
             // While the SMS screen is up and not yet dismissed, every touch is consumed here. Only
             // soft key command 2 dismisses it and turns the page; any other touch is ignored.
             if (m_showingSms && !m_smsDismissed)
@@ -605,6 +618,42 @@ namespace nf9_xna
         }
 
         /// <summary>
+        /// A press on a paint slider's knob takes that slider, and one in the free look area starts
+        /// a suspension height drag; drags then move them until the release.
+        /// </summary>
+        private void processPointerSliders(int message, int x, int y)
+        {
+            bool pressed = message == (int) PointerEvent.POINTER_EVENT_PRESSED;
+            if (m_state == STATE_CAREER_TUNERSHOP_PAINTJOB)
+            {
+                if (!pressed)
+                {
+                    processPointerDragPaintJob(x, y);
+                    return;
+                }
+                for (int i = 0; i < PAINT_JOB_SLIDER_IDS.Length; i++)
+                {
+                    if (m_engine.getQuadEffectManager().isPointWithinMesh(PAINT_JOB_SLIDER_IDS[i], x, y))
+                    {
+                        m_tunershopPaintJobPressedSlider = i;
+                    }
+                }
+            }
+            else if (m_state == STATE_CAREER_TUNERSHOP_SUSHEIGHT)
+            {
+                if (pressed && y > FREE_LOOK_TOP && y < m_engine.getHeight() - FREE_LOOK_BOTTOM)
+                {
+                    m_tunershopSusHeightDragStartY = y;
+                    m_tunershopSusHeightDragStartValue = m_tunershopLastValue;
+                }
+                else if (!pressed && m_tunershopSusHeightDragStartY != -1)
+                {
+                    processPointerDragSusHeight(x, y);
+                }
+            }
+        }
+
+        /// <summary>
         /// Drags the pressed paint slider vertically and recolours the car from all slider
         /// positions. It does nothing when no slider is pressed (-1).
         /// </summary>
@@ -793,7 +842,7 @@ namespace nf9_xna
                                 break;
                             case 28:
                                 // 28 = options main menu: About
-                                stateTransitionOut(18);
+                                stateTransitionOut(STATE_ABOUT_MENU);
                                 break;
                         }
                         // App settings are saved after every options choice, even when the choice

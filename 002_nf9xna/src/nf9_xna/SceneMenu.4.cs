@@ -866,6 +866,20 @@ namespace nf9_xna
 			return m_engine.getCarAccessoryCost(carIndex, m_tunershopUpgradeType, groupIndex, level);
 		}
 
+		/// <summary>
+		/// The local records table: a page a sector (the drift events once 24 events are cleared),
+		/// laid out on the leaderboard backing.
+		/// </summary>
+		private void initLeaderboard()
+		{
+			m_leaderboardMaxPages = m_engine.getEventClearedCount() >= 24 ? m_engine.getNumSectorsInCareerIncludingBonuses() : m_engine.getNumSectorsInCareer();
+			m_leaderboardCurPage = 0;
+			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			qem.loadQuads(QuadEffectManager.GROUP_LEADERBOARD);
+			qem.setGroupVisible(QuadEffectManager.GROUP_LEADERBOARD, true);
+			m_engine.initTitle(IStringConstants.STRING_LEADERBOARD, 176);
+		}
+
         private void initLeaderBoards()
 		{
 			initLeaderBoardsMenu();

@@ -171,6 +171,8 @@ namespace nf9_xna
 			qem.loadQuads(72);
 			qem.setGroupVisible(72, true);
 			qem.playAnim(130, 2);
+			// the tracking confirm comes back here behind a fade out
+			m_engine.startFadeIn();
 		}
 		
 		private void initStateCarSelect()
@@ -441,8 +443,7 @@ namespace nf9_xna
 				m_engine.initUpsell();
 				break;
 			case 45:
-				m_leaderboardMaxPages = m_engine.getEventClearedCount() >= 24 ? m_engine.getNumSectorsInCareerIncludingBonuses() : m_engine.getNumSectorsInCareer();
-				initLeaderBoards();
+				initLeaderboard();
 				break;
 			case 46:
 				initGameComplete();
@@ -933,6 +934,10 @@ namespace nf9_xna
 			if (m_state == STATE_OPTIONS_SOUND)
 			{
 				qem.setGroupVisible(QuadEffectManager.GROUP_VOLUMES, false);
+			}
+			if (m_state == STATE_LEADERBOARD)
+			{
+				qem.setGroupVisible(QuadEffectManager.GROUP_LEADERBOARD, false);
 			}
 			if (m_state == STATE_GAME_COMPLETE)
 			{
