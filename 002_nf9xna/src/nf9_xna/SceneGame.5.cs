@@ -475,13 +475,13 @@ namespace nf9_xna
 			SDKStringIM str = AppEngine.getStringBuffer();
 			// speed, position, lap
 			m_engine.intToSDKString(m_playerCar.getSpeedF() >> SPEED_DOWNSHIFT, false, str);
-			m_engine.drawString(g, str, AppEngine.FONT_MPH_SPEED, m_engine.getWidth() - 10, m_engine.getHeight() - HUD_HEIGHT, 24);
+			m_engine.drawString(g, str, AppEngine.FONT_MPH_SPEED, m_engine.getWidth() - 10, m_engine.getHeight() - HUD_HEIGHT, 12);
 			if (m_eventType != EVENT_TYPE_TUTORIAL)
 			{
 				m_engine.intToSDKString(m_playerPosition, false, str);
 				m_engine.appendString(str, "/");
 				m_engine.appendInt(str, m_numRacers);
-				m_engine.drawString(g, str, AppEngine.FONT_LAPPOS, HUD_LAPPOS_LABEL_LEFT, HUD_LAPPOS_LABEL_Y - HUD_LAPTIME_POSITION_Y, 20);
+				m_engine.drawString(g, str, AppEngine.FONT_LAPPOS, HUD_LAPPOS_LABEL_LEFT, HUD_LAPPOS_LABEL_Y - HUD_LAPTIME_POSITION_Y, 9);
 				if ((m_trackFlags & 2) == 0)
 				{
 					m_engine.copyString(str, IStringConstants.STRING_LAP);
@@ -489,20 +489,20 @@ namespace nf9_xna
 					m_engine.appendInt(str, midp.Math.min(m_playerLap + 1, m_raceMaxLaps));
 					m_engine.appendString(str, "/");
 					m_engine.appendInt(str, m_raceMaxLaps);
-					m_engine.drawString(g, str, AppEngine.FONT_LAPPOS, HUD_LAPPOS_LABEL_LEFT, HUD_LAPPOS_LABEL_Y, 20);
+					m_engine.drawString(g, str, AppEngine.FONT_LAPPOS, HUD_LAPPOS_LABEL_LEFT, HUD_LAPPOS_LABEL_Y, 9);
 				}
 				m_engine.timeToSDKString(midp.Math.max(0, m_raceTimer), 1, str);
-				m_engine.drawString(g, str, AppEngine.FONT_LAPPOS, m_engine.getWidth() - 10, HUD_LAPTIME_POSITION_Y, 24);
+				m_engine.drawString(g, str, AppEngine.FONT_LAPPOS, m_engine.getWidth() - 10, HUD_LAPTIME_POSITION_Y, 12);
 			}
 			if (m_state == STATE_STARTLIGHTS)
 			{
 				m_engine.intToSDKString(1 + (-m_raceTimer) / 1000, false, str);
-				m_engine.drawString(g, str, AppEngine.FONT_BONUS_NUMBERS, m_engine.getHalfWidth(), m_engine.getHeight() >> 1, 3);
+				m_engine.drawString(g, str, AppEngine.FONT_BONUS_NUMBERS, m_engine.getHalfWidth(), m_engine.getHeight() >> 1, 18);
 			}
 			else if (m_lapDisplayTime > 0 && m_lastLapTime > 0)
 			{
 				m_engine.timeToSDKString(m_lastLapTime, 1, str);
-				m_engine.drawString(g, str, AppEngine.FONT_HUD_MSG_BODY, m_engine.getHalfWidth(), HUD_DRIFT_POSITION_Y, 17);
+				m_engine.drawString(g, str, AppEngine.FONT_HUD_MSG_BODY, m_engine.getHalfWidth(), HUD_DRIFT_POSITION_Y, 10);
 			}
 			AppEngine.releaseStringBuffer(str);
 			m_hudRedrawFlags = 0;
@@ -743,31 +743,31 @@ namespace nf9_xna
 			switch (m_postRaceScreen)
 			{
 				case POST_RACE_STATS:
-					m_engine.drawString(g, m_eventResult == EVENT_RESULT_SUCCESS ? IStringConstants.STRING_RESULTS_WIN : IStringConstants.STRING_RESULTS_LOSE, AppEngine.FONT_MENU_TITLE, x, y, 17);
+					m_engine.drawString(g, m_eventResult == EVENT_RESULT_SUCCESS ? IStringConstants.STRING_RESULTS_WIN : IStringConstants.STRING_RESULTS_LOSE, AppEngine.FONT_MENU_TITLE, x, y, 10);
 					m_engine.copyString(str, IStringConstants.STRING_RESULTS_RANK);
 					m_engine.appendString(str, " ");
 					m_engine.appendInt(str, m_playerPosition);
-					m_engine.drawString(g, str, AppEngine.FONT_STAT, x, y + line, 17);
+					m_engine.drawString(g, str, AppEngine.FONT_STAT, x, y + line, 10);
 					m_engine.timeToSDKString(m_raceTimer, 1, str);
-					m_engine.drawString(g, str, AppEngine.FONT_STAT, x, y + 2 * line, 17);
+					m_engine.drawString(g, str, AppEngine.FONT_STAT, x, y + 2 * line, 10);
 					m_engine.moneyToSDKString(m_resultReward, str);
-					m_engine.drawString(g, str, AppEngine.FONT_STAT, x, y + 3 * line, 17);
+					m_engine.drawString(g, str, AppEngine.FONT_STAT, x, y + 3 * line, 10);
 					break;
 				case POST_RACE_NEW_RECORD:
-					m_engine.drawString(g, IStringConstants.STRING_NEW_RECORD_TITLE, AppEngine.FONT_MENU_TITLE, x, y, 17);
+					m_engine.drawString(g, IStringConstants.STRING_NEW_RECORD_TITLE, AppEngine.FONT_MENU_TITLE, x, y, 10);
 					m_engine.setRecordToString(str, m_eventType, m_oldRecord);
-					m_engine.drawString(g, str, AppEngine.FONT_STAT, x, y + line, 17);
+					m_engine.drawString(g, str, AppEngine.FONT_STAT, x, y + line, 10);
 					break;
 				case POST_RACE_STYLEPOINTS:
-					m_engine.drawString(g, IStringConstants.STRING_RESULTS_STYLE_POINTS, AppEngine.FONT_MENU_TITLE, x, y, 17);
+					m_engine.drawString(g, IStringConstants.STRING_RESULTS_STYLE_POINTS, AppEngine.FONT_MENU_TITLE, x, y, 10);
 					m_engine.intToSDKString(m_stylePoints, true, str);
-					m_engine.drawString(g, str, AppEngine.FONT_STAT, x, y + line, 17);
+					m_engine.drawString(g, str, AppEngine.FONT_STAT, x, y + line, 10);
 					break;
 				case POST_RACE_UNLOCK_SECTOR:
-					m_engine.drawString(g, IStringConstants.STRING_EVENT_WRAPUP_SECTOR_UNLOCKED, AppEngine.FONT_STAT, x, y, 17);
+					m_engine.drawString(g, IStringConstants.STRING_EVENT_WRAPUP_SECTOR_UNLOCKED, AppEngine.FONT_STAT, x, y, 10);
 					break;
 				case POST_RACE_UNLOCK_CARS:
-					m_engine.drawString(g, IStringConstants.STRING_EVENT_WRAPUP_CARSUNLOCKED_PLURAL, AppEngine.FONT_STAT, x, y, 17);
+					m_engine.drawString(g, IStringConstants.STRING_EVENT_WRAPUP_CARSUNLOCKED_PLURAL, AppEngine.FONT_STAT, x, y, 10);
 					break;
 				case POST_RACE_UPSELL:
 					m_engine.renderUpsell(g);

@@ -1081,7 +1081,7 @@ public partial class SceneMenu : Scene
 
 	/// <summary>
 	/// After the logo, the intro and the one-time PSA and call-to-action screens: a new career when
-	/// there is no saved game, else the main menu.
+	/// there is no saved game or it has no car, else the main menu.
 	/// </summary>
 	private void nextStartupState()
 	{
@@ -1093,7 +1093,7 @@ public partial class SceneMenu : Scene
 		{
 			stateTransitionOut(STATE_CALLTOACTION);
 		}
-		else if (!m_engine.rmsGameExists())
+		else if (!m_engine.rmsGameExists() || m_engine.rmsGetActiveCarIndex() == -1)
 		{
 			stateTransitionOut(STATE_NEW_CAREER_TRANSITION);
 		}
