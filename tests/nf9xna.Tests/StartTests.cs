@@ -1,8 +1,7 @@
 /* The program's start: Game1's menu scene runs its start-up screens, a new career (movie, SMS, first
-   car bought) and reaches the main menu, stepped by the program and driven by its keys. */
+   car bought) and reaches the main menu, stepped by the program and driven by taps. */
 using System;
 using System.Collections.Generic;
-using Microsoft.Xna.Framework.Input;
 using nf9_xna;
 using Xunit;
 
@@ -29,20 +28,27 @@ namespace nf9xna.Tests
                 engine.changeScene(0, SceneMenu.STATE_INVALID);
                 engine.runLoop(16);
             });
+            // Taps in turn on the SMS's next key, the car shown and the confirm's yes: they end the
+            // movie, dismiss the SMS and buy the first car shown.
+            QuadEffectManager qem = engine.getQuadEffectManager();
+            int[] meshes = { QuadEffectManager.MESH_SOFTKEY_BACK_BACKING + 4, QuadEffectManager.MESH_CAR_MENU_SELECT_IDLE,
+                             QuadEffectManager.MESH_WINDOW_BUTTON_POSITIVE };
             HashSet<int> seen = new HashSet<int>();
             DateTime limit = DateTime.Now.AddSeconds(120);
             int state = -1;
-            while (state != SceneMenu.STATE_MAINMENU && DateTime.Now < limit)
+            for (int i = 0; state != SceneMenu.STATE_MAINMENU && DateTime.Now < limit; i++)
             {
-                // Enter ends the movie, dismisses the SMS and buys the first car shown (yes at its confirm)
+                int x = 0, y = 0;
                 m_fixture.OnGameThread(() =>
                 {
                     state = engine.getSceneMenu().getState();
                     seen.Add(state);
+                    x = qem.getMeshX(meshes[i % 3]);
+                    y = qem.getMeshY(meshes[i % 3]);
                     if (state >= SceneMenu.STATE_INITIAL_BUY_CAR_SMS && state != SceneMenu.STATE_MAINMENU)
-                        engine.keyPressed((int)Keys.Enter);
+                        engine.pointerPressed(x, y, 0, 1);
                 });
-                m_fixture.OnGameThread(() => engine.keyReleased((int)Keys.Enter));
+                m_fixture.OnGameThread(() => engine.pointerReleased(x, y, 0, 1));
             }
             Assert.Equal(SceneMenu.STATE_MAINMENU, state);
             Assert.Contains(SceneMenu.STATE_NEW_CAREER_TRANSITION, seen);

@@ -635,7 +635,7 @@ namespace nf9_xna
             s_leftCommandID = leftState;
             QuadEffectManager em = m_quadEffectManager;
             em.loadQuads(QuadEffectManager.GROUP_SOFTKEYS);
-            int shown = rightState | leftState;
+            int shown = rightState | leftState | smsKeys();
             for (int i = 0; i < NUM_SOFTKEYS; i++)
             {
                 bool visible = (shown & (1 << i)) != 0;
@@ -645,11 +645,19 @@ namespace nf9_xna
         }
 
         /// <summary>
+        /// An open SMS window has a next key (2) of its own.
+        /// </summary>
+        private int smsKeys()
+        {
+            return s_smsKeysActive && isWindowEnabled() ? 2 : 0;
+        }
+
+        /// <summary>
         /// The command IDs of the shown soft keys under (x, y), 0 if none.
         /// </summary>
         public int getSoftKeyCommandIDAt(int x, int y)
         {
-            int shown = s_rightCommandID | s_leftCommandID;
+            int shown = s_rightCommandID | s_leftCommandID | smsKeys();
             int ids = 0;
             for (int i = 0; i < NUM_SOFTKEYS; i++)
             {
@@ -752,6 +760,15 @@ namespace nf9_xna
         }
 
         /// <summary>
+        /// An SMS: the text window of stringId with its own next soft key while it is open.
+        /// </summary>
+        public void initWindowSms(int stringId)
+        {
+            initWindowMultiPageText(stringId, NO_STRING, NO_STRING);
+            s_smsKeysActive = true;
+        }
+
+        /// <summary>
         /// A text window paged by nextPage: the strings are shown one after the other, 176 for
         /// none.
         /// </summary>
@@ -780,6 +797,7 @@ namespace nf9_xna
         private void initWindow(int promptId, int windowParams, int x, int y)
         {
             QuadEffectManager em = m_quadEffectManager;
+            s_smsKeysActive = false;
             m_windowParams = windowParams;
             m_windowTextX = x;
             m_windowTextY = y;

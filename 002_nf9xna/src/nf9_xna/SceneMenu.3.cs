@@ -390,9 +390,7 @@ namespace nf9_xna
                             m_engine.carMenuReleased(menuX, menuY, pointerNum);
 
                             playSoundSelect();
-                            // In the choose-car states the tap also confirms the choice. The buy
-                            // and select states below only highlight the car and wait for a soft
-                            // key.
+                            // In the choose-car states the tap also confirms the choice.
                             processMenuSelect();
                         }
                     }
@@ -414,6 +412,12 @@ namespace nf9_xna
                                 m_engine.carMenuReleased(menuX, menuY, pointerNum);
 
                                 playSoundSelect();
+                                // The buy and sell states have no soft key for it: the tap opens
+                                // their confirm, unless it was the back key's.
+                                if (!inStateTransition())
+                                {
+                                    processMenuSelect();
+                                }
                             }
                         }
                         break;

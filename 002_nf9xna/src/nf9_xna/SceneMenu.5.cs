@@ -1179,13 +1179,14 @@ namespace nf9_xna
 		}
 
 		/// <summary>
-		/// Shows an SMS window with the text stringId; the state goes on when it is dismissed.
+		/// Shows an SMS window with the text stringId; the state goes on when it is dismissed. p1
+		/// and p2 are not strings, and nothing here tells what else they select: they are not read.
 		/// </summary>
 		private void showSms(int stringId, int p1, int p2)
 		{
 			m_showingSms = true;
 			m_smsDismissed = false;
-			m_engine.initWindowMultiPageText(stringId, p1, p2);
+			m_engine.initWindowSms(stringId);
 		}
 
 		/// <summary>
