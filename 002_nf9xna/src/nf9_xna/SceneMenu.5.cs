@@ -939,6 +939,10 @@ namespace nf9_xna
 			{
 				qem.setGroupVisible(QuadEffectManager.GROUP_LEADERBOARD, false);
 			}
+			if (m_state == STATE_CAREER_TUNERSHOP_PAINTJOB)
+			{
+				qem.setGroupVisible(QuadEffectManager.GROUP_UPGRADE_PAINTJOB, false);
+			}
 			if (m_state == STATE_GAME_COMPLETE)
 			{
 				uninitGameComplete();
@@ -1300,6 +1304,7 @@ namespace nf9_xna
 		private void initCareerTunerShopPaintJob()
 		{
 			QuadEffectManager qem = m_engine.getQuadEffectManager();
+			qem.loadQuads(QuadEffectManager.GROUP_UPGRADE_PAINTJOB);
 			qem.setGroupVisible(QuadEffectManager.GROUP_UPGRADE_PAINTJOB, true);
 			qem.playAnim(QuadEffectManager.ANIM_UPGRADE_PAINTJOB_TRANS_IN, 0);
 			m_tunershopPaintJobPressedSlider = -1;
