@@ -1,5 +1,5 @@
-/* The menus as the program runs them (issue 8): main menu items, back, the about menu, a car purchase
-   confirm and the trial's event gate, driven through the engine's key callbacks while Game1 steps and paints. */
+/* The menus as the program runs them (issue 8): main menu items, back, the about menu, the local records, a car
+   purchase confirm and the trial's event gate, driven through the engine's key callbacks while Game1 steps and paints. */
 using System;
 using Microsoft.Xna.Framework.Input;
 using nf9_xna;
@@ -129,6 +129,22 @@ namespace nf9xna.Tests
             m_fixture.OnGameThread(() => m_engine.pointerReleased(x, y, 0, 1));
             waitFor(() => state() == SceneMenu.STATE_ABOUT);
             Assert.Equal(SceneMenu.STATE_ABOUT, state());
+        }
+
+        [Fact]
+        public void ATapOnTheLocalRecordsTableTurnsOnePage()
+        {
+            open(SceneMenu.STATE_LEADERBOARD);
+            QuadEffectManager qem = m_engine.getQuadEffectManager();
+            int x = qem.getMeshX(QuadEffectManager.MESH_LEADERBOARD_BACK);
+            int y = qem.getMeshY(QuadEffectManager.MESH_LEADERBOARD_BACK);
+            int page = -1;
+            m_fixture.OnGameThread(() => m_engine.pointerPressed(x, y, 0, 1));
+            m_fixture.OnGameThread(() => m_engine.pointerReleased(x, y, 0, 1));
+            settle();
+            m_fixture.OnGameThread(() => page = (int)typeof(SceneMenu).GetField("m_leaderboardCurPage",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(m_engine.getSceneMenu()));
+            Assert.Equal(1, page);
         }
 
         [Fact]
