@@ -1,5 +1,5 @@
-/* The menus as the program runs them (issue 8): main menu items, back, the about menu, the local records, a car
-   purchase confirm and the trial's event gate, driven through the engine's key callbacks while Game1 steps and paints. */
+/* The menus as the program runs them (issue 8): main menu items, back, the about menu, the tutorial option, the local
+   records, a car purchase confirm and the trial's event gate, driven through the engine's key callbacks while Game1 steps and paints. */
 using System;
 using Microsoft.Xna.Framework.Input;
 using nf9_xna;
@@ -129,6 +129,19 @@ namespace nf9xna.Tests
             m_fixture.OnGameThread(() => m_engine.pointerReleased(x, y, 0, 1));
             waitFor(() => state() == SceneMenu.STATE_ABOUT);
             Assert.Equal(SceneMenu.STATE_ABOUT, state());
+        }
+
+        [Fact]
+        public void TheOptionsTutorialConfirmedStartsTheTutorialRace()
+        {
+            open(SceneMenu.STATE_OPTIONS);
+            for (int i = 0; i < 3; i++)
+                press(Keys.Right);
+            press(Keys.Enter);   // the tutorial's confirm
+            press(Keys.Enter);   // yes
+            waitFor(() => m_engine.getCurrentScene() is SceneGame);
+            Assert.IsType<SceneGame>(m_engine.getCurrentScene());
+            Assert.Equal(4, m_engine.getCurrentRaceSectorIndex());
         }
 
         [Fact]

@@ -841,7 +841,7 @@ namespace nf9_xna
                                 confirm(0);
                                 break;
                             case 184:
-                                // 184 = options main menu: unlock secret cars
+                                // 184 = options main menu: play the tutorial
                                 confirm(16);
                                 break;
                             case 28:

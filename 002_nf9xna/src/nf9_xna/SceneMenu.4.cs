@@ -493,6 +493,12 @@ namespace nf9_xna
 					}
 					break;
 				}
+				case CONFIRM_PLAYTUTORIAL: {
+					if (positive) {
+						startRace(AppEngine.RACE_TYPE_TUTORIAL, false);
+					}
+					break;
+				}
 				case CONFIRM_SELL_CAR_AND_BUY_CAR: {
 					if (positive) {
 						int buyCarIndex = AppEngine.menuGetSelectedItem(m_menuCarBuy);
