@@ -104,7 +104,7 @@ namespace midp
         private void handleTouch(Displayable current, int id, TouchLocationState state, Vector2 position)
         {
             int x = (int)position.Y;
-            int y = m_graphics.PreferredBackBufferWidth - 1 - (int)position.X;
+            int y = GraphicsDevice.PresentationParameters.BackBufferWidth - 1 - (int)position.X;
             int pointer = findPointer(id);
             if (state == TouchLocationState.Pressed && pointer < 0)
             {
