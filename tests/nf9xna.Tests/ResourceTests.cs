@@ -1,6 +1,8 @@
-/* Resources and the quad overlay: the shipped quad table, quad animation, missing resources.
-   Needs the program's engine for the screen size (Xvfb). */
+/* Resources and the quad overlay: the shipped quad table, quad animation, missing resources, the
+   silent placeholder sound. Needs the program's engine for the screen size (Xvfb). */
+using System;
 using System.IO;
+using System.Reflection;
 using midp;
 using nf9_xna;
 using Xunit;
@@ -11,6 +13,7 @@ namespace nf9xna.Tests
     public class ResourceTests
     {
         private const int QUAD_TABLE = 404;
+        private const int SOUND_SELECT = 11;
         private readonly GameFixture m_fixture;
 
         public ResourceTests(GameFixture fixture)
@@ -56,6 +59,36 @@ namespace nf9xna.Tests
             anim.update(600);
             Assert.Equal(65536, mesh.attribF[4]);
             Assert.False(anim.isAnimating());
+        }
+
+        [Fact]
+        public void TheMenusSelectSoundLoadsPlaysAndTakesTheOptionsSoundVolume()
+        {
+            AppEngine engine = m_fixture.m_engine;
+            m_fixture.Held(() =>
+            {
+                engine.changeScene(0, SceneMenu.STATE_MAINMENU);
+                engine.runLoop(16);
+            });
+            int state = -1;
+            DateTime limit = DateTime.Now.AddSeconds(60);
+            while (state != SceneMenu.STATE_MAINMENU && DateTime.Now < limit)
+                m_fixture.OnGameThread(() => state = engine.getSceneMenu().getState());
+            m_fixture.Held(() =>
+            {
+                MediaManager mm = engine.getMediaManager();
+                mm.stopMedia(MediaManager.GROUP_MENU, SOUND_SELECT);
+                Assert.False(mm.isMediaPlaying(MediaManager.GROUP_MENU, SOUND_SELECT));
+                engine.getSceneMenu().playSoundSelect();
+                Assert.True(mm.isMediaPlaying(MediaManager.GROUP_MENU, SOUND_SELECT));
+
+                float saved = engine.getSFXVolume();
+                engine.setSoundVolume(0.5f);
+                Player player = (Player)typeof(MediaManager).GetMethod("getPlayer", BindingFlags.NonPublic | BindingFlags.Instance)
+                                                            .Invoke(mm, new object[] { MediaManager.GROUP_MENU, SOUND_SELECT });
+                Assert.Equal(50f, player.Volume);
+                engine.setSoundVolume(saved);
+            });
         }
 
         [Fact]

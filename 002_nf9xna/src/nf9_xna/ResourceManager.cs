@@ -19,8 +19,7 @@ namespace nf9_xna
         private const string CONTENT_DIR = "Content/";
 
         /// <summary>
-        /// Sound event ID to media ID. No sound ships: the media IDs have no file, so no player
-        /// loads and the events stay silent.
+        /// Sound event ID to media ID.
         /// </summary>
         public static readonly int[] MEDIA_DATA_SETS = Enumerable.Range(1000, 48).ToArray();
 
