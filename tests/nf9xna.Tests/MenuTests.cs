@@ -67,6 +67,7 @@ namespace nf9xna.Tests
         [InlineData(2, SceneMenu.STATE_CAREER_GARAGE)]
         [InlineData(3, SceneMenu.STATE_OPTIONS)]
         [InlineData(4, SceneMenu.STATE_HELP)]
+        [InlineData(6, SceneMenu.STATE_UPSELL)]
         public void MainMenuItemsOpenTheirScreensAndBackReturns(int rights, int s)
         {
             open(SceneMenu.STATE_MAINMENU);
@@ -129,6 +130,41 @@ namespace nf9xna.Tests
             m_fixture.OnGameThread(() => m_engine.pointerReleased(x, y, 0, 1));
             waitFor(() => state() == SceneMenu.STATE_ABOUT);
             Assert.Equal(SceneMenu.STATE_ABOUT, state());
+        }
+
+        [Fact]
+        public void APaintJobBoughtTakesItsPrice()
+        {
+            open(SceneMenu.STATE_CAREER_TUNERSHOP);
+            press(Keys.Right);   // visuals
+            press(Keys.Enter);
+            waitFor(() => state() == SceneMenu.STATE_CAREER_TUNERSHOP_TYPEMENU);
+            settle();
+            press(Keys.Right);   // paint job
+            press(Keys.Enter);
+            waitFor(() => state() == SceneMenu.STATE_CAREER_TUNERSHOP_PAINTJOB);
+            settle();
+            int price = m_engine.getCarAccessoryCost(0, 1, 1, 0);
+            m_fixture.OnGameThread(() => m_engine.rmsSetCareerMoney(7500));
+            press(Keys.Enter);   // the purchase confirm
+            press(Keys.Enter);   // yes
+            waitFor(() => state() == SceneMenu.STATE_CAREER_TUNERSHOP_TYPEMENU);
+            Assert.True(price > 0);
+            Assert.Equal(7500 - price, m_engine.rmsGetCareerMoney());
+        }
+
+        [Fact]
+        public void AnAboutMenuLinkHandsItsAddressToTheBrowser()
+        {
+            open(SceneMenu.STATE_ABOUT_MENU);
+            QuadEffectManager qem = m_engine.getQuadEffectManager();
+            int x = qem.getMeshX(396);
+            int y = qem.getMeshY(396);
+            Microsoft.Phone.Tasks.WebBrowserTask.s_shownUri = null;
+            m_fixture.OnGameThread(() => m_engine.pointerPressed(x, y, 0, 1));
+            m_fixture.OnGameThread(() => m_engine.pointerReleased(x, y, 0, 1));
+            waitFor(() => Microsoft.Phone.Tasks.WebBrowserTask.s_shownUri != null);
+            Assert.Contains("mobileeula", Microsoft.Phone.Tasks.WebBrowserTask.s_shownUri.ToString());
         }
 
         [Fact]

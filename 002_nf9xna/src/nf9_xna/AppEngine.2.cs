@@ -1854,12 +1854,13 @@ namespace nf9_xna
         }
 
         /// <summary>
-        /// Buys level nextLevel of a group for a car at the price of the step to it; refused
+        /// Sets a group of a car to level nextLevel at the price of the step after its current
+        /// level, the price the shop checked (paint and suspension height keep level 0); refused
         /// without the money.
         /// </summary>
         public void purchaseCareerTunerAccessory(int carIndex, int type, int group, int nextLevel)
         {
-            int cost = getCarAccessoryCost(carIndex, type, group, nextLevel - 1);
+            int cost = getCarAccessoryCost(carIndex, type, group, getCarAccessoryLevel(carIndex, type, group));
             if (s_rmsCareerMoney < cost)
             {
                 return;

@@ -1,9 +1,10 @@
 /*
- * Opens the about menu's web page, the address set on the menu's WebView. There is no web browser
- * here: run has nothing to open, the WebView stays inactive and the menu goes back to the about
- * menu.
+ * Opens the about menu's web page, the address set on the menu's WebView, in the phone's web
+ * browser. The WebView itself stays inactive, so the menu goes back to the about menu.
  */
+using System;
 using midp;
+using Microsoft.Phone.Tasks;
 
 namespace nf9_xna
 {
@@ -18,6 +19,9 @@ namespace nf9_xna
 
         public override void run()
         {
+            WebBrowserTask task = new WebBrowserTask();
+            task.Uri = new Uri(m_webView.getURLToDisplay());
+            task.Show();
         }
     }
 }

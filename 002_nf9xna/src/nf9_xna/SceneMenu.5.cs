@@ -947,6 +947,10 @@ namespace nf9_xna
 			{
 				uninitGameComplete();
 			}
+			if (m_state == STATE_UPSELL)
+			{
+				m_engine.freeUpsell();
+			}
 			m_nextState = nextState;
 			m_statePhase = STATE_PHASE_POST;
 			m_stateTime = 0;
@@ -1110,7 +1114,7 @@ namespace nf9_xna
 				cameraRotate(false, ROTATE_FROM_HEIGHT_STANDARD, ROTATE_AT_HEIGHT_STANDARD, DEFAULT_CAMERA_DIST);
 			}
 			// the string items that processMenuSelect acts on: race, quick race, garage, options,
-			// help, more games, and the drift events once open
+			// help, more games, the upsell in the trial, and the drift events once open
 			AppEngine.menuClear(m_menuMain);
 			AppEngine.menuAppendItem(m_menuMain, MAIN_MENU_STRINGS[MENU_ICON_RACE]);
 			AppEngine.menuAppendItem(m_menuMain, 188);
@@ -1118,6 +1122,10 @@ namespace nf9_xna
 			AppEngine.menuAppendItem(m_menuMain, MAIN_MENU_STRINGS[MENU_ICON_OPTIONS]);
 			AppEngine.menuAppendItem(m_menuMain, MAIN_MENU_STRINGS[MENU_ICON_HELP]);
 			AppEngine.menuAppendItem(m_menuMain, MAIN_MENU_STRINGS[MENU_ICON_MORE_GAMES]);
+			if (Game1.IsTrialMode)
+			{
+				AppEngine.menuAppendItem(m_menuMain, 501);
+			}
 			if (m_engine.getEventClearedCount() >= EXIT_CASE_FLOW_EVENT_UNLOCK)
 			{
 				AppEngine.menuAppendItem(m_menuMain, MAIN_MENU_STRINGS[MENU_ICON_DRIFTMODE]);

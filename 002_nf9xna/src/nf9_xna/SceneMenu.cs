@@ -1261,8 +1261,22 @@ public partial class SceneMenu : Scene
 			}
 			break;
 		case STATE_UPSELL:
-			qem.updateAnim(QuadEffectManager.ANIM_UPSELL_RIGHT_FLASH, timeStep);
-			qem.updateAnim(QuadEffectManager.ANIM_UPSELL_LEFT_FLASH, timeStep);
+			{
+				// a button acts when its flash ends: the right one opens the store, the left one
+				// goes back to the main menu
+				bool rightFlash = qem.isAnimating(QuadEffectManager.ANIM_UPSELL_RIGHT_FLASH);
+				bool leftFlash = qem.isAnimating(QuadEffectManager.ANIM_UPSELL_LEFT_FLASH);
+				qem.updateAnim(QuadEffectManager.ANIM_UPSELL_RIGHT_FLASH, timeStep);
+				qem.updateAnim(QuadEffectManager.ANIM_UPSELL_LEFT_FLASH, timeStep);
+				if (rightFlash && !qem.isAnimating(QuadEffectManager.ANIM_UPSELL_RIGHT_FLASH))
+				{
+					Guide.ShowMarketplace(PlayerIndex.One);
+				}
+				else if (leftFlash && !qem.isAnimating(QuadEffectManager.ANIM_UPSELL_LEFT_FLASH))
+				{
+					stateTransitionOut(STATE_MAINMENU);
+				}
+			}
 			break;
 		case STATE_LEADERBOARD:
 			qem.updateAnim(QuadEffectManager.ANIM_TOUCH_FLASH, timeStep);
@@ -1425,7 +1439,7 @@ public partial class SceneMenu : Scene
 					m_engine.getMediaManager().playMedia(1, MAIN_MENU_BACK_SOUND, 100);
 					confirm(CONFIRM_EXIT);
 				}
-				else if (m_state == STATE_PURCHASE_FULL_VERSION)
+				else if (m_state == STATE_PURCHASE_FULL_VERSION || m_state == STATE_UPSELL)
 				{
 					stateTransitionOut(STATE_MAINMENU);
 				}

@@ -53,6 +53,11 @@ namespace nf9_xna
             m_urlToDisplay = new string(localUrl.ToCharArray());
         }
 
+        internal string getURLToDisplay()
+        {
+            return m_urlToDisplay;
+        }
+
         private Displayable m_returnTo;
         private object m_webViewImpl;
         private string m_urlToDisplay;
