@@ -1,6 +1,7 @@
 /* The menus as the program runs them (issue 8): main menu items, back, the about menu, the tutorial option, the local
-   records, a car purchase confirm and the trial's event gate, driven through the engine's key callbacks while Game1 steps and paints. */
+   records, a car purchase confirm, the trial's event gate, the event map's taps and the drift events, driven through the engine's key callbacks while Game1 steps and paints. */
 using System;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using nf9_xna;
 using Xunit;
@@ -34,7 +35,7 @@ namespace nf9xna.Tests
         }
 
         // a career with its first car; the menu scene starts at the given state, active a few steps later
-        private void open(int s)
+        private void open(int s, Action career = null)
         {
             m_fixture.Held(() =>
             {
@@ -42,6 +43,7 @@ namespace nf9xna.Tests
                 m_engine.rmsSetGameExists(true);
                 m_engine.purchaseCareerCar(0);
                 m_engine.rmsSetActiveCarIndex(0);
+                career?.Invoke();
                 m_engine.changeScene(0, s);
                 m_engine.runLoop(16);
             });
@@ -60,6 +62,15 @@ namespace nf9xna.Tests
         {
             m_fixture.OnGameThread(() => m_engine.keyPressed((int)key));
             m_fixture.OnGameThread(() => m_engine.keyReleased((int)key));
+        }
+
+        private void tap(int mesh)
+        {
+            QuadEffectManager qem = m_engine.getQuadEffectManager();
+            int x = qem.getMeshX(mesh), y = qem.getMeshY(mesh);
+            m_fixture.OnGameThread(() => m_engine.pointerPressed(x, y, 0, 1));
+            m_fixture.OnGameThread(() => m_engine.pointerReleased(x, y, 0, 1));
+            settle();
         }
 
         [Theory]
@@ -174,6 +185,64 @@ namespace nf9xna.Tests
             press(Keys.Enter);
             waitFor(() => m_engine.getCurrentScene() is SceneGame);
             Assert.IsType<SceneGame>(m_engine.getCurrentScene());
+        }
+
+        [Fact]
+        public void ATapOnAnEventsMarkerSelectsItAndASecondTapStartsIt()
+        {
+            // events 0 and 1 cleared: event 2 is chosen, event 1 open
+            open(SceneMenu.STATE_CAREER_EVENTSELECT, () =>
+            {
+                m_engine.setCurrentRaceSectorIndex(0);
+                m_engine.setEventCleared(0, 0);
+                m_engine.setEventCleared(0, 1);
+            });
+            tap(QuadEffectManager.MESH_MAP_EVENT_MARKER_SUNSETHILLS_02);
+            Assert.Equal(SceneMenu.STATE_CAREER_EVENTSELECT, state());
+            Assert.Equal(1, m_engine.getCurrentRaceEventIndex());
+            tap(QuadEffectManager.MESH_MAP_EVENT_MARKER_SUNSETHILLS_02);
+            // the trial starts only the first event: event 1 started opens the purchase screen
+            waitFor(() => state() == SceneMenu.STATE_PURCHASE_FULL_VERSION);
+            Assert.Equal(SceneMenu.STATE_PURCHASE_FULL_VERSION, state());
+        }
+
+        [Fact]
+        public void PaidTheDriftEventsItemOpensTheirSelectAndTheLastWonLeadsToTheDriftFinishedScreen()
+        {
+            m_fixture.OnGameThread(() => { Guide.s_testPaid = true; Game1.IsTrialMode = Guide.IsTrialMode; });
+            try
+            {
+                // the career cleared (the drift item shows), the drift events up to the last
+                open(SceneMenu.STATE_MAINMENU, () =>
+                {
+                    for (int s = 0; s < 4; s++)
+                        for (int e = 0; e < (s < 3 ? 8 : 4); e++)
+                            m_engine.setEventCleared(s, e);
+                });
+                for (int i = 0; i < 6; i++)
+                    press(Keys.Right);
+                press(Keys.Enter);
+                waitFor(() => state() == SceneMenu.STATE_CAREER_EVENTSELECT);
+                Assert.Equal(SceneMenu.STATE_CAREER_EVENTSELECT, state());
+                Assert.Equal(3, m_engine.getCurrentRaceSectorIndex());
+                Assert.Equal(4, m_engine.getCurrentRaceEventIndex());
+                Assert.True(m_engine.isCurrentRaceCareer());
+                settle();
+                tap(QuadEffectManager.MESH_MAP_EVENT_MARKER_DRIFTMODE_05);   // the chosen event: started
+                waitFor(() => m_engine.getCurrentScene() is SceneGame);
+                Assert.IsType<SceneGame>(m_engine.getCurrentScene());
+                int result = 0;
+                m_fixture.Held(() => result = RaceTests.drive(m_engine.getSceneGame(), 0, 8));
+                Assert.Equal(8, result);
+                DateTime limit = DateTime.Now.AddSeconds(60);
+                while (state() != SceneMenu.STATE_SAFEHOUSE_DRIFT_FINISHED && DateTime.Now < limit)
+                    press(Keys.Enter);   // through the post-race screens
+                Assert.Equal(SceneMenu.STATE_SAFEHOUSE_DRIFT_FINISHED, state());
+            }
+            finally
+            {
+                m_fixture.OnGameThread(() => { Guide.s_testPaid = false; Game1.IsTrialMode = Guide.IsTrialMode; });
+            }
         }
     }
 }

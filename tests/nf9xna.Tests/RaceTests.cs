@@ -38,7 +38,7 @@ namespace nf9xna.Tests
         }
 
         // Steps the scene with these keys held until it reaches a state of at least untilState.
-        static int drive(SceneGame game, int keys, int untilState)
+        internal static int drive(SceneGame game, int keys, int untilState)
         {
             int[] none = new int[0];
             for (int i = 0; i < 20000 && field(game, "m_state") < untilState; i++)

@@ -532,7 +532,7 @@ namespace nf9_xna
 				m_resultReward += StylePointStats.getCashBonus(m_stylePoints);
 				m_engine.rmsSetCareerMoney(m_engine.rmsGetCareerMoney() + m_resultReward);
 				m_engine.rmsSetCareerStylepoints(m_engine.rmsGetCareerStylepoints() + m_stylePoints);
-				if (m_engine.isCurrentRaceCareer() && !alreadyCleared && eventIndex == AppEngine.NUM_EVENTS_PER_CAREER_SECTOR - 1)
+				if (m_engine.isCurrentRaceCareer() && !alreadyCleared && eventIndex == m_engine.getCurrentSector().eventArray.Length - 1)
 				{
 					m_bossUnlocked = true;
 					m_firstTimeBossBeaten = true;

@@ -798,6 +798,7 @@ namespace nf9_xna
                                 break;
                             case 544:
                                 m_engine.setCurrentRaceSectorIndex(3);
+                                m_engine.setRaceParameters(2);
                                 stateTransitionOut(STATE_CAREER_EVENTSELECT);
                                 break;
                         }

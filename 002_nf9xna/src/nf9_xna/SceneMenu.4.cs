@@ -1102,6 +1102,7 @@ namespace nf9_xna
 			QuadEffectManager E = m_engine.getQuadEffectManager();
 			E.setGroupVisible(GROUP_MAP_BUTTONS, true);
 			E.setGroupVisible(QuadEffectManager.GROUP_MAP, true);
+			initMapScreen();
 			m_engine.setRaceParameters(2);
 			if (m_prevState == STATE_MAIN_MENU) {
 				cameraMoveToFixedPoint(CAM_STATE_GARAGE_TO_MAP, false);

@@ -1379,6 +1379,7 @@ namespace nf9_xna
 			common.Sector sector = m_engine.getSector(secIndex);
 			qem.setGroupVisible(QuadEffectManager.GROUP_MAP, true);
 			qem.setGroupVisible(sector.mapGroup, true);
+			initMapScreen();
 			qem.playAnim(sector.mapTransEventInAnim, 0);
 			int evtIndex = m_sectorSelectedEventIndex[secIndex];
 			if (evtIndex == -1)
@@ -1406,13 +1407,16 @@ namespace nf9_xna
 			QuadEffectManager qem = m_engine.getQuadEffectManager();
 			common.Sector sector = m_engine.getCurrentSector();
 			int chosen = m_engine.getCurrentRaceEventIndex();
+			// all hidden first: events may share a track or finish mesh
 			for (int i = 0; i < sector.eventArray.Length; i++)
 			{
 				common.Event evt = sector.eventArray[i];
 				qem.setMeshVisible(evt.mapTrackStart, true);
-				qem.setMeshVisible(evt.mapTrackMesh, i == chosen);
-				qem.setMeshVisible(evt.mapTrackEnd, i == chosen);
+				qem.setMeshVisible(evt.mapTrackMesh, false);
+				qem.setMeshVisible(evt.mapTrackEnd, false);
 			}
+			qem.setMeshVisible(sector.eventArray[chosen].mapTrackMesh, true);
+			qem.setMeshVisible(sector.eventArray[chosen].mapTrackEnd, true);
 			qem.playAnim(QuadEffectManager.ANIM_MAP_EVENT_TRACK, 0);
 		}
 
