@@ -1,8 +1,10 @@
 /* The race through SceneGame as AppEngine creates it: a circuit driven to its end, a player slower
-   than every opponent, the tutorial's first goal. The car accelerates by itself, so "the
-   accelerator held" is no input at all; holding the brake (KEY_DOWN) keeps the player slowest.
+   than every opponent, a quick race's laps and result, the tutorial to its end. The car accelerates
+   by itself, so "the accelerator held" is no input at all; holding the brake (KEY_DOWN) keeps the
+   player slowest.
    Needs a GraphicsDevice (Xvfb). */
 using System.Reflection;
+using Microsoft.Xna.Framework.Input;
 using nf9_xna;
 using Xunit;
 
@@ -94,35 +96,62 @@ namespace nf9xna.Tests
         }
 
         [Fact]
-        public void TheTutorialsFirstGoalIsReachedByBraking()
+        public void AQuickRaceRunsThreeLapsOfItsTrack()
+        {
+            m_fixture.Held(() =>
+            {
+                SceneGame game = startRace(newCareer(), AppEngine.RACE_TYPE_QUICK, 0, 0);
+                drive(game, 0, 5);
+                Assert.Equal(3 * field(game, "m_trackLengthF"), field(game, "m_raceLengthF"));
+            });
+        }
+
+        [Fact]
+        public void AQuickRaceWonLeavesTheCareersClearedEventsUnchanged()
         {
             m_fixture.Held(() =>
             {
                 AppEngine engine = newCareer();
+                engine.setCurrentRaceSectorIndex(0);
+                engine.setCurrentRaceEventIndex(0);
+                engine.getCurrentEvent().trafficMax = 0; // random traffic would hold the unsteered player back
+                SceneGame game = startRace(engine, AppEngine.RACE_TYPE_QUICK, 0, 0);
+                Assert.Equal(8, drive(game, 0, 8));
+                Assert.Equal(0, engine.getEventClearedCount());
+            });
+        }
+
+        // Every goal with the key it asks for, through the engine's loop: brake, steer both ways,
+        // speedbreak, drift; at the slipstream brake till the special opponent passes, then nitro up
+        // behind it; nitro; fire on the result screen.
+        [Fact]
+        public void TheTutorialDrivenThroughEveryGoalEndsInTheMenuWithThePlayersOwnCar()
+        {
+            m_fixture.Held(() =>
+            {
+                AppEngine engine = newCareer();
+                engine.resumeGame(); // as the MIDlet's start does: runLoop steps a running engine only
                 engine.onTutorialStart();
                 engine.rmsSetActiveCarIndex(17);
                 SceneGame game = startRace(engine, AppEngine.RACE_TYPE_TUTORIAL, 4, 0);
-                int[] none = new int[0];
-                for (int i = 0; i < 2000 && !(field(game, "m_tutorialState") == 3 && field(game, "m_tutorialMessageState") == 1); i++)
+                FieldInfo enemy = typeof(SceneGame).GetField("m_tutorialEnemy", BindingFlags.NonPublic | BindingFlags.Instance);
+                FieldInfo player = typeof(SceneGame).GetField("m_playerCar", BindingFlags.NonPublic | BindingFlags.Instance);
+                Keys held = Keys.None;
+                for (int i = 0; i < 20000 && engine.getSceneGame() == game; i++)
                 {
-                    game.processKeys(0, none, 0);
-                    game.update(STEP);
+                    int d = enemy.GetValue(game) == null ? 0 : ((TrackObject)enemy.GetValue(game)).getRaceDistanceF() - ((TrackObject)player.GetValue(game)).getRaceDistanceF();
+                    Keys key = field(game, "m_state") == 11 ? Keys.Enter : field(game, "m_tutorialState") switch
+                    {
+                        3 => Keys.Down, 4 => (i / 20) % 2 == 0 ? Keys.Left : Keys.Right, 6 => Keys.Up, 8 => Keys.Left,
+                        9 => d < 0 ? Keys.Down : d > (3 << 16) ? Keys.Enter : Keys.None, 10 => Keys.Enter, _ => Keys.None
+                    };
+                    engine.keyReleased((int)held);
+                    engine.keyPressed((int)key);
+                    held = key;
+                    engine.runLoop(STEP);
                 }
-                Assert.Equal(3, field(game, "m_tutorialState"));
-
-                for (int i = 0; i < 10; i++)
-                {
-                    game.processKeys(0, none, 0);
-                    game.update(STEP);
-                }
-                Assert.Equal(3, field(game, "m_tutorialState"));
-
-                for (int i = 0; i < 3; i++)
-                {
-                    game.processKeys(AppEngine.KEY_DOWN, none, 0);
-                    game.update(STEP);
-                }
-                Assert.Equal(4, field(game, "m_tutorialState"));
+                Assert.NotNull(engine.getSceneMenu());
+                Assert.Equal(0, engine.rmsGetActiveCarIndex());
             });
         }
     }

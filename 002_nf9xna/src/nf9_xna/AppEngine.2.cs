@@ -2069,6 +2069,8 @@ namespace nf9_xna
             m_nextRaceNumLaps = (sbyte)((m_currentRaceType == RACE_TYPE_QUICK) ? QUICKRACE_NUM_LAPS : (sbyte)laps);
         }
 
+        public sbyte getNextRaceNumLaps() { return m_nextRaceNumLaps; }
+
         public void loadTrack(byte trackId)
         {
             m_currentTrack = trackId;

@@ -163,7 +163,7 @@ namespace nf9_xna
 			{
 				case LOADING_INIT:
 					m_eventType = currentEvent.type;
-					m_raceMaxLaps = (sbyte)currentEvent.laps;
+					m_raceMaxLaps = m_engine.getNextRaceNumLaps();
 					m_trackFlags = (byte)m_engine.getCurrentTrackFlags();
 					m_trafficFlags = currentEvent.trafficFlags;
 					m_trafficMax = currentEvent.trafficMax;
@@ -263,6 +263,10 @@ namespace nf9_xna
 		{
 			common.Event currentEvent = m_engine.getCurrentEvent();
 			m_raceLengthF = ((m_trackFlags & 2) != 0) ? m_trackFinishLineDistF - m_trackStartLineDistF : m_trackLengthF * m_raceMaxLaps;
+			if (m_eventType == EVENT_TYPE_TUTORIAL)
+			{
+				m_raceLengthF = int.MaxValue; // the tutorial has no race end: no car finishes
+			}
 			int racer = 0;
 			int cop = 0;
 			for (int i = m_trackObjects.Length - 1; i >= 0; i--)
@@ -340,8 +344,9 @@ namespace nf9_xna
 		}
 
 		/// <summary>
-		/// Puts a car of the given type on the track. Its model comes from the loaded pool of the
-		/// type (racers, cops or traffic) for that car, unless every one of them is already driving.
+		/// Puts a car of the given type on the track, on the player's lap. Its model comes from the
+		/// loaded pool of the type (racers, cops or traffic) for that car, unless every one of them
+		/// is already driving.
 		/// </summary>
 		private TrackObject createObject(int objectType, int carType, int splineDistanceF, int lateralPosF)
 		{
@@ -367,7 +372,7 @@ namespace nf9_xna
 				}
 			}
 			TrackObject obj = new TrackObject(this, m_trackRailSpline, objectType, carType, model);
-			obj.init(splineDistanceF, splineDistanceF - m_trackStartLineDistF, lateralPosF, flags);
+			obj.init(splineDistanceF, m_playerCar.getRaceDistanceF() + (splineDistanceF - m_playerCar.getSplineDistance()), lateralPosF, flags);
 			TrackObject[] objects = new TrackObject[m_trackObjects.Length + 1];
 			Array.Copy(m_trackObjects, objects, m_trackObjects.Length);
 			objects[m_trackObjects.Length] = obj;
@@ -537,7 +542,10 @@ namespace nf9_xna
 					m_bossUnlocked = true;
 					m_firstTimeBossBeaten = true;
 				}
-				m_engine.setEventCleared(sectorIndex, eventIndex);
+				if (m_engine.isCurrentRaceCareer())
+				{
+					m_engine.setEventCleared(sectorIndex, eventIndex);
+				}
 				if (m_oldRecord < 0 || AppEngine.isRecordBeaten(m_eventType, m_oldRecord, record))
 				{
 					m_newRecord = m_oldRecord >= 0;
@@ -847,7 +855,7 @@ namespace nf9_xna
 				{
 					return;
 				}
-				civilian = createObject((int)GameObjectType.CIVILIAN_CAR, model.getCarIndex(), m_trackRailSpline.normaliseDistance(dist), lat);
+				civilian = createObject((int)GameObjectType.CIVILIAN_CAR, model.getCarIndex(), dist, lat);
 				if (civilian.getCarModel() != null)
 				{
 					m_world.addChild(civilian.getCarModel().getRenderGroup());
