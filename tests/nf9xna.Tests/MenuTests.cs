@@ -1,5 +1,5 @@
 /* The menus as the program runs them (issue 8): main menu items, back, the about menu, the tutorial option, the local
-   records, a car purchase confirm, the trial's event gate, the event map's taps and the drift events, driven through the engine's key callbacks while Game1 steps and paints. */
+   records, a car purchase confirm, the options' taps, the trial's event gate, the event map's taps and the drift events, driven through the engine's key callbacks while Game1 steps and paints. */
 using System;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -189,6 +189,22 @@ namespace nf9xna.Tests
             waitFor(() => m_engine.getCurrentScene() is SceneGame);
             Assert.IsType<SceneGame>(m_engine.getCurrentScene());
             Assert.Equal(4, m_engine.getCurrentRaceSectorIndex());
+        }
+
+        [Fact]
+        public void InOptionsATapOnBackGoesBackAndOneOnTheFirstIconTogglesTheCarMarkers()
+        {
+            open(SceneMenu.STATE_OPTIONS);
+            bool markers = m_engine.areCarMarkersEnabled();
+            waitFor(() => !m_engine.isIconMenuAnimating());   // slid in
+            tap(m_engine.ICON_MENU_BUTTON_MESHES[0]);
+            waitFor(() => m_engine.areCarMarkersEnabled() != markers);   // after the icon's flash
+            Assert.Equal(!markers, m_engine.areCarMarkersEnabled());
+            Assert.Equal(SceneMenu.STATE_OPTIONS, state());
+            tap(QuadEffectManager.MESH_SOFTKEY_BACK_BACKING);
+            waitFor(() => state() == SceneMenu.STATE_MAINMENU);
+            Assert.Equal(SceneMenu.STATE_MAINMENU, state());
+            Assert.Equal(!markers, m_engine.areCarMarkersEnabled());
         }
 
         [Fact]

@@ -974,6 +974,8 @@ namespace nf9_xna
             em.loadQuads(QuadEffectManager.GROUP_ICON_MENU);
             em.setGroupVisible(QuadEffectManager.GROUP_ICON_MENU, true);
             int n = menuGetLength(menu);
+            // The strip runs from the back soft key, the one key an icon menu shows, to the right edge.
+            int left = em.getMeshRight(QuadEffectManager.MESH_SOFTKEY_BACK_BACKING);
             for (int i = 0; i < ICON_MENU_MAX_ITEMS; i++)
             {
                 em.loadQuads(ICON_MENU_BUTTON_GROUPS[i]);
@@ -981,7 +983,7 @@ namespace nf9_xna
                 if (i < n)
                 {
                     em.setMeshTexture(ICON_MENU_ICON_MESHES[i], icons[i]);
-                    int x = (getWidth() * (2 * i + 1)) / (2 * n);
+                    int x = left + ((getWidth() - left) * (2 * i + 1)) / (2 * n);
                     em.setGroupPosition(ICON_MENU_BUTTON_GROUPS[i], x << 16, y << 16, 18);
                     if (ICON_MENU_SLIDE_ON_ANIMS[i] != -1)
                     {
