@@ -284,7 +284,8 @@ namespace nf9xna.Tests
                 waitFor(() => m_engine.getCurrentScene() is SceneGame);
                 Assert.IsType<SceneGame>(m_engine.getCurrentScene());
                 int result = 0;
-                m_fixture.Held(() => result = RaceTests.drive(m_engine.getSceneGame(), 0, 8));
+                // drifts at full lock, each scored when the steering lets go, up to the event's target
+                m_fixture.Held(() => result = RaceTests.drive(m_engine.getSceneGame(), step => step % 60 < 50 ? AppEngine.KEY_LEFT : 0, 8));
                 Assert.Equal(8, result);
                 DateTime limit = DateTime.Now.AddSeconds(60);
                 while (state() != SceneMenu.STATE_SAFEHOUSE_DRIFT_FINISHED && DateTime.Now < limit)

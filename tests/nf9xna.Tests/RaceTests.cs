@@ -1,9 +1,12 @@
 /* The race through SceneGame as AppEngine creates it: a circuit driven to its end, a player slower
-   than every opponent, a quick race's laps and result, the tutorial to its end. The car accelerates
+   than every opponent, a quick race's laps and result, the tutorial to its end, a cop takeout's
+   takedowns and a hot car's damage limit. The car accelerates
    by itself, so "the accelerator held" is no input at all; holding the brake (KEY_DOWN) keeps the
    player slowest.
    Needs a GraphicsDevice (Xvfb). */
+using System;
 using System.Reflection;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using nf9_xna;
 using Xunit;
@@ -39,16 +42,52 @@ namespace nf9xna.Tests
             return engine.getSceneGame();
         }
 
+        static T member<T>(SceneGame game, string name)
+        {
+            return (T)typeof(SceneGame).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+        }
+
         // Steps the scene with these keys held until it reaches a state of at least untilState.
         internal static int drive(SceneGame game, int keys, int untilState)
+        {
+            return drive(game, step => keys, untilState);
+        }
+
+        // The same with the keys of each step.
+        internal static int drive(SceneGame game, Func<int, int> keys, int untilState)
         {
             int[] none = new int[0];
             for (int i = 0; i < 20000 && field(game, "m_state") < untilState; i++)
             {
-                game.processKeys(keys, none, 0);
+                game.processKeys(keys(i), none, 0);
                 game.update(STEP);
             }
             return field(game, "m_state");
+        }
+
+        // The brake held from the start until every cop has passed the player; true if a car hit him meanwhile.
+        static bool brakeTillTheCopsPass(SceneGame game)
+        {
+            bool hit = false;
+            for (int i = 0; i < 2000; i++)
+            {
+                game.processKeys(AppEngine.KEY_DOWN, new int[0], 0);
+                game.update(STEP);
+                hit |= field(game, "m_collisionShakeTime") > 0;
+                bool passed = field(game, "m_state") == 6;
+                foreach (TrackObject obj in member<TrackObject[]>(game, "m_trackObjects"))
+                    passed &= !obj.isInitialised() || !obj.getFlags(TrackObject.FLAG_COP) || obj.getDistanceFromPlayerF() > (2 << 16);
+                if (passed)
+                    break;
+            }
+            return hit;
+        }
+
+        // A bought copy (the events past the first lie behind the trial gate), or the trial again.
+        static void paid(bool on)
+        {
+            Guide.s_testPaid = on;
+            Game1.IsTrialMode = Guide.IsTrialMode;
         }
 
         static AppEngine newCareer()
@@ -121,6 +160,63 @@ namespace nf9xna.Tests
             });
         }
 
+        [Fact]
+        public void ACopTakeoutRunsTillItsTakedownsAndRamsFromBehindLeaveThePlayerRacing()
+        {
+            m_fixture.Held(() =>
+            {
+                paid(true);
+                try
+                {
+                    AppEngine engine = newCareer();
+                    engine.setCurrentRaceSectorIndex(0);
+                    engine.setCurrentRaceEventIndex(3);
+                    engine.getCurrentEvent().trafficMax = 0; // random traffic would hold the unsteered player back
+                    SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 3);
+                    Assert.True(brakeTillTheCopsPass(game));
+                    TrackObject player = member<TrackObject>(game, "m_playerCar");
+                    Assert.Equal(100 << 16, player.getHealthF());
+                    Assert.False(player.isDying());
+                    Assert.Equal(6, field(game, "m_state"));   // no takedown yet: the event goes on
+
+                    Assert.Equal(8, drive(game, 0, 8));        // caught up with, the cops are rammed till wrecked
+                    Assert.Equal(engine.getCurrentEvent().requiredTakedowns, field(game, "m_numObjectsDestroyed"));
+                }
+                finally
+                {
+                    paid(false);
+                }
+            });
+        }
+
+        [Fact]
+        public void AHotCarRammedByTheCopsIsBustedOnlyOnceItsDamageReachesTheLimit()
+        {
+            m_fixture.Held(() =>
+            {
+                paid(true);
+                try
+                {
+                    AppEngine engine = newCareer();
+                    SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 5);
+                    Assert.True(brakeTillTheCopsPass(game));
+                    TrackObject player = member<TrackObject>(game, "m_playerCar");
+                    int damage = (100 << 16) - player.getHealthF();
+                    Assert.True(damage > 0);
+                    player.addDamage(engine.getCurrentEvent().hotCarDamageLimit - damage - 1);
+                    game.update(STEP);
+                    Assert.Equal(6, field(game, "m_state"));
+                    player.addDamage(1);
+                    game.update(STEP);
+                    Assert.Equal(10, field(game, "m_state"));
+                }
+                finally
+                {
+                    paid(false);
+                }
+            });
+        }
+
         // Every goal with the key it asks for, through the engine's loop: brake, steer both ways,
         // speedbreak, drift; at the slipstream brake till the special opponent passes, then nitro up
         // behind it; nitro; fire on the result screen.
@@ -134,12 +230,11 @@ namespace nf9xna.Tests
                 engine.onTutorialStart();
                 engine.rmsSetActiveCarIndex(17);
                 SceneGame game = startRace(engine, AppEngine.RACE_TYPE_TUTORIAL, 4, 0);
-                FieldInfo enemy = typeof(SceneGame).GetField("m_tutorialEnemy", BindingFlags.NonPublic | BindingFlags.Instance);
-                FieldInfo player = typeof(SceneGame).GetField("m_playerCar", BindingFlags.NonPublic | BindingFlags.Instance);
                 Keys held = Keys.None;
                 for (int i = 0; i < 20000 && engine.getSceneGame() == game; i++)
                 {
-                    int d = enemy.GetValue(game) == null ? 0 : ((TrackObject)enemy.GetValue(game)).getRaceDistanceF() - ((TrackObject)player.GetValue(game)).getRaceDistanceF();
+                    TrackObject enemy = member<TrackObject>(game, "m_tutorialEnemy");
+                    int d = enemy == null ? 0 : enemy.getRaceDistanceF() - member<TrackObject>(game, "m_playerCar").getRaceDistanceF();
                     Keys key = field(game, "m_state") == 11 ? Keys.Enter : field(game, "m_tutorialState") switch
                     {
                         3 => Keys.Down, 4 => (i / 20) % 2 == 0 ? Keys.Left : Keys.Right, 6 => Keys.Up, 8 => Keys.Left,

@@ -872,8 +872,9 @@ namespace nf9_xna
 
 		/// <summary>
 		/// The player against every other car: cars that overlap collide, the faster one is held
-		/// behind the slower and the hit car takes damage by the difference of speeds. A cop wrecked
-		/// by the player counts as a takedown.
+		/// behind the slower and the hit car takes damage by the difference of speeds; the player's
+		/// car only in a hot car event, at the hot car's rate. A cop wrecked by the player counts as
+		/// a takedown.
 		/// </summary>
 		private void updateCollisions()
 		{
@@ -899,7 +900,8 @@ namespace nf9_xna
 				{
 					continue;
 				}
-				int damage = MathExt.Fmul(BASE_DAMAGE_F, MathExt.Fdiv(midp.Math.min(speedDiff, HEADON_MAX_SPEED_DIFF), HEADON_MAX_SPEED_DIFF));
+				int hitF = MathExt.Fdiv(midp.Math.min(speedDiff, HEADON_MAX_SPEED_DIFF), HEADON_MAX_SPEED_DIFF);
+				int damage = MathExt.Fmul(BASE_DAMAGE_F, hitF);
 				front.setSpeedF(behind.getSpeedF());
 				behind.setSpeedF(front.getSpeedF() - speedDiff);
 				m_engine.getMediaManager().playMedia(AppEngine.SOUND_GROUP_COLLISIONS, SOUND_CRASH, 100);
@@ -908,7 +910,7 @@ namespace nf9_xna
 				{
 					if (obj.getFlags(TrackObject.FLAG_COP))
 					{
-						damage = MathExt.Fmul(COP_TAKEOUT_BASE_DAMAGE_F, MathExt.Fdiv(midp.Math.min(speedDiff, HEADON_MAX_SPEED_DIFF), HEADON_MAX_SPEED_DIFF));
+						damage = MathExt.Fmul(COP_TAKEOUT_BASE_DAMAGE_F, hitF);
 					}
 					m_costToState += damage >> 16;
 					m_stylePoints += STYLEPOINTS_SCORE_NUDGE;
@@ -918,9 +920,9 @@ namespace nf9_xna
 						m_attackerCrashCounter++;
 					}
 				}
-				else
+				else if (m_eventType == EVENT_TYPE_HOT_CAR)
 				{
-					player.addDamage(damage);
+					player.addDamage(MathExt.Fmul(HOT_CAR_BASE_DAMAGE_F, hitF));
 				}
 			}
 		}
