@@ -83,11 +83,20 @@ namespace nf9xna.Tests
             return hit;
         }
 
-        // A bought copy (the events past the first lie behind the trial gate), or the trial again.
-        static void paid(bool on)
+        // Runs action as a bought copy (the events past the first lie behind the trial gate), then the trial again.
+        static void paid(Action action)
         {
-            Guide.s_testPaid = on;
+            Guide.s_testPaid = true;
             Game1.IsTrialMode = Guide.IsTrialMode;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Guide.s_testPaid = false;
+                Game1.IsTrialMode = Guide.IsTrialMode;
+            }
         }
 
         static AppEngine newCareer()
@@ -163,58 +172,42 @@ namespace nf9xna.Tests
         [Fact]
         public void ACopTakeoutRunsTillItsTakedownsAndRamsFromBehindLeaveThePlayerRacing()
         {
-            m_fixture.Held(() =>
+            m_fixture.Held(() => paid(() =>
             {
-                paid(true);
-                try
-                {
-                    AppEngine engine = newCareer();
-                    engine.setCurrentRaceSectorIndex(0);
-                    engine.setCurrentRaceEventIndex(3);
-                    engine.getCurrentEvent().trafficMax = 0; // random traffic would hold the unsteered player back
-                    SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 3);
-                    Assert.True(brakeTillTheCopsPass(game));
-                    TrackObject player = member<TrackObject>(game, "m_playerCar");
-                    Assert.Equal(100 << 16, player.getHealthF());
-                    Assert.False(player.isDying());
-                    Assert.Equal(6, field(game, "m_state"));   // no takedown yet: the event goes on
+                AppEngine engine = newCareer();
+                engine.setCurrentRaceSectorIndex(0);
+                engine.setCurrentRaceEventIndex(3);
+                engine.getCurrentEvent().trafficMax = 0; // random traffic would hold the unsteered player back
+                SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 3);
+                Assert.True(brakeTillTheCopsPass(game));
+                TrackObject player = member<TrackObject>(game, "m_playerCar");
+                Assert.Equal(100 << 16, player.getHealthF());
+                Assert.False(player.isDying());
+                Assert.Equal(6, field(game, "m_state"));   // no takedown yet: the event goes on
 
-                    Assert.Equal(8, drive(game, 0, 8));        // caught up with, the cops are rammed till wrecked
-                    Assert.Equal(engine.getCurrentEvent().requiredTakedowns, field(game, "m_numObjectsDestroyed"));
-                }
-                finally
-                {
-                    paid(false);
-                }
-            });
+                Assert.Equal(8, drive(game, 0, 8));        // caught up with, the cops are rammed till wrecked
+                Assert.Equal(engine.getCurrentEvent().requiredTakedowns, field(game, "m_numObjectsDestroyed"));
+            }));
         }
 
         [Fact]
         public void AHotCarRammedByTheCopsIsBustedOnlyOnceItsDamageReachesTheLimit()
         {
-            m_fixture.Held(() =>
+            m_fixture.Held(() => paid(() =>
             {
-                paid(true);
-                try
-                {
-                    AppEngine engine = newCareer();
-                    SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 5);
-                    Assert.True(brakeTillTheCopsPass(game));
-                    TrackObject player = member<TrackObject>(game, "m_playerCar");
-                    int damage = (100 << 16) - player.getHealthF();
-                    Assert.True(damage > 0);
-                    player.addDamage(engine.getCurrentEvent().hotCarDamageLimit - damage - 1);
-                    game.update(STEP);
-                    Assert.Equal(6, field(game, "m_state"));
-                    player.addDamage(1);
-                    game.update(STEP);
-                    Assert.Equal(10, field(game, "m_state"));
-                }
-                finally
-                {
-                    paid(false);
-                }
-            });
+                AppEngine engine = newCareer();
+                SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 5);
+                Assert.True(brakeTillTheCopsPass(game));
+                TrackObject player = member<TrackObject>(game, "m_playerCar");
+                int damage = (100 << 16) - player.getHealthF();
+                Assert.True(damage > 0);
+                player.addDamage(engine.getCurrentEvent().hotCarDamageLimit - damage - 1);
+                game.update(STEP);
+                Assert.Equal(6, field(game, "m_state"));
+                player.addDamage(1);
+                game.update(STEP);
+                Assert.Equal(10, field(game, "m_state"));
+            }));
         }
 
         // Every goal with the key it asks for, through the engine's loop: brake, steer both ways,
