@@ -1,6 +1,6 @@
 /* The race through SceneGame as AppEngine creates it: a circuit driven to its end, a player slower
    than every opponent, a quick race's laps and result, the tutorial to its end, a cop takeout's
-   takedowns and a hot car's damage limit. The car accelerates
+   takedowns, a hot car's damage limit, a bounty's cost target and a speedtrap's cameras. The car accelerates
    by itself, so "the accelerator held" is no input at all; holding the brake (KEY_DOWN) keeps the
    player slowest.
    Needs a GraphicsDevice (Xvfb). */
@@ -207,6 +207,52 @@ namespace nf9xna.Tests
                 player.addDamage(1);
                 game.update(STEP);
                 Assert.Equal(10, field(game, "m_state"));
+            }));
+        }
+
+        [Fact]
+        public void ABountyGoesOnTillItsCostTargetIsCausedAndKeepsTheCostAsItsOwnTracksRecord()
+        {
+            m_fixture.Held(() => paid(() =>
+            {
+                AppEngine engine = newCareer();
+                engine.setCurrentRaceSectorIndex(1);
+                engine.setCurrentRaceEventIndex(5);
+                engine.getCurrentEvent().trafficMax = 0; // the player rams the slow opponents of the grid
+                SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 1, 5);
+                for (int i = 0; i < 2000 && field(game, "m_costToState") == 0; i++)
+                {
+                    game.processKeys(0, new int[0], 0);
+                    game.update(STEP);
+                }
+                int cost = field(game, "m_costToState");
+                Assert.InRange(cost, 1, engine.getCurrentEvent().costTarget - 1);
+                Assert.Equal(6, field(game, "m_state"));
+
+                engine.getCurrentEvent().costTarget = cost;
+                game.update(STEP);
+                Assert.Equal(8, field(game, "m_state"));
+                Assert.Equal(field(game, "m_costToState"), engine.getRecordForEvent(1, 5));
+                Assert.Equal(-1, engine.getRecordForEvent(0, 0)); // the races' track keeps no cost as its time
+            }));
+        }
+
+        [Fact]
+        public void ASpeedtrapIsWonAtItsFinishOnlyWhenTheSpeedsAtItsCamerasReachTheTarget()
+        {
+            m_fixture.Held(() => paid(() =>
+            {
+                foreach (bool slow in new[] { false, true })
+                {
+                    AppEngine engine = newCareer();
+                    engine.setCurrentRaceSectorIndex(0);
+                    engine.setCurrentRaceEventIndex(6);
+                    engine.getCurrentEvent().trafficMax = 0; // random traffic would hold the unsteered player back
+                    SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 6);
+                    Assert.Equal(slow ? 9 : 8, drive(game, step => slow && step % 4 == 0 ? AppEngine.KEY_DOWN : 0, 8));
+                    Assert.True(member<TrackObject>(game, "m_playerCar").getFlags(TrackObject.FLAG_FINISHED));
+                    Assert.Equal(slow, field(game, "m_costToState") < engine.getCurrentEvent().costTarget);
+                }
             }));
         }
 
