@@ -26,7 +26,7 @@ namespace nf9xna.Tests
 
         static int field(SceneGame game, string name)
         {
-            return (int)typeof(SceneGame).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+            return member<int>(game, name);
         }
 
         // A career event started as the menu starts it, and the scene AppEngine makes for it.
@@ -40,6 +40,15 @@ namespace nf9xna.Tests
             engine.changeScene(1, -1);
             engine.runLoop(16);
             return engine.getSceneGame();
+        }
+
+        // The same with the event's traffic off: random traffic would hold the unsteered player back.
+        static SceneGame startRaceWithoutTraffic(AppEngine engine, int raceType, int sector, int eventIndex)
+        {
+            engine.setCurrentRaceSectorIndex(sector);
+            engine.setCurrentRaceEventIndex(eventIndex);
+            engine.getCurrentEvent().trafficMax = 0;
+            return startRace(engine, raceType, sector, eventIndex);
         }
 
         static T member<T>(SceneGame game, string name)
@@ -160,10 +169,7 @@ namespace nf9xna.Tests
             m_fixture.Held(() =>
             {
                 AppEngine engine = newCareer();
-                engine.setCurrentRaceSectorIndex(0);
-                engine.setCurrentRaceEventIndex(0);
-                engine.getCurrentEvent().trafficMax = 0; // random traffic would hold the unsteered player back
-                SceneGame game = startRace(engine, AppEngine.RACE_TYPE_QUICK, 0, 0);
+                SceneGame game = startRaceWithoutTraffic(engine, AppEngine.RACE_TYPE_QUICK, 0, 0);
                 Assert.Equal(8, drive(game, 0, 8));
                 Assert.Equal(0, engine.getEventClearedCount());
             });
@@ -175,10 +181,7 @@ namespace nf9xna.Tests
             m_fixture.Held(() => paid(() =>
             {
                 AppEngine engine = newCareer();
-                engine.setCurrentRaceSectorIndex(0);
-                engine.setCurrentRaceEventIndex(3);
-                engine.getCurrentEvent().trafficMax = 0; // random traffic would hold the unsteered player back
-                SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 3);
+                SceneGame game = startRaceWithoutTraffic(engine, AppEngine.RACE_TYPE_CAREER, 0, 3);
                 Assert.True(brakeTillTheCopsPass(game));
                 TrackObject player = member<TrackObject>(game, "m_playerCar");
                 Assert.Equal(100 << 16, player.getHealthF());
@@ -216,10 +219,7 @@ namespace nf9xna.Tests
             m_fixture.Held(() => paid(() =>
             {
                 AppEngine engine = newCareer();
-                engine.setCurrentRaceSectorIndex(1);
-                engine.setCurrentRaceEventIndex(5);
-                engine.getCurrentEvent().trafficMax = 0; // the player rams the slow opponents of the grid
-                SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 1, 5);
+                SceneGame game = startRaceWithoutTraffic(engine, AppEngine.RACE_TYPE_CAREER, 1, 5); // the player rams the slow opponents of the grid
                 for (int i = 0; i < 2000 && field(game, "m_costToState") == 0; i++)
                 {
                     game.processKeys(0, new int[0], 0);
@@ -245,10 +245,7 @@ namespace nf9xna.Tests
                 foreach (bool slow in new[] { false, true })
                 {
                     AppEngine engine = newCareer();
-                    engine.setCurrentRaceSectorIndex(0);
-                    engine.setCurrentRaceEventIndex(6);
-                    engine.getCurrentEvent().trafficMax = 0; // random traffic would hold the unsteered player back
-                    SceneGame game = startRace(engine, AppEngine.RACE_TYPE_CAREER, 0, 6);
+                    SceneGame game = startRaceWithoutTraffic(engine, AppEngine.RACE_TYPE_CAREER, 0, 6);
                     Assert.Equal(slow ? 9 : 8, drive(game, step => slow && step % 4 == 0 ? AppEngine.KEY_DOWN : 0, 8));
                     Assert.True(member<TrackObject>(game, "m_playerCar").getFlags(TrackObject.FLAG_FINISHED));
                     Assert.Equal(slow, field(game, "m_costToState") < engine.getCurrentEvent().costTarget);
