@@ -122,6 +122,25 @@ namespace nf9xna.Tests
         }
 
         [Fact]
+        public void TheGarageCameraTurnsTheShortWayRoundPastHalfATurn()
+        {
+            open(SceneMenu.STATE_CAREER_GARAGE);
+            int[] from = null, to = null;
+            m_fixture.OnGameThread(() =>
+            {
+                SceneMenu menu = m_engine.getSceneMenu();
+                System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                System.Reflection.MethodInfo moveTo = typeof(SceneMenu).GetMethod("cameraMoveToFixedPoint", flags);
+                // Camera 1's eye lies at azimuth pi, camera 7's at -2.08: a sixth of a turn on past pi.
+                moveTo.Invoke(menu, new object[] { 1, true });
+                moveTo.Invoke(menu, new object[] { 7, false });
+                from = (int[])typeof(SceneMenu).GetField("m_cameraInterpFromCoords", flags).GetValue(menu);
+                to = (int[])typeof(SceneMenu).GetField("m_cameraInterpToCoords", flags).GetValue(menu);
+            });
+            Assert.True(Math.Abs(to[0] - from[0]) < 205887, $"{from[0]} to {to[0]}");   // under half a turn
+        }
+
+        [Fact]
         public void OptionsAboutOpensTheAboutMenuWhoseButtonsActOnTheRelease()
         {
             open(SceneMenu.STATE_OPTIONS);

@@ -53,6 +53,18 @@ namespace nf9xna.Tests
             Assert.Null(RecordStore.openRecordStore("midptest", false));
         }
 
+        [Fact]
+        public void ReadUTFRefusesAByteThatStartsNoCharacter()
+        {
+            // Two bytes: 'A', then 0x80, a continuation byte with no lead byte before it.
+            byte[] record = { 0, 2, 0x41, 0x80 };
+            DataInputStream input = new DataInputStream(record, 0, record.Length);
+            global::System.Threading.Tasks.Task<Exception> read =
+                global::System.Threading.Tasks.Task.Run(() => Record.Exception(() => input.readUTF()));
+            Assert.True(read.Wait(5000));   // it gives up rather than spinning on the byte
+            Assert.IsType<FormatException>(read.Result);
+        }
+
         private class CountingTask : TimerTask
         {
             public int m_runs;

@@ -193,6 +193,10 @@ namespace midp
 						global::System.Int32 ch4 = utfBuf[utfCount - 1];
 						strBuf[strLen++] = (char) (((c & 0x0F) << 12) | ((ch3 & 0x3F) << 6) | ((ch4 & 0x3F) << 0));
 						break;
+					
+					// A continuation byte (8 to 11) cannot start a character and 15 starts none.
+					default: 
+						throw new global::System.FormatException("malformed input around byte " + utfCount);
 					}
 			}
 			
@@ -213,10 +217,12 @@ namespace midp
 		{
 			global::System.Int32 n = 0;
 			// Loops until len bytes are stored, because one read call may return fewer than
-			// requested.
+			// requested; the end of the stream before that throws.
 			while (n < len)
 			{
 				global::System.Int32 count = read(b, off + n, len - n);
+				if (count < 0)
+					throw new global::System.IO.EndOfStreamException();
 				n += count;
 			}
 		}

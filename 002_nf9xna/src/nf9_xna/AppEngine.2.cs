@@ -730,6 +730,7 @@ namespace nf9_xna
             // RMS_SETTINGS RMS record exists, not first launch
             if (rs != null)
             {
+                rs.closeRecordStore();
                 return false;
             }
 

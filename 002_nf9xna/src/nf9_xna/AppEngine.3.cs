@@ -126,7 +126,8 @@ namespace nf9_xna
                     app = new Appearance();
                     mesh.setAppearance(0, app);
                 }
-                app.setTexture(0, texture);
+                if (app != null)
+                    app.setTexture(0, texture);
             }
             else if (group != null)
             {
@@ -150,7 +151,8 @@ namespace nf9_xna
                     app = new Appearance();
                     mesh.setAppearance(0, app);
                 }
-                app.setTexture(0, texture);
+                if (app != null)
+                    app.setTexture(0, texture);
             }
             else if (group != null)
             {
@@ -332,7 +334,7 @@ namespace nf9_xna
 
                 if (replaceApp != -1)
                 {
-                    Texture2D primTex = primApp.getTexture(0);
+                    Texture2D primTex = (primApp != null) ? primApp.getTexture(0) : null;
                     appLibrary[replaceApp].setTexture(0, primTex);
 
                     mesh.setAppearance(0, appLibrary[replaceApp]);

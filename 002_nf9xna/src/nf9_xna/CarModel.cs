@@ -1799,7 +1799,9 @@ namespace nf9_xna
 
                 for (int i = 0; i != SAP_COUNT; i++)
                 {
-                    m_smokeAnimPlayers[i].setAnimating(false);
+                    // The tyre mark players are made only when addSmoke is given a tyre mark.
+                    if (m_smokeAnimPlayers[i] != null)
+                        m_smokeAnimPlayers[i].setAnimating(false);
                 }
             }
         }

@@ -204,6 +204,8 @@ namespace nf9_xna
             // The player's current volume is kept before the game's saved level is applied.
             savedMediaPlayerVolume = MediaPlayer.Volume;
             MediaPlayer.Volume = savedGameVolume;
+            // The first active Update restores savedVolume, so it takes the game's level too.
+            savedVolume = savedGameVolume;
             if (isUserMusicPlaying)
             {
                 Player.resume();

@@ -35,10 +35,20 @@ namespace nf9_xna
 			parent = midlet;
 			new Microsoft.Xna.Framework.Content.ContentManager(midp.JavaLib.ServiceProvider, "Content");
 			startTime = midp.System.currentTimeMillis();
+			init();
 		}
 		
 		private void  init()
-		{ }
+		{
+			// paint renders this world through its camera, so both exist before the first paint.
+			graphics3D = m3g.Graphics3D.getInstance();
+			camera = new m3g.Camera();
+			camTrans = new m3g.Transform();
+			world = new m3g.World();
+			world.addChild(camera);
+			world.setActiveCamera(camera);
+			initialized = true;
+		}
 		
 		private int[] findPalette(int palID)
 		{

@@ -23,8 +23,9 @@ namespace nf9_xna
 		private Int32 m_trackDurationMicros;
 		/// <summary>
 		/// Static, so the wait in startTrack and stopTrack covers all tracks, not just this one.
+		/// 1 while a start or stop runs; it is taken in one atomic step.
 		/// </summary>
-		private static Boolean m_threadLock ;
+		private static volatile Int32 m_threadLock ;
 
 		public JukeboxTrack(MediaManager mm, Int32 groupId, Int32 soundEventId)
 		{
@@ -46,12 +47,10 @@ namespace nf9_xna
         public void startTrack(Int32 startTimeMicros)
         {
             
-            while (m_threadLock)
+            while (System.Threading.Interlocked.Exchange(ref m_threadLock, 1) != 0)
             {
                 midp.Thread.yield();
             }
-
-            m_threadLock = true;
 
             m_mediaManager.releaseBGM();
             m_trackStarted = true;
@@ -67,17 +66,15 @@ namespace nf9_xna
             }
             m_mediaManager.playMedia(m_groupId, m_soundEventId, 100);
 
-            m_threadLock = false;
+            m_threadLock = 0;
 
         }
         public void stopTrack()
         {
-            while (m_threadLock)
+            while (System.Threading.Interlocked.Exchange(ref m_threadLock, 1) != 0)
             {
                 midp.Thread.yield();
             }
-
-            m_threadLock = true;
 
             // A track that was never started is skipped, so stopping twice or before starting does
             // nothing.
@@ -91,7 +88,7 @@ namespace nf9_xna
                 m_trackStarted = false;
             }
 
-            m_threadLock = false;
+            m_threadLock = 0;
         }
 	}
 }

@@ -145,14 +145,15 @@ namespace nf9_xna
 		public bool loadMedia(int groupID, int eventID, int priority)
 		{
 			// The event ID is mapped through MEDIA_DATA_SETS to a media ID and then to a file
-			// name. On success the new player occupies that event's slot; a false result leaves
-			// the slot unchanged.
+			// name. On success the slot's old player is freed and the new one occupies that
+			// event's slot; a false result leaves the slot unchanged.
 			Vector group = getPlayerGroup(groupID);
 			int mediaID = ResourceManager.MEDIA_DATA_SETS[eventID];
 			string filename = ResourceManager.ID_TO_FILENAME(mediaID);
 	
 			Player player = (Player) Manager.createPlayer(filename);
 			if (player != null) {
+				freeMedia(groupID, eventID);
 				group.setElementAt(player, eventID);
 				return true;
 			}

@@ -884,7 +884,7 @@ namespace nf9_xna
     
 
     // ===============================================================================
-    private volatile bool m_threadLock;
+    private volatile int m_threadLock;
     
     private World m_world;
     private Camera m_worldCamera;
@@ -903,21 +903,21 @@ namespace nf9_xna
     
     
     /// <summary>
-    /// A spin lock between the render thread and loading code. It yields until the flag clears. It
-    /// does not re-enter, so code that already holds it must not call a method that locks again.
+    /// A spin lock between the render thread and loading code. It yields until it sets the flag
+    /// itself, in one atomic step. It does not re-enter, so code that already holds it must not
+    /// call a method that locks again.
     /// </summary>
     private void threadLock()
     {
-      while (m_threadLock)
+      while (global::System.Threading.Interlocked.Exchange(ref m_threadLock, 1) != 0)
       {
         midp.Thread.@yield();
       }
-      m_threadLock = true;
     }
     
     private void threadUnlock()
     {
-      m_threadLock = false;
+      m_threadLock = 0;
     }
       
     
@@ -938,7 +938,7 @@ namespace nf9_xna
     // CONSTRUCTOR
     public QuadEffectManager()
     {
-      m_threadLock = false;
+      m_threadLock = 0;
 
       m_world = null;
       m_worldCamera = null;
@@ -2136,6 +2136,7 @@ namespace nf9_xna
         {
           int oldTextureIndex = m.textureIndex;
           m.textureIndex = textureIndex;
+          m.texturePtr = t;
           
           if (m.mesh!=null)
           {

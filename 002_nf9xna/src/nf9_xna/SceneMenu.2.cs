@@ -117,7 +117,7 @@ namespace nf9_xna
             lookAt[4] = MathExt.Fatan2(risy, magXZ);
         }
 
-        private void fixupRadAngles(int angle1F, int angle2F)
+        private void fixupRadAngles(ref int angle1F, ref int angle2F)
         {
             if (angle1F < angle2F)
             {
@@ -303,7 +303,7 @@ namespace nf9_xna
         {
             convertLookAtToAngles(ref m_cameraInterpFromCoords);
             convertLookAtToAngles(ref m_cameraInterpToCoords);
-            fixupRadAngles(m_cameraInterpFromCoords[3], m_cameraInterpToCoords[3]);
+            fixupRadAngles(ref m_cameraInterpFromCoords[3], ref m_cameraInterpToCoords[3]);
             int dX = m_cameraInterpFromCoords[0] - m_cameraInterpToCoords[0];
             int dY = m_cameraInterpFromCoords[1] - m_cameraInterpToCoords[1];
             int dZ = m_cameraInterpFromCoords[2] - m_cameraInterpToCoords[2];
@@ -337,7 +337,7 @@ namespace nf9_xna
             int mag2 = MathExt.Fmag3(m_cameraInterpToCoords);
             convertLookFromToAngles(ref m_cameraInterpFromCoords);
             convertLookFromToAngles(ref m_cameraInterpToCoords);
-            fixupRadAngles(m_cameraInterpFromCoords[0], m_cameraInterpToCoords[0]);
+            fixupRadAngles(ref m_cameraInterpFromCoords[0], ref m_cameraInterpToCoords[0]);
             // The curved radius is only used when both ends are within 0.5 (32768). Example: mag1
             // = mag2 = 16384 gives ut 0.5, b 8192, a -16384, so A = -0.5 and B = 0.5.
             if (mag1 < 32768 &&
@@ -375,7 +375,7 @@ namespace nf9_xna
         {
             convertLookAtToAngles(ref m_cameraInterpFromCoords);
             convertLookAtToAngles(ref m_cameraInterpToCoords);
-            fixupRadAngles(m_cameraInterpFromCoords[3], m_cameraInterpToCoords[3]);
+            fixupRadAngles(ref m_cameraInterpFromCoords[3], ref m_cameraInterpToCoords[3]);
             int dY1 = m_cameraInterpFromCoords[1];
             int dY2 = m_cameraInterpToCoords[1];
             int b = 40 * dY1 + 24 * dY2 - 1258240;

@@ -330,7 +330,7 @@ namespace nf9_xna
             if (carIndex != m_currentCarIndex || m_currentCarEnvironment != m_environmentIndex)	    //If cars are the same, don't need to load again! (also, avoids loading flicker)
             {
                 // Loads on the calling thread and shows the car at once at position 0.
-                ThreadedMenuCarLoad loadObject = new ThreadedMenuCarLoad(carIndex, m_envArray[m_environmentIndex].reflectionMap);
+                ThreadedMenuCarLoad loadObject = new ThreadedMenuCarLoad(carIndex, m_environmentIndex != ENV_NONE ? m_envArray[m_environmentIndex].reflectionMap : null);
                 loadObject.loadCar();
                 setCarFromLoadObject(loadObject, carIndex, 0);
             }
@@ -377,7 +377,7 @@ namespace nf9_xna
                 m_currentThreadCarIndex = carIndex;
                 m_nextThreadCarIndex = carIndex;
                 m_carTransDirectionNext = direction;
-                m_carLoadThread = new ThreadedMenuCarLoad(carIndex, m_envArray[m_environmentIndex].reflectionMap);
+                m_carLoadThread = new ThreadedMenuCarLoad(carIndex, m_environmentIndex != ENV_NONE ? m_envArray[m_environmentIndex].reflectionMap : null);
                 if (m_transState == TRANS_STATE_IDLE)
                 {
                     setTransState(TRANS_STATE_OFF);
@@ -418,7 +418,8 @@ namespace nf9_xna
             if (m_carModelCurrentNormal != null && m_carModelCurrentNormal.isLoaded())
             {
                 Group renderGroup = m_carModelCurrentNormal.getRenderGroup();
-                renderGroup.removeChild(m_envArray[m_environmentIndex].mesh);
+                if (m_environmentIndex != ENV_NONE)
+                    renderGroup.removeChild(m_envArray[m_environmentIndex].mesh);
                 renderGroup.removeChild(m_carModelCurrentReflection.getRenderGroup());
             }
             m_carModelCurrentNormal = carLoad.getCarModel();

@@ -13,17 +13,17 @@ namespace midp
     public class PlayerListener
     {
         /// <summary>
-        /// These event name fields are never assigned here, so they stay null.
+        /// The event names a Player hands to playerUpdate.
         /// </summary>
-        public readonly string CLOSED;
-        public readonly string DEVICE_AVAILABLE;
-        public readonly string DEVICE_UNAVAILABLE;
-        public readonly string DURATION_UPDATED;
-        public readonly string END_OF_MEDIA;
-        public readonly string ERROR;
-        public readonly string STARTED;
-        public readonly string STOPPED;
-        public readonly string VOLUME_CHANGED;
+        public readonly string CLOSED = "closed";
+        public readonly string DEVICE_AVAILABLE = "deviceAvailable";
+        public readonly string DEVICE_UNAVAILABLE = "deviceUnavailable";
+        public readonly string DURATION_UPDATED = "durationUpdated";
+        public readonly string END_OF_MEDIA = "endOfMedia";
+        public readonly string ERROR = "error";
+        public readonly string STARTED = "started";
+        public readonly string STOPPED = "stopped";
+        public readonly string VOLUME_CHANGED = "volumeChanged";
 
         protected PlayerListener()
         {
