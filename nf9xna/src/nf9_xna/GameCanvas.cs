@@ -6,7 +6,6 @@
  */
 using System;
 using Microsoft.Xna.Framework;
-using XNAClient = Microsoft.Xna.Framework.Game;
 
 namespace nf9_xna
 {
@@ -56,18 +55,18 @@ namespace nf9_xna
 			{
 				midp.InputStream fis = midp.JavaLib.getResourceAsStream("pals.bin", false);
 				midp.DataInputStream dis = new midp.DataInputStream(fis);
-				int y;
+				int colourCount;
 				int x;
 				// Each palette in pals.bin is a count byte followed by that many RGB triplets, so
 				// earlier palettes are skipped by count times three bytes.
 				for (x = 0; x < palID; x++)
 				{
-					y = dis.readUnsignedByte();
-					dis.skipBytes(y * 3);
+					colourCount = dis.readUnsignedByte();
+					dis.skipBytes(colourCount * 3);
 				}
-				y = dis.readUnsignedByte();
-				int[] pal = new int[y];
-				for (int i = 0; i < y; i++)
+				colourCount = dis.readUnsignedByte();
+				int[] pal = new int[colourCount];
+				for (int i = 0; i < colourCount; i++)
 				{
 					int red = dis.readUnsignedByte();
 					int green = dis.readUnsignedByte();
