@@ -170,8 +170,8 @@ namespace nf9_xna
 			Vector group = getPlayerGroup(groupID);
 			// Event ID -1 widens the range to every slot in the group, and any other value selects
 			// just that slot; the other per-slot methods below use the same convention.
-			int start = ((int)eventID == -1) ? 0 : eventID;
-			int end = ((int)eventID == -1) ? group.size() : eventID + 1;
+			int start = (eventID == -1) ? 0 : eventID;
+			int end = (eventID == -1) ? group.size() : eventID + 1;
 			
 			for (int i = start; i < end; i++) {
 				Player player = (Player) group.elementAt(i);
@@ -215,8 +215,8 @@ namespace nf9_xna
 		private void pauseMedia(int groupID, int eventID)
 		{
 			Vector group = getPlayerGroup(groupID);
-			int start = ((int)eventID == -1) ? 0 : eventID;
-			int end = ((int)eventID == -1) ? group.size() : eventID + 1;
+			int start = (eventID == -1) ? 0 : eventID;
+			int end = (eventID == -1) ? group.size() : eventID + 1;
 	
 			for (int i = start; i < end; i++) {
 				Player player = (Player) group.elementAt(i);
@@ -239,8 +239,8 @@ namespace nf9_xna
 		public void stopMedia(int groupID, int eventID)
 		{
 			Vector group = getPlayerGroup(groupID);
-			int start = ((int)eventID == -1) ? 0 : eventID;
-			int end = ((int)eventID == -1) ? group.size() : eventID + 1;
+			int start = (eventID == -1) ? 0 : eventID;
+			int end = (eventID == -1) ? group.size() : eventID + 1;
 	
 			for (int i = start; i < end; i++) {
 				Player player = (Player) group.elementAt(i);
@@ -389,8 +389,8 @@ namespace nf9_xna
 			@lock();
 			Vector group = getPlayerGroup(groupID);
 			int[] volumes = m_mediaVolumes[groupID];
-			int start = ((int)eventID == -1) ? 0 : eventID;
-			int end = ((int)eventID == -1) ? group.size() : eventID + 1;
+			int start = (eventID == -1) ? 0 : eventID;
+			int end = (eventID == -1) ? group.size() : eventID + 1;
 			// The requested volume is clamped to 0..100, scaled once, then truncated to int: 70
 			// with group 0.5, global 1 and category 1 gives 35. With event ID -1 every loaded slot
 			// gets the same value, and empty slots keep their old stored volume.
@@ -430,8 +430,7 @@ namespace nf9_xna
 	
 		public void setMusicVolume(float volume)
 		{
-			float v = midp.Math.max(0f, midp.Math.min(1f, volume));
-			m_musicVolume = v;
+			m_musicVolume = midp.Math.max(0f, midp.Math.min(1f, volume));
 			// Reapplies the unchanged global volume so every loaded player picks up the new music
 			// volume.
 			setVolume(m_globalVolume);
@@ -439,8 +438,7 @@ namespace nf9_xna
 		
 		public void setSFXVolume(float volume)
 		{
-			float v = midp.Math.max(0f, midp.Math.min(1f, volume));
-			m_soundVolume = v;
+			m_soundVolume = midp.Math.max(0f, midp.Math.min(1f, volume));
 			// Same reapplication as setMusicVolume, so effects groups pick up the new value at
 			// once.
 			setVolume(m_globalVolume);
@@ -449,8 +447,8 @@ namespace nf9_xna
 		public void setLoopCount(int groupID, int eventID, int count)
 		{
 			Vector group = getPlayerGroup(groupID);
-			int start = ((int)eventID == -1) ? 0 : eventID;
-			int end = ((int)eventID == -1) ? group.size() : eventID + 1;
+			int start = (eventID == -1) ? 0 : eventID;
+			int end = (eventID == -1) ? group.size() : eventID + 1;
 			for (int i = start; i < end; i++) {
 				Player player = (Player) group.elementAt(i);
 				if (player != null)
