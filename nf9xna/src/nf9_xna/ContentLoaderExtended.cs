@@ -63,9 +63,9 @@ namespace nf9_xna
                 // otherwise it is just forgotten.
                 if (assetsLoaded[assetName] is IDisposable && disposable_assets.Contains((IDisposable)assetsLoaded[assetName])) 
                 {
-                    IDisposable tokill = disposable_assets[disposable_assets.IndexOf((IDisposable)assetsLoaded[assetName])];
-                    tokill.Dispose();
-                    disposable_assets.Remove(tokill);
+                    IDisposable disposable = disposable_assets[disposable_assets.IndexOf((IDisposable)assetsLoaded[assetName])];
+                    disposable.Dispose();
+                    disposable_assets.Remove(disposable);
                 }
                 assetsLoaded.Remove(assetName);
             }

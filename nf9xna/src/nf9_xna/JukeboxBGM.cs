@@ -258,8 +258,8 @@ namespace nf9_xna
 			if (m_paused)
 			{
 				m_paused = false;
-                Int32 resumeDelayMilllis = 500;
-				m_changeTrackTimeMillis = midp.System.currentTimeMillis() + resumeDelayMilllis;
+                Int32 resumeDelayMillis = 500;
+				m_changeTrackTimeMillis = midp.System.currentTimeMillis() + resumeDelayMillis;
 			}
 		}
 	}

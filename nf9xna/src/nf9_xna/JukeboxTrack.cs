@@ -27,9 +27,9 @@ namespace nf9_xna
 		/// </summary>
 		private static volatile Int32 m_threadLock ;
 
-		public JukeboxTrack(MediaManager mm, Int32 groupId, Int32 soundEventId)
+		public JukeboxTrack(MediaManager mediaManager, Int32 groupId, Int32 soundEventId)
 		{
-			m_mediaManager = mm;
+			m_mediaManager = mediaManager;
 			m_groupId = groupId;
 			m_soundEventId = soundEventId;
 			m_trackStarted = false;
