@@ -103,12 +103,12 @@ namespace nf9_xna
 
         public void playSoundNavigate()
         {
-            m_engine.getMediaManager().playMedia(1, SOUND_NAVIGATE, 100);
+            m_engine.getMediaManager().playMedia(AppEngine.SOUND_GROUP_UI, SOUND_NAVIGATE, 100);
         }
 
         public void playSoundSelect()
         {
-            m_engine.getMediaManager().playMedia(1, SOUND_SELECT, 100);
+            m_engine.getMediaManager().playMedia(AppEngine.SOUND_GROUP_UI, SOUND_SELECT, 100);
         }
 
         /// <summary>
@@ -117,14 +117,14 @@ namespace nf9_xna
         /// </summary>
         public void initAchievementsMenu()
         {
-            m_engine.initWindowMultiPageText(616, 176, 176);
-            m_engine.initTitle(616, 176);
+            m_engine.initWindowMultiPageText(IStringConstants.STRING_ACHIEVEMENTS, IStringConstants.STRING_NULL, IStringConstants.STRING_NULL);
+            m_engine.initTitle(IStringConstants.STRING_ACHIEVEMENTS, IStringConstants.STRING_NULL);
         }
 
         public void initLeaderBoardsMenu()
         {
-            m_engine.initWindowMultiPageText(617, 176, 176);
-            m_engine.initTitle(617, 176);
+            m_engine.initWindowMultiPageText(IStringConstants.STRING_LEADERBOARDS, IStringConstants.STRING_NULL, IStringConstants.STRING_NULL);
+            m_engine.initTitle(IStringConstants.STRING_LEADERBOARDS, IStringConstants.STRING_NULL);
         }
     }
 }
