@@ -151,7 +151,7 @@ namespace nf9_xna
 			int mediaID = ResourceManager.MEDIA_DATA_SETS[eventID];
 			string filename = ResourceManager.ID_TO_FILENAME(mediaID);
 	
-			Player player = (Player) Manager.createPlayer(filename);
+			Player player = Manager.createPlayer(filename);
 			if (player != null) {
 				freeMedia(groupID, eventID);
 				group.setElementAt(player, eventID);
@@ -323,11 +323,11 @@ namespace nf9_xna
 			for (int i = 0; i < groupCount; i++) {
 				Vector group = getPlayerGroup(i);
 				int[] volumes = m_mediaVolumes[i];
-				float v = m_groupVolumes[i] * newGlobalVolume * getCategoryVolume(i);
+				float volumeScale = m_groupVolumes[i] * newGlobalVolume * getCategoryVolume(i);
 				for (int j = 0; j < eventCount; j++) {
 					Player player = (Player) group.elementAt(j);
 					if (player != null) {
-						player.Volume = volumes[j] * v;
+						player.Volume = volumes[j] * volumeScale;
 					}
 				}
 			}
@@ -348,11 +348,11 @@ namespace nf9_xna
 			m_groupVolumes[groupID] = newGroupVolume;
 			// Only this group's players are rescaled, using the current global and category
 			// volumes.
-			float v = newGroupVolume * m_globalVolume * getCategoryVolume(groupID);
+			float volumeScale = newGroupVolume * m_globalVolume * getCategoryVolume(groupID);
 			for (int i = 0; i < group.size(); i++) {
 				Player player = (Player) group.elementAt(i);
 				if (player != null) {
-					player.Volume = volumes[i] * v;
+					player.Volume = volumes[i] * volumeScale;
 				}
 			}
 	
@@ -395,12 +395,12 @@ namespace nf9_xna
 			// with group 0.5, global 1 and category 1 gives 35. With event ID -1 every loaded slot
 			// gets the same value, and empty slots keep their old stored volume.
 			int newVolume = midp.Math.max(0, midp.Math.min(100, volume));
-			int v = (int)(newVolume * m_groupVolumes[groupID] * m_globalVolume * getCategoryVolume(groupID));
+			int playerVolume = (int)(newVolume * m_groupVolumes[groupID] * m_globalVolume * getCategoryVolume(groupID));
 			for (int i = start; i < end; i++) {
 				Player player = (Player) group.elementAt(i);
 				if (player != null) {
 					volumes[i] = newVolume;
-					player.Volume = v;
+					player.Volume = playerVolume;
 				}
 			}
 			unlock();
