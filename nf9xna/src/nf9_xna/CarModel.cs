@@ -264,7 +264,7 @@ namespace nf9_xna
             m3g.Group root = new m3g.Group();
             m_nodes[0] = root;
 
-            // The chassis locator (36) must exist, as must headlight 22, air brake 127 and
+            // The chassis locator (36) must exist, as must metal mesh 22, metal LOD mesh 127 and
             // collision group 37. These are used without null checks.
             m3g.Node chassisLocator = (m3g.Node)locators.find(36);
             chassisLocator.getTranslationx(posXYZF);
@@ -331,84 +331,84 @@ namespace nf9_xna
             car3D.addChild(chassisParent);
             m_nodes[4] = chassisParent;
 
-            m3g.Node headlight = (m3g.Node)locators.find(22);
-            AppEngine.helperOrphan(headlight);
-            chassisParent.addChild(headlight);
-            m_nodes[6] = headlight;
+            m3g.Node metalMesh = (m3g.Node)locators.find(22);
+            AppEngine.helperOrphan(metalMesh);
+            chassisParent.addChild(metalMesh);
+            m_nodes[6] = metalMesh;
 
-            m3g.Node headlight2 = (m3g.Node)locators.find(24);
-            if (headlight2 != null)
+            m3g.Node windowsMesh = (m3g.Node)locators.find(24);
+            if (windowsMesh != null)
             {
-                AppEngine.helperOrphan(headlight2);
-                chassisParent.addChild(headlight2);
-                m_nodes[7] = headlight2;
+                AppEngine.helperOrphan(windowsMesh);
+                chassisParent.addChild(windowsMesh);
+                m_nodes[7] = windowsMesh;
             }
 
-            m3g.Node turnLeft = (m3g.Node)locators.find(23);
-            if (turnLeft != null)
+            m3g.Node plasticMesh = (m3g.Node)locators.find(23);
+            if (plasticMesh != null)
             {
-                AppEngine.helperOrphan(turnLeft);
+                AppEngine.helperOrphan(plasticMesh);
                 if ((m_carFlags & FLAG_LOCKED) == 0)
                 {
                     int appID = (isFlipped()) ? 22 : 30;
-                    AppEngine.helperApplyCarAppearance(turnLeft, appID, m_carIndex);
+                    AppEngine.helperApplyCarAppearance(plasticMesh, appID, m_carIndex);
                 }
-                chassisParent.addChild(turnLeft);
-                m_nodes[8] = turnLeft;
-                AppEngine.helperCommitMesh(turnLeft);
+                chassisParent.addChild(plasticMesh);
+                m_nodes[8] = plasticMesh;
+                AppEngine.helperCommitMesh(plasticMesh);
             }
 
-            m3g.Node turnRight = (m3g.Node)locators.find(129);
-            if (turnRight != null)
+            m3g.Node plasticKitMesh = (m3g.Node)locators.find(129);
+            if (plasticKitMesh != null)
             {
-                AppEngine.helperOrphan(turnRight);
+                AppEngine.helperOrphan(plasticKitMesh);
                 if ((m_carFlags & FLAG_LOCKED) == 0)
                 {
                     int appID = (isFlipped()) ? 22 : 30;
-                    AppEngine.helperApplyCarAppearance(turnRight, appID, m_carIndex);
+                    AppEngine.helperApplyCarAppearance(plasticKitMesh, appID, m_carIndex);
                 }
-                chassisParent.addChild(turnRight);
-                m_nodes[9] = turnRight;
-                AppEngine.helperCommitMesh(turnRight);
+                chassisParent.addChild(plasticKitMesh);
+                m_nodes[9] = plasticKitMesh;
+                AppEngine.helperCommitMesh(plasticKitMesh);
             }
 
-            m3g.Node brakes = (m3g.Node)locators.find(21);
-            if (brakes != null)
+            m3g.Node lightsMesh = (m3g.Node)locators.find(21);
+            if (lightsMesh != null)
             {
-                AppEngine.helperOrphan(brakes);
-                chassisParent.addChild(brakes);
-                m_nodes[10] = brakes;
+                AppEngine.helperOrphan(lightsMesh);
+                chassisParent.addChild(lightsMesh);
+                m_nodes[10] = lightsMesh;
             }
 
-            m3g.Node backLights = (m3g.Node)locators.find(20);
-            if (backLights != null)
+            m3g.Node badgingMesh = (m3g.Node)locators.find(20);
+            if (badgingMesh != null)
             {
-                AppEngine.helperOrphan(backLights);
+                AppEngine.helperOrphan(badgingMesh);
                 if ((m_carFlags & FLAG_LOCKED) == 0)
                 {
                     int appID = (isFlipped()) ? 23 : 31;
-                    AppEngine.helperApplyCarAppearance(backLights, appID, m_carIndex);
+                    AppEngine.helperApplyCarAppearance(badgingMesh, appID, m_carIndex);
                 }
-                chassisParent.addChild(backLights);
-                m_nodes[11] = backLights;
-                AppEngine.helperCommitMesh(backLights);
+                chassisParent.addChild(badgingMesh);
+                m_nodes[11] = badgingMesh;
+                AppEngine.helperCommitMesh(badgingMesh);
             }
 
             // low detail mesh
-            m3g.Node airBrakes = (m3g.Node)locators.find(127);
-            AppEngine.helperOrphan(airBrakes);
-            chassisParent.addChild(airBrakes);
-            m_nodes[2] = airBrakes;
-            AppEngine.helperCommitMesh(airBrakes);
+            m3g.Node metalLodMesh = (m3g.Node)locators.find(127);
+            AppEngine.helperOrphan(metalLodMesh);
+            chassisParent.addChild(metalLodMesh);
+            m_nodes[2] = metalLodMesh;
+            AppEngine.helperCommitMesh(metalLodMesh);
 
             // low detail mesh with bodykit
-            m3g.Node midPlate = (m3g.Node)locators.find(126);
-            if (midPlate != null)
+            m3g.Node bodyKitLodMesh = (m3g.Node)locators.find(126);
+            if (bodyKitLodMesh != null)
             {
-                AppEngine.helperOrphan(midPlate);
-                chassisParent.addChild(midPlate);
-                m_nodes[33] = midPlate;
-                AppEngine.helperCommitMesh(midPlate);
+                AppEngine.helperOrphan(bodyKitLodMesh);
+                chassisParent.addChild(bodyKitLodMesh);
+                m_nodes[33] = bodyKitLodMesh;
+                AppEngine.helperCommitMesh(bodyKitLodMesh);
             }
 
             // Bodykit setup
@@ -430,44 +430,44 @@ namespace nf9_xna
                 m_nodes[12] = bodyKitMesh;
             }
 
-            // The vinyls group also holds the wheel pivots and the smoke nodes, so it must exist
+            // The wheels group holds the wheel pivots and also the smoke nodes, so it must exist
             // before any of them are added.
-            m3g.Group vinylsParent = new m3g.Group();
+            m3g.Group wheelsParent = new m3g.Group();
             if (bodyMeshParent == null)
             {
-                car3D.addChild(vinylsParent);
+                car3D.addChild(wheelsParent);
             }
             else
             {
-                bodyMeshParent.addChild(vinylsParent);
+                bodyMeshParent.addChild(wheelsParent);
                 // Under the body mesh parent this group gets the same 511999 scale as car3D, so
                 // both branches share units.
-                AppEngine.setScalex(vinylsParent, 511999);
+                AppEngine.setScalex(wheelsParent, 511999);
             }
-            m_nodes[13] = vinylsParent;
+            m_nodes[13] = wheelsParent;
 
             // wheel pivots: front pair, then rear pair
-            m3g.Group reflectionChannel2 = new m3g.Group();
+            m3g.Group frontWheelParent = new m3g.Group();
             // Each axle has a pivot with no turn and one rotated 180 degrees, so the same wheel
             // mesh faces outward on both sides.
-            AppEngine.setOrientationx(reflectionChannel2, 0, 0, 65536, 0);
-            m_nodes[29] = reflectionChannel2;
-            vinylsParent.addChild(reflectionChannel2);
+            AppEngine.setOrientationx(frontWheelParent, 0, 0, 65536, 0);
+            m_nodes[29] = frontWheelParent;
+            wheelsParent.addChild(frontWheelParent);
 
-            reflectionChannel2 = new m3g.Group();
-            AppEngine.setOrientationx(reflectionChannel2, 11796480, 0, 65536, 0);
-            m_nodes[28] = reflectionChannel2;
-            vinylsParent.addChild(reflectionChannel2);
+            frontWheelParent = new m3g.Group();
+            AppEngine.setOrientationx(frontWheelParent, 11796480, 0, 65536, 0);
+            m_nodes[28] = frontWheelParent;
+            wheelsParent.addChild(frontWheelParent);
 
-            m3g.Group reflectionChannel1 = new m3g.Group();
-            AppEngine.setOrientationx(reflectionChannel1, 0, 0, 65536, 0);
-            m_nodes[27] = reflectionChannel1;
-            vinylsParent.addChild(reflectionChannel1);
+            m3g.Group rearWheelParent = new m3g.Group();
+            AppEngine.setOrientationx(rearWheelParent, 0, 0, 65536, 0);
+            m_nodes[27] = rearWheelParent;
+            wheelsParent.addChild(rearWheelParent);
 
-            reflectionChannel1 = new m3g.Group();
-            AppEngine.setOrientationx(reflectionChannel1, 11796480, 0, 65536, 0);
-            m_nodes[26] = reflectionChannel1;
-            vinylsParent.addChild(reflectionChannel1);
+            rearWheelParent = new m3g.Group();
+            AppEngine.setOrientationx(rearWheelParent, 11796480, 0, 65536, 0);
+            m_nodes[26] = rearWheelParent;
+            wheelsParent.addChild(rearWheelParent);
 
             // shadow
             // Do not use cached versions so each model has a unique shadow so
@@ -766,10 +766,10 @@ namespace nf9_xna
             AppEngine.setScaleSafeByJSR184_CAR_SCALE(m_nodes[20]);
 
             // check if a second nitro locator exists
-            m3g.Node neon = (m3g.Node)(m_chassisLocators.find(31));
+            m3g.Node secondNitroLocator = (m3g.Node)(m_chassisLocators.find(31));
             // Locator 31 is optional. Without it, only one nitro mesh is made and slot 21 stays
             // null.
-            if (neon != null)
+            if (secondNitroLocator != null)
             {
                 getLocatorTranslation(ref locatorsXYZF, 31);
                 nitroMesh = (m3g.Node)nitroMesh.duplicate();
@@ -838,8 +838,8 @@ namespace nf9_xna
 
         public void addEffectWheels(m3g.Node node)
         {
-            m3g.Group vinylsParent = (m3g.Group)m_nodes[13];
-            vinylsParent.addChild(node);
+            m3g.Group wheels = (m3g.Group)m_nodes[13];
+            wheels.addChild(node);
         }
 
         public void addSmoke(m3g.Node smoke, m3g.Node tyreMark, m3g.Node dust)
@@ -856,11 +856,11 @@ namespace nf9_xna
             int locY = 16384;
             int locYM = 6553;
             int locZ = posXYZF[2];
-            m3g.Group vinylsParent = (m3g.Group)m_nodes[13];
+            m3g.Group wheelsParent = (m3g.Group)m_nodes[13];
 
             m3g.Node node = (m3g.Node)smoke.duplicate();
             m_nodes[36] = node;
-            vinylsParent.addChild(node);
+            wheelsParent.addChild(node);
             node.setTranslationx(locXL, locY, locZ);
             node.setRenderingEnable(false);
             m_smokeAnimPlayers[SAP_SMOKE_LEFT] = animationManager3D.createAnimPlayer3D();
@@ -868,7 +868,7 @@ namespace nf9_xna
 
             node = (m3g.Node)smoke.duplicate();
             m_nodes[37] = node;
-            vinylsParent.addChild(node);
+            wheelsParent.addChild(node);
             node.setTranslationx(locXR, locY, locZ);
             node.setRenderingEnable(false);
             m_smokeAnimPlayers[SAP_SMOKE_RIGHT] = animationManager3D.createAnimPlayer3D();
@@ -879,7 +879,7 @@ namespace nf9_xna
             {
                 node = (m3g.Node)tyreMark.duplicate();
                 m_nodes[38] = node;
-                vinylsParent.addChild(node);
+                wheelsParent.addChild(node);
                 node.setTranslationx(locXL, locYM, locZ);
                 node.setRenderingEnable(false);
                 m_smokeAnimPlayers[SAP_TMARK_LEFT] = animationManager3D.createAnimPlayer3D();
@@ -887,7 +887,7 @@ namespace nf9_xna
 
                 node = (m3g.Node)tyreMark.duplicate();
                 m_nodes[39] = node;
-                vinylsParent.addChild(node);
+                wheelsParent.addChild(node);
                 node.setTranslationx(locXR, locYM, locZ);
                 node.setRenderingEnable(false);
                 m_smokeAnimPlayers[SAP_TMARK_RIGHT] = animationManager3D.createAnimPlayer3D();
@@ -897,7 +897,7 @@ namespace nf9_xna
             // dust
             node = (m3g.Node)dust.duplicate();
             m_nodes[40] = node;
-            vinylsParent.addChild(node);
+            wheelsParent.addChild(node);
             node.setTranslationx(locXL, locY, locZ);
             node.setRenderingEnable(false);
             m_smokeAnimPlayers[SAP_DUST_LEFT] = animationManager3D.createAnimPlayer3D();
@@ -905,7 +905,7 @@ namespace nf9_xna
 
             node = (m3g.Node)dust.duplicate();
             m_nodes[41] = node;
-            vinylsParent.addChild(node);
+            wheelsParent.addChild(node);
             node.setTranslationx(locXR, locY, locZ);
             node.setRenderingEnable(false);
             m_smokeAnimPlayers[SAP_DUST_RIGHT] = animationManager3D.createAnimPlayer3D();
@@ -1075,10 +1075,10 @@ namespace nf9_xna
 
         public void setVisibilityBodykit(bool visible)
         {
-            m3g.Node body = m_nodes[12];
-            if (body != null)
+            m3g.Node bodyKit = m_nodes[12];
+            if (bodyKit != null)
             {
-                body.setRenderingEnable(visible);
+                bodyKit.setRenderingEnable(visible);
                 
                 // With the bodykit shown, node 9 replaces node 8. LOD level 0 expects exactly one
                 // of the two to be enabled.
@@ -1086,10 +1086,10 @@ namespace nf9_xna
                 m_nodes[9].setRenderingEnable(visible);
             }
 
-            // These door locators fix the wheel pivot positions. The bodykit uses its own locators
+            // These wheel locators fix the wheel pivot positions. The bodykit uses its own locators
             // (132 and 134) because its wheel placement differs.
-            int doorLocL = 32;
-            int doorLocR = 34;
+            int frontWheelLocator = 32;
+            int rearWheelLocator = 34;
 
             // The vinyls must be reapplied when the bodykit state changes,
             // since the bodykit / vinyl mesh transforms differ.
@@ -1098,8 +1098,8 @@ namespace nf9_xna
             if (visible)
             {
                 m_carFlags |= FLAG_BODYKIT;
-                doorLocL = 132;
-                doorLocR = 134;
+                frontWheelLocator = 132;
+                rearWheelLocator = 134;
             }
             else
             {
@@ -1117,7 +1117,7 @@ namespace nf9_xna
             // about -1258 in fixed point.
             int tY = MathExt.Fmul(340787, 6553); //5.2
             int tZ = MathExt.Fmul(MathExt.Fmul(-98304, 8388), 6553);
-            m3g.Node locator = (m3g.Node)m_chassisLocators.find(doorLocL);
+            m3g.Node locator = (m3g.Node)m_chassisLocators.find(frontWheelLocator);
             int[] locatorXYZ = new int[3];
             locator.getTranslationx(locatorXYZ);
 
@@ -1132,7 +1132,7 @@ namespace nf9_xna
                                       MathExt.Fmul(car3DScale, locatorXYZ[1]) + tY,
                                       MathExt.Fmul(car3DScale, locatorXYZ[2]) + tZ);
 
-            locator = (m3g.Node)m_chassisLocators.find(doorLocR);
+            locator = (m3g.Node)m_chassisLocators.find(rearWheelLocator);
             locator.getTranslationx(locatorXYZ);
             AppEngine.setTranslationx(m_nodes[27],
                                       MathExt.Fmul(car3DScale, locatorXYZ[0]) + tX,
@@ -1415,13 +1415,13 @@ namespace nf9_xna
         {
             m3g.Node carNode = m_nodes[6];
             m3g.Node bodyKitNode = m_nodes[12];
-            m3g.Node chassisNode = m_nodes[8];
-            m3g.Node chassisNodeBK = m_nodes[9];
-            m3g.Node wheelLeftNode = m_nodes[7];
-            m3g.Node wheelRightNode = m_nodes[11];
-            m3g.Node wheelAxisNode = m_nodes[10];
+            m3g.Node plasticNode = m_nodes[8];
+            m3g.Node plasticKitNode = m_nodes[9];
+            m3g.Node windowsNode = m_nodes[7];
+            m3g.Node badgingNode = m_nodes[11];
+            m3g.Node lightsNode = m_nodes[10];
             m3g.Node shadowNode = m_nodes[18];
-            m3g.Node vinylNode = m_nodes[13];
+            m3g.Node wheelsNode = m_nodes[13];
             m3g.Node lodNode = m_nodes[2];
             m3g.Node lodNodeBK = m_nodes[33];
 
@@ -1431,82 +1431,82 @@ namespace nf9_xna
                 case 0:
                     lodNode.setRenderingEnable(false);
                     carNode.setRenderingEnable(true);
-                    if (chassisNode != null)
+                    if (plasticNode != null)
                     {
-                        chassisNode.setRenderingEnable(true);
-                        wheelLeftNode.setRenderingEnable(true);
-                        wheelRightNode.setRenderingEnable(true);
-                        wheelAxisNode.setRenderingEnable(true);
+                        plasticNode.setRenderingEnable(true);
+                        windowsNode.setRenderingEnable(true);
+                        badgingNode.setRenderingEnable(true);
+                        lightsNode.setRenderingEnable(true);
                     }
                     if (shadowNode != null)
                     {
                         shadowNode.setRenderingEnable(true);
                     }
-                    vinylNode.setRenderingEnable(true);
+                    wheelsNode.setRenderingEnable(true);
                     break;
                 case 1:
                     lodNode.setRenderingEnable(true);
                     carNode.setRenderingEnable(false);
-                    if (chassisNode != null)
+                    if (plasticNode != null)
                     {
-                        chassisNode.setRenderingEnable(false);
-                        wheelLeftNode.setRenderingEnable(true);
-                        wheelRightNode.setRenderingEnable(false);
-                        wheelAxisNode.setRenderingEnable(true);
+                        plasticNode.setRenderingEnable(false);
+                        windowsNode.setRenderingEnable(true);
+                        badgingNode.setRenderingEnable(false);
+                        lightsNode.setRenderingEnable(true);
                     }
                     if (shadowNode != null)
                     {
                         shadowNode.setRenderingEnable(true);
                     }
-                    vinylNode.setRenderingEnable(false);
+                    wheelsNode.setRenderingEnable(false);
                     break;
                 case 2:
                     lodNode.setRenderingEnable(true);
                     carNode.setRenderingEnable(false);
-                    if (chassisNode != null)
+                    if (plasticNode != null)
                     {
-                        chassisNode.setRenderingEnable(false);
-                        wheelLeftNode.setRenderingEnable(false);
-                        wheelRightNode.setRenderingEnable(false);
-                        wheelAxisNode.setRenderingEnable(false);
+                        plasticNode.setRenderingEnable(false);
+                        windowsNode.setRenderingEnable(false);
+                        badgingNode.setRenderingEnable(false);
+                        lightsNode.setRenderingEnable(false);
                     }
                     if (shadowNode != null)
                     {
                         shadowNode.setRenderingEnable(true);
                     }
-                    vinylNode.setRenderingEnable(false);
+                    wheelsNode.setRenderingEnable(false);
                     break;
                 case 3:
                     lodNode.setRenderingEnable(true);
                     carNode.setRenderingEnable(false);
-                    if (chassisNode != null)
+                    if (plasticNode != null)
                     {
-                        chassisNode.setRenderingEnable(false);
-                        wheelLeftNode.setRenderingEnable(false);
-                        wheelRightNode.setRenderingEnable(false);
-                        wheelAxisNode.setRenderingEnable(false);
+                        plasticNode.setRenderingEnable(false);
+                        windowsNode.setRenderingEnable(false);
+                        badgingNode.setRenderingEnable(false);
+                        lightsNode.setRenderingEnable(false);
                     }
                     if (shadowNode != null)
                     {
                         shadowNode.setRenderingEnable(false);
                     }
-                    vinylNode.setRenderingEnable(false);
+                    wheelsNode.setRenderingEnable(false);
                     break;
                 case 4:
                     lodNode.setRenderingEnable(false);
                     carNode.setRenderingEnable(false);
-                    if (chassisNode != null)
+                    if (plasticNode != null)
                     {
-                        chassisNode.setRenderingEnable(false);
-                        wheelLeftNode.setRenderingEnable(false);
-                        wheelRightNode.setRenderingEnable(false);
-                        wheelAxisNode.setRenderingEnable(false);
+                        plasticNode.setRenderingEnable(false);
+                        windowsNode.setRenderingEnable(false);
+                        badgingNode.setRenderingEnable(false);
+                        lightsNode.setRenderingEnable(false);
                     }
                     if (shadowNode != null)
                     {
                         shadowNode.setRenderingEnable(false);
                     }
-                    vinylNode.setRenderingEnable(false);
+                    wheelsNode.setRenderingEnable(false);
                     break;
             }
 
@@ -1521,12 +1521,12 @@ namespace nf9_xna
                 {
                     lodNodeBK.setRenderingEnable(lodNode.isRenderingEnabled());
                 }
-                if (chassisNodeBK != null)
+                if (plasticKitNode != null)
                 {
-                    chassisNodeBK.setRenderingEnable(chassisNode.isRenderingEnabled());
-                    // When a bodykit chassis exists it takes over, so the plain chassis is always
+                    plasticKitNode.setRenderingEnable(plasticNode.isRenderingEnabled());
+                    // When a bodykit plastic mesh exists it takes over, so the plain one is always
                     // hidden here whatever level was chosen.
-                    chassisNode.setRenderingEnable(false);
+                    plasticNode.setRenderingEnable(false);
                 }
             }
             else
@@ -1539,9 +1539,9 @@ namespace nf9_xna
                 {
                     lodNodeBK.setRenderingEnable(false);
                 }
-                if (chassisNodeBK != null)
+                if (plasticKitNode != null)
                 {
-                    chassisNodeBK.setRenderingEnable(false);
+                    plasticKitNode.setRenderingEnable(false);
                 }
             }
         }
