@@ -987,11 +987,11 @@ namespace nf9_xna
       
       
       // COMPOSITING MODES
-      int len1 = quadData.readByte();
+      int compModeCount = quadData.readByte();
       
-      m_compositingModeArray = new CompositingMode[len1];
+      m_compositingModeArray = new CompositingMode[compModeCount];
       
-      for (int i=0; i!=len1; ++i)
+      for (int i=0; i!=compModeCount; ++i)
       {
         CompositingMode a_compMode = new CompositingMode();
         a_compMode.setAlphaThresholdx(0);
@@ -1002,11 +1002,11 @@ namespace nf9_xna
       }
       
       // IMAGE
-      int len3 = quadData.readShort();
+      int imageCount = quadData.readShort();
       
-      m_imageArray = new QuadImage[len3];
+      m_imageArray = new QuadImage[imageCount];
       
-      for (int i=0; i!=len3; ++i)
+      for (int i=0; i!=imageCount; ++i)
       {
         m_imageArray[i] = new QuadImage();
         m_imageArray[i].resId = ResourceManager.QUAD_TEXTURE[quadData.readShort()];
@@ -1014,30 +1014,30 @@ namespace nf9_xna
       
       
       // TEXTURES
-      int len2 = quadData.readShort();
+      int textureCount = quadData.readShort();
       
-      m_textureArray = new QuadTexture[len2];
+      m_textureArray = new QuadTexture[textureCount];
       
-      for (int i=0; i!=len2; ++i)
+      for (int i=0; i!=textureCount; ++i)
       {
         m_textureArray[i] = new QuadTexture();
         QuadTexture t = m_textureArray[i];
         
         t.imageIndex = quadData.readShort();
-        t.blendMode = (short)quadData.readShort();
+        t.blendMode = quadData.readShort();
         t.filtering = ResourceManager.QUAD_FILTER[quadData.readShort()];
-        t.texX = (short)quadData.readShort();
-        t.texY = (short)quadData.readShort();
-        t.texW = (short)quadData.readShort();
-        t.texH = (short)quadData.readShort();
+        t.texX = quadData.readShort();
+        t.texY = quadData.readShort();
+        t.texW = quadData.readShort();
+        t.texH = quadData.readShort();
       }
       
       // GROUPS
-      int len4 = quadData.readShort();
+      int groupCount = quadData.readShort();
       
-      m_groupArray = new QuadGroup[len4];
+      m_groupArray = new QuadGroup[groupCount];
       
-      for (int i=0; i!=len4; ++i)
+      for (int i=0; i!=groupCount; ++i)
       {
         m_groupArray[i] = new QuadGroup();
         QuadGroup g = m_groupArray[i];
@@ -1062,20 +1062,20 @@ namespace nf9_xna
       scaleYF = VAL_X;
       
       int scaledScreenHeight = (int)(scaleXF*320);
-      int len5 = quadData.readShort();
+      int meshCount = quadData.readShort();
       
-      m_meshArray = new QuadMesh[len5];
+      m_meshArray = new QuadMesh[meshCount];
       
-      for (int i=0; i!=len5; ++i)
+      for (int i=0; i!=meshCount; ++i)
       {
         m_meshArray[i] = new QuadMesh();
         QuadMesh m = m_meshArray[i];
         
         m.groupIndex = quadData.readShort();
         
-        int val22 = quadData.readShort();
-        m.textureIndex = val22;
-        m.texturePtr = m_textureArray[val22];
+        int textureIndex = quadData.readShort();
+        m.textureIndex = textureIndex;
+        m.texturePtr = m_textureArray[textureIndex];
         
         m.scope = quadData.readShort();
         m.layer = quadData.readShort();
@@ -1138,40 +1138,40 @@ namespace nf9_xna
         }
         
         // WIDTH AND HEIGHT
-        int val1 = quadData.readShort();
+        int width = quadData.readShort();
         // Width and height are read as whole pixels and scaled before the negative check below. A
         // negative value therefore stays negative after scaling.
-        int val2 = quadData.readShort();
+        int height = quadData.readShort();
         {
           if(i>=MESH_UPGRADE_PAINTJOB_H_SLIDER_BACKING&&i<=MESH_UPGRADE_PAINTJOB_V_SLIDER_BUTTON)
           {
             // Paint job slider sizes use their own fixed factor rather than the screen scale, so
             // their size does not follow scaleXF.
-            val1 = (int)(val1*1.40625f);
-            val2 = (int)(val2*1.40625f);
+            width = (int)(width*1.40625f);
+            height = (int)(height*1.40625f);
           }
           else
           {
             // Width uses scaleYF, which holds VAL_X, so width and height are scaled by the same
             // factor.
-            val1 = (int)(val1*scaleYF);
-            val2 = (int)(val2*scaleXF);
+            width = (int)(width*scaleYF);
+            height = (int)(height*scaleXF);
           }
         }
 
 
         // A negative width is measured back from the screen width. -1 becomes screenWidth, so the
         // quad spans the whole screen; -11 becomes screenWidth - 10.
-        if (val1<0) 
-          val1 += screenWidth + 1;
+        if (width<0) 
+          width += screenWidth + 1;
         // Converted to 16.16 with almost one pixel added, so a 1-pixel quad is stored as 131071.
-        m.attribF[2] = (val1 << 16) + 65535;
+        m.attribF[2] = (width << 16) + 65535;
         
         // A negative height is measured against scaledScreenHeight (533), not the real screen
         // height. This lets full-height quads cover the scaled layout.
-        if (val2<0) 
-          val2 += scaledScreenHeight + 1;
-        m.attribF[3] = (val2 << 16) + 65535;
+        if (height<0) 
+          height += scaledScreenHeight + 1;
+        m.attribF[3] = (height << 16) + 65535;
         
 
         // ROTATION
@@ -1188,21 +1188,21 @@ namespace nf9_xna
         m.attribF[1] = 0;
 
         // ANCHOR CALCULATIONS
-        int val10 = quadData.readByte();
-        if ((val10&0x02) != 0)
+        int anchor = quadData.readByte();
+        if ((anchor&0x02) != 0)
         {
           m.baseXF += top_ScreenWidthF >> 1;
         }
-        else if ((val10&0x04) != 0)
+        else if ((anchor&0x04) != 0)
         {
           m.baseXF += top_ScreenWidthF;
         }
         
-        if ((val10&0x10) != 0)
+        if ((anchor&0x10) != 0)
         {
           m.baseYF += top_ScreenHeightF >> 1;
         }
-        else if((val10&0x20) != 0)
+        else if((anchor&0x20) != 0)
         {
           m.baseYF += top_ScreenHeightF;
         }
@@ -1215,21 +1215,21 @@ namespace nf9_xna
         // The quad is centred on its position. An odd pixel size would put the centre on a half
         // pixel, so the base is moved back by half a pixel (1<<15) to keep edges on whole pixels.
         // The test uses the scaled size, not the 16.16 value.
-        if ((val1&0x01) == 1) 
+        if ((width&0x01) == 1) 
           m.baseXF -= 1<<15;
-        if ((val2&0x01) == 1) 
+        if ((height&0x01) == 1) 
           m.baseYF -= 1<<15;
       }
       
       // ANIMATIONS
-      int len6 = quadData.readShort();
+      int animCount = quadData.readShort();
 
-      m_animArray = new AnimPlayerQuad[len6];
+      m_animArray = new AnimPlayerQuad[animCount];
 
-      for (int i=0; i!=len6; ++i)
+      for (int i=0; i!=animCount; ++i)
       {
-        int val24 = quadData.readShort();
-        AnimPlayerQuad ap = new AnimPlayerQuad(this, val24);
+        int animIndex = quadData.readShort();
+        AnimPlayerQuad ap = new AnimPlayerQuad(this, animIndex);
         
         m_animArray[i] = ap;
 
@@ -1399,12 +1399,12 @@ namespace nf9_xna
 
           // check whether a new texture (and image) is being loaded
           QuadTexture tp = m_meshArray[i].texturePtr;
-          int iindex = tp.imageIndex;
+          int imageIndex = tp.imageIndex;
           
           // Both counts at 1 right after loadMesh means this mesh created the texture and its
           // image for the first time. Reusing an already loaded image does not use up the budget.
           if (tp.refCount==1 && 
-            m_imageArray[iindex].refCount==1)
+            m_imageArray[imageIndex].refCount==1)
             texturesLeft--;
         }
       }
@@ -1545,7 +1545,7 @@ namespace nf9_xna
             // Example: a 256x128 image gives imgMax 256, texMeshScale 1/256, texXMulti 1 and
             // texYMulti 2. The division is integer, so a side that is not a divisor of the longer
             // one truncates.
-            imagePtr.texMeshScale = 1.0f / (float)imgMax;
+            imagePtr.texMeshScale = 1.0f / imgMax;
             imagePtr.texMax = imgMax;
             imagePtr.texXMulti = imgMax / imgW;
             imagePtr.texYMulti = imgMax / imgH;
@@ -1728,13 +1728,13 @@ namespace nf9_xna
         t.texture = null;
         t.vertexArray = null;
         
-        QuadImage t2 = m_imageArray[t.imageIndex];
-        t2.refCount--;
+        QuadImage image = m_imageArray[t.imageIndex];
+        image.refCount--;
         
-        if (t2.refCount==0)
+        if (image.refCount==0)
         {
           AppEngine.getCanvas();
-          t2.image = null;
+          image.image = null;
         }
       }
     }
