@@ -932,8 +932,8 @@ namespace nf9_xna
     }
     
 
-    float VAL_X = 1.6666666f;
-    float VAL_Y = 1.5f;
+    float m_scaleX = 1.6666666f;
+    float m_scaleY = 1.5f;
     
     // CONSTRUCTOR
     public QuadEffectManager()
@@ -1056,10 +1056,10 @@ namespace nf9_xna
       // MESHES	
       float scaleXF;
       float scaleYF;
-      scaleXF = VAL_X;
-      scaleYF = VAL_Y;      
+      scaleXF = m_scaleX;
+      scaleYF = m_scaleY;      
       //NOTE THIS BELOW IS NECESSARY
-      scaleYF = VAL_X;
+      scaleYF = m_scaleX;
       
       int scaledScreenHeight = (int)(scaleXF*320);
       int meshCount = quadData.readShort();
@@ -1085,7 +1085,7 @@ namespace nf9_xna
         m.attribF[0] = quadData.readShort() << 16;
         m.attribF[1] = quadData.readShort() << 16;
         
-        // x is scaled by scaleYF, which was set to VAL_X above, so x and y share one factor.
+        // x is scaled by scaleYF, which was set to m_scaleX above, so x and y share one factor.
         // Example: 655360 * 1.6666666 gives about 1092266, about 16.67 px.
         m.attribF[0] = (int)(scaleYF*m.attribF[0]);
         
@@ -1095,8 +1095,8 @@ namespace nf9_xna
         if(m.attribF[0]>=65536)
           m.attribF[0] += 65535;
 
-        // Meshes 0 to 5, the paint job sliders and the two sector locks scale y by VAL_Y. This is
-        // the only place VAL_Y is used. Any other mesh added to these index ranges changes its
+        // Meshes 0 to 5, the paint job sliders and the two sector locks scale y by m_scaleY. This is
+        // the only place m_scaleY is used. Any other mesh added to these index ranges changes its
         // vertical placement.
         if(
             (i>=0&&i<=5)||
@@ -1104,7 +1104,7 @@ namespace nf9_xna
             i==MESH_SECTOR_2_LOCK||i==MESH_SECTOR_3_LOCK 
           )
         {
-          m.attribF[1] = (int)(VAL_Y*m.attribF[1]);
+          m.attribF[1] = (int)(m_scaleY*m.attribF[1]);
         }
         // sector markers, event tracks, markers and finish lines, drift markers and transition flashes
         else if(
@@ -1152,7 +1152,7 @@ namespace nf9_xna
           }
           else
           {
-            // Width uses scaleYF, which holds VAL_X, so width and height are scaled by the same
+            // Width uses scaleYF, which holds m_scaleX, so width and height are scaled by the same
             // factor.
             width = (int)(width*scaleYF);
             height = (int)(height*scaleXF);
