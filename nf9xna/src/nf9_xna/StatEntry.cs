@@ -46,7 +46,7 @@ namespace nf9_xna
 
         public StatEntry(int sID, int val, int valFormat)
         {
-            state = -1;
+            state = STATE_NONE;
             stateTime = 0;
             timeStamp = 0L;
             stringID = sID;
@@ -58,7 +58,7 @@ namespace nf9_xna
 
         public StatEntry(int sID, int val, int valFormat, bool actv)
         {
-            state = -1;
+            state = STATE_NONE;
             stateTime = 0;
             timeStamp = 0L;
             stringID = sID;
@@ -74,12 +74,12 @@ namespace nf9_xna
         /// </summary>
         public StatEntry()
         {
-            state = -1;
+            state = STATE_NONE;
             stateTime = 0;
             timeStamp = 0L;
-            stringID = 176;
+            stringID = IStringConstants.STRING_NULL;
             value = -1;
-            valueFormat = -1;
+            valueFormat = FORMAT_NONE;
             active = false;
             cachedString = new SDKStringIM();
         }
@@ -95,33 +95,33 @@ namespace nf9_xna
                 default:
                     break;
 
-                case 0:
-                case 3:
+                case FORMAT_INT:
+                case FORMAT_POINTS:
                     canvas.intToSDKString(value, true, sdkString);
                     break;
 
-                case 1:
-                    // A value of -1 marks a time that was never set, so string 170 is shown
+                case FORMAT_TIME:
+                    // A value of -1 marks a time that was never set, so STRING_NA is shown
                     // instead of a formatted time.
                     if(value == -1)
-                        canvas.appendString(sdkString, 170);
+                        canvas.appendString(sdkString, IStringConstants.STRING_NA);
                     else
                         canvas.timeToSDKString(value, 1, sdkString);
                     break;
 
-                case 2:
+                case FORMAT_MONEY:
                     canvas.moneyToSDKString(value, sdkString);
                     break;
 
-                case 4:
+                case FORMAT_PERCENT:
                     // The number goes into a borrowed buffer and is appended after "%", so a value
                     // of 75 gives "%75". The borrowed buffer is released once it has been
                     // appended.
-                    SDKStringIM sdkstring = AppEngine.getStringBuffer();
-                    canvas.intToSDKString(value, false, sdkstring);
+                    SDKStringIM digits = AppEngine.getStringBuffer();
+                    canvas.intToSDKString(value, false, digits);
                     canvas.appendString(sdkString, "%");
-                    canvas.appendString(sdkString, sdkstring);
-                    AppEngine.releaseStringBuffer(sdkstring);
+                    canvas.appendString(sdkString, digits);
+                    AppEngine.releaseStringBuffer(digits);
                     break;
             }
         }
@@ -130,10 +130,10 @@ namespace nf9_xna
         {
             // A temporary is needed because setValueToStringBuffer clears its target; formatting
             // straight into sdkString would erase the text being appended to.
-            SDKStringIM sdkstring = AppEngine.getStringBuffer();
-            setValueToStringBuffer(ref sdkstring);
-            AppEngine.getCanvas().appendString(sdkString, sdkstring);
-            AppEngine.releaseStringBuffer(sdkstring);
+            SDKStringIM formatted = AppEngine.getStringBuffer();
+            setValueToStringBuffer(ref formatted);
+            AppEngine.getCanvas().appendString(sdkString, formatted);
+            AppEngine.releaseStringBuffer(formatted);
         }
     }
 }
