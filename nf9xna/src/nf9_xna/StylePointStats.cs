@@ -25,29 +25,29 @@ namespace nf9_xna
         /// </summary>
         public void init(int eventType)
         {
-            this.entryArray[0] = new StatEntry(241, 0, 3, false);
-            this.entryArray[1] = new StatEntry(237, 0, 3, true);
-            this.entryArray[2] = new StatEntry(244, 0, 3, false);
-            this.entryArray[3] = new StatEntry(240, 0, 3, false);
-            this.entryArray[4] = new StatEntry(239, 0, 3, true);
-            this.entryArray[5] = new StatEntry(242, 0, 3, true);
-            this.entryArray[6] = new StatEntry(236, 0, 3, true);
-            this.entryArray[7] = new StatEntry(238, 0, 3, true);
+            this.entryArray[STYLEPOINTS_TYPE_CLEAN_LAP] = new StatEntry(IStringConstants.STRING_STYLETYPE_CLEAN_LAP, 0, StatEntry.FORMAT_POINTS, false);
+            this.entryArray[STYLEPOINTS_TYPE_DRIFT] = new StatEntry(IStringConstants.STRING_STYLETYPE_DRIFT, 0, StatEntry.FORMAT_POINTS, true);
+            this.entryArray[STYLEPOINTS_TYPE_HIGH_SPEED] = new StatEntry(IStringConstants.STRING_STYLETYPE_HIGH_SPEED, 0, StatEntry.FORMAT_POINTS, false);
+            this.entryArray[STYLEPOINTS_TYPE_LAP_WINNER] = new StatEntry(IStringConstants.STRING_STYLETYPE_LAP_WINNER, 0, StatEntry.FORMAT_POINTS, false);
+            this.entryArray[STYLEPOINTS_TYPE_NEAR_MISS] = new StatEntry(IStringConstants.STRING_STYLETYPE_NEAR_MISS, 0, StatEntry.FORMAT_POINTS, true);
+            this.entryArray[STYLEPOINTS_TYPE_NUDGE] = new StatEntry(IStringConstants.STRING_STYLETYPE_NUDGE, 0, StatEntry.FORMAT_POINTS, true);
+            this.entryArray[STYLEPOINTS_TYPE_SLIPSTREAM] = new StatEntry(IStringConstants.STRING_STYLETYPE_SLIPSTREAM, 0, StatEntry.FORMAT_POINTS, true);
+            this.entryArray[STYLEPOINTS_TYPE_NO_BRAKES] = new StatEntry(IStringConstants.STRING_STYLETYPE_NO_BRAKE, 0, StatEntry.FORMAT_POINTS, true);
 
             // Any other event type keeps the activation each entry was just constructed with.
             switch (eventType)
             {
-                case 0:
-                case 2:
-                case 1:
+                case SceneGame.EVENT_TYPE_CIRCUIT:
+                case SceneGame.EVENT_TYPE_LAP_KO:
+                case SceneGame.EVENT_TYPE_SPRINT:
                     {
-                        this.entryArray[0].active = true;
-                        this.entryArray[2].active = true;
+                        this.entryArray[STYLEPOINTS_TYPE_CLEAN_LAP].active = true;
+                        this.entryArray[STYLEPOINTS_TYPE_HIGH_SPEED].active = true;
                         // Event type 1 gets clean lap and high speed but not lap winner; types 0
                         // and 2 get all three.
-                        if (eventType != 1)
+                        if (eventType != SceneGame.EVENT_TYPE_SPRINT)
                         {
-                            this.entryArray[3].active = true;
+                            this.entryArray[STYLEPOINTS_TYPE_LAP_WINNER].active = true;
                         }
                         break;
                     }
@@ -60,7 +60,7 @@ namespace nf9_xna
 
         public StylePointStats()
         {
-            this.entryArray = new StatEntry[8];
+            this.entryArray = new StatEntry[STYLEPOINTS_TYPE_NUM];
             this.totalStylePoints = 0;
             this.zeroingProgress = 0;
             this.pauseTime = START_PAUSE;
@@ -83,15 +83,15 @@ namespace nf9_xna
 
         public int numActiveStats()
         {
-            int num = 0;
+            int count = 0;
             for (int i = 0; i != StylePointStats.STYLEPOINTS_TYPE_NUM; i++)
             {
                 if (this.entryArray[i].active)
                 {
-                    num++;
+                    count++;
                 }
             }
-            return num;
+            return count;
         }
 
         /// <summary>
@@ -100,15 +100,15 @@ namespace nf9_xna
         /// </summary>
         public int getTotalStylePoints()
         {
-            int value = this.totalStylePoints;
+            int total = this.totalStylePoints;
             for (int i = 0; i != StylePointStats.STYLEPOINTS_TYPE_NUM; i++)
             {
                 if (this.entryArray[i].active)
                 {
-                    value += this.entryArray[i].value;
+                    total += this.entryArray[i].value;
                 }
             }
-            return value;
+            return total;
         }
 
         /// <summary>
