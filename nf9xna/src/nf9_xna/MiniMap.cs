@@ -48,10 +48,10 @@ namespace nf9_xna
 
       // Both clears are turned off, so rendering the World draws the map over the frame already in
       // the target instead of wiping it.
-      Background m_background = new Background();
-      m_background.setColorClearEnable(false);
-      m_background.setDepthClearEnable(false);
-      m_world.setBackground(m_background);
+      Background background = new Background();
+      background.setColorClearEnable(false);
+      background.setDepthClearEnable(false);
+      m_world.setBackground(background);
 
       // A parallel projection gives a flat overhead view with no perspective. All zooming comes
       // from the scale in render's camera transform.
@@ -139,11 +139,11 @@ namespace nf9_xna
         for (int j = 0; j < 6; j++)
         {
           int x = trackCorners[j << 1];
-          int xyw = trackCorners[(j << 1) + 1];
-          int w = ((xyw >> 24) & 0xff);
-          int r = (xyw >> 16) & 0xff;
-          int g = (xyw >> 8) & 0xff;
-          int b = (xyw) & 0xff;
+          int argb = trackCorners[(j << 1) + 1];
+          int alpha = ((argb >> 24) & 0xff);
+          int r = (argb >> 16) & 0xff;
+          int g = (argb >> 8) & 0xff;
+          int b = (argb) & 0xff;
 
           // The addition happens before the shift, so the whole offset point is scaled down by 10
           // bits to fit a short. The spline's z becomes the mesh's second coordinate, and every
@@ -157,7 +157,7 @@ namespace nf9_xna
           colours[cur4    ] = (sbyte)r;
           colours[cur4 + 1] = (sbyte)g;
           colours[cur4 + 2] = (sbyte)b;
-          colours[cur4 + 3] = (sbyte)w;
+          colours[cur4 + 3] = (sbyte)alpha;
           cur3 += 3;
           cur4 += 4;
         }
@@ -218,9 +218,9 @@ namespace nf9_xna
 
       Appearance trackApp = new Appearance();
       trackApp.setPolygonMode(new PolygonMode());
-      trackApp.getPolygonMode().setCulling(162);
+      trackApp.getPolygonMode().setCulling(PolygonMode.CULL_NONE);
       trackApp.setCompositingMode(new CompositingMode());
-      trackApp.getCompositingMode().setBlending(64);
+      trackApp.getCompositingMode().setBlending(CompositingMode.ALPHA);
 
       m_trackMesh = new Mesh(trackVb, trackTsa, trackApp);
       m_trackMesh.commit();
@@ -281,9 +281,9 @@ namespace nf9_xna
 
         Appearance lapp = new Appearance();
         lapp.setPolygonMode(new PolygonMode());
-        lapp.getPolygonMode().setCulling(162);
+        lapp.getPolygonMode().setCulling(PolygonMode.CULL_NONE);
         lapp.setCompositingMode(new CompositingMode());
-        lapp.getCompositingMode().setBlending(68);
+        lapp.getCompositingMode().setBlending(CompositingMode.REPLACE);
 
         m_startLineMesh = new Mesh(lvb, ltsa, lapp);
         // p is shifted by SHIFT_DIFF, the same conversion render applies to the camera position.
@@ -344,9 +344,9 @@ namespace nf9_xna
 
         Appearance lapp = new Appearance();
         lapp.setPolygonMode(new PolygonMode());
-        lapp.getPolygonMode().setCulling(162);
+        lapp.getPolygonMode().setCulling(PolygonMode.CULL_NONE);
         lapp.setCompositingMode(new CompositingMode());
-        lapp.getCompositingMode().setBlending(68);
+        lapp.getCompositingMode().setBlending(CompositingMode.REPLACE);
 
         m_finishLineMesh = new Mesh(lvb, ltsa, lapp);
         m_finishLineMesh.commit();
@@ -396,9 +396,9 @@ namespace nf9_xna
 
       Appearance myApp = new Appearance();
       myApp.setPolygonMode(new PolygonMode());
-      myApp.getPolygonMode().setCulling(162);
+      myApp.getPolygonMode().setCulling(PolygonMode.CULL_NONE);
       myApp.setCompositingMode(new CompositingMode());
-      myApp.getCompositingMode().setBlending(68);
+      myApp.getCompositingMode().setBlending(CompositingMode.REPLACE);
 
       for (int i = 0; i < trackObjects.Length; i++)
       {
@@ -406,24 +406,24 @@ namespace nf9_xna
         // Each object gets its own Mesh over a duplicated VertexBuffer, while the index array and
         // Appearance are shared. The mesh is handed to the object's map node and added to the
         // World, so render will rescale it.
-        Mesh obm = new Mesh((VertexBuffer)myVb.duplicate(), myTsa, myApp);
-        obm.commit();
-        mapNode.setMesh(obm);
-        m_world.addChild(obm);
+        Mesh objectMesh = new Mesh((VertexBuffer)myVb.duplicate(), myTsa, myApp);
+        objectMesh.commit();
+        mapNode.setMesh(objectMesh);
+        m_world.addChild(objectMesh);
       }
     }
 
     //
     // render
     //
-    public void render(Graphics g, int scaleF, int posXF, int posYF, int orientationF, int MAP_X, int MAP_Y, int MAP_WIDTH, int MAP_HEIGHT)
+    public void render(Graphics g, int scaleF, int posXF, int posYF, int orientationF, int mapX, int mapY, int mapWidth, int mapHeight)
     {
       AppEngine canvas = AppEngine.getCanvas();
       // The camera transform is rebuilt from identity every frame. It is moved to the player's
       // position, turned by minus the heading about z, scaled and turned 90 degrees. This keeps
       // the player at the centre of the view while the map turns with the player.
       m_cameraTransform.setIdentity();
-      m_cameraTransform.postTranslatex(posXF << 6, posYF << 6, 0);
+      m_cameraTransform.postTranslatex(posXF << SHIFT_DIFF, posYF << SHIFT_DIFF, 0);
       m_cameraTransform.postRotatex(-orientationF, 0, 0, 1 << 16);
       // The zoom grows in proportion to scaleF and widens the area the parallel camera covers. The
       // negative x scale mirrors that axis.
@@ -456,9 +456,9 @@ namespace nf9_xna
       int width = g3D.getViewportWidth();
       int height = g3D.getViewportHeight();
       // X and width swap roles with Y and height, and the first argument is measured from the
-      // canvas bottom, matching the rotated target. For example, a canvas height of 480, MAP_Y of
-      // 10 and MAP_HEIGHT of 100 give a viewport x of 370.
-      g3D.setViewport((canvas.getHeight() - MAP_Y) - MAP_HEIGHT, MAP_X, MAP_HEIGHT, MAP_WIDTH);
+      // canvas bottom, matching the rotated target. For example, a canvas height of 480, mapY of
+      // 10 and mapHeight of 100 give a viewport x of 370.
+      g3D.setViewport((canvas.getHeight() - mapY) - mapHeight, mapX, mapHeight, mapWidth);
       g3D.render(m_world);
       g3D.setViewport(x, y, width, height);
       g3D.releaseTarget();

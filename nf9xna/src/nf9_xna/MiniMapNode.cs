@@ -22,7 +22,7 @@ namespace nf9_xna
 			{
 				// Both coordinates are shifted left by 6, multiplying by 64, and the third
 				// coordinate is always 0.
-				m_mesh.setTranslationx(x << GlobalConstants.SHIFT_MS_TO_SECS, z << GlobalConstants.SHIFT_MS_TO_SECS, 0);
+				m_mesh.setTranslationx(x << MiniMap.SHIFT_DIFF, z << MiniMap.SHIFT_DIFF, 0);
 			}
 		}
 
