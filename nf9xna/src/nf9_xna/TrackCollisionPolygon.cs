@@ -119,13 +119,13 @@ namespace nf9_xna
                 
                 // A result of 1 is taken to mean this edge separates the polygons, so the test
                 // ends at once with false.
-                int axis = MathExt.classifyPointsWRTLine(verticesB, temp2DVec2,temp2DVec1);
+                int side = MathExt.classifyPointsWRTLine(verticesB, temp2DVec2,temp2DVec1);
                 
-                if (axis == 1) 
+                if (side == 1) 
                 {                                 
                     return false;
                 } 
-                else if (axis == 0 && polyAEdgeList != null) 
+                else if (side == 0 && polyAEdgeList != null) 
                 {
                     // Records j and writes -1 after it as a terminator, so the list must have one
                     // slot more than the edges recorded; if no edge gives 0 the list is left
@@ -168,7 +168,7 @@ namespace nf9_xna
         public bool isPointWithin(int x, int z)
         {
             // Allocated on each call rather than taken from the shared static vectors.
-            int[] lineNormal = new int[2];
+            int[] edgeVec = new int[2];
             int[] vertexVec = new int[2];
 
             for (int i = 0; i < m_vertices.Length; i++)
@@ -182,10 +182,10 @@ namespace nf9_xna
                 }
 
                 // compute line-vec from edge
-                lineNormal[0] = m_vertices[i][0] - m_vertices[p][0];
-                // lineNormal holds the XZ edge vector from vertex p to vertex i, not a normal from
+                edgeVec[0] = m_vertices[i][0] - m_vertices[p][0];
+                // edgeVec holds the XZ edge vector from vertex p to vertex i, not a normal from
                 // getLineNormal2DCW.
-                lineNormal[1] = m_vertices[i][2] - m_vertices[p][2];
+                edgeVec[1] = m_vertices[i][2] - m_vertices[p][2];
 
                 // get any point of this edge
                 vertexVec[0] = m_vertices[p][0];
@@ -193,7 +193,7 @@ namespace nf9_xna
 
                 // One edge giving 1 puts the point outside; the method returns true only if no
                 // edge does.
-                if (MathExt.classifyPointWRTLine(x, z, lineNormal, vertexVec) == 1)
+                if (MathExt.classifyPointWRTLine(x, z, edgeVec, vertexVec) == 1)
                 {
                     return false;
                 }
