@@ -62,7 +62,7 @@ namespace nf9_xna
 			m_miniMapNode = new MiniMapNode();
 			m_trackingId = spline.startTracking();
 			m_numGears = AppEngine.getCanvas().getCarNumGears(carIndex);
-			m_topSpeedScaleF = 65536;
+			m_topSpeedScaleF = G.FX_BASE_F;
 		}
 
 		/// <summary>
