@@ -599,22 +599,22 @@ namespace nf9_xna
 							menuStateTransition(m_menuNextState);
 							break;
 						case 0:	// Play
-							m_menuNextState = MENU_DIFF_SELECT;
+							m_menuNextState = MENU_RESTART;
 							m_engine.clearIconMenu(true);
 							menuStateTransition(m_menuNextState);
 							break;
 						case 1: // Drive
-							m_menuNextState = MENU_TUTORIAL;
+							m_menuNextState = MENU_EXIT;
 							m_engine.clearIconMenu(true);
 							menuStateTransition(m_menuNextState);
 							break;
 						case 2: // Cops
-							m_menuNextState = MENU_COPS_VS;
+							m_menuNextState = MENU_OPTIONS;
 							m_engine.clearIconMenu(false);
 							menuStateTransition(m_menuNextState);
 							break;
 						case 3: // Garage
-							m_menuNextState = MENU_GARAGE;
+							m_menuNextState = MENU_HELP;
 							m_engine.clearIconMenu(true);
 							menuStateTransition(m_menuNextState);
 							break;

@@ -40,10 +40,10 @@ namespace nf9_xna
 		/// The pause menu's items open these menu states: restart asks to restart, return asks to
 		/// leave, then options and help.
 		/// </summary>
-		public const int MENU_DIFF_SELECT = MENU_STATE_CONFIRMRESTART;
-		public const int MENU_TUTORIAL = MENU_STATE_CONFIRMEXIT;
-		public const int MENU_COPS_VS = MENU_STATE_OPTIONS;
-		public const int MENU_GARAGE = MENU_STATE_HELP;
+		public const int MENU_RESTART = MENU_STATE_CONFIRMRESTART;
+		public const int MENU_EXIT = MENU_STATE_CONFIRMEXIT;
+		public const int MENU_OPTIONS = MENU_STATE_OPTIONS;
+		public const int MENU_HELP = MENU_STATE_HELP;
 		/// <summary>
 		/// Icon images and labels of the pause menu, indexed by MENU_ICON_*. No art ships: every icon
 		/// is the blank image.
@@ -283,8 +283,8 @@ namespace nf9_xna
 					if (type == (int)GameObjectType.OPPONENT_CAR)
 					{
 						// opponents are spread over the event's difficulty range
-						int n = midp.Math.max(1, m_numRacers - 1);
-						obj.setTopSpeedScale(currentEvent.diffMinF + (currentEvent.diffMaxF - currentEvent.diffMinF) * (racer % n) / n);
+						int numOpponents = midp.Math.max(1, m_numRacers - 1);
+						obj.setTopSpeedScale(currentEvent.diffMinF + (currentEvent.diffMaxF - currentEvent.diffMinF) * (racer % numOpponents) / numOpponents);
 					}
 					racer++;
 				}
