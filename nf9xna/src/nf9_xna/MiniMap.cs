@@ -171,11 +171,11 @@ namespace nf9_xna
           cur += 4;
         }
         int indS = cur;// store i to apply degenerate triangles
-        int thisII = i == nodeCount ? 0 : i; // done to get the start point at the actual end of the track
+        int thisI = i == nodeCount ? 0 : i; // done to get the start point at the actual end of the track
         // The modulo lets a loop's final segment use ring 0 as its next ring. On a point-to-point
         // track i + 1 always stays below nodeCount.
         int nextI = (i + 1) % nodeCount; // for second coords ring
-        int thisII6 = thisII * 6;
+        int thisI6 = thisI * 6;
         int nextI6 = nextI * 6;
 
         // add ring positions
@@ -184,7 +184,7 @@ namespace nf9_xna
           // Each pair takes the next ring and then this ring at the same lateral slot, so the
           // strip zigzags across the track and makes 10 triangles per segment.
           trackIndices[cur++] = (j + nextI6);
-          trackIndices[cur++] = (j + thisII6);
+          trackIndices[cur++] = (j + thisI6);
         }
 
         // The four slots reserved before this segment are filled only now because they copy its
