@@ -157,27 +157,27 @@ public class NonUniformSpline
 		{
 			var i = m_nodeCount - 1;
 			var i3 = i * 3;
-			var tmp = new int[3];
-			tmp[0] = nodePosition[i3] - x;
-			tmp[1] = nodePosition[i3 + 1] - y;
-			tmp[2] = nodePosition[i3 + 2] - z;
-			var lengthF = MathExt.Fsqrt(MathExt.Fmag3Sqr(tmp));
+			var offset = new int[3];
+			offset[0] = nodePosition[i3] - x;
+			offset[1] = nodePosition[i3 + 1] - y;
+			offset[2] = nodePosition[i3 + 2] - z;
+			var lengthF = MathExt.Fsqrt(MathExt.Fmag3Sqr(offset));
 			nodeDistance[i] = lengthF;
 			// A node that coincides with the previous one gives a zero-length segment, and its
 			// inverse is set to zero instead of dividing by zero.
 			nodeDistanceInv[i] = lengthF == 0 ? 0 : MathExt.Fdiv(65536, lengthF);
 			m_maxDistanceF += lengthF;
 		}
-		var i2 = m_nodeCount;
-		var i32 = i2 * 3;
-		nodePosition[i32] = x;
-		nodePosition[i32 + 1] = y;
-		nodePosition[i32 + 2] = z;
-		m_nodeCornerRating[i2] = (sbyte)cornerRating;
-		m_nodeFlags[i2] = (short)flags;
-		m_nodeLightingFlags[i2] = lightingFlags;
-		m_nodeSection[i2] = (sbyte)section;
-		m_nodeFullDistanceF[i2] = m_maxDistanceF;
+		var node = m_nodeCount;
+		var node3 = node * 3;
+		nodePosition[node3] = x;
+		nodePosition[node3 + 1] = y;
+		nodePosition[node3 + 2] = z;
+		m_nodeCornerRating[node] = (sbyte)cornerRating;
+		m_nodeFlags[node] = (short)flags;
+		m_nodeLightingFlags[node] = lightingFlags;
+		m_nodeSection[node] = (sbyte)section;
+		m_nodeFullDistanceF[node] = m_maxDistanceF;
 		m_nodeCount++;
 	}
 	/// <summary>
@@ -192,54 +192,54 @@ public class NonUniformSpline
 		var nodePosition = m_nodePositionF;
 		var nodeVelocity = m_nodeVelocityF;
 		var nodeScaledVelocity = m_nodeScaledVelocityF;
-		var tmp1 = new int[3];
-		var tmp2 = new int[3];
+		var toNext = new int[3];
+		var toPrev = new int[3];
 		var vel = new int[3];
 		var start_i = 1;
 		// The walk starts at node 1 and wraps, so node 0 is handled last and every node exactly
 		// once.
 		do
 		{
-			var id = (start_i + 1) % m_nodeCount;
-			var ii = (start_i - 1 + m_nodeCount) % m_nodeCount;
+			var next = (start_i + 1) % m_nodeCount;
+			var prev = (start_i - 1 + m_nodeCount) % m_nodeCount;
 			var s3 = start_i * 3;
-			var n3 = id * 3;
-			var p3 = ii * 3;
+			var n3 = next * 3;
+			var p3 = prev * 3;
 			// On an open curve the last node has no next neighbour and node 0 has no previous one.
 			// The missing side counts as zero, so an end direction points straight along its
 			// single segment.
 			if (joinEnds || start_i != m_nodeCount - 1)
 			{
-				tmp1[0] = nodePosition[n3] - nodePosition[s3];
-				tmp1[1] = nodePosition[n3 + 1] - nodePosition[s3 + 1];
-				tmp1[2] = nodePosition[n3 + 2] - nodePosition[s3 + 2];
-				MathExt.normalise3(tmp1);
+				toNext[0] = nodePosition[n3] - nodePosition[s3];
+				toNext[1] = nodePosition[n3 + 1] - nodePosition[s3 + 1];
+				toNext[2] = nodePosition[n3 + 2] - nodePosition[s3 + 2];
+				MathExt.normalise3(toNext);
 			}
 			else
 			{
-				tmp1[0] = 0;
-				tmp1[1] = 0;
-				tmp1[2] = 0;
+				toNext[0] = 0;
+				toNext[1] = 0;
+				toNext[2] = 0;
 			}
 			if (joinEnds || start_i != 0)
 			{
-				tmp2[0] = nodePosition[p3] - nodePosition[s3];
-				tmp2[1] = nodePosition[p3 + 1] - nodePosition[s3 + 1];
-				tmp2[2] = nodePosition[p3 + 2] - nodePosition[s3 + 2];
-				MathExt.normalise3(tmp2);
+				toPrev[0] = nodePosition[p3] - nodePosition[s3];
+				toPrev[1] = nodePosition[p3 + 1] - nodePosition[s3 + 1];
+				toPrev[2] = nodePosition[p3 + 2] - nodePosition[s3 + 2];
+				MathExt.normalise3(toPrev);
 			}
 			else
 			{
-				tmp2[0] = 0;
-				tmp2[1] = 0;
-				tmp2[2] = 0;
+				toPrev[0] = 0;
+				toPrev[1] = 0;
+				toPrev[2] = 0;
 			}
 			// Subtracting the vector to the previous node from the vector to the next node gives a
 			// direction across the corner. Example: next along +x and previous along -z gives
 			// (1,0,1) before normalising.
-			vel[0] = tmp1[0] - tmp2[0];
-			vel[1] = tmp1[1] - tmp2[1];
-			vel[2] = tmp1[2] - tmp2[2];
+			vel[0] = toNext[0] - toPrev[0];
+			vel[1] = toNext[1] - toPrev[1];
+			vel[2] = toNext[2] - toPrev[2];
 			MathExt.normalise3(vel);
 			Array.Copy(vel, 0, nodeVelocity, s3, 3);
 			start_i = (start_i + 1) % m_nodeCount;
@@ -251,10 +251,10 @@ public class NonUniformSpline
 		{
 			var i = m_nodeCount - 1;
 			var i3 = i * 3;
-			tmp1[0] = nodePosition[0] - nodePosition[i3];
-			tmp1[1] = nodePosition[1] - nodePosition[i3 + 1];
-			tmp1[2] = nodePosition[2] - nodePosition[i3 + 2];
-			var lengthF = MathExt.Fsqrt(MathExt.Fmag3Sqr(tmp1));
+			toNext[0] = nodePosition[0] - nodePosition[i3];
+			toNext[1] = nodePosition[1] - nodePosition[i3 + 1];
+			toNext[2] = nodePosition[2] - nodePosition[i3 + 2];
+			var lengthF = MathExt.Fsqrt(MathExt.Fmag3Sqr(toNext));
 			m_nodeDistanceF[i] = lengthF;
 			m_nodeDistanceInvF[i] = lengthF == 0 ? 0 : MathExt.Fdiv(65536, lengthF);
 			m_maxDistanceF += lengthF;
