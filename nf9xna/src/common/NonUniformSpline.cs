@@ -165,7 +165,7 @@ public class NonUniformSpline
 			nodeDistance[i] = lengthF;
 			// A node that coincides with the previous one gives a zero-length segment, and its
 			// inverse is set to zero instead of dividing by zero.
-			nodeDistanceInv[i] = lengthF == 0 ? 0 : MathExt.Fdiv(65536, lengthF);
+			nodeDistanceInv[i] = lengthF == 0 ? 0 : MathExt.Fdiv(G.FX_BASE_F, lengthF);
 			m_maxDistanceF += lengthF;
 		}
 		var node = m_nodeCount;
@@ -256,12 +256,11 @@ public class NonUniformSpline
 			toNext[2] = nodePosition[2] - nodePosition[i3 + 2];
 			var lengthF = MathExt.Fsqrt(MathExt.Fmag3Sqr(toNext));
 			m_nodeDistanceF[i] = lengthF;
-			m_nodeDistanceInvF[i] = lengthF == 0 ? 0 : MathExt.Fdiv(65536, lengthF);
+			m_nodeDistanceInvF[i] = lengthF == 0 ? 0 : MathExt.Fdiv(G.FX_BASE_F, lengthF);
 			m_maxDistanceF += lengthF;
 		}
-		m_maxDistanceInvF = m_maxDistanceF == 0 ? 0 : MathExt.Fdiv(65536, m_maxDistanceF);
-		var a = m_nodeCount;
-		for (var k = 0; k < a; k++)
+		m_maxDistanceInvF = m_maxDistanceF == 0 ? 0 : MathExt.Fdiv(G.FX_BASE_F, m_maxDistanceF);
+		for (var k = 0; k < m_nodeCount; k++)
 		{
 			var k3 = k * 3;
 			// Unless the ends are joined, the last node's segment length is still zero, so its
@@ -351,8 +350,7 @@ public class NonUniformSpline
 	/// </summary>
 	public int startTracking()
 	{
-		int result;
-		m_trackingCount = (result = m_trackingCount) + 1;
+		var result = m_trackingCount++;
 		m_trackingNodes[result] = 0;
 		m_trackingDistancesF[result] = 0;
 		m_trackingPositionsF[result][0] = 0;
@@ -507,18 +505,18 @@ public class NonUniformSpline
 			}
 		}
 		while (midp.Math.abs(d1 - d2) > 655);
-		var dd = d2 + d1 >> 1;
-		result[1] = dd;
+		var midDistance = d2 + d1 >> 1;
+		result[1] = midDistance;
 		// p2 is reused here to receive the tangent at the final distance.
-		getPositionAndTangent(dd, ref p1, ref p2, ref unused);
+		getPositionAndTangent(midDistance, ref p1, ref p2, ref unused);
 		var worldOffsX = p1[0] - worldXF;
 		var worldOffsZ = p1[2] - worldZF;
 		var coordX = MathExt.Fmag2(worldOffsX, worldOffsZ);
 		// 2D cross product of the offset (curve point minus world point) with the tangent in XZ.
 		// Its sign gives the side of the curve the point lies on, and the sideways distance takes
 		// that sign.
-		var dp = MathExt.Fmul(worldOffsX, p2[2]) - MathExt.Fmul(worldOffsZ, p2[0]);
-		if (dp < 0)
+		var cross = MathExt.Fmul(worldOffsX, p2[2]) - MathExt.Fmul(worldOffsZ, p2[0]);
+		if (cross < 0)
 		{
 			coordX = -coordX;
 		}
@@ -564,27 +562,26 @@ public class NonUniformSpline
 		var time = distanceF - m_nodeFullDistanceF[node];
 		time = MathExt.Fmul(time, m_nodeDistanceInvF[node]);
 		var nodeVelocity = m_nodeVelocityF;
-		var startVel = s_tempVec3_1;
+		var endVel = s_tempVec3_1;
 		var startPos = s_tempVec3_2;
 		var endPos = s_tempVec3_3;
-		var endVel = s_tempVec3_4;
+		var startVel = s_tempVec3_4;
 		var distFP = m_nodeDistanceF[node];
 		// The next node's unit direction, scaled by this segment's length, becomes the cubic's end
-		// tangent. It is held in startVel and passed in the endVel parameter slot. The node's own
-		// scaled velocity, held in endVel, is passed as the start tangent.
-		startVel[0] = MathExt.Fmul(nodeVelocity[nextNode3], distFP);
-		startVel[1] = MathExt.Fmul(nodeVelocity[nextNode3 + 1], distFP);
-		startVel[2] = MathExt.Fmul(nodeVelocity[nextNode3 + 2], distFP);
+		// tangent, endVel. The node's own scaled velocity, startVel, is the start tangent.
+		endVel[0] = MathExt.Fmul(nodeVelocity[nextNode3], distFP);
+		endVel[1] = MathExt.Fmul(nodeVelocity[nextNode3 + 1], distFP);
+		endVel[2] = MathExt.Fmul(nodeVelocity[nextNode3 + 2], distFP);
 		Array.Copy(m_nodePositionF, nextNode3, endPos, 0, 3);
 		Array.Copy(m_nodePositionF, node3, startPos, 0, 3);
-		Array.Copy(m_nodeScaledVelocityF, node3, endVel, 0, 3);
+		Array.Copy(m_nodeScaledVelocityF, node3, startVel, 0, 3);
 		if (posOutputVec3 != null)
 		{
-			getPositionOnCubic(ref startPos, ref endVel, ref endPos, ref startVel, time, ref posOutputVec3);
+			getPositionOnCubic(ref startPos, ref startVel, ref endPos, ref endVel, time, ref posOutputVec3);
 		}
 		if (tangentOutputVec3 != null)
 		{
-			getTangentOnCubic(ref startPos, ref endVel, ref endPos, ref startVel, time, ref tangentOutputVec3);
+			getTangentOnCubic(ref startPos, ref startVel, ref endPos, ref endVel, time, ref tangentOutputVec3);
 		}
 		return node;
 	}
@@ -608,24 +605,18 @@ public class NonUniformSpline
 		var endVelX = endVel[0];
 		var endVelY = endVel[1];
 		var endVelZ = endVel[2];
-		var a3 = 2 * startPosX + -2 * endPosX + startVelX + endVelX;
-		var a2 = 2 * startPosY + -2 * endPosY + startVelY + endVelY;
-		var a1 = 2 * startPosZ + -2 * endPosZ + startVelZ + endVelZ;
-		var a0 = -3 * startPosX + 3 * endPosX + -2 * startVelX - endVelX;
-		var b0 = -3 * startPosY + 3 * endPosY + -2 * startVelY - endVelY;
-		var c0 = -3 * startPosZ + 3 * endPosZ + -2 * startVelZ - endVelZ;
-		var d2 = startVelX;
-		var e = startVelY;
-		var f = startVelZ;
-		var g = startPosX;
-		var h = startPosY;
-		var i = startPosZ;
+		var cubicX = 2 * startPosX + -2 * endPosX + startVelX + endVelX;
+		var cubicY = 2 * startPosY + -2 * endPosY + startVelY + endVelY;
+		var cubicZ = 2 * startPosZ + -2 * endPosZ + startVelZ + endVelZ;
+		var squareX = -3 * startPosX + 3 * endPosX + -2 * startVelX - endVelX;
+		var squareY = -3 * startPosY + 3 * endPosY + -2 * startVelY - endVelY;
+		var squareZ = -3 * startPosZ + 3 * endPosZ + -2 * startVelZ - endVelZ;
 		long time2 = MathExt.Fmul(time, time);
 		long time3 = MathExt.Fmul(time, (int)time2);
 		long time1 = time;
-		outputVec3[0] = (int)(time3 * a3 + time2 * a0 + time1 * d2 >> 16) + g;
-		outputVec3[1] = (int)(time3 * a2 + time2 * b0 + time1 * e >> 16) + h;
-		outputVec3[2] = (int)(time3 * a1 + time2 * c0 + time1 * f >> 16) + i;
+		outputVec3[0] = (int)(time3 * cubicX + time2 * squareX + time1 * startVelX >> 16) + startPosX;
+		outputVec3[1] = (int)(time3 * cubicY + time2 * squareY + time1 * startVelY >> 16) + startPosY;
+		outputVec3[2] = (int)(time3 * cubicZ + time2 * squareZ + time1 * startVelZ >> 16) + startPosZ;
 	}
 	/// <summary>
 	/// Evaluates the derivative of the same cubic, 3a t² + 2b t + m0, with the factors 3 and 2
@@ -646,20 +637,17 @@ public class NonUniformSpline
 		var endVelX = endVel[0];
 		var endVelY = endVel[1];
 		var endVelZ = endVel[2];
-		var a2 = 6 * startPosX + -6 * endPosX + 3 * startVelX + 3 * endVelX;
-		var a1 = 6 * startPosY + -6 * endPosY + 3 * startVelY + 3 * endVelY;
-		var a0 = 6 * startPosZ + -6 * endPosZ + 3 * startVelZ + 3 * endVelZ;
-		var b1 = -6 * startPosX + 6 * endPosX + -4 * startVelX + -2 * endVelX;
-		var b0 = -6 * startPosY + 6 * endPosY + -4 * startVelY + -2 * endVelY;
-		var c0 = -6 * startPosZ + 6 * endPosZ + -4 * startVelZ + -2 * endVelZ;
-		var d = startVelX;
-		var e = startVelY;
-		var f = startVelZ;
+		var squareX = 6 * startPosX + -6 * endPosX + 3 * startVelX + 3 * endVelX;
+		var squareY = 6 * startPosY + -6 * endPosY + 3 * startVelY + 3 * endVelY;
+		var squareZ = 6 * startPosZ + -6 * endPosZ + 3 * startVelZ + 3 * endVelZ;
+		var linearX = -6 * startPosX + 6 * endPosX + -4 * startVelX + -2 * endVelX;
+		var linearY = -6 * startPosY + 6 * endPosY + -4 * startVelY + -2 * endVelY;
+		var linearZ = -6 * startPosZ + 6 * endPosZ + -4 * startVelZ + -2 * endVelZ;
 		long time2 = MathExt.Fmul(time, time);
 		long time1 = time;
-		outputVec3[0] = (int)(time2 * a2 + time1 * b1 >> 16) + d;
-		outputVec3[1] = (int)(time2 * a1 + time1 * b0 >> 16) + e;
-		outputVec3[2] = (int)(time2 * a0 + time1 * c0 >> 16) + f;
+		outputVec3[0] = (int)(time2 * squareX + time1 * linearX >> 16) + startVelX;
+		outputVec3[1] = (int)(time2 * squareY + time1 * linearY >> 16) + startVelY;
+		outputVec3[2] = (int)(time2 * squareZ + time1 * linearZ >> 16) + startVelZ;
 	}
 }
 }
