@@ -14,11 +14,11 @@ namespace m3g
 		public void Dispose()
 		{
 		}
-	    public void find(Object3D obj)
+	    public void find(Object3D root)
 		{
-			if (obj != null && m_found == null)
+			if (root != null && m_found == null)
 			{
-				m_found = obj.find(m_userID);
+				m_found = root.find(m_userID);
 			}
 		}
 		public Object3D getFound()

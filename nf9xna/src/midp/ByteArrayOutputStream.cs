@@ -36,15 +36,15 @@ namespace midp
         /// </summary>
         public sbyte[] toByteArray()
         {
-            byte[] u_buffer = stream.ToArray();
-            sbyte[] s_buffer = new sbyte[u_buffer.Length];
+            byte[] unsignedBytes = stream.ToArray();
+            sbyte[] signedBytes = new sbyte[unsignedBytes.Length];
             
-            for ( int i = 0; i < u_buffer.Length; i++ )
+            for ( int i = 0; i < unsignedBytes.Length; i++ )
             {
-                s_buffer[i] = (sbyte)u_buffer[i];
+                signedBytes[i] = (sbyte)unsignedBytes[i];
             }
             
-            return s_buffer;
+            return signedBytes;
         }
 
         public byte[] toUnsignedByteArray()

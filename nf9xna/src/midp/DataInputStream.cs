@@ -93,14 +93,12 @@ namespace midp
 		
 		public  global::System.SByte readByte()
 		{
-			global::System.Int32 c = read();
-			return (global::System.SByte) c;
+			return (global::System.SByte) read();
 		}
 		
 		public  global::System.Int32 readUnsignedByte()
 		{
-			global::System.Int32 c = read();
-			return (global::System.Int32) c;
+			return read();
 		}
 		
 		public  global::System.Char readChar()

@@ -129,7 +129,7 @@ namespace midp
         
         public static float cos(float a)
         {
-            int one = 65536; 
+            int one = G.FX_BASE_F;
             // Converts to 16.16 fixed point for MathExt. For example, 1.0 becomes 65536, and the
             // result is divided back down.
             int a_fixed = (int) (one*a);
@@ -174,7 +174,7 @@ namespace midp
         
         public static float sin(float a)
         {
-            int one = 65536; 
+            int one = G.FX_BASE_F;
             int a_fixed = (int) (one*a);
             float sin = (float) MathExt.Fsin(a_fixed)/one;
             return sin;
@@ -218,9 +218,9 @@ namespace midp
         /// The integers only form a ratio, so their scale does not matter. The result is in
         /// radians.
         /// </summary>
-        internal static float Atan2(int p, int p_2)
+        internal static float Atan2(int y, int x)
         {
-            return (float)global::System.Math.Atan2((double)p,(double)p_2);
+            return (float)global::System.Math.Atan2(y, x);
         }
     }
 }

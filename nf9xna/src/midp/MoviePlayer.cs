@@ -29,14 +29,13 @@ namespace midp
         /// </summary>
         private Dictionary<string, int> movieLengths = new Dictionary<string, int>();
 
-        public MoviePlayer(string movie_filename)
+        public MoviePlayer(string movieFileName)
         {
-            string language = null;
-            language = "EN";
+            string language = "EN";
             
             mpl = new MediaPlayerLauncher();
             mpl.Location = MediaLocationType.Install;
-            mpl.Media = new Uri("Content/" + language + "/" + movie_filename, UriKind.Relative);
+            mpl.Media = new Uri("Content/" + language + "/" + movieFileName, UriKind.Relative);
             mpl.Controls = MediaPlaybackControls.Pause;
             playing = false;
 
