@@ -8,6 +8,7 @@
 using System.Globalization;
 using System.IO;
 using Microsoft.Xna.Framework;
+using nf9_xna;
 
 namespace dravonix
 {
@@ -56,13 +57,13 @@ namespace dravonix
         /// </summary>
         public void drawString(midp.Graphics g, SDKStringIM str, int offset, int length, int x, int y, int anchor)
         {
-            if ((anchor & 2) != 0)
+            if ((anchor & GlobalConstants.HCENTER) != 0)
                 x -= getStringWidth(str, offset, length) >> 1;
-            else if ((anchor & 4) != 0)
+            else if ((anchor & GlobalConstants.RIGHT) != 0)
                 x -= getStringWidth(str, offset, length);
-            if ((anchor & 16) != 0)
+            if ((anchor & GlobalConstants.VCENTER) != 0)
                 y -= m_cellHeight >> 1;
-            else if ((anchor & (32 | 64)) != 0)
+            else if ((anchor & (GlobalConstants.BOTTOM | GlobalConstants.BASELINE)) != 0)
                 y -= m_cellHeight;
 
             g.setColor(m_colour);

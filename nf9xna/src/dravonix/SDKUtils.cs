@@ -7,6 +7,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
+using nf9_xna;
 
 namespace dravonix
 {
@@ -135,9 +136,9 @@ namespace dravonix
         public static void drawWrappedString(SDKStringIM str, short[] offsets, int startLine, int numLines, int x, int y, int anchor)
         {
             int lineSize = getLineSize();
-            if ((anchor & 16) != 0)
+            if ((anchor & GlobalConstants.VCENTER) != 0)
                 y -= (numLines * lineSize) >> 1;
-            else if ((anchor & (32 | 64)) != 0)
+            else if ((anchor & (GlobalConstants.BOTTOM | GlobalConstants.BASELINE)) != 0)
                 y -= numLines * lineSize;
 
             int lastLine = System.Math.Min(startLine + numLines, offsets[0] + 1);
@@ -149,7 +150,7 @@ namespace dravonix
                 {
                     --end;
                 }
-                s_font.drawString(s_graphics, str, start, end - start, x, y, (anchor & 7) | 8);
+                s_font.drawString(s_graphics, str, start, end - start, x, y, (anchor & (GlobalConstants.LEFT | GlobalConstants.HCENTER | GlobalConstants.RIGHT)) | GlobalConstants.TOP);
                 y += lineSize;
             }
         }
