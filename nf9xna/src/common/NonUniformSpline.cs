@@ -84,12 +84,12 @@ public class NonUniformSpline
 	/// Scratch vectors shared by getPositionAndTangent and coordWorldToSpline; any call overwrites
 	/// what an earlier one left in them.
 	/// </summary>
-	private int[] s_tempVec3_1;
-	private int[] s_tempVec3_2;
-	private int[] s_tempVec3_3;
-	private int[] s_tempVec3_4;
-	private int[] s_tempVec3_5;
-	private int[] s_tempVec3_6;
+	private int[] m_tempVec3_1;
+	private int[] m_tempVec3_2;
+	private int[] m_tempVec3_3;
+	private int[] m_tempVec3_4;
+	private int[] m_tempVec3_5;
+	private int[] m_tempVec3_6;
 	public NonUniformSpline()
 	{
 		m_nodePositionF = new int[1500];
@@ -127,12 +127,12 @@ public class NonUniformSpline
 		}
 		m_trackingFlags = new sbyte[MAX_TRACKING];
 		m_trackingCount = 0;
-		s_tempVec3_1 = new int[3];
-		s_tempVec3_2 = new int[3];
-		s_tempVec3_3 = new int[3];
-		s_tempVec3_4 = new int[3];
-		s_tempVec3_5 = new int[3];
-		s_tempVec3_6 = new int[3];
+		m_tempVec3_1 = new int[3];
+		m_tempVec3_2 = new int[3];
+		m_tempVec3_3 = new int[3];
+		m_tempVec3_4 = new int[3];
+		m_tempVec3_5 = new int[3];
+		m_tempVec3_6 = new int[3];
 	}
 	public void clear()
 	{
@@ -480,8 +480,8 @@ public class NonUniformSpline
 		{
 			d2 = m_maxDistanceF;
 		}
-		var p1 = s_tempVec3_5;
-		var p2 = s_tempVec3_6;
+		var p1 = m_tempVec3_5;
+		var p2 = m_tempVec3_6;
 		int[] unused = null;
 		int distSq1;
 		int distSq2;
@@ -562,10 +562,10 @@ public class NonUniformSpline
 		var time = distanceF - m_nodeFullDistanceF[node];
 		time = MathExt.Fmul(time, m_nodeDistanceInvF[node]);
 		var nodeVelocity = m_nodeVelocityF;
-		var endVel = s_tempVec3_1;
-		var startPos = s_tempVec3_2;
-		var endPos = s_tempVec3_3;
-		var startVel = s_tempVec3_4;
+		var endVel = m_tempVec3_1;
+		var startPos = m_tempVec3_2;
+		var endPos = m_tempVec3_3;
+		var startVel = m_tempVec3_4;
 		var distFP = m_nodeDistanceF[node];
 		// The next node's unit direction, scaled by this segment's length, becomes the cubic's end
 		// tangent, endVel. The node's own scaled velocity, startVel, is the start tangent.
