@@ -27,7 +27,7 @@ namespace midp
         protected int next(int bits)
         {
             mSeed = (mSeed * 25214903917L + 11) & 281474976710655;
-            return (int) ((long) ((ulong) mSeed >> (48 - bits)));
+            return (int) ((ulong) mSeed >> (48 - bits));
         }
 
         public float nextFloat()
