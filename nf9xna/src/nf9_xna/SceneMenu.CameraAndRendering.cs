@@ -108,13 +108,13 @@ namespace nf9_xna
         /// </summary>
         private void convertLookAtToAngles(ref int[] lookAt)
         {
-            int risx = lookAt[3] - lookAt[0];
-            int risy = lookAt[4] - lookAt[1];
-            int risz = lookAt[5] - lookAt[2];
-            int magXZ = MathExt.Fmag2(risx, risz);
+            int dirX = lookAt[3] - lookAt[0];
+            int dirY = lookAt[4] - lookAt[1];
+            int dirZ = lookAt[5] - lookAt[2];
+            int magXZ = MathExt.Fmag2(dirX, dirZ);
 
-            lookAt[3] = MathExt.Fatan2(risz, risx);
-            lookAt[4] = MathExt.Fatan2(risy, magXZ);
+            lookAt[3] = MathExt.Fatan2(dirZ, dirX);
+            lookAt[4] = MathExt.Fatan2(dirY, magXZ);
         }
 
         private void fixupRadAngles(ref int angle1F, ref int angle2F)
@@ -405,7 +405,7 @@ namespace nf9_xna
             {
                 return;
             }
-            if (m_state == 0)
+            if (m_state == STATE_LOADING)
             {
                 clearScreen(g);
                 m_engine.renderLoading(g, m_loadingProgress);
@@ -434,7 +434,7 @@ namespace nf9_xna
                     {
                         g.Begin();
                         g.setColor(-16777216);
-                        g.fillRect(0, 0, STATE_TRANSITION_TIME_LONG, 480);
+                        g.fillRect(0, 0, 800, 480);
                         g.End();
                     }
                     break;
@@ -554,7 +554,7 @@ namespace nf9_xna
                     {
                         // While the camera is still moving in from another state, only the car is
                         // drawn. The map appears once the move ends.
-                        if (isCameraInterpolating() && m_prevState != -1)
+                        if (isCameraInterpolating() && m_prevState != STATE_INVALID)
                         {
                             renderCarWindow(g);
                         }
@@ -568,7 +568,7 @@ namespace nf9_xna
                     {
                         // Same rule as the sector map: during the camera move in, only the car
                         // shows.
-                        if (isCameraInterpolating() && m_prevState != -1)
+                        if (isCameraInterpolating() && m_prevState != STATE_INVALID)
                         {
                             renderCarWindow(g);
                         }
@@ -633,7 +633,7 @@ namespace nf9_xna
             {
                 renderConfirm(g);
             }
-            if (m_showingSms && m_statePhase == 1)
+            if (m_showingSms && m_statePhase == STATE_PHASE_ACTIVE)
             {
                 m_engine.renderWindow(g);
             }
@@ -665,7 +665,7 @@ namespace nf9_xna
         {
             g.Begin();
             g.setColor(-16777216);
-            g.fillRect(0, 0, STATE_TRANSITION_TIME_LONG, 480);
+            g.fillRect(0, 0, 800, 480);
             g.End();
 
 
@@ -675,7 +675,7 @@ namespace nf9_xna
 
         private void renderCallToAction(midp.Graphics g)
         {
-            int maxWidth = m_engine.getWidth() - STATE_ABOUT_BROWSER;
+            int maxWidth = m_engine.getWidth() - 20;
 
             clearScreen(g);
             m_engine.wrapString(40, 1, maxWidth);
@@ -714,7 +714,7 @@ namespace nf9_xna
                 int curX = this.curX + START_X;
                 // When not scrolling, at most MENU_MAIN_NUM_ICONS icons are shown. While
                 // scrolling, curNumIcons decides the count.
-                int n = (scrollState == (byte)0) ? midp.Math.min(menuItems.Count, MENU_MAIN_NUM_ICONS) : curNumIcons;
+                int n = (scrollState == SCROLL_STATE_NONE) ? midp.Math.min(menuItems.Count, MENU_MAIN_NUM_ICONS) : curNumIcons;
                 for (int i = 1; i < n; i++)
                 {
                     // Item 0 uses its own button images instead of the shared on and off pair.
@@ -722,20 +722,20 @@ namespace nf9_xna
                     {
                         if (menuItems[i] == itemSelected)
                         {
-                            g.drawImage(imgButtonMoreGamesOn, (float)curX, 436f, 18);
+                            g.drawImage(imgButtonMoreGamesOn, curX, 436f, 18);
                         }
                         else
                         {
-                            g.drawImage(imgButtonMoreGamesOff, (float)curX, 436f, 18);
+                            g.drawImage(imgButtonMoreGamesOff, curX, 436f, 18);
                         }
                     }
                     else if (menuItems[i] == itemSelected)
                     {
-                        g.drawImage(imgButtonOn, (float)curX, 436f, 18);
+                        g.drawImage(imgButtonOn, curX, 436f, 18);
                     }
                     else
                     {
-                        g.drawImage(imgButtonOff, (float)curX, 436f, 18);
+                        g.drawImage(imgButtonOff, curX, 436f, 18);
                     }
 
                     if (i <= curNumIcons && menuItems[i] == itemSelected)
@@ -762,7 +762,7 @@ namespace nf9_xna
                         // Resets the clip so the arrow, text and icons that follow are not cut
                         // off.
                         g.setClip(0, 0, m_engine.getWidth(), m_engine.getHeight());
-                        g.drawImage(imgArrow, curX, 395, STATE_CAREER_TUNERSHOP_VINYLS);
+                        g.drawImage(imgArrow, curX, 395, 34);
                         m_engine.drawString(g, MAIN_MENU_STRINGS[menuItems[i]], 1, curX, 356, 66);
                     }
 
@@ -782,10 +782,10 @@ namespace nf9_xna
             {
                 g.drawImage(menu_gradient, 0, (MENU_BACKER_Y_POS >> 16), 81);
                 g.drawImage(menu_gradient, m_engine.getWidth(), (MENU_BACKER_Y_POS >> 16),
-                            STATE_ABOUT_BROWSER);
+                            20);
                 g.drawImage(imgMainMenuArrow, 2, 436f, 17, (float)(Math.PI), 0xFF);
                 g.drawImage(imgMainMenuArrow, AppEngine.getCanvas().getWidth() - 2, 436f,
-                            STATE_ABOUT_BROWSER);
+                            20);
             }
 
             // The unlock button only appears in trial mode, once the main menu has made it.
@@ -823,7 +823,7 @@ namespace nf9_xna
             m_engine.renderTitle(g);
             // Labels are only drawn once the phase reaches 1, so they do not show during the
             // transition in.
-            if (m_statePhase == 1)
+            if (m_statePhase == STATE_PHASE_ACTIVE)
             {
                 renderAboutMenuButtonLabel(g, 391, 28);
                 renderAboutMenuButtonLabel(g, 396, 576);
@@ -848,16 +848,16 @@ namespace nf9_xna
             QuadEffectManager qm = m_engine.getQuadEffectManager();
             const int fontType = 6;//big
             const int fontTypeAlt = 0;//small
-            int fontColor = fontType;
+            int font = fontType;
             int quadWidth, quadX, quadY;
             quadWidth = qm.getMeshWidth(quadMeshID);
             quadX = qm.getMeshX(quadMeshID);
             quadY = qm.getMeshY(quadMeshID);
             if (m_engine.getStringWidth(labelStringID, fontType) > quadWidth)
             {
-                fontColor = fontTypeAlt;
+                font = fontTypeAlt;
             }
-            m_engine.drawString(g, labelStringID, fontColor, quadX, quadY, 18);
+            m_engine.drawString(g, labelStringID, font, quadX, quadY, 18);
         }
     
         private void renderAboutBrowser(midp.Graphics g)
@@ -876,10 +876,10 @@ namespace nf9_xna
                 int selectedItem = AppEngine.menuGetSelectedItem(menu);
                 if (selectedItem != -1)
                 {
-                    int school = m_engine.rmsGetCareerMoney();
+                    int money = m_engine.rmsGetCareerMoney();
                     int price = m_engine.getCarPrice(selectedItem);
 
-                    if (school < price)
+                    if (money < price)
                     {
                         return false;
                     }
@@ -996,7 +996,7 @@ namespace nf9_xna
             g.Begin();
             m_engine.renderTitle(g);
             // Until the phase reaches 1, only the backing and title are drawn.
-            if (m_statePhase != 1)
+            if (m_statePhase != STATE_PHASE_ACTIVE)
             {
                 g.End();
                 return;
@@ -1042,8 +1042,8 @@ namespace nf9_xna
                 int sectorMax = m_engine.getSector(j).eventArray.Length;
                 while (k >= sectorMax)
                 {
-                    common.Sector secotr1 = m_engine.getSector(j);
-                    k -= secotr1.eventArray.Length;
+                    common.Sector sector = m_engine.getSector(j);
+                    k -= sector.eventArray.Length;
                     ++j;
                     sectorMax = m_engine.getSector(j).eventArray.Length;
                 }
@@ -1089,39 +1089,39 @@ namespace nf9_xna
             int flags = 0;
             if (eventType == 0)
             {
-                flags = 0 | 4 | 8 | 32 | 64;
+                flags = RENDER_LENGTH | RENDER_NUM_LAPS | RENDER_BEST_RACE_TIME | RENDER_FASTEST_LAP;
             }
             else if (eventType == 1)
             {
-                flags = STATE_CAREER_SECTORSELECT;
+                flags = RENDER_LENGTH | RENDER_BEST_RACE_TIME;
             }
             else if (eventType == 2)
             {
-                flags = 0 | 4 | 32 | 64;
+                flags = RENDER_LENGTH | RENDER_BEST_RACE_TIME | RENDER_FASTEST_LAP;
             }
             else if (eventType == 3)
             {
-                flags = 0 | 16 | 256;
+                flags = RENDER_BEST_TIME | RENDER_REQ_TAKEDOWNS;
             }
             else if (eventType == 4)
             {
-                flags = 0 | 16;
+                flags = RENDER_BEST_TIME;
             }
             else if (eventType == 6)
             {
-                flags = 0 | 1024 | 512;
+                flags = RENDER_BEST_BOUNTY | RENDER_TARGET_BOUNTY;
             }
             else if (eventType == 5)
             {
-                flags = 0 | 16;
+                flags = RENDER_BEST_TIME;
             }
             else if (eventType == 7)
             {
-                flags = 0 | 16;
+                flags = RENDER_BEST_TIME;
             }
             else if (eventType == 8)
             {
-                flags = 0 | 2048 | 4096;
+                flags = RENDER_TARGET_DRIFT | RENDER_BEST_DRIFT;
             }
             return flags;
         }
