@@ -19,7 +19,7 @@ namespace nf9_xna
             QuadEffectManager mgrFX = m_engine.getQuadEffectManager();
             int i_height = m_engine.getHeight();
 
-            if (message == 0)
+            if (message == (int) PointerEvent.POINTER_EVENT_NONE)
             {
                 return;
             }
@@ -65,11 +65,11 @@ namespace nf9_xna
 
             switch (m_state)
             {
-                case 13:
-                case 14:
+                case STATE_MAINMENU:
+                case STATE_OPTIONS:
                 case STATE_CAREER_GARAGE:
                 case STATE_CAREER_TUNERSHOP:
-                case 28:
+                case STATE_CAREER_TUNERSHOP_TYPEMENU:
                     if (m_state == STATE_MAINMENU)
                     {
                         processMainMenu(message, x, y);
@@ -101,10 +101,10 @@ namespace nf9_xna
                         }
                         break;
                     }
-                case 15:
+                case STATE_OPTIONS_SOUND:
                     processPointerOptionsSound(message, x, y, pointerNum);
                     break;
-                case 30:
+                case STATE_CAREER_TUNERSHOP_BODYKIT:
                     {
                         int i_skIDs = m_engine.getSoftKeyCommandIDAt(x, y);
                         if ((i_skIDs & 8) != 0)
@@ -136,7 +136,7 @@ namespace nf9_xna
                         }
                     }
                     break;
-                case 32:
+                case STATE_CAREER_TUNERSHOP_SPOILER:
                     {
                         int i_skIDs = m_engine.getSoftKeyCommandIDAt(x, y);
                         if ((i_skIDs & 8) != 0)
@@ -153,13 +153,13 @@ namespace nf9_xna
                             common.UpgradeType tt = m_engine.getTunershopType(1);
                             int vIndex = AppEngine.menuGetSelection(tt.menu);
                             int vCurrent = m_engine.getCarAccessoryLevel(cIndex, 1, vIndex);
-                            common.UpgradeGroup ug_wheels = m_engine.getTunershopGroup(1, 2);
+                            common.UpgradeGroup ug_spoilers = m_engine.getTunershopGroup(1, 2);
                             // Steps to the next item, wrapping with the modulo and skipping the
                             // level the car already has fitted. Example with 4 items, fitted 1,
                             // last shown 0: the result is 2. From 3 it wraps to 0.
                             do
                             {
-                                m_tunershopLastValue = (m_tunershopLastValue + 1) % ug_wheels.itemArray.Length;
+                                m_tunershopLastValue = (m_tunershopLastValue + 1) % ug_spoilers.itemArray.Length;
                             }
                             while (m_tunershopLastValue == vCurrent);
                             // The car model and its reflection are both changed, so the mirrored
@@ -235,7 +235,7 @@ namespace nf9_xna
                         }
                         break;
                     }
-                case 35:
+                case STATE_CAREER_TUNERSHOP_WHEELS:
                     {
                         int i_skIDs = m_engine.getSoftKeyCommandIDAt(x, y);
                         if ((i_skIDs & 8) != 0)
@@ -270,7 +270,7 @@ namespace nf9_xna
                         }
                         break;
                     }
-                case 36:
+                case STATE_CAREER_SECTORSELECT:
                     {
                         int i_skIDs = m_engine.getSoftKeyCommandIDAt(x, y);
                         // On this screen back is bit 4 rather than bit 1.
@@ -280,9 +280,9 @@ namespace nf9_xna
                         }
                         else if ((i_skIDs & 16) != 0)
                         {
-                            stateTransitionOut(45);
+                            stateTransitionOut(STATE_LEADERBOARD);
                         }
-                        else if (message == 2)
+                        else if (message == (int) PointerEvent.POINTER_EVENT_RELEASED)
                         {
                             int i_max = m_engine.getNumSectorsInCareer();
                             for (int i = 0; i != i_max; i++)
@@ -304,7 +304,7 @@ namespace nf9_xna
                         }
                         break;
                     }
-                case 37:
+                case STATE_CAREER_EVENTSELECT:
                     {
                         int i_skIDs = m_engine.getSoftKeyCommandIDAt(x, y);
                         // Bit 2 selects here. Mask 5 covers both back flags, 1 and 4.
@@ -318,9 +318,9 @@ namespace nf9_xna
                         }
                         else if ((i_skIDs & 16) != 0)
                         {
-                            stateTransitionOut(45);
+                            stateTransitionOut(STATE_LEADERBOARD);
                         }
-                        else if (message == 2)
+                        else if (message == (int) PointerEvent.POINTER_EVENT_RELEASED)
                         {
                             int secIndex = m_engine.getCurrentRaceSectorIndex();
                             common.Sector sec = m_engine.getSector(secIndex);
@@ -372,10 +372,10 @@ namespace nf9_xna
                         break;
                     }
                 case STATE_CAREER_CHOOSE_CAR:
-                case 42:
+                case STATE_MULTIPLAYER_CARSELECT:
                     // A release counts as a tap only in phase 1 and when the car was not dragged,
                     // so ending a swipe does not select a car.
-                    if (m_statePhase == 1 && !m_carWasDragged)
+                    if (m_statePhase == STATE_PHASE_ACTIVE && !m_carWasDragged)
                     {
                         m_engine.swipeRelease(x, y, pointerNum);
                         processPointerRotateMenu(ref m_menuCarChoose, x, y, pointerNum);
@@ -395,11 +395,11 @@ namespace nf9_xna
                         }
                     }
                     break;
-                case 8:
+                case STATE_INITIAL_BUY_CAR:
                 case STATE_CAREER_BUY_CAR:
-                case 24:
+                case STATE_CAREER_SELL_CAR:
                     {
-                        if (m_statePhase == 1 && !m_carWasDragged)
+                        if (m_statePhase == STATE_PHASE_ACTIVE && !m_carWasDragged)
                         {
                             m_engine.swipeRelease(x, y, pointerNum);
                             processPointerRotateMenu(ref m_menuCarChoose, x, y, pointerNum);
@@ -422,7 +422,7 @@ namespace nf9_xna
                         }
                         break;
                     }
-                case 26:
+                case STATE_CAREER_VIEW_CAR:
                     {
                         int i_skIDs = m_engine.getSoftKeyCommandIDAt(x, y);
                         if ((i_skIDs & 1) != 0)
@@ -448,7 +448,7 @@ namespace nf9_xna
                         }
                         break;
                     }
-                case 17:
+                case STATE_HELP:
                     {
                         int i_skIDs = m_engine.getSoftKeyCommandIDAt(x, y);
                         if ((i_skIDs & 1) != 0)
@@ -469,7 +469,7 @@ namespace nf9_xna
                         }
                         break;
                     }
-                case 18:
+                case STATE_ABOUT:
                     {
                         int i_skIDs = m_engine.getSoftKeyCommandIDAt(x, y);
                         if ((i_skIDs & 1) != 0)
@@ -488,7 +488,7 @@ namespace nf9_xna
                         }
                         break;
                     }
-                case 19:
+                case STATE_ABOUT_MENU:
                     {
                         int i_skIDs = m_engine.getSoftKeyCommandIDAt(x, y);
                         if ((i_skIDs & 1) != 0)
@@ -500,7 +500,7 @@ namespace nf9_xna
                         if (mgrFX.isPointWithinMesh(391, x, y))
                         {
                             playSoundNavigate();
-                            stateTransitionOut(18);
+                            stateTransitionOut(STATE_ABOUT);
                             mgrFX.playAnim(125, 2);
                         }
                         else if (mgrFX.isPointWithinMesh(396, x, y))
@@ -541,12 +541,12 @@ namespace nf9_xna
                             mgrFX.playAnim(129, 2);
                             // This entry asks for confirmation through confirm(18) instead of
                             // changing state directly.
-                            confirm(18);
+                            confirm(CONFIRM_OPTOUT);
                         }
                         break;
                     }
                 case STATE_UPSELL:
-                    if (message == 2)
+                    if (message == (int) PointerEvent.POINTER_EVENT_RELEASED)
                     {
                         // Taps are ignored while either upsell animation 32 or 33 is still
                         // playing, so one cannot start over the other.
@@ -588,11 +588,11 @@ namespace nf9_xna
                         }
                         break;
                     }
-                case 46:
+                case STATE_GAME_COMPLETE:
                     if (m_engine.getSoftKeyCommandIDAt(x, y) == 2)
                     {
                         // Transitions out to state 11 and straight back in.
-                        stateTransitionOut(11);
+                        stateTransitionOut(STATE_SAFEHOUSE_DRIFT_INTRO);
                         stateTransitionIn();
                     }
                     break;
@@ -759,7 +759,7 @@ namespace nf9_xna
 
             switch (m_state)
             {
-                case 13:
+                case STATE_MAINMENU:
                     //SceneMenuMain
                     {
                         int menuId = AppEngine.menuGetSelectedItem(m_menuMain);
@@ -781,14 +781,14 @@ namespace nf9_xna
                                 stateTransitionOut(STATE_CAREER_GARAGE);
                                 break;
                             case 169:
-                                stateTransitionOut(16);
+                                stateTransitionOut(STATE_MOREGAMES);
                                 stateTransitionIn();
                                 break;
                             case 181:
-                                stateTransitionOut(14);
+                                stateTransitionOut(STATE_OPTIONS);
                                 break;
                             case 157:
-                                stateTransitionOut(17);
+                                stateTransitionOut(STATE_HELP);
                                 break;
                             case 493:
                                 m_engine.endGame();
@@ -804,7 +804,7 @@ namespace nf9_xna
                         }
                         break;
                     }
-                case 14:
+                case STATE_OPTIONS:
                     {
                         //SceneMenuOptions
                         int menuId = AppEngine.menuGetSelectedItem(m_menuOptions);
@@ -813,7 +813,7 @@ namespace nf9_xna
                         switch (menuId)
                         {
                             case 230:
-                                stateTransitionOut(15);
+                                stateTransitionOut(STATE_OPTIONS_SOUND);
                                 break;
                             case 56:
                                 {
@@ -839,11 +839,11 @@ namespace nf9_xna
                                 break;
                             case 191:
                                 // 191 = options main menu: reset game data
-                                confirm(0);
+                                confirm(CONFIRM_NEWCAREER);
                                 break;
                             case 184:
                                 // 184 = options main menu: play the tutorial
-                                confirm(16);
+                                confirm(CONFIRM_PLAYTUTORIAL);
                                 break;
                             case 28:
                                 // 28 = options main menu: About
@@ -855,12 +855,12 @@ namespace nf9_xna
                         m_engine.saveRMSAppSettings();
                     }
                     break;
-                case 15:
+                case STATE_OPTIONS_SOUND:
                     // options -> sound
                     m_engine.saveRMSAppSettings();
-                    stateTransitionOut(14);
+                    stateTransitionOut(STATE_OPTIONS);
                     break;
-                case 42:
+                case STATE_MULTIPLAYER_CARSELECT:
                     {
                         int nextSelection = AppEngine.menuGetSelectedItem(m_menuCarChoose);
                         // The selected menu item's ID is used directly as the car index.
@@ -880,7 +880,7 @@ namespace nf9_xna
                                 stateTransitionFade(STATE_CAREER_BUY_CAR);
                                 break;
                             case 499:
-                                stateTransitionOut(24);
+                                stateTransitionOut(STATE_CAREER_SELL_CAR);
                                 break;
                             case 87:
                                 stateTransitionOut(SceneMenu.STATE_CAREER_TUNERSHOP);
@@ -889,8 +889,8 @@ namespace nf9_xna
  
                     } 
                     break;
-                case 8:
-                case 23:
+                case STATE_INITIAL_BUY_CAR:
+                case STATE_CAREER_BUY_CAR:
                     {
                         int cCurrent = m_engine.rmsGetCareerMoney();
                         int nextSelection = AppEngine.menuGetSelectedItem(m_menuCarBuy);
@@ -900,32 +900,32 @@ namespace nf9_xna
                         // First check whether the car can be paid for in cash. Next check cash
                         // plus the value of the current car. Otherwise show the not-enough-money
                         // dialog. Example: money 5000, price 8000, worth 4000 gives 8000 <= 9000,
-                        // so confirm(17) is shown.
+                        // so the trade-in confirm is shown.
                         if (cPrice <= cCurrent)
                         {
                             if (m_state == STATE_CAREER_BUY_CAR)
                             {
-                                confirm(9);
+                                confirm(CONFIRM_BUYCAR);
                             }
                             else
                             {
-                                confirm(10);
+                                confirm(CONFIRM_BUY_INITIAL);
                             }
                         }
                         else if (cPrice <= (cCurrent + cWorth))
                         {
-                            confirm(17);
+                            confirm(CONFIRM_TRADEIN_CAR);
                         }                        
                         else
                         {
-                            confirm(7);
+                            confirm(CONFIRM_NO_MONEY);
                         }
                     }
                     break;
-                case 24:
-                    confirm(11);
+                case STATE_CAREER_SELL_CAR:
+                    confirm(CONFIRM_SELLCAR);
                     break;
-                case 25:
+                case STATE_CAREER_CHOOSE_CAR:
                     {
                         short nextSelection = AppEngine.menuGetSelectedItem(m_menuCarSelect);
                         m_engine.rmsSetActiveCarIndex((sbyte)nextSelection);
@@ -933,7 +933,7 @@ namespace nf9_xna
                         stateTransitionOut(SceneMenu.STATE_CAREER_GARAGE);
                     }
                     break;
-                case 27:
+                case STATE_CAREER_TUNERSHOP:
                     {
                         //SceneMenuTunershop
                         int menuSelection = AppEngine.menuGetSelectedItem(m_menuTunershop);
@@ -941,19 +941,19 @@ namespace nf9_xna
                         {
                             case 251:
                                 m_tunershopUpgradeType = 0;
-                                stateTransitionOut(28);
+                                stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
                                 break;
                             case 252:
                                 m_tunershopUpgradeType = 1;
-                                stateTransitionOut(28);
+                                stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
                                 break;
                             case 566:
-                                stateTransitionOut(13);
+                                stateTransitionOut(STATE_MAINMENU);
                                 break;
                         }
                     }
                     break;
-                case 28:
+                case STATE_CAREER_TUNERSHOP_TYPEMENU:
                     if (m_tunershopUpgradeType == 0)
                     {   // Performance
                         stateTransitionOut(STATE_CAREER_TUNERSHOP_PERFORMANCE);
@@ -967,38 +967,38 @@ namespace nf9_xna
                         {
                             case 274: /* shifter */
                             case 543:
-                                stateTransitionOut(30);
+                                stateTransitionOut(STATE_CAREER_TUNERSHOP_BODYKIT);
                                 break;
                             case 276:
-                                stateTransitionOut(31);
+                                stateTransitionOut(STATE_CAREER_TUNERSHOP_PAINTJOB);
                                 break;
                             case 278:
-                                stateTransitionOut(32);
+                                stateTransitionOut(STATE_CAREER_TUNERSHOP_SPOILER);
                                 break;
                             case 296:
-                                stateTransitionOut(33);
+                                stateTransitionOut(STATE_CAREER_TUNERSHOP_SUSHEIGHT);
                                 break;
                             case 298:
-                                stateTransitionOut(34);
+                                stateTransitionOut(STATE_CAREER_TUNERSHOP_VINYLS);
                                 break;
                             case 313:
-                                stateTransitionOut(35);
+                                stateTransitionOut(STATE_CAREER_TUNERSHOP_WHEELS);
                                 break;
                         }
                     }
                     break;
-                case 29:
+                case STATE_CAREER_TUNERSHOP_PERFORMANCE:
                     // SceneMenuTunershopGrip
                     if (m_engine.rmsGetCareerMoney() < getCurrentCarUpgradePrice())
                     {
-                        confirm(7);
+                        confirm(CONFIRM_NO_MONEY);
                     }
                     else
                     {
-                        confirm(2);
+                        confirm(CONFIRM_BUYUPGRADE_PERF);
                     }
                     break;
-                case 30:
+                case STATE_CAREER_TUNERSHOP_BODYKIT:
                     {
                         // SceneMenuTunershopTransmission
                         int cIndex = m_engine.rmsGetActiveCarIndex();
@@ -1007,66 +1007,66 @@ namespace nf9_xna
                         // before price is checked.
                         if (cCurrent > 0)
                         {
-                            confirm(15);
+                            confirm(CONFIRM_SELL_BODYKIT);
                         }
                         else
                         {
                             if (m_engine.rmsGetCareerMoney() < getCurrentCarUpgradePrice())
                             {
-                                confirm(7);
+                                confirm(CONFIRM_NO_MONEY);
                             }
                             else
                             {
-                                confirm(3);
+                                confirm(CONFIRM_BUYUPGRADE_BODYKIT);
                             }
                         }
                     }
                     break;
-                case 31:
+                case STATE_CAREER_TUNERSHOP_PAINTJOB:
                     // SceneMenuTunershopPaintJob
                     if (m_engine.rmsGetCareerMoney() < getCurrentCarUpgradePrice())
                     {
-                        confirm(7);
+                        confirm(CONFIRM_NO_MONEY);
                     }
                     else
                     {
-                        confirm(4);
+                        confirm(CONFIRM_BUYUPGRADE_PAINT);
                     }
                     break;
-                case 32:
+                case STATE_CAREER_TUNERSHOP_SPOILER:
                     // SceneMenuTunershopSpoiler
                     if (isVisUpgradeLocked(2, m_tunershopLastValue))
                     {
-                        confirm(14);
+                        confirm(CONFIRM_DEMO_ONLY);
                     }
                     else
                     {
                         if (m_engine.rmsGetCareerMoney() < getCurrentCarUpgradePrice())
                         {
-                            confirm(7);
+                            confirm(CONFIRM_NO_MONEY);
                         }
                         else
                         {
-                            confirm(6);
+                            confirm(CONFIRM_BUYUPGRADE_VISUAL);
                         }
                     }
                     break;
-                case 33:
+                case STATE_CAREER_TUNERSHOP_SUSHEIGHT:
                     // SceneMenuTunershopSusHeight
                     if (m_engine.rmsGetCareerMoney() < getCurrentCarUpgradePrice())
                     {
-                        confirm(7);
+                        confirm(CONFIRM_NO_MONEY);
                     }
                     else
                     {
-                        confirm(5);
+                        confirm(CONFIRM_BUYUPGRADE_SUSHEIGHT);
                     }
                     break;
-                case 34:
+                case STATE_CAREER_TUNERSHOP_VINYLS:
                     // SceneMenuTunershopVinyls
                     if (isVisUpgradeLocked(4, m_tunershopLastValue))
                     {
-                        confirm(14);
+                        confirm(CONFIRM_DEMO_ONLY);
                     }
                     else
                     {
@@ -1074,33 +1074,33 @@ namespace nf9_xna
                         // default price.
                         if (m_engine.rmsGetCareerMoney() < getCurrentCarUpgradePrice(m_tunershopLastValue))
                         {
-                            confirm(7);
+                            confirm(CONFIRM_NO_MONEY);
                         }
                         else
                         {
-                            confirm(6);
+                            confirm(CONFIRM_BUYUPGRADE_VISUAL);
                         }
                     }
                     break;
-                case 35:
+                case STATE_CAREER_TUNERSHOP_WHEELS:
                     // SceneMenuTunershopWheels
                     if (isVisUpgradeLocked(5, m_tunershopLastValue))
                     {
-                        confirm(14);
+                        confirm(CONFIRM_DEMO_ONLY);
                     }
                     else
                     {
                         if (m_engine.rmsGetCareerMoney() < getCurrentCarUpgradePrice())
                         {
-                            confirm(7);
+                            confirm(CONFIRM_NO_MONEY);
                         }
                         else
                         {
-                            confirm(6);
+                            confirm(CONFIRM_BUYUPGRADE_VISUAL);
                         }
                     }
                     break;
-                case 36:
+                case STATE_CAREER_SECTORSELECT:
                     // SceneMenuSectorSelect
                     {
                         int secIndex = m_engine.getCurrentRaceSectorIndex();
@@ -1112,7 +1112,7 @@ namespace nf9_xna
                         stateTransitionOut(STATE_CAREER_EVENTSELECT);
                     }
                     break;
-                case 37:
+                case STATE_CAREER_EVENTSELECT:
                     // SceneMenuEventSelect
                     {
                         int secIndex = m_engine.getCurrentRaceSectorIndex();
