@@ -247,16 +247,16 @@ namespace nf9_xna
         {
             int lookFromX1 = m_cameraInterpFromCoords[0];
             int lookFromX2 = m_cameraInterpToCoords[0];
-            int lookAtX1 = m_cameraInterpFromCoords[2];
-            int lookAtX2 = m_cameraInterpToCoords[2];
+            int lookFromZ1 = m_cameraInterpFromCoords[2];
+            int lookFromZ2 = m_cameraInterpToCoords[2];
             if (lookFromX1 < -16384 &&
                  lookFromX2 < -16384 ||
                  lookFromX1 > 16384 &&
                  lookFromX2 > 16384 ||
-                 lookAtX1 < -32768 &&
-                 lookAtX2 < -32768 ||
-                 lookAtX1 > 32768 &&
-                 lookAtX2 > 32768)
+                 lookFromZ1 < -32768 &&
+                 lookFromZ2 < -32768 ||
+                 lookFromZ1 > 32768 &&
+                 lookFromZ2 > 32768)
             {
                 initInterpolationLinear();
             }
@@ -912,8 +912,8 @@ namespace nf9_xna
                     SDKStringIM diffStr = AppEngine.getStringBuffer();
                     m_engine.appendString(template, 562);
                     m_engine.intToSDKString(neededStylepoints - curstylepoints, true, diffStr);
-                    SDKStringIM srreplace = template.replaceFirst(diffStr);
-                    m_engine.appendString(requiredstr, srreplace);
+                    SDKStringIM filled = template.replaceFirst(diffStr);
+                    m_engine.appendString(requiredstr, filled);
                     AppEngine.releaseStringBuffer(template);
                     AppEngine.releaseStringBuffer(diffStr);
                 }
@@ -938,9 +938,9 @@ namespace nf9_xna
                     SDKStringIM[] replaceStrs = new SDKStringIM[2];
                     replaceStrs[0] = eventStr;
                     replaceStrs[1] = sectorStr;
-                    SDKStringIM srreplace = template.replace(replaceStrs);
-                    srreplace.toString();
-                    m_engine.appendString(requiredstr, srreplace);
+                    SDKStringIM filled = template.replace(replaceStrs);
+                    filled.toString();
+                    m_engine.appendString(requiredstr, filled);
                     AppEngine.releaseStringBuffer(template);
                     AppEngine.releaseStringBuffer(eventStr);
                     AppEngine.releaseStringBuffer(sectorStr);

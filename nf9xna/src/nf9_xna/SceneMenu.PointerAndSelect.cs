@@ -328,9 +328,9 @@ namespace nf9_xna
                             int i_max = sec.eventArray.Length;
                             for (int i = 0; i != i_max; i++)
                             {
-                                common.Event ee = sec.eventArray[i];
-                                int mx = mgrFX.getMeshX(ee.mapTrackStart);
-                                int my = mgrFX.getMeshY(ee.mapTrackStart);
+                                common.Event evt = sec.eventArray[i];
+                                int mx = mgrFX.getMeshX(evt.mapTrackStart);
+                                int my = mgrFX.getMeshY(evt.mapTrackStart);
                                 // A track start is hit within a 50-by-50 pixel box centred on its
                                 // mesh, and only if that event is unlocked.
                                 if (x > mx - 25 && x < mx + 25 && y > my - 25 && y < my + 25 && m_engine.isEventUnlocked(secIndex, i))
@@ -359,7 +359,7 @@ namespace nf9_xna
                                         // The title sound plays only when the new event has a
                                         // different title, so switching between events that share
                                         // a title stays silent.
-                                        if (ee.titleId != curEvent.titleId)
+                                        if (evt.titleId != curEvent.titleId)
                                         {
                                             mgrMedia.stopMedia(1, 4);
                                             mgrMedia.playMedia(1, 4, 100);
@@ -818,22 +818,22 @@ namespace nf9_xna
                             case 56:
                                 {
                                     // 56 = options main menu: car markers
-                                    bool wasToggled = !AppEngine.menuItemIsToggled(m_menuOptions, menuSelection);
+                                    bool toggled = !AppEngine.menuItemIsToggled(m_menuOptions, menuSelection);
                                     // Flips the stored toggle, applies it to the engine and swaps
                                     // the icon texture so the three stay in step.
-                                    AppEngine.menuSetItemToggled(m_menuOptions, menuSelection, wasToggled);
-                                    m_engine.setCarMarkersEnabled(wasToggled);
-                                    int texIndex = wasToggled ? 180 : 179;
+                                    AppEngine.menuSetItemToggled(m_menuOptions, menuSelection, toggled);
+                                    m_engine.setCarMarkersEnabled(toggled);
+                                    int texIndex = toggled ? 180 : 179;
                                     mgrFX.setMeshTexture(341, texIndex);
                                 }
                                 break;
                             case 529:
                                 {
                                     // 529 = options main menu: mph/kph 
-                                    bool wasToggled = !AppEngine.menuItemIsToggled(m_menuOptions, menuSelection);
-                                    AppEngine.menuSetItemToggled(m_menuOptions, menuSelection, wasToggled);
-                                    m_engine.setUnitsMiles(wasToggled);
-                                    int texIndex = wasToggled ? 181 : 182;
+                                    bool toggled = !AppEngine.menuItemIsToggled(m_menuOptions, menuSelection);
+                                    AppEngine.menuSetItemToggled(m_menuOptions, menuSelection, toggled);
+                                    m_engine.setUnitsMiles(toggled);
+                                    int texIndex = toggled ? 181 : 182;
                                     mgrFX.setMeshTexture(343, texIndex);
                                 }
                                 break;
@@ -892,7 +892,7 @@ namespace nf9_xna
                 case STATE_INITIAL_BUY_CAR:
                 case STATE_CAREER_BUY_CAR:
                     {
-                        int cCurrent = m_engine.rmsGetCareerMoney();
+                        int money = m_engine.rmsGetCareerMoney();
                         int nextSelection = AppEngine.menuGetSelectedItem(m_menuCarBuy);
                         int cIndex = m_engine.rmsGetActiveCarIndex();
                         int cPrice = m_engine.getCarPrice(nextSelection);
@@ -901,7 +901,7 @@ namespace nf9_xna
                         // plus the value of the current car. Otherwise show the not-enough-money
                         // dialog. Example: money 5000, price 8000, worth 4000 gives 8000 <= 9000,
                         // so the trade-in confirm is shown.
-                        if (cPrice <= cCurrent)
+                        if (cPrice <= money)
                         {
                             if (m_state == STATE_CAREER_BUY_CAR)
                             {
@@ -912,7 +912,7 @@ namespace nf9_xna
                                 confirm(CONFIRM_BUY_INITIAL);
                             }
                         }
-                        else if (cPrice <= (cCurrent + cWorth))
+                        else if (cPrice <= (money + cWorth))
                         {
                             confirm(CONFIRM_TRADEIN_CAR);
                         }                        
@@ -1002,10 +1002,10 @@ namespace nf9_xna
                     {
                         // SceneMenuTunershopTransmission
                         int cIndex = m_engine.rmsGetActiveCarIndex();
-                        int cCurrent = m_engine.getCarAccessoryLevel(cIndex, 1, 0);
-                        // If any transmission level is already fitted, a different dialog is shown
+                        int bodyKitLevel = m_engine.getCarAccessoryLevel(cIndex, 1, 0);
+                        // If any body kit level is already fitted, a different dialog is shown
                         // before price is checked.
-                        if (cCurrent > 0)
+                        if (bodyKitLevel > 0)
                         {
                             confirm(CONFIRM_SELL_BODYKIT);
                         }

@@ -6,7 +6,6 @@ using m3g;
 
 using midp;
 using Microsoft.Xna.Framework;
-using GamerServicesDispatcher = Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input.Touch;
 
@@ -424,7 +423,7 @@ public partial class SceneMenu : Scene
 	int UPGRADE_MAX_VALUE_ACCELERATION = 0;
 	int UPGRADE_MIN_VALUE_HANDLING = 0;
 	int UPGRADE_MAX_VALUE_HANDLING = 0;
-	int UPGRADE_MAX_VALUE_NITRO = KEY_VOL_DOWN;
+	int UPGRADE_MAX_VALUE_NITRO = NITRO_MAX_VALUE_START;
 
 	private int	m_freeLookFirstPointerId						= -1;
 
@@ -617,8 +616,8 @@ public partial class SceneMenu : Scene
 		// touch goes to the volume controls.
 		if (_event == 2)
 		{
-			int commandTouchedL = m_engine.getSoftKeyCommandIDAt(x, y);
-			if ((commandTouchedL & 1) != 0)
+			int commandTouched = m_engine.getSoftKeyCommandIDAt(x, y);
+			if ((commandTouched & 1) != 0)
 			{
 				processMenuBack();
 				return;
@@ -947,7 +946,7 @@ public partial class SceneMenu : Scene
 	/// <summary>
 	/// Nitro has no stat bar; its top value starts at zero like the others.
 	/// </summary>
-	private const int KEY_VOL_DOWN								= 0;
+	private const int NITRO_MAX_VALUE_START								= 0;
 
 	private const int MAIN_MENU_BACK_SOUND						= 5;
 	private const int ROTATE_SPEED_F							= 10;	// radians (16.16) per ms, about one turn in 40 s
