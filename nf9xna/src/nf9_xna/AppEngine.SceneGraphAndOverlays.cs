@@ -50,12 +50,12 @@ namespace nf9_xna
 
 
 		private static float[] cachedMat = new float[16];
-		private static Transform cahcedReflection = new Transform();
+		private static Transform cachedReflection = new Transform();
         public static void helperTransformHemisphereMap(Texture2D hemisphereTexture, Transform cameraTrans)
 		{
-			cahcedReflection.set(cameraTrans);
-			cahcedReflection.postScale(0.5f, 0.5f, 0.5f);
-			cahcedReflection.get(ref cachedMat);
+			cachedReflection.set(cameraTrans);
+			cachedReflection.postScale(0.5f, 0.5f, 0.5f);
+			cachedReflection.get(ref cachedMat);
 			cachedMat[4] = cachedMat[8];
 			cachedMat[5] = cachedMat[9];
 			cachedMat[6] = cachedMat[10];
@@ -63,8 +63,8 @@ namespace nf9_xna
 			cachedMat[3] = 0.5f;
 			cachedMat[7] = 0.5f;
 			cachedMat[11] = 0.0f;
-			cahcedReflection.set(cachedMat);
-			hemisphereTexture.setTransform(ref cahcedReflection);
+			cachedReflection.set(cachedMat);
+			hemisphereTexture.setTransform(ref cachedReflection);
 		}
         public static void helperApplyHemisphereMappedTexture(Node node, Texture2D refmap)
         {
@@ -225,8 +225,8 @@ namespace nf9_xna
             }
             else if (group != null)
             {
-                int num = group.getChildCount();
-                for (int i = 0; i < num; i++)
+                int children = group.getChildCount();
+                for (int i = 0; i < children; i++)
                 {
                     Image2D img = helperGetTexture(group.getChild(i));
                     if (img != null)
@@ -240,24 +240,24 @@ namespace nf9_xna
 
         public void initAppearanceLibrary()
         {
-            Object3D[] temp = m_resourceManager.loadM3GFile(6);
-            int numApps = getNumCars();
-            int numFile1 = temp.Length;
-            int numLib = numFile1 + (numApps - 1) * 4;
-            m_appLibrary = new m3g.Appearance[numLib];
-            for (int i = 0; i < numFile1; i++)
+            Object3D[] loadedApps = m_resourceManager.loadM3GFile(6);
+            int numCars = getNumCars();
+            int numLoaded = loadedApps.Length;
+            int librarySize = numLoaded + (numCars - 1) * APPS_PER_CAR;
+            m_appLibrary = new m3g.Appearance[librarySize];
+            for (int i = 0; i < numLoaded; i++)
             {
-                Appearance app = (Appearance)temp[i];
-                m_appLibrary[i + 0] = app;
+                Appearance app = (Appearance)loadedApps[i];
+                m_appLibrary[i] = app;
             }
-            for (int i = 1; i < numApps; i++)
+            for (int i = 1; i < numCars; i++)
             {
-                int c0 = 29;
-                int c1 = c0 + i * 4;
-                for (int j = 0; j < 4; j++)
+                int firstCarApps = 29;
+                int carApps = firstCarApps + i * APPS_PER_CAR;
+                for (int j = 0; j < APPS_PER_CAR; j++)
                 {
-                    Appearance app = (Appearance)m_appLibrary[c0 + j].duplicate();
-                    m_appLibrary[c1 + j] = app;
+                    Appearance app = (Appearance)m_appLibrary[firstCarApps + j].duplicate();
+                    m_appLibrary[carApps + j] = app;
                 }
             }
         }
@@ -267,7 +267,7 @@ namespace nf9_xna
         {
             for (int i = 0; i < m_appLibrary.Length; i++)
             {
-                Appearance app = (Appearance)m_appLibrary[i];
+                Appearance app = m_appLibrary[i];
                 app.setTexture(0, (Texture2D)null);
                 app.setTexture(1, (Texture2D)null);
             }
@@ -288,9 +288,9 @@ namespace nf9_xna
             if (libIndex != 21 && libIndex != 22
                 && libIndex != 18 && libIndex != 19 && libIndex != 20
                 && libIndex != 21 && libIndex != 22 && libIndex != 23
-                && libIndex != AppEngine.NUM_CAREER_EVENTS)
+                && libIndex != 24)
             {
-                index += carIndex * 4;
+                index += carIndex * APPS_PER_CAR;
             }
 
             helperApplyAppearance(node, AppEngine.getCanvas().m_appLibrary[index]);
@@ -676,7 +676,7 @@ namespace nf9_xna
         //////////////////////////////////////
 
         // String 176 is the empty string: a title of 176 shows the logo instead of text.
-        private const int NO_STRING = 176;
+        private const int NO_STRING = IStringConstants.STRING_NULL;
 
         public void initTitle(int titleId, int subTitleId)
         {
