@@ -30,7 +30,7 @@ namespace nf9_xna
 
             // replaceFirst substitutes the digits into the pattern and returns a separate string,
             // so destString can be emptied and reused as the output.
-            SDKStringIM pattern = getString(354);
+            SDKStringIM pattern = getString(IStringConstants.STRING_CURRENCY);
             SDKStringIM finalString = pattern.replaceFirst(destString);
             destString.setLength(0);
 
@@ -56,7 +56,7 @@ namespace nf9_xna
                 tempStrings[i] = new SDKStringIM(75, 0);
             }
 
-            c.s_intAppender = new SDKStringIM(12, 0);
+            c.s_intAppender = new SDKStringIM(INT_APPENDER_SIZE, 0);
             c.s_nextFreeString = 0;
         }
 
@@ -69,15 +69,15 @@ namespace nf9_xna
         {
             AppEngine c = getCanvas();
             SDKStringIM[] tempStrings = c.TEMP_STRING_BUFFER;
-            bool[] tempStringAcquisiton = c.ACQUIRED_STRING_BUFFER;
+            bool[] tempStringAcquisition = c.ACQUIRED_STRING_BUFFER;
 
             int stringIdx = c.s_nextFreeString;
-            SDKStringIM t = null;
+            SDKStringIM buffer = null;
             if (stringIdx != -1)
             {
-                t = tempStrings[stringIdx];
-                t.setLength(0);
-                tempStringAcquisiton[stringIdx] = true;
+                buffer = tempStrings[stringIdx];
+                buffer.setLength(0);
+                tempStringAcquisition[stringIdx] = true;
 
                 //////////////////////////////
                 // Look for next free string
@@ -89,7 +89,7 @@ namespace nf9_xna
                 for (int i = 0; i < MAX_TEMP_STRINGS; ++i)
                 {
                     stringIdx = (stringIdx + 1) % MAX_TEMP_STRINGS;
-                    if (!tempStringAcquisiton[stringIdx])
+                    if (!tempStringAcquisition[stringIdx])
                     {
                         foundFreeString = true;
                         break;
@@ -103,7 +103,7 @@ namespace nf9_xna
             }
 
 
-            return t;
+            return buffer;
         }
 
         /// <summary>
@@ -175,9 +175,9 @@ namespace nf9_xna
         {
             const float f16 = 1.0f / 65536.0f;
             if (cameraTransform == null) return;
-            float fToX = fromX * f16;    // from
-            float fToY = fromY * f16;
-            float fToZ = fromZ * f16;
+            float fFromX = fromX * f16;    // from
+            float fFromY = fromY * f16;
+            float fFromZ = fromZ * f16;
 
             float fAtX = (atX - fromX) * f16;    // at-from
             float fAtY = (atY - fromY) * f16;
@@ -189,30 +189,30 @@ namespace nf9_xna
 
             // Horizontal vector perpendicular to the view direction in the XZ plane; its Y
             // component is zero, which is why matrix slots 1 and 5 differ in layout below.
-            float upX = -fAtZ;
-            float upY = fAtX;
-            float invLen = 1.0f / (float)midp.Math.sqrt(upX * upX + upY * upY);
-            upX *= invLen;
-            upY *= invLen;
+            float sideX = -fAtZ;
+            float sideZ = fAtX;
+            float invLen = 1.0f / (float)midp.Math.sqrt(sideX * sideX + sideZ * sideZ);
+            sideX *= invLen;
+            sideZ *= invLen;
 
-            // Cross product of the horizontal side vector (upX,0,upY) with the view direction,
+            // Cross product of the horizontal side vector (sideX,0,sideZ) with the view direction,
             // giving the third axis of an orthonormal basis.
-            float rightX = -(upY * fAtY);
-            float rightY = (upY * fAtX) - (upX * fAtZ);
-            float rightZ = (upX * fAtY);
+            float upX = -(sideZ * fAtY);
+            float upY = (sideZ * fAtX) - (sideX * fAtZ);
+            float upZ = (sideX * fAtY);
 
             {
                 // Uses a shared scratch array, so this helper is not re-entrant and the array's
                 // contents are overwritten on each call.
                 float[] cameraMatrix = getCanvas().s_tempFloat16;
-                cameraMatrix[0] = upX;
+                cameraMatrix[0] = sideX;
                 cameraMatrix[1] = 0.0f;
-                cameraMatrix[2] = upY;
+                cameraMatrix[2] = sideZ;
                 cameraMatrix[3] = 0.0f;
 
-                cameraMatrix[4] = rightX;
-                cameraMatrix[5] = rightY;
-                cameraMatrix[6] = rightZ;
+                cameraMatrix[4] = upX;
+                cameraMatrix[5] = upY;
+                cameraMatrix[6] = upZ;
                 cameraMatrix[7] = 0.0f;
 
                 cameraMatrix[8] = -fAtX;
@@ -227,7 +227,7 @@ namespace nf9_xna
             }
             // Translating by -from and then inverting gives a camera node placed at from, rather
             // than a view matrix.
-            cameraTransform.postTranslate(-fToX, -fToY, -fToZ);
+            cameraTransform.postTranslate(-fFromX, -fFromY, -fFromZ);
 
             cameraTransform.invert();
         }
@@ -305,7 +305,7 @@ namespace nf9_xna
         //////////////////////////////
         public static short[] menuMake(int numItems)
         {
-            short[] menu = new short[8 + (numItems)];
+            short[] menu = new short[8 + numItems];
             return menu;
         }
 
@@ -400,7 +400,7 @@ namespace nf9_xna
             int best = 0;
             for (int idx = menu[0] - 1; idx >= 0; --idx)
             {
-                int curr = app.getStringWidth((int)menu[8 + idx], font);
+                int curr = app.getStringWidth(menu[8 + idx], font);
                 if (curr > best)
                 {
                     best = curr;
@@ -423,21 +423,20 @@ namespace nf9_xna
         /// </summary>
         public static int getToggleWidth(int font)
         {
-            int rtn = 0;
+            int widest = 0;
             AppEngine app = getCanvas();
-            int f = font;
-            int zero = app.getStringWidth(180, f);
-            int one = app.getStringWidth(178, f);
-            if (zero > one)
+            int onWidth = app.getStringWidth(IStringConstants.STRING_ON, font);
+            int offWidth = app.getStringWidth(IStringConstants.STRING_OFF, font);
+            if (onWidth > offWidth)
             {
-                rtn = zero;
+                widest = onWidth;
             }
             else
             {
-                rtn = one;
+                widest = offWidth;
             }
 
-            return rtn + 5;
+            return widest + 5;
         }
 
         public static short menuGetSelection(short[] menu)
@@ -454,7 +453,7 @@ namespace nf9_xna
         {
             // abs allows item ids to be stored negated; the selected item is always reported as
             // positive.
-            return (short)midp.Math.abs((int)menu[8 + menu[4]]);
+            return (short)midp.Math.abs(menu[8 + menu[4]]);
         }
 
         public static void menuSetSelection(short[] menu, short index)
@@ -503,7 +502,7 @@ namespace nf9_xna
 
             if (menu[4] < menu[5])
             {
-                menu[5] = (menu[4]);
+                menu[5] = menu[4];
             }
         }
 
@@ -518,7 +517,7 @@ namespace nf9_xna
             menu[4] = (short)((menu[4] + menu[0] - 1) % menu[0]);
             if (menu[4] < menu[5])
             {
-                menu[5] = (menu[4]);
+                menu[5] = menu[4];
             }
             if (menu[4] >= menu[5] + menu[6])
             {
@@ -573,34 +572,34 @@ namespace nf9_xna
 
             // The wrapped text and the two labels are placed from the quad meshes that initUpsell
             // loaded (group 11) and made visible, so initUpsell must run first.
-            wrapString(534, 1, 300);
+            wrapString(IStringConstants.STRING_UPSELL_TEXT, 1, 300);
             drawWrappedString(g, 1, 240, 240, 66);
 
-            int lShowAdsTex = em.getMeshX(MENU_TITLE_LEFT_MARGIN);
-            int tShowAdsTex = em.getMeshY(MENU_TITLE_LEFT_MARGIN);
-            int lOrTex = em.getMeshX(73);
-            int tOrTex = em.getMeshY(73);
-            drawString(g, 538, 6, lShowAdsTex, tShowAdsTex, 18);
-            drawString(g, 537, 6, lOrTex, tOrTex, 18);
+            int replayX = em.getMeshX(QuadEffectManager.MESH_UPSELL_BUTTON_LEFT_MID);
+            int replayY = em.getMeshY(QuadEffectManager.MESH_UPSELL_BUTTON_LEFT_MID);
+            int learnMoreX = em.getMeshX(QuadEffectManager.MESH_UPSELL_BUTTON_RIGHT_MID);
+            int learnMoreY = em.getMeshY(QuadEffectManager.MESH_UPSELL_BUTTON_RIGHT_MID);
+            drawString(g, IStringConstants.STRING_UPSELL_REPLAY, 6, replayX, replayY, 18);
+            drawString(g, IStringConstants.STRING_UPSELL_LEARNMORE, 6, learnMoreX, learnMoreY, 18);
             em.setMeshVisible(2, false);
         }
 
         public void initUpsell()
         {
             QuadEffectManager em = m_quadEffectManager;
-            em.loadQuads(11);
-            em.setMeshVisible(68, true);
-            em.setMeshVisible(69, true);
-            em.setMeshVisible(MENU_TITLE_LEFT_MARGIN, true);
-            em.setMeshVisible(71, true);
-            em.setMeshVisible(72, true);
-            em.setMeshVisible(73, true);
-            em.setMeshVisible(74, true);
+            em.loadQuads(QuadEffectManager.GROUP_UPSELL);
+            em.setMeshVisible(QuadEffectManager.MESH_UPSELL_BACK, true);
+            em.setMeshVisible(QuadEffectManager.MESH_UPSELL_BUTTON_LEFT_LEFT, true);
+            em.setMeshVisible(QuadEffectManager.MESH_UPSELL_BUTTON_LEFT_MID, true);
+            em.setMeshVisible(QuadEffectManager.MESH_UPSELL_BUTTON_LEFT_RIGHT, true);
+            em.setMeshVisible(QuadEffectManager.MESH_UPSELL_BUTTON_RIGHT_LEFT, true);
+            em.setMeshVisible(QuadEffectManager.MESH_UPSELL_BUTTON_RIGHT_MID, true);
+            em.setMeshVisible(QuadEffectManager.MESH_UPSELL_BUTTON_RIGHT_RIGHT, true);
         }
 
         public void freeUpsell()
         {
-            m_quadEffectManager.freeQuads(11);
+            m_quadEffectManager.freeQuads(QuadEffectManager.GROUP_UPSELL);
         }
 
         /// <summary>
@@ -663,7 +662,7 @@ namespace nf9_xna
                     return;
                 }
 
-                copyString(stringBuffer, 170);
+                copyString(stringBuffer, IStringConstants.STRING_NA);
                 return;
             }
 
@@ -676,7 +675,7 @@ namespace nf9_xna
                 case 4:
                 case 5:
                 case 7:
-                    timeToSDKString(record, (1), stringBuffer);
+                    timeToSDKString(record, 1, stringBuffer);
                     break;
                 case 6:
                     moneyToSDKString(record, stringBuffer);
@@ -685,7 +684,7 @@ namespace nf9_xna
                     intToSDKString(record, true, stringBuffer);
                     break;
                 default:
-                    copyString(stringBuffer, 170);
+                    copyString(stringBuffer, IStringConstants.STRING_NA);
                     break;
             }
         }
@@ -756,18 +755,18 @@ namespace nf9_xna
             s_wrapOffsets = new short[MAX_WRAP_OFFSETS];
             s_wrapOffsets[0] = 0;
 
-            s_wrapChunkOffsets = new short[4][];
-            for (int i = 0; i < 4; ++i)
+            s_wrapChunkOffsets = new short[MAX_WRAP_CHUNKS][];
+            for (int i = 0; i < MAX_WRAP_CHUNKS; ++i)
             {
-                s_wrapChunkOffsets[i] = new short[10];
+                s_wrapChunkOffsets[i] = new short[MAX_WRAP_CHUNK_OFFSETS];
             }
 
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < MAX_WRAP_CHUNKS; ++i)
             {
                 s_wrapChunkOffsets[i][0] = 0;
             }
 
-            s_wrapChunkStrings = new SDKStringIM[4];
+            s_wrapChunkStrings = new SDKStringIM[MAX_WRAP_CHUNKS];
         }
 
         /// <summary>
@@ -783,7 +782,7 @@ namespace nf9_xna
             SDKUtils.setFont(s_fonts[font]);
             SDKUtils.getString(stringId, ref s_wrapString);
             
-            if( stringId == 29 )
+            if( stringId == IStringConstants.STRING_ABOUTTEXT )
             {                
                 s_wrapString = s_wrapString.replaceFirst( m_aboutVersion );
             }
@@ -794,10 +793,10 @@ namespace nf9_xna
             return s_wrapOffsets[0];
         }
 
-        public int wrapString(string string_in, int font, int lineWidth)
+        public int wrapString(string text, int font, int lineWidth)
         {
             SDKUtils.setFont(s_fonts[font]);
-            s_wrapString = new SDKStringIM(string_in);
+            s_wrapString = new SDKStringIM(text);
             SDKUtils.wrapString(ref s_wrapString, ref s_wrapOffsets, lineWidth, MENU_INNER_WIDTH);
 
             return s_wrapOffsets[0];
@@ -845,14 +844,14 @@ namespace nf9_xna
         //////////////////////////////////////
         // With chunking
         //////////////////////////////////////
-        public int wrapStringChunk(int chunk, int _string, int font, int lineWidth)
+        public int wrapStringChunk(int chunk, int stringId, int font, int lineWidth)
         {
             SDKUtils.setFont(s_fonts[font]);
 
-            if (_string <= 0)
+            if (stringId <= 0)
                 return 0;
 
-            SDKUtils.getString(_string, ref s_wrapChunkStrings[chunk]);
+            SDKUtils.getString(stringId, ref s_wrapChunkStrings[chunk]);
             SDKUtils.wrapString(ref s_wrapChunkStrings[chunk], ref s_wrapChunkOffsets[chunk], lineWidth, MENU_INNER_WIDTH);
 
             return s_wrapChunkOffsets[chunk][0];
@@ -903,16 +902,16 @@ namespace nf9_xna
             }
         }
 
-        private void setupScroller(int index, int font, SDKStringIM stringid)
+        private void setupScroller(int index, int font, SDKStringIM str)
         {
             if (index < s_scrollerStringId.Length)
             {
                 s_scrollerTime[index] = 0;
                 s_scrollerStringId[index] = -1;
-                s_scrollerStringArray[index] = stringid;
+                s_scrollerStringArray[index] = str;
                 if (s_scrollerStringArray[index] != null)
                 {
-                    s_scrollerStringWidth[index] = getStringWidth(stringid, font);
+                    s_scrollerStringWidth[index] = getStringWidth(str, font);
                     s_scrollerOffset[index] = 0;
                 }
 
@@ -991,21 +990,21 @@ namespace nf9_xna
             g.setClip(cx, cy, cw, ch);
         }
 
-        public void renderScroller(int index, Graphics g, SDKStringIM stringid, int font, int anchorX, int anchorY, int width, int anchorFlags)
+        public void renderScroller(int index, Graphics g, SDKStringIM str, int font, int anchorX, int anchorY, int width, int anchorFlags)
         {
             if (index >= s_scrollerStringArray.Length)
                 return;
 
             // Slots are matched by reference, so passing a new buffer with the same text restarts
             // the scroll.
-            if ((object)s_scrollerStringArray[index] != (object)stringid)
+            if ((object)s_scrollerStringArray[index] != (object)str)
             {
-                setupScroller(index, font, stringid);
+                setupScroller(index, font, str);
             }
 
             if (s_scrollerStringWidth[index] <= width)
             {
-                drawString(g, stringid, font, anchorX, anchorY, anchorFlags);
+                drawString(g, str, font, anchorX, anchorY, anchorFlags);
                 return;
             }
 
@@ -1431,7 +1430,7 @@ namespace nf9_xna
 
         public bool shouldShowCallToAction()
         {
-            return s_rmsNumTimesCallToActionShown < 3;
+            return s_rmsNumTimesCallToActionShown < TIMES_TO_SHOW_CALL_TO_ACTION;
         }
 
         public void callToActionShown()
@@ -1442,7 +1441,7 @@ namespace nf9_xna
 
         public void onTutorialStart()
         {
-            m_activeCarIndexOnTutorialStart = (int)s_rmsActiveCarIndex;
+            m_activeCarIndexOnTutorialStart = s_rmsActiveCarIndex;
         }
         /// <summary>
         /// Restores the car that was active before the tutorial, since the tutorial may switch
@@ -1455,7 +1454,7 @@ namespace nf9_xna
         }
         public bool shouldStartupInTutorial()
         {
-            return m_rmsNumTimesTutorialStartup < 1;
+            return m_rmsNumTimesTutorialStartup < NUM_TUTORIAL_STARTUPS;
         }
         public void startupTutorialPlayed()
         {
@@ -1464,12 +1463,12 @@ namespace nf9_xna
         }
         public int rmsGetCurrentCarColor()
         {
-            return m_rmsCarColors[(int)s_rmsActiveCarIndex];
+            return m_rmsCarColors[s_rmsActiveCarIndex];
         }
 
         public void rmsSetCurrentCarColor(int carColor)
         {
-            m_rmsCarColors[(int)s_rmsActiveCarIndex] = carColor;
+            m_rmsCarColors[s_rmsActiveCarIndex] = carColor;
         }
 
         /*
@@ -1518,7 +1517,7 @@ namespace nf9_xna
 
         public bool isCarMenuShowing()
         {
-            return m_quadEffectManager.getGroupVisible(17);
+            return m_quadEffectManager.getGroupVisible(QuadEffectManager.GROUP_CAR_MENU);
         }
 
         private bool windowOnFirstPage()
@@ -2054,7 +2053,7 @@ namespace nf9_xna
                 m_carNowRacingGearMaxSpeeds[g] = MathExt.Fmul(m_carGearMaxSpeeds[car][g], engine);
                 m_carNowRacingGearMinSpeeds[g] = MathExt.Fmul(m_carGearMinSpeeds[car][g], engine);
             }
-            m_carNowRacingNitroExtra = getCareerAccessoryAdjustment(ACC_PERF_NITRO, car) - 65536;
+            m_carNowRacingNitroExtra = getCareerAccessoryAdjustment(ACC_PERF_NITRO, car) - G.FX_BASE_F;
         }
 
         public int getCarNowRacingParamSteeringInc() { return m_carNowRacingParamSteeringInc; }
