@@ -305,7 +305,7 @@ namespace nf9_xna
         //////////////////////////////
         public static short[] menuMake(int numItems)
         {
-            short[] menu = new short[8 + numItems];
+            short[] menu = new short[MI_ITEM0 + numItems];
             return menu;
         }
 
@@ -315,13 +315,13 @@ namespace nf9_xna
         /// </summary>
         public static void menuClear(short[] menu)
         {
-            menu[0] = 0;
-            menu[4] = 0;
-            menu[5] = 0;
-            menu[6] = 0;
-            menu[1] = 0;
-            menu[3] = 0;
-            menu[7] = 0;
+            menu[MI_LENGTH] = 0;
+            menu[MI_SELECTION] = 0;
+            menu[MI_OFFSET] = 0;
+            menu[MI_HEIGHT] = 0;
+            menu[MI_TOGGLABLE] = 0;
+            menu[MI_LOCKED] = 0;
+            menu[MI_SCROLL_DIRECTION] = 0;
         }
 
         public static void menuAppendItem(short[] menu, int item)
@@ -331,34 +331,34 @@ namespace nf9_xna
 
         public static void menuAppendItem(short[] menu, int item, bool toggleable, bool toggled)
         {
-            short length = menu[0];
+            short length = menu[MI_LENGTH];
 
             // No bound check: appending past numItems throws IndexOutOfRange.
-            menu[8 + length] = (short)item;
+            menu[MI_ITEM0 + length] = (short)item;
 
             if (toggleable)
             {
-                menu[1] |= (short)(1 << length);
+                menu[MI_TOGGLABLE] |= (short)(1 << length);
                 menuSetItemToggled(menu, length, toggled);
             }
             else
             {
-                menu[1] &= (short)(0xFFFF ^ (1 << length));
+                menu[MI_TOGGLABLE] &= (short)(0xFFFF ^ (1 << length));
             }
 
-            ++menu[0];
+            ++menu[MI_LENGTH];
         }
 
         public static void menuAppendItem(short[] menu, int item, bool toggleable, bool toggled, bool locked)
         {
-            short length = menu[0];
+            short length = menu[MI_LENGTH];
             if (locked)
             {
-                menu[3] |= (short)(1 << length);
+                menu[MI_LOCKED] |= (short)(1 << length);
             }
             else
             {
-                menu[3] &= (short)(0xFFFF ^ (1 << length));
+                menu[MI_LOCKED] &= (short)(0xFFFF ^ (1 << length));
             }
 
             menuAppendItem(menu, item, toggleable, toggled);
@@ -370,27 +370,27 @@ namespace nf9_xna
         /// </summary>
         public static void menuAppendItem(short[] stringMenu, int stringItem, int[] iconMenu, int iconItem)
         {
-            int length = stringMenu[0];
+            int length = stringMenu[MI_LENGTH];
 
-            stringMenu[8 + length] = (short)stringItem;
+            stringMenu[MI_ITEM0 + length] = (short)stringItem;
             iconMenu[length] = iconItem;
 
-            ++stringMenu[0];
+            ++stringMenu[MI_LENGTH];
         }
 
         public static short menuGetLength(short[] menu)
         {
-            return menu[0];
+            return menu[MI_LENGTH];
         }
 
         public static short menuGetHeight(short[] menu)
         {
-            return menu[6];
+            return menu[MI_HEIGHT];
         }
 
         public static short menuGetOffset(short[] menu)
         {
-            return menu[5];
+            return menu[MI_OFFSET];
         }
 
         public static int menuGetWidth(int font, short[] menu)
@@ -398,9 +398,9 @@ namespace nf9_xna
             AppEngine app = getCanvas();
             int toggleWidth = getToggleWidth(font);
             int best = 0;
-            for (int idx = menu[0] - 1; idx >= 0; --idx)
+            for (int idx = menu[MI_LENGTH] - 1; idx >= 0; --idx)
             {
-                int curr = app.getStringWidth(menu[8 + idx], font);
+                int curr = app.getStringWidth(menu[MI_ITEM0 + idx], font);
                 if (curr > best)
                 {
                     best = curr;
@@ -409,7 +409,7 @@ namespace nf9_xna
 
             // Adds the toggle width once if any item has a toggle, so every row keeps the same
             // text width.
-            if (menu[1] != 0)
+            if (menu[MI_TOGGLABLE] != 0)
             {
                 best += toggleWidth;
             }
@@ -441,42 +441,42 @@ namespace nf9_xna
 
         public static short menuGetSelection(short[] menu)
         {
-            return menu[4];
+            return menu[MI_SELECTION];
         }
 
         public static short menuGetScrollDirection(short[] menu)
         {
-            return menu[7];
+            return menu[MI_SCROLL_DIRECTION];
         }
 
         public static short menuGetSelectedItem(short[] menu)
         {
             // abs allows item ids to be stored negated; the selected item is always reported as
             // positive.
-            return (short)midp.Math.abs(menu[8 + menu[4]]);
+            return (short)midp.Math.abs(menu[MI_ITEM0 + menu[MI_SELECTION]]);
         }
 
         public static void menuSetSelection(short[] menu, short index)
         {
-            menu[4] = index;
-            menu[7] = 0;
+            menu[MI_SELECTION] = index;
+            menu[MI_SCROLL_DIRECTION] = 0;
         }
 
         public void menuSetHeight(short[] menu, int height)
         {
-            menu[6] = (short)height;
+            menu[MI_HEIGHT] = (short)height;
         }
 
         public void menuSetOffset(short[] menu, short offset)
         {
-            menu[5] = offset;
+            menu[MI_OFFSET] = offset;
         }
 
         public static void menuSelectFromString(short[] menu, short sid)
         {
             for (int i = menuGetLength(menu) - 1; i >= 0; --i)
             {
-                if (menu[8 + i] == sid)
+                if (menu[MI_ITEM0 + i] == sid)
                 {
                     menuSetSelection(menu, (short)i);
                     return;
@@ -493,16 +493,16 @@ namespace nf9_xna
         /// </summary>
         public static void menuSelectNext(short[] menu)
         {
-            menu[7] = -1;
-            menu[4] = (short)((menu[4] + 1) % menu[0]);
-            if (menu[4] >= menu[5] + menu[6])
+            menu[MI_SCROLL_DIRECTION] = -1;
+            menu[MI_SELECTION] = (short)((menu[MI_SELECTION] + 1) % menu[MI_LENGTH]);
+            if (menu[MI_SELECTION] >= menu[MI_OFFSET] + menu[MI_HEIGHT])
             {
-                menu[5] = (short)(menu[4] - menu[6] + 1);
+                menu[MI_OFFSET] = (short)(menu[MI_SELECTION] - menu[MI_HEIGHT] + 1);
             }
 
-            if (menu[4] < menu[5])
+            if (menu[MI_SELECTION] < menu[MI_OFFSET])
             {
-                menu[5] = menu[4];
+                menu[MI_OFFSET] = menu[MI_SELECTION];
             }
         }
 
@@ -513,33 +513,33 @@ namespace nf9_xna
         /// </summary>
         public static void menuSelectPrev(short[] menu)
         {
-            menu[7] = 1;
-            menu[4] = (short)((menu[4] + menu[0] - 1) % menu[0]);
-            if (menu[4] < menu[5])
+            menu[MI_SCROLL_DIRECTION] = 1;
+            menu[MI_SELECTION] = (short)((menu[MI_SELECTION] + menu[MI_LENGTH] - 1) % menu[MI_LENGTH]);
+            if (menu[MI_SELECTION] < menu[MI_OFFSET])
             {
-                menu[5] = menu[4];
+                menu[MI_OFFSET] = menu[MI_SELECTION];
             }
-            if (menu[4] >= menu[5] + menu[6])
+            if (menu[MI_SELECTION] >= menu[MI_OFFSET] + menu[MI_HEIGHT])
             {
-                menu[5] = (short)(menu[4] - menu[6] + 1);
+                menu[MI_OFFSET] = (short)(menu[MI_SELECTION] - menu[MI_HEIGHT] + 1);
             }
         }
 
         public short menuGetItem(short[] menu, int item)
         {
-            return menu[8 + item];
+            return menu[MI_ITEM0 + item];
         }
 
         public bool menuItemHasToggle(short[] menu, int item)
         {
-            return (menu[1] & (1 << item)) != 0;
+            return (menu[MI_TOGGLABLE] & (1 << item)) != 0;
         }
 
         public static void menuSetItemToggled(short[] menu, int item, bool toggled)
         {
             if (toggled)
             {
-                menu[2] |= (short)(1 << item);
+                menu[MI_TOGGLED] |= (short)(1 << item);
             }
             else
             {
@@ -547,19 +547,19 @@ namespace nf9_xna
                 // bit would set it.
                 if (menuItemIsToggled(menu, item))
                 {
-                    menu[2] ^= (short)(1 << item);
+                    menu[MI_TOGGLED] ^= (short)(1 << item);
                 }
             }
         }
 
         public static bool menuItemHasLock(short[] menu, int item)
         {
-            return (menu[3] & (1 << item)) != 0;
+            return (menu[MI_LOCKED] & (1 << item)) != 0;
         }
 
         public static bool menuItemIsToggled(short[] menu, int item)
         {
-            return (menu[2] & (1 << item)) != 0;
+            return (menu[MI_TOGGLED] & (1 << item)) != 0;
         }
 
         public void renderUpsell(Graphics g)
