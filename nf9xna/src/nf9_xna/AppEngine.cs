@@ -50,27 +50,27 @@ public partial class AppEngine : Canvas {
         // of event, x, y, pointer number and tap count, so one bank can be filled while the other
         // is handed to the current scene.
         for (int index = 0; index < 2; index++) {
-            m_pointerQueueEvents[index] = new int[50];
+            m_pointerQueueEvents[index] = new int[MAX_POINTER_QUEUE];
         }
         m_pointerQueueXs = new int[2][];
         for (int index = 0; index < 2; index++) {
-            m_pointerQueueXs[index] = new int[50];
+            m_pointerQueueXs[index] = new int[MAX_POINTER_QUEUE];
         }
         m_pointerQueueYs = new int[2][];
         for (int index = 0; index < 2; index++) {
-            m_pointerQueueYs[index] = new int[50];
+            m_pointerQueueYs[index] = new int[MAX_POINTER_QUEUE];
         }
         m_pointerQueuePointerNums = new int[2][];
         for (int index = 0; index < 2; index++) {
-            m_pointerQueuePointerNums[index] = new int[50];
+            m_pointerQueuePointerNums[index] = new int[MAX_POINTER_QUEUE];
         }
         m_pointerQueueTapCounts = new int[2][];
         for (int index = 0; index < 2; index++) {
-            m_pointerQueueTapCounts[index] = new int[50];
+            m_pointerQueueTapCounts[index] = new int[MAX_POINTER_QUEUE];
         }
         s_keysPressedDown = 0;
         s_commandPressedDown = 0;
-        s_keyBuffer = new int[8];
+        s_keyBuffer = new int[KEY_BUFFER_LENGTH];
         s_keyBufferIndex = 0;
         s_rightCommandID = 0;
         s_leftCommandID = 0;
@@ -84,17 +84,17 @@ public partial class AppEngine : Canvas {
         // Fonts start as an empty array and are filled later; the FONT_* constants index into it,
         // so the load order must match them.
         s_fonts = new object[0];
-        m_sdkStringInstances = new SDKStringIM[10];
-        TEMP_STRING_BUFFER = new SDKStringIM[25];
-        ACQUIRED_STRING_BUFFER = new bool[25];
+        m_sdkStringInstances = new SDKStringIM[MAX_GETSTRING_BUFFERS];
+        TEMP_STRING_BUFFER = new SDKStringIM[MAX_TEMP_STRINGS];
+        ACQUIRED_STRING_BUFFER = new bool[MAX_TEMP_STRINGS];
         s_wrapOffsets = new short[0];
         s_wrapChunkOffsets = new short[0][];
         s_wrapChunkStrings = new SDKStringIM[0];
-        s_scrollerStringId = new int[2];
+        s_scrollerStringId = new int[MAX_SCROLLERS];
         s_scrollerStringWidth = [0, 0];
         s_scrollerTime = [0L, 0L];
         s_scrollerOffset = [0, 0];
-        s_scrollerStringArray = new SDKStringIM[2];
+        s_scrollerStringArray = new SDKStringIM[MAX_SCROLLERS];
         s_fading = false;
         s_fadeColour = 0;
         s_fadeColorReached = false;
@@ -118,11 +118,11 @@ public partial class AppEngine : Canvas {
         m_carMenuDragOriginX = -1;
         m_carMenuDragOriginY = -1;
         m_carMenuState = AppEngine.CarMenuState.CAR_MENU_IDLE;
-        m_titleMainStringId = 176;
-        m_titleSubStringId = 176;
+        m_titleMainStringId = NO_STRING;
+        m_titleSubStringId = NO_STRING;
         m_windowState = AppEngine.WindowState.WINDOW_STATE_NONE;
         m_windowButton = 0;
-        m_loadingTuteFixedText = 176;
+        m_loadingTuteFixedText = NO_STRING;
         m_loadingTuteRandomIndex = -1;
         s_tempFloat4 = new float[4];
         s_tempFloat16 = new float[16];
@@ -155,7 +155,7 @@ public partial class AppEngine : Canvas {
         int flatEventIndex = 0;
         for (int sectorIndex = 0; sectorIndex != NUM_CAREER_SECTORS_WITH_BONUS; sectorIndex++) {
             bool[] sectorEventsCleared = s_rmsEventsCleared[sectorIndex];
-            for (int eventIndex = sectorEventsCleared.Length, i = 0; i != eventIndex; i++) {
+            for (int numEvents = sectorEventsCleared.Length, i = 0; i != numEvents; i++) {
                 // This assigns false as well as true, so calling it with a lower uptoEvent also
                 // takes back progress. uptoEvent 0 or less clears nothing.
                 sectorEventsCleared[i] = flatEventIndex++ < uptoEvent;
