@@ -731,7 +731,7 @@ namespace nf9_xna
 				m_carStatsState = CAR_STAT_STATE_FADE_IN;
 				QuadEffectManager E = m_engine.getQuadEffectManager();
 
-				E.setGroupVisible(STATE_ABOUT_MENU, true);
+				E.setGroupVisible(QuadEffectManager.GROUP_CAR_STAT, true);
 				E.playAnim(
 					CAR_STAT_TRANS_ANIM[m_carStatsTypeIndex],
 					QuadEffectManager.ANIM_SECTION_UPGRADE_STATS
@@ -748,7 +748,7 @@ namespace nf9_xna
 				m_carStatsState = CAR_STAT_STATE_FADE_IN;
 				QuadEffectManager E = m_engine.getQuadEffectManager();
 
-				E.setGroupVisible(STATE_ABOUT_BROWSER, true);
+				E.setGroupVisible(QuadEffectManager.GROUP_UPGRADE_STAT, true);
 				E.playAnim(
 					CAR_STAT_TRANS_ANIM[m_carStatsTypeIndex],
 					QuadEffectManager.ANIM_SECTION_UPGRADE_STATS
@@ -805,8 +805,8 @@ namespace nf9_xna
 					} else if (m_carStatsState == CAR_STAT_STATE_FADE_OUT) {
 						// Once the fade-out ends, both stat groups are hidden.
 						m_carStatsState = CAR_STAT_STATE_INCOMPLETE;
-						E.setGroupVisible(STATE_ABOUT_MENU, false);
-						E.setGroupVisible(STATE_ABOUT_BROWSER, false);
+						E.setGroupVisible(QuadEffectManager.GROUP_CAR_STAT, false);
+						E.setGroupVisible(QuadEffectManager.GROUP_UPGRADE_STAT, false);
 					}
 				}
 			}

@@ -30,10 +30,10 @@ namespace nf9_xna
 			// moves to 2 and state 1 moves to 3.
 			case 0:
 			case 1:
-				if (qem.isAnimating(STATE_CAREER_TUNERSHOP_VINYLS))
+				if (qem.isAnimating(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH))
 				{
-					qem.updateAnim(STATE_CAREER_TUNERSHOP_VINYLS, timeStep);
-					if (!qem.isAnimating(STATE_CAREER_TUNERSHOP_VINYLS))
+					qem.updateAnim(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH, timeStep);
+					if (!qem.isAnimating(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH))
 					{
 						if (m_gameCompleteState == 0)
 						{
@@ -78,7 +78,7 @@ namespace nf9_xna
 				if (newLeft < 0)
 				{
 					newLeft = 0;
-					qem.playAnim(STATE_CAREER_TUNERSHOP_VINYLS, 0);
+					qem.playAnim(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH, 0);
 					m_gameCompleteState = 1;
 				}
 				qem.setMeshPosition(80, newLeft, 16, 9);
@@ -159,7 +159,7 @@ namespace nf9_xna
 		
 		private void initStateAbout()
 		{
-			m_engine.initWindowMultiPageText(28, 176, STATE_CAREER_TUNERSHOP_PERFORMANCE);
+			m_engine.initWindowMultiPageText(IStringConstants.STRING_ABOUT, IStringConstants.STRING_NULL, IStringConstants.STRING_ABOUTTEXT);
 			m_engine.initTitle(28, 181);
 		}
 		
@@ -237,7 +237,7 @@ namespace nf9_xna
 			// only when more than one car is owned.
 			if (m_engine.getNumCarsBuyable() - m_engine.getCareerNumCarsOwned() > 0)
 			{
-				AppEngine.menuAppendItem(m_menuGarage, STATE_CAREER_BOSSBEATEN, m_menuGarageIcons, 187);
+				AppEngine.menuAppendItem(m_menuGarage, IStringConstants.STRING_BUYCAR, m_menuGarageIcons, 187);
 			}
 			if (m_engine.getCareerNumCarsOwned() > 1)
 			{
@@ -263,12 +263,12 @@ namespace nf9_xna
 			}
 			bool carUnlocked = m_engine.isCarUnlocked(m_carGarage.getCarIndex()) && !m_noMoreCarsToPurchase;
 			m_engine.initCarMenu(ref m_menuCarBuy, carUnlocked);
-			m_engine.initTitle(STATE_CAREER_BOSSBEATEN, 84);
+			m_engine.initTitle(IStringConstants.STRING_BUYCAR, 84);
 			setPlayerCashString();
 			QuadEffectManager qem = m_engine.getQuadEffectManager();
-			qem.setGroupVisible(STATE_PURCHASE_FULL_VERSION, true);
+			qem.setGroupVisible(QuadEffectManager.GROUP_CAR_COST_BACKING, true);
 			qem.playAnim(93, 0);
-			qem.playAnimTo(STATE_CAREER_EVENTSELECTPLAYMOVIE, (showPadlock() ? 1 : 0));
+			qem.playAnimTo(QuadEffectManager.ANIM_CAR_LOCKED_ICON_FADE_IN, (showPadlock() ? 1 : 0));
 		}
 
 		/// <summary>
@@ -365,7 +365,7 @@ namespace nf9_xna
 				m_engine.initTitle(499, 84);
 				{
 					QuadEffectManager qem = m_engine.getQuadEffectManager();
-					qem.setGroupVisible(STATE_PURCHASE_FULL_VERSION, true);
+					qem.setGroupVisible(QuadEffectManager.GROUP_CAR_COST_BACKING, true);
 					qem.playAnim(93, 0);
 				}
 				setPlayerCashString();
@@ -509,7 +509,7 @@ namespace nf9_xna
 				promptId = 92;
 				break;
 			case 11:
-				promptId = PURCHASE_SFX_DELAY;
+				promptId = IStringConstants.STRING_CONFIRM_SELL;
 				break;
 			case 13:
 				promptId = 487;
@@ -715,7 +715,7 @@ namespace nf9_xna
 			{
 				updateCamera(timeStep);
 			}
-			qem.updateAnim(STATE_CAREER_EVENTSELECTPLAYMOVIE, timeStep);
+			qem.updateAnim(QuadEffectManager.ANIM_CAR_LOCKED_ICON_FADE_IN, timeStep);
 		}
 		
 		public bool showPadlock()
@@ -844,7 +844,7 @@ namespace nf9_xna
 		/// <summary>
 		/// Camera heights are 16.16 fixed point. For example, 16384 is 0.25 and 3276 is about 0.05.
 		/// </summary>
-		private static readonly int ROTATE_FROM_HEIGHT_TUNERSHOP = CARCAM_NEARCLIP;
+		private static readonly int ROTATE_FROM_HEIGHT_TUNERSHOP = 19660;
 		private static readonly int ROTATE_AT_HEIGHT_TUNERSHOP = 3276;
 		private static readonly int ROTATE_FROM_HEIGHT_TUNERSHOP_VISUALS_MENU = 13107;
 		private static readonly int ROTATE_AT_HEIGHT_TUNERSHOP_VISUALS_MENU = 5242;
@@ -855,8 +855,8 @@ namespace nf9_xna
 		private static readonly int[] CAR_STAT_ORIENTATION_MESH = new int[2]{92,125};
 		private static readonly int[][] CAR_STAT_BAR_GROUPS = new int[][]
 		{
-			new int[]{STATE_CAREER_CHOOSE_CAR, STATE_CAREER_VIEW_CAR, STATE_CAREER_TUNERSHOP, 28},
-			new int[]{STATE_CAREER_TUNERSHOP_PERFORMANCE, 30, STATE_CAREER_TUNERSHOP_PAINTJOB, 32}
+			new int[]{25, 26, 27, 28},
+			new int[]{29, 30, 31, 32}
 		};
 		private static readonly int[][][] CAR_STAT_BAR_ANIMS;
 		private static readonly int[][] CARCAMERA_ANIMS;
@@ -870,15 +870,15 @@ namespace nf9_xna
 			{
 				new int[][]
 				{
-					new int[]{STATE_CAREER_BOSSBEATEN, 40, STATE_START_GAME, -1, -1},
-					new int[]{STATE_MULTIPLAYER_CARSELECT, STATE_MULTIPLAYER_WAIT, STATE_UPSELL, -1, -1},
-					new int[]{STATE_LEADERBOARD, STATE_GAME_COMPLETE, STATE_LEADERBOARDS, -1, -1},
-					new int[]{STATE_ACHIEVEMENTS, STATE_PURCHASE_FULL_VERSION, MENU_SCROLL_SPEED, -1, -1}
+					new int[]{39, 40, 41, -1, -1},
+					new int[]{42, 43, 44, -1, -1},
+					new int[]{45, 46, 47, -1, -1},
+					new int[]{48, 49, 50, -1, -1}
 				},
 				new int[][]
 				{
 					new int[]{52, 53, 54, 55, 56},
-					new int[]{57, 58, 59, MARGIN_STATBAR_WIDTH, 61},
+					new int[]{57, 58, 59, 60, 61},
 					new int[]{62, 63, 64, 65, 66},
 					new int[]{67, 68, 69, 70, 71}
 				}
@@ -887,7 +887,7 @@ namespace nf9_xna
 			// helperCreateLookAtTransform call above, from point then target point.
 			CARCAMERA_ANIMS = new int[][]
 			{
-				new int[]{-52428, CARCAM_NEARCLIP, 42598, 13107, 9830, 3276},
+				new int[]{-52428, 19660, 42598, 13107, 9830, 3276},
 				new int[]{-68812, 13107, 0, 0, 6553, 0},
 				new int[]{50135, 20971, 27852, 98304, 20971, 27852},
 				new int[]{-6553, 13107, 58982, 13107, 6553, 0},

@@ -278,7 +278,7 @@ namespace nf9_xna
                 if (!sceneMenu.isCurrentCarOwned())
                 {
                     QuadEffectManager qem = engine.getQuadEffectManager();
-                    qem.playAnimTo(38, sceneMenu.showPadlock() ? 1 : 0);
+                    qem.playAnimTo(QuadEffectManager.ANIM_CAR_LOCKED_ICON_FADE_IN, sceneMenu.showPadlock() ? 1 : 0);
                 }
             }
 
