@@ -11,9 +11,9 @@ namespace nf9_xna
 			QuadEffectManager qem = m_engine.getQuadEffectManager();
 			m_carGarage.getCarModel().setVisibilityShadow(true);
 			m_carGarage.getCarModelReflection().getRenderGroup().setRenderingEnable(true);
-			m_carGarage.setEnvironment(0);
-			qem.setGroupVisible(12, false);
-			qem.freeQuads(12);
+			m_carGarage.setEnvironment(SceneMenuGarage.ENV_GARAGE);
+			qem.setGroupVisible(QuadEffectManager.GROUP_GAME_COMPLETE, false);
+			qem.freeQuads(QuadEffectManager.GROUP_GAME_COMPLETE);
 		}
 		
 		private void updateGameComplete(int timeStep)
@@ -28,20 +28,20 @@ namespace nf9_xna
 			{
 			// States 0 and 1 wait for the animation to end, then run a 1000 ms timer. State 0 then
 			// moves to 2 and state 1 moves to 3.
-			case 0:
-			case 1:
+			case GAME_COMPLETE_STATE_INITIAL_FLASH:
+			case GAME_COMPLETE_STATE_BANNER_FLASH:
 				if (qem.isAnimating(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH))
 				{
 					qem.updateAnim(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH, timeStep);
 					if (!qem.isAnimating(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH))
 					{
-						if (m_gameCompleteState == 0)
+						if (m_gameCompleteState == GAME_COMPLETE_STATE_INITIAL_FLASH)
 						{
-							m_gameCompleteTimer = 1000;
+							m_gameCompleteTimer = GAME_COMPLETE_POST_INITIAL_FLASH_TIME;
 						}
 						else
 						{
-							m_gameCompleteTimer = 1000;
+							m_gameCompleteTimer = GAME_COMPLETE_POST_BANNER_FLASH_TIME;
 						}
 					}
 				}
@@ -52,26 +52,26 @@ namespace nf9_xna
 					m_gameCompleteTimer -= timeStep;
 					if (m_gameCompleteTimer <= 0)
 					{
-						if (m_gameCompleteState == 0)
+						if (m_gameCompleteState == GAME_COMPLETE_STATE_INITIAL_FLASH)
 						{
-							m_gameCompleteState = 2;
+							m_gameCompleteState = GAME_COMPLETE_STATE_BANNER_IN;
 						}
 						else
 						{
 							m_gameCompleteTimer = GAME_COMPLETE_FINAL_DELAY;
-							m_gameCompleteState = 3;
+							m_gameCompleteState = GAME_COMPLETE_STATE_FINAL;
 						}
 					}
 				}
 				break;
 			// Slides mesh 80 left each frame. Its left edge is shifted to 16.16 fixed point so the
 			// speed can be fractional.
-			case 2:
+			case GAME_COMPLETE_STATE_BANNER_IN:
 			{
 				// timeStep << 6 scales milliseconds before the fixed-point multiply. For example,
 				// a 16 ms step gives 1024 times the speed constant, divided by 65536.
 				int bannerSpeed = MathExt.Fmul(GAME_COMPLETE_BANNER_SPEED_F, timeStep << 6);
-				int left = qem.getMeshLeft(80) << 16;
+				int left = qem.getMeshLeft(QuadEffectManager.MESH_GAME_COMPLETE_BANNER) << 16;
 				int newLeft = left - bannerSpeed;
 				// Clamps at 0 so the banner never goes past the left edge. Reaching 0 plays the
 				// animation and enters state 1, which waits for it to finish.
@@ -79,14 +79,14 @@ namespace nf9_xna
 				{
 					newLeft = 0;
 					qem.playAnim(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH, 0);
-					m_gameCompleteState = 1;
+					m_gameCompleteState = GAME_COMPLETE_STATE_BANNER_FLASH;
 				}
-				qem.setMeshPosition(80, newLeft, 16, 9);
+				qem.setMeshPosition(QuadEffectManager.MESH_GAME_COMPLETE_BANNER, newLeft, GAME_COMPLETE_BANNER_TOP, GAME_COMPLETE_BANNER_ANCHOR);
 				break;
 			}
 			// Final state. Once its delay runs out, softkeys are set, because the state entry
 			// skipped setupSoftkeys for STATE_GAME_COMPLETE.
-			case 3:
+			case GAME_COMPLETE_STATE_FINAL:
 				if (m_gameCompleteTimer > 0)
 				{
 					m_gameCompleteTimer -= timeStep;
@@ -103,15 +103,15 @@ namespace nf9_xna
 		{
 			QuadEffectManager qem = m_engine.getQuadEffectManager();
 			qem.render(g);
-			int left = qem.getMeshLeft(80);
-			int top = qem.getMeshTop(80);
+			int left = qem.getMeshLeft(QuadEffectManager.MESH_GAME_COMPLETE_BANNER);
+			int top = qem.getMeshTop(QuadEffectManager.MESH_GAME_COMPLETE_BANNER);
 			// Text is placed relative to the mesh, so it moves with the banner as it slides in.
 			int textX = left + GAME_COMPLETE_TEXT_X;
-			int textY = top + 30;
+			int textY = top + GAME_COMPLETE_TEXT_Y;
 			// The wrapped string is drawn between Begin and End, after the quads, so the text sits
 			// over the banner.
 			g.Begin();
-			m_engine.drawWrappedString(g, 11, textX, textY, 10);
+			m_engine.drawWrappedString(g, GAME_COMPLETE_FONT, textX, textY, 10);
 			g.End();
 			renderCarWindow(g);
 		}
@@ -222,7 +222,7 @@ namespace nf9_xna
 				m_engine.startFadeIn();
 			}
 			m_carSelectOwned = true;
-			m_carGarage.setEnvironment(0);
+			m_carGarage.setEnvironment(SceneMenuGarage.ENV_GARAGE);
 			m_carGarage.loadCar(m_engine.rmsGetActiveCarIndex());
 			if (m_menuGarage == null)
 			{
@@ -310,7 +310,7 @@ namespace nf9_xna
 				break;
 			case 10:
 				m_carSelectOwned = true;
-				m_carGarage.setEnvironment(0);
+				m_carGarage.setEnvironment(SceneMenuGarage.ENV_GARAGE);
 				m_carGarage.driveIn(m_engine.rmsGetActiveCarIndex());
 				showSms(380, 6, 5);
 				m_engine.startFadeIn();
