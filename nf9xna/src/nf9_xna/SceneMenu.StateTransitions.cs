@@ -279,7 +279,7 @@ namespace nf9_xna
 		{
 			m_prevState = m_state;
 			m_state = m_nextState;
-			m_statePhase = 0;
+			m_statePhase = STATE_PHASE_PRE;
 			m_stateTime = 0;
 			switch (m_state)
 			{
@@ -458,7 +458,7 @@ namespace nf9_xna
 		
 		private void stateActive()
 		{
-			m_statePhase = 1;
+			m_statePhase = STATE_PHASE_ACTIVE;
 			m_stateTime = 0;
 		}
 
@@ -466,7 +466,7 @@ namespace nf9_xna
 		{
 			// -1 means no confirm dialog is open. confirm() sets the type and setupSoftkeys checks
 			// it.
-			return !(m_confirmType == -1);
+			return !(m_confirmType == CONFIRM_INVALID);
 		}
 		
 		private void confirm(byte confirmState)
@@ -477,58 +477,58 @@ namespace nf9_xna
 			bool twoButtonDecline = false;
 			switch (confirmState)
 			{
-			case 12:
-				promptId = 375;
+			case CONFIRM_FILESAVEERROR:
+				promptId = IStringConstants.STRING_FILE_SAVE_ERROR;
 				break;
-			case 0:
-				promptId = 91;
+			case CONFIRM_NEWCAREER:
+				promptId = IStringConstants.STRING_CONFIRM_NEWCAREER;
 				break;
-			case 1:
-				promptId = 190;
+			case CONFIRM_RACEAGAIN:
+				promptId = IStringConstants.STRING_RACEAGAIN;
 				break;
-			case 2:
-			case 3:
-			case 4:
-			case 5:
-			case 6:
-				promptId = 92;
+			case CONFIRM_BUYUPGRADE_PERF:
+			case CONFIRM_BUYUPGRADE_BODYKIT:
+			case CONFIRM_BUYUPGRADE_PAINT:
+			case CONFIRM_BUYUPGRADE_SUSHEIGHT:
+			case CONFIRM_BUYUPGRADE_VISUAL:
+				promptId = IStringConstants.STRING_CONFIRM_PURCHASE;
 				break;
-			case 7:
-				promptId = 97;
+			case CONFIRM_NO_MONEY:
+				promptId = IStringConstants.STRING_INSUFFICIENT_MONEY;
 				twoButtonDecline = true;
 				break;
-			case 14:
-				promptId = 504;
+			case CONFIRM_DEMO_ONLY:
+				promptId = IStringConstants.STRING_DEMO_ONLY;
 				twoButtonDecline = true;
 				break;
-			case 8:
-				promptId = 98;
+			case CONFIRM_EXIT:
+				promptId = IStringConstants.STRING_CONFIRMEXIT;
 				break;
-			case 9:
-			case 10:
-				promptId = 92;
+			case CONFIRM_BUYCAR:
+			case CONFIRM_BUY_INITIAL:
+				promptId = IStringConstants.STRING_CONFIRM_PURCHASE;
 				break;
-			case 11:
+			case CONFIRM_SELLCAR:
 				promptId = IStringConstants.STRING_CONFIRM_SELL;
 				break;
-			case 13:
-				promptId = 487;
+			case CONFIRM_CONTINUE:
+				promptId = IStringConstants.STRING_CONFIRM_CONTINUE;
 				break;
-			case 15:
-				promptId = 552;
+			case CONFIRM_SELL_BODYKIT:
+				promptId = IStringConstants.STRING_CONFIRM_SELL_BODYKIT;
 				break;
-			case 16:
-				promptId = 96;
+			case CONFIRM_PLAYTUTORIAL:
+				promptId = IStringConstants.STRING_CONFIRM_TUTORIAL;
 				break;
-			case 17:
-				promptId = 556;
+			case CONFIRM_TRADEIN_CAR:
+				promptId = IStringConstants.STRING_CONFIRM_TRADEIN;
 				break;
 			// Prompt 581 is used when tracking is on, and 582 when it is off.
-			case 18:
-				promptId = 582;
+			case CONFIRM_OPTOUT:
+				promptId = IStringConstants.STRING_SHARING_DISABLED;
 				if (m_engine.getTrackingEnabled())
 				{
-					promptId = 581;
+					promptId = IStringConstants.STRING_SHARING_ENABLED;
 				}
 				break;
 			}
@@ -569,7 +569,7 @@ namespace nf9_xna
 				case 13:
 					break;
 				case 14:
-					if (m_statePhase == 2)
+					if (m_statePhase == STATE_PHASE_POST)
 					{
 						break;
 					}
@@ -590,7 +590,7 @@ namespace nf9_xna
 					rightState = 1;
 					break;
 				case 36:
-					if (m_statePhase != 1)
+					if (m_statePhase != STATE_PHASE_ACTIVE)
 					{
 						break;
 					}
@@ -598,7 +598,7 @@ namespace nf9_xna
 					leftState = 16;
 					break;
 				case 37:
-					if (m_statePhase != 1)
+					if (m_statePhase != STATE_PHASE_ACTIVE)
 					{
 						break;
 					}
