@@ -45,13 +45,13 @@ namespace nf9_xna
 	        AppEngine.setScalex(mesh,6553,6553,6553);
 	        if (animId != -1)
 	        {
-		        Node meshAnimaL = rm.loadM3GNode(meshResId);
-		        AppEngine.helperApplyTexture(meshAnimaL,bgTex);
-		        AppEngine.helperApplyAppearance(meshAnimaL,8);
-		        ((Group)mesh).addChild(meshAnimaL);
+		        Node animatedMesh = rm.loadM3GNode(meshResId);
+		        AppEngine.helperApplyTexture(animatedMesh,bgTex);
+		        AppEngine.helperApplyAppearance(animatedMesh,8);
+		        ((Group)mesh).addChild(animatedMesh);
 
 		        player = engine.getAnimationManager3D().createAnimPlayer3D();
-		        player.setNode(meshAnimaL);
+		        player.setNode(animatedMesh);
 		        player.startAnim(animId,true,true);
 	        }
 
