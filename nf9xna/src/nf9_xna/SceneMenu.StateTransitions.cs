@@ -721,9 +721,8 @@ namespace nf9_xna
 		public bool showPadlock()
 		{
 			bool showPadlock;
-			int nNextState = m_state;
 			// Multiplayer selection never shows a padlock, whatever the lock state.
-			if (nNextState == STATE_MULTIPLAYER_CARSELECT)
+			if (m_state == STATE_MULTIPLAYER_CARSELECT)
 			{
 				return false;
 			}

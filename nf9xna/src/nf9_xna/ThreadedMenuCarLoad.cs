@@ -80,7 +80,7 @@ namespace nf9_xna
 
             // The locked model is used only when the car is locked and the menu state is 23 or 8;
             // a locked car in any other state loads as a regular car.
-            if ( !appEngine.isCarUnlocked( m_carIndex ) && ( state == 23 || state == 8 ) )
+            if ( !appEngine.isCarUnlocked( m_carIndex ) && ( state == SceneMenu.STATE_CAREER_BUY_CAR || state == SceneMenu.STATE_INITIAL_BUY_CAR ) )
             {
                 // for these menu states, load the locked car
                 m_carModel.loadMenuLockedCar( m_carIndex, false, threaded );
