@@ -22,15 +22,15 @@ namespace nf9_xna
 			QuadEffectManager E = m_engine.getQuadEffectManager();
 
 			switch (m_state) {
-			case 14: {
+			case STATE_OPTIONS: {
 				stateTransitionOut(STATE_MAIN_MENU);
 				break;
 			}
-			case 15: {
-				stateTransitionOut(14);
+			case STATE_OPTIONS_SOUND: {
+				stateTransitionOut(STATE_OPTIONS);
 				break;
 			}
-			case 42: {
+			case STATE_MULTIPLAYER_CARSELECT: {
 				stateTransitionOut(STATE_MAIN_MENU);
 				break;
 			}
@@ -39,12 +39,12 @@ namespace nf9_xna
 				stateTransitionOut(STATE_MAIN_MENU);
 				break;
 			}
-			case 8:
-			case 23: {
+			case STATE_INITIAL_BUY_CAR:
+			case STATE_CAREER_BUY_CAR: {
 				// Acts only when no transition is already queued (next state equals current), so
 				// repeated back presses during a transition do nothing.
 				if (m_nextState == m_state) {
-					if (m_state == 8) {
+					if (m_state == STATE_INITIAL_BUY_CAR) {
 						Game1.exitGame = true;
 					} else {
 						stateTransitionFade(STATE_CAREER_GARAGE);
@@ -53,7 +53,7 @@ namespace nf9_xna
 				break;
 			}
 			/// Select New Car
-			case 24:
+			case STATE_CAREER_SELL_CAR:
 			case STATE_CAREER_CHOOSE_CAR: {
 				stateTransitionOut(STATE_CAREER_GARAGE);
 				break;
@@ -79,13 +79,13 @@ namespace nf9_xna
 				break;
 			}
 			/// Tunershop Main Menu
-			case 28: {
+			case STATE_CAREER_TUNERSHOP_TYPEMENU: {
 				stateTransitionOut(STATE_CAREER_TUNERSHOP);
 				break;
 			}
 			/// Tunershop Performance Upgrade Menu
 			case STATE_CAREER_TUNERSHOP_PERFORMANCE: {
-				stateTransitionOut(28);
+				stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
 				break;
 			}
 			case STATE_CAREER_TUNERSHOP_BODYKIT: {
@@ -98,7 +98,7 @@ namespace nf9_xna
 				int curSusHeight = m_engine.rmsGetCurrentCarSusHeight();
 				m_carGarage.getCarModel().setChassisYF(curSusHeight);
 				m_carGarage.getCarModelReflection().setChassisYF(curSusHeight);
-				stateTransitionOut(28);
+				stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
 				break;
 			}
 			case STATE_CAREER_TUNERSHOP_PAINT: {
@@ -106,7 +106,7 @@ namespace nf9_xna
 				// not stay on the car.
 				m_carGarage.getCarModel().setCarColor(m_engine.rmsGetCurrentCarColor());
 				m_carGarage.getCarModelReflection().setCarColor(m_engine.rmsGetCurrentCarColor());
-				stateTransitionOut(28);
+				stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
 				break;
 			}
 			case STATE_CAREER_TUNERSHOP_SPOILER: {
@@ -116,13 +116,13 @@ namespace nf9_xna
 				);
 				m_carGarage.getCarModel().loadSpoiler(curSpoiLevel);
 				m_carGarage.getCarModelReflection().loadSpoiler(curSpoiLevel);
-				stateTransitionOut(28);
+				stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
 				break;
 			}
 			case STATE_CAREER_TUNERSHOP_SUSHEIGHT: {
 				m_carGarage.getCarModel().setChassisYF(m_engine.rmsGetCurrentCarSusHeight());
 				m_carGarage.getCarModelReflection().setChassisYF(m_engine.rmsGetCurrentCarSusHeight());
-				stateTransitionOut(28);
+				stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
 				break;
 			}
 			case STATE_CAREER_TUNERSHOP_VINYLS: {
@@ -131,13 +131,13 @@ namespace nf9_xna
 				);
 				m_carGarage.getCarModel().setVinyls(curVinyl);
 				m_carGarage.getCarModelReflection().setVinyls(curVinyl);
-				stateTransitionOut(28);
+				stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
 				break;
 			}
 			case STATE_CAREER_TUNERSHOP_WHEELS: {
 				m_carGarage.getCarModel().loadWheels(m_engine.rmsGetCurrentCarWheelIndex());
 				m_carGarage.getCarModelReflection().loadWheels(m_engine.rmsGetCurrentCarWheelIndex());
-				stateTransitionOut(28);
+				stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
 				break;
 			}
 
@@ -171,23 +171,23 @@ namespace nf9_xna
 				break;
 			}
 
-			case 17: {
+			case STATE_HELP: {
 				stateTransitionOut(STATE_MAIN_MENU);
 				break;
 			}
-			case 18: {
-				stateTransitionOut(14);
+			case STATE_ABOUT: {
+				stateTransitionOut(STATE_OPTIONS);
 				break;
 			}
 
 			/// About Menu
 			case STATE_ABOUT_MENU: {
-				stateTransitionOut(14);
+				stateTransitionOut(STATE_OPTIONS);
 				break;
 			}
 
-			case 47:
-			case 48: {
+			case STATE_LEADERBOARDS:
+			case STATE_ACHIEVEMENTS: {
 				stateTransitionOut(STATE_MAIN_MENU);
 				break;
 			}
@@ -219,11 +219,11 @@ namespace nf9_xna
 			playSoundNavigate();
 
 			switch (m_state) {
-			case 8:
-			case 23:
-			case 24:
+			case STATE_INITIAL_BUY_CAR:
+			case STATE_CAREER_BUY_CAR:
+			case STATE_CAREER_SELL_CAR:
 			case STATE_CAREER_CHOOSE_CAR:
-			case 42: {
+			case STATE_MULTIPLAYER_CARSELECT: {
 				AppEngine.menuSelectPrev(m_menuCarChoose);
 				int carIndex = AppEngine.menuGetSelectedItem(m_menuCarChoose);
 				setCarPrice((byte) carIndex);
@@ -246,11 +246,11 @@ namespace nf9_xna
 			playSoundNavigate();
 
 			switch (m_state) {
-			case 8:
-			case 23:
-			case 24:
+			case STATE_INITIAL_BUY_CAR:
+			case STATE_CAREER_BUY_CAR:
+			case STATE_CAREER_SELL_CAR:
 			case STATE_CAREER_CHOOSE_CAR:
-			case 42: {
+			case STATE_MULTIPLAYER_CARSELECT: {
 				AppEngine.menuSelectNext(m_menuCarChoose);
 				int carIndex = AppEngine.menuGetSelectedItem(m_menuCarChoose);
 				setCarPrice((byte) carIndex);
@@ -337,7 +337,7 @@ namespace nf9_xna
 						m_engine.rmsSetCurrentCarSusHeight(curSusHeight);
 						m_engine.saveRMSGameData();
 
-						stateTransitionOut(28);
+						stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
 					}
 					break;
 				}
@@ -357,7 +357,7 @@ namespace nf9_xna
 						m_engine.rmsSetCurrentCarColor(m_tunershopLastValue);
 						m_engine.saveRMSGameData();
 
-						stateTransitionOut(28);
+						stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
 					}
 					break;
 				}
@@ -374,7 +374,7 @@ namespace nf9_xna
 						m_engine.rmsSetCurrentCarSusHeight(m_tunershopLastValue);
 						m_engine.saveRMSGameData();
 
-						stateTransitionOut(28);
+						stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
 					}
 					break;
 				}
@@ -391,7 +391,7 @@ namespace nf9_xna
 						setPlayerCashString();
 						m_engine.saveRMSGameData();
 
-						stateTransitionOut(28);
+						stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
 					}
 					break;
 				}
@@ -423,7 +423,7 @@ namespace nf9_xna
 						if (m_confirmType == CONFIRM_PURCHASE_CAR) {
 							stateTransitionOut(STATE_CAREER_GARAGE);
 						} else {
-							stateTransitionOut(10);
+							stateTransitionOut(STATE_SAFEHOUSE_INTRO);
 						}
 					}
 					break;
@@ -481,7 +481,7 @@ namespace nf9_xna
 						m_engine.rmsSetCurrentCarSusHeight(curSusHeight);
 						m_engine.saveRMSGameData();
 
-						stateTransitionOut(28);
+						stateTransitionOut(STATE_CAREER_TUNERSHOP_TYPEMENU);
 					}
 					break;
 				}
@@ -566,13 +566,13 @@ namespace nf9_xna
 		{
 			switch (m_state) {
 			case STATE_MAIN_MENU:
-			case 14:
-			case 15:
+			case STATE_OPTIONS:
+			case STATE_OPTIONS_SOUND:
 			case STATE_CAREER_GARAGE:
-			case 24:
+			case STATE_CAREER_SELL_CAR:
 			case STATE_CAREER_CHOOSE_CAR:
 			case STATE_CAREER_TUNERSHOP:
-			case 28:
+			case STATE_CAREER_TUNERSHOP_TYPEMENU:
 			case STATE_CAREER_TUNERSHOP_PERFORMANCE:
 			case STATE_CAREER_TUNERSHOP_BODYKIT:
 			case STATE_CAREER_TUNERSHOP_PAINT:
@@ -582,8 +582,8 @@ namespace nf9_xna
 			case STATE_CAREER_TUNERSHOP_WHEELS: {
 				return !inStateTransition();
 			}
-			case 8:
-			case 23: {
+			case STATE_INITIAL_BUY_CAR:
+			case STATE_CAREER_BUY_CAR: {
 				bool transitioning = inStateTransition();
 				int carIndex = AppEngine.menuGetSelectedItem(m_menuCarBuy);
 				bool carUnlocked = m_engine.isCarUnlocked(carIndex);
