@@ -1103,7 +1103,7 @@ namespace nf9_xna
 			E.setGroupVisible(GROUP_MAP_BUTTONS, true);
 			E.setGroupVisible(QuadEffectManager.GROUP_MAP, true);
 			initMapScreen();
-			m_engine.setRaceParameters(2);
+			m_engine.setRaceParameters(AppEngine.RACE_TYPE_CAREER);
 			if (m_prevState == STATE_MAIN_MENU) {
 				cameraMoveToFixedPoint(CAM_STATE_GARAGE_TO_MAP, false);
 				mm.playMedia(MediaManager.GROUP_MENU, 9, 100);

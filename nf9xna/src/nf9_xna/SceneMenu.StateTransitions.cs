@@ -182,7 +182,7 @@ namespace nf9_xna
 			{
 				return;
 			}
-			if (m_state == STATE_CAREER_CHOOSE_CAR || m_state == 24)
+			if (m_state == STATE_CAREER_CHOOSE_CAR || m_state == STATE_CAREER_SELL_CAR)
 			{
 				initMenuCarSelect();
 				return;
@@ -217,7 +217,7 @@ namespace nf9_xna
 		{
 			// Coming back from buying (23 or 8) fades in and snaps the camera. Other entries
 			// rotate the camera smoothly.
-			if (m_prevState == STATE_CAREER_BUY_CAR || m_prevState == 8)
+			if (m_prevState == STATE_CAREER_BUY_CAR || m_prevState == STATE_INITIAL_BUY_CAR)
 			{
 				m_engine.startFadeIn();
 			}
@@ -247,7 +247,7 @@ namespace nf9_xna
 			int y = m_engine.getHeight() - 40;
 			m_engine.initIconMenu(ref m_menuGarage, ref m_menuGarageIcons, y);
 			m_engine.initTitle(84, 176);
-			bool snap = m_prevState == STATE_CAREER_BUY_CAR || m_prevState == 8;
+			bool snap = m_prevState == STATE_CAREER_BUY_CAR || m_prevState == STATE_INITIAL_BUY_CAR;
 			cameraRotate(snap, ROTATE_FROM_HEIGHT_TUNERSHOP, ROTATE_AT_HEIGHT_TUNERSHOP, 65536);
 		}
 		
@@ -406,7 +406,7 @@ namespace nf9_xna
 			case 26:
 				// The car to view comes from the car-select menu only when entering from
 				// choose-car or state 24. Otherwise the last m_viewCarIdx is kept.
-				if (m_prevState == STATE_CAREER_CHOOSE_CAR || m_prevState == 24)
+				if (m_prevState == STATE_CAREER_CHOOSE_CAR || m_prevState == STATE_CAREER_SELL_CAR)
 				{
 					m_viewCarIdx = AppEngine.menuGetSelectedItem(m_menuCarSelect);
 				}
@@ -748,17 +748,17 @@ namespace nf9_xna
 			{
 				switch (raceType)
 				{
-				case 0:
+				case AppEngine.RACE_TYPE_TUTORIAL:
 					m_engine.onTutorialStart();
 					// The tutorial always uses car 17 in sector 4, event 0.
 					m_engine.rmsSetActiveCarIndex(17);
 					m_engine.setCurrentRaceSectorIndex(4);
 					m_engine.setCurrentRaceEventIndex(0);
 					break;
-				case 1:
+				case AppEngine.RACE_TYPE_QUICK:
 					m_engine.setRandomCurrentRaceEvent();
 					break;
-				case 3:
+				case AppEngine.RACE_TYPE_MULTIPLAYER:
 					// Restarts the network link and sends this car's setup, then waits in the
 					// multiplayer state without loading a track.
 					UDP.shutMeDown();
@@ -781,7 +781,7 @@ namespace nf9_xna
 				m_engine.saveRMSGameData();
 			}
 			// Multiplayer restarts load the track but wait for peers instead of starting the game.
-			if (raceType == 3)
+			if (raceType == AppEngine.RACE_TYPE_MULTIPLAYER)
 			{
 				m_state = STATE_MULTIPLAYER_WAIT;
 				return;
@@ -809,7 +809,7 @@ namespace nf9_xna
 			int level = group.carLevelArray[playerCarIndex];
 			int numLevels = group.itemArray.Length;
 			// For upgrade type 1, any group other than 0 always counts as having levels left.
-			if (m_tunershopUpgradeType == 1 && selectedIndex != 0)
+			if (m_tunershopUpgradeType == TUNERSHOP_GROUP_STYLE && selectedIndex != 0)
 			{
 				return true;
 			}
@@ -1403,7 +1403,7 @@ namespace nf9_xna
 			m_sectorSelectedEventIndex[secIndex] = evtIndex;
 			resetEventSelectTrackDisplay();
 			setEventSelectWindowValues();
-			m_engine.getMediaManager().playMedia(1, 4, 100);
+			m_engine.getMediaManager().playMedia(MediaManager.GROUP_MENU, 4, 100);
 		}
 
 		/// <summary>
