@@ -11,9 +11,9 @@ namespace nf9_xna
 			QuadEffectManager qem = m_engine.getQuadEffectManager();
 			m_carGarage.getCarModel().setVisibilityShadow(true);
 			m_carGarage.getCarModelReflection().getRenderGroup().setRenderingEnable(true);
-			m_carGarage.setEnvironment(0);
-			qem.setGroupVisible(12, false);
-			qem.freeQuads(12);
+			m_carGarage.setEnvironment(SceneMenuGarage.ENV_GARAGE);
+			qem.setGroupVisible(QuadEffectManager.GROUP_GAME_COMPLETE, false);
+			qem.freeQuads(QuadEffectManager.GROUP_GAME_COMPLETE);
 		}
 		
 		private void updateGameComplete(int timeStep)
@@ -28,20 +28,20 @@ namespace nf9_xna
 			{
 			// States 0 and 1 wait for the animation to end, then run a 1000 ms timer. State 0 then
 			// moves to 2 and state 1 moves to 3.
-			case 0:
-			case 1:
-				if (qem.isAnimating(STATE_CAREER_TUNERSHOP_VINYLS))
+			case GAME_COMPLETE_STATE_INITIAL_FLASH:
+			case GAME_COMPLETE_STATE_BANNER_FLASH:
+				if (qem.isAnimating(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH))
 				{
-					qem.updateAnim(STATE_CAREER_TUNERSHOP_VINYLS, timeStep);
-					if (!qem.isAnimating(STATE_CAREER_TUNERSHOP_VINYLS))
+					qem.updateAnim(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH, timeStep);
+					if (!qem.isAnimating(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH))
 					{
-						if (m_gameCompleteState == 0)
+						if (m_gameCompleteState == GAME_COMPLETE_STATE_INITIAL_FLASH)
 						{
-							m_gameCompleteTimer = 1000;
+							m_gameCompleteTimer = GAME_COMPLETE_POST_INITIAL_FLASH_TIME;
 						}
 						else
 						{
-							m_gameCompleteTimer = 1000;
+							m_gameCompleteTimer = GAME_COMPLETE_POST_BANNER_FLASH_TIME;
 						}
 					}
 				}
@@ -52,41 +52,41 @@ namespace nf9_xna
 					m_gameCompleteTimer -= timeStep;
 					if (m_gameCompleteTimer <= 0)
 					{
-						if (m_gameCompleteState == 0)
+						if (m_gameCompleteState == GAME_COMPLETE_STATE_INITIAL_FLASH)
 						{
-							m_gameCompleteState = 2;
+							m_gameCompleteState = GAME_COMPLETE_STATE_BANNER_IN;
 						}
 						else
 						{
 							m_gameCompleteTimer = GAME_COMPLETE_FINAL_DELAY;
-							m_gameCompleteState = 3;
+							m_gameCompleteState = GAME_COMPLETE_STATE_FINAL;
 						}
 					}
 				}
 				break;
 			// Slides mesh 80 left each frame. Its left edge is shifted to 16.16 fixed point so the
 			// speed can be fractional.
-			case 2:
+			case GAME_COMPLETE_STATE_BANNER_IN:
 			{
 				// timeStep << 6 scales milliseconds before the fixed-point multiply. For example,
 				// a 16 ms step gives 1024 times the speed constant, divided by 65536.
 				int bannerSpeed = MathExt.Fmul(GAME_COMPLETE_BANNER_SPEED_F, timeStep << 6);
-				int left = qem.getMeshLeft(80) << 16;
+				int left = qem.getMeshLeft(QuadEffectManager.MESH_GAME_COMPLETE_BANNER) << 16;
 				int newLeft = left - bannerSpeed;
 				// Clamps at 0 so the banner never goes past the left edge. Reaching 0 plays the
 				// animation and enters state 1, which waits for it to finish.
 				if (newLeft < 0)
 				{
 					newLeft = 0;
-					qem.playAnim(STATE_CAREER_TUNERSHOP_VINYLS, 0);
-					m_gameCompleteState = 1;
+					qem.playAnim(QuadEffectManager.ANIM_GAME_COMPLETE_FLASH, 0);
+					m_gameCompleteState = GAME_COMPLETE_STATE_BANNER_FLASH;
 				}
-				qem.setMeshPosition(80, newLeft, 16, 9);
+				qem.setMeshPosition(QuadEffectManager.MESH_GAME_COMPLETE_BANNER, newLeft, GAME_COMPLETE_BANNER_TOP, GAME_COMPLETE_BANNER_ANCHOR);
 				break;
 			}
 			// Final state. Once its delay runs out, softkeys are set, because the state entry
 			// skipped setupSoftkeys for STATE_GAME_COMPLETE.
-			case 3:
+			case GAME_COMPLETE_STATE_FINAL:
 				if (m_gameCompleteTimer > 0)
 				{
 					m_gameCompleteTimer -= timeStep;
@@ -103,15 +103,15 @@ namespace nf9_xna
 		{
 			QuadEffectManager qem = m_engine.getQuadEffectManager();
 			qem.render(g);
-			int left = qem.getMeshLeft(80);
-			int top = qem.getMeshTop(80);
+			int left = qem.getMeshLeft(QuadEffectManager.MESH_GAME_COMPLETE_BANNER);
+			int top = qem.getMeshTop(QuadEffectManager.MESH_GAME_COMPLETE_BANNER);
 			// Text is placed relative to the mesh, so it moves with the banner as it slides in.
 			int textX = left + GAME_COMPLETE_TEXT_X;
-			int textY = top + 30;
+			int textY = top + GAME_COMPLETE_TEXT_Y;
 			// The wrapped string is drawn between Begin and End, after the quads, so the text sits
 			// over the banner.
 			g.Begin();
-			m_engine.drawWrappedString(g, 11, textX, textY, 10);
+			m_engine.drawWrappedString(g, GAME_COMPLETE_FONT, textX, textY, 10);
 			g.End();
 			renderCarWindow(g);
 		}
@@ -159,7 +159,7 @@ namespace nf9_xna
 		
 		private void initStateAbout()
 		{
-			m_engine.initWindowMultiPageText(28, 176, STATE_CAREER_TUNERSHOP_PERFORMANCE);
+			m_engine.initWindowMultiPageText(IStringConstants.STRING_ABOUT, IStringConstants.STRING_NULL, IStringConstants.STRING_ABOUTTEXT);
 			m_engine.initTitle(28, 181);
 		}
 		
@@ -182,7 +182,7 @@ namespace nf9_xna
 			{
 				return;
 			}
-			if (m_state == STATE_CAREER_CHOOSE_CAR || m_state == 24)
+			if (m_state == STATE_CAREER_CHOOSE_CAR || m_state == STATE_CAREER_SELL_CAR)
 			{
 				initMenuCarSelect();
 				return;
@@ -217,12 +217,12 @@ namespace nf9_xna
 		{
 			// Coming back from buying (23 or 8) fades in and snaps the camera. Other entries
 			// rotate the camera smoothly.
-			if (m_prevState == STATE_CAREER_BUY_CAR || m_prevState == 8)
+			if (m_prevState == STATE_CAREER_BUY_CAR || m_prevState == STATE_INITIAL_BUY_CAR)
 			{
 				m_engine.startFadeIn();
 			}
 			m_carSelectOwned = true;
-			m_carGarage.setEnvironment(0);
+			m_carGarage.setEnvironment(SceneMenuGarage.ENV_GARAGE);
 			m_carGarage.loadCar(m_engine.rmsGetActiveCarIndex());
 			if (m_menuGarage == null)
 			{
@@ -237,7 +237,7 @@ namespace nf9_xna
 			// only when more than one car is owned.
 			if (m_engine.getNumCarsBuyable() - m_engine.getCareerNumCarsOwned() > 0)
 			{
-				AppEngine.menuAppendItem(m_menuGarage, STATE_CAREER_BOSSBEATEN, m_menuGarageIcons, 187);
+				AppEngine.menuAppendItem(m_menuGarage, IStringConstants.STRING_BUYCAR, m_menuGarageIcons, 187);
 			}
 			if (m_engine.getCareerNumCarsOwned() > 1)
 			{
@@ -247,7 +247,7 @@ namespace nf9_xna
 			int y = m_engine.getHeight() - 40;
 			m_engine.initIconMenu(ref m_menuGarage, ref m_menuGarageIcons, y);
 			m_engine.initTitle(84, 176);
-			bool snap = m_prevState == STATE_CAREER_BUY_CAR || m_prevState == 8;
+			bool snap = m_prevState == STATE_CAREER_BUY_CAR || m_prevState == STATE_INITIAL_BUY_CAR;
 			cameraRotate(snap, ROTATE_FROM_HEIGHT_TUNERSHOP, ROTATE_AT_HEIGHT_TUNERSHOP, 65536);
 		}
 		
@@ -263,12 +263,12 @@ namespace nf9_xna
 			}
 			bool carUnlocked = m_engine.isCarUnlocked(m_carGarage.getCarIndex()) && !m_noMoreCarsToPurchase;
 			m_engine.initCarMenu(ref m_menuCarBuy, carUnlocked);
-			m_engine.initTitle(STATE_CAREER_BOSSBEATEN, 84);
+			m_engine.initTitle(IStringConstants.STRING_BUYCAR, 84);
 			setPlayerCashString();
 			QuadEffectManager qem = m_engine.getQuadEffectManager();
-			qem.setGroupVisible(STATE_PURCHASE_FULL_VERSION, true);
+			qem.setGroupVisible(QuadEffectManager.GROUP_CAR_COST_BACKING, true);
 			qem.playAnim(93, 0);
-			qem.playAnimTo(STATE_CAREER_EVENTSELECTPLAYMOVIE, (showPadlock() ? 1 : 0));
+			qem.playAnimTo(QuadEffectManager.ANIM_CAR_LOCKED_ICON_FADE_IN, (showPadlock() ? 1 : 0));
 		}
 
 		/// <summary>
@@ -279,7 +279,7 @@ namespace nf9_xna
 		{
 			m_prevState = m_state;
 			m_state = m_nextState;
-			m_statePhase = 0;
+			m_statePhase = STATE_PHASE_PRE;
 			m_stateTime = 0;
 			switch (m_state)
 			{
@@ -310,7 +310,7 @@ namespace nf9_xna
 				break;
 			case 10:
 				m_carSelectOwned = true;
-				m_carGarage.setEnvironment(0);
+				m_carGarage.setEnvironment(SceneMenuGarage.ENV_GARAGE);
 				m_carGarage.driveIn(m_engine.rmsGetActiveCarIndex());
 				showSms(380, 6, 5);
 				m_engine.startFadeIn();
@@ -365,7 +365,7 @@ namespace nf9_xna
 				m_engine.initTitle(499, 84);
 				{
 					QuadEffectManager qem = m_engine.getQuadEffectManager();
-					qem.setGroupVisible(STATE_PURCHASE_FULL_VERSION, true);
+					qem.setGroupVisible(QuadEffectManager.GROUP_CAR_COST_BACKING, true);
 					qem.playAnim(93, 0);
 				}
 				setPlayerCashString();
@@ -406,7 +406,7 @@ namespace nf9_xna
 			case 26:
 				// The car to view comes from the car-select menu only when entering from
 				// choose-car or state 24. Otherwise the last m_viewCarIdx is kept.
-				if (m_prevState == STATE_CAREER_CHOOSE_CAR || m_prevState == 24)
+				if (m_prevState == STATE_CAREER_CHOOSE_CAR || m_prevState == STATE_CAREER_SELL_CAR)
 				{
 					m_viewCarIdx = AppEngine.menuGetSelectedItem(m_menuCarSelect);
 				}
@@ -458,7 +458,7 @@ namespace nf9_xna
 		
 		private void stateActive()
 		{
-			m_statePhase = 1;
+			m_statePhase = STATE_PHASE_ACTIVE;
 			m_stateTime = 0;
 		}
 
@@ -466,7 +466,7 @@ namespace nf9_xna
 		{
 			// -1 means no confirm dialog is open. confirm() sets the type and setupSoftkeys checks
 			// it.
-			return !(m_confirmType == -1);
+			return !(m_confirmType == CONFIRM_INVALID);
 		}
 		
 		private void confirm(byte confirmState)
@@ -477,58 +477,58 @@ namespace nf9_xna
 			bool twoButtonDecline = false;
 			switch (confirmState)
 			{
-			case 12:
-				promptId = 375;
+			case CONFIRM_FILESAVEERROR:
+				promptId = IStringConstants.STRING_FILE_SAVE_ERROR;
 				break;
-			case 0:
-				promptId = 91;
+			case CONFIRM_NEWCAREER:
+				promptId = IStringConstants.STRING_CONFIRM_NEWCAREER;
 				break;
-			case 1:
-				promptId = 190;
+			case CONFIRM_RACEAGAIN:
+				promptId = IStringConstants.STRING_RACEAGAIN;
 				break;
-			case 2:
-			case 3:
-			case 4:
-			case 5:
-			case 6:
-				promptId = 92;
+			case CONFIRM_BUYUPGRADE_PERF:
+			case CONFIRM_BUYUPGRADE_BODYKIT:
+			case CONFIRM_BUYUPGRADE_PAINT:
+			case CONFIRM_BUYUPGRADE_SUSHEIGHT:
+			case CONFIRM_BUYUPGRADE_VISUAL:
+				promptId = IStringConstants.STRING_CONFIRM_PURCHASE;
 				break;
-			case 7:
-				promptId = 97;
+			case CONFIRM_NO_MONEY:
+				promptId = IStringConstants.STRING_INSUFFICIENT_MONEY;
 				twoButtonDecline = true;
 				break;
-			case 14:
-				promptId = 504;
+			case CONFIRM_DEMO_ONLY:
+				promptId = IStringConstants.STRING_DEMO_ONLY;
 				twoButtonDecline = true;
 				break;
-			case 8:
-				promptId = 98;
+			case CONFIRM_EXIT:
+				promptId = IStringConstants.STRING_CONFIRMEXIT;
 				break;
-			case 9:
-			case 10:
-				promptId = 92;
+			case CONFIRM_BUYCAR:
+			case CONFIRM_BUY_INITIAL:
+				promptId = IStringConstants.STRING_CONFIRM_PURCHASE;
 				break;
-			case 11:
-				promptId = PURCHASE_SFX_DELAY;
+			case CONFIRM_SELLCAR:
+				promptId = IStringConstants.STRING_CONFIRM_SELL;
 				break;
-			case 13:
-				promptId = 487;
+			case CONFIRM_CONTINUE:
+				promptId = IStringConstants.STRING_CONFIRM_CONTINUE;
 				break;
-			case 15:
-				promptId = 552;
+			case CONFIRM_SELL_BODYKIT:
+				promptId = IStringConstants.STRING_CONFIRM_SELL_BODYKIT;
 				break;
-			case 16:
-				promptId = 96;
+			case CONFIRM_PLAYTUTORIAL:
+				promptId = IStringConstants.STRING_CONFIRM_TUTORIAL;
 				break;
-			case 17:
-				promptId = 556;
+			case CONFIRM_TRADEIN_CAR:
+				promptId = IStringConstants.STRING_CONFIRM_TRADEIN;
 				break;
 			// Prompt 581 is used when tracking is on, and 582 when it is off.
-			case 18:
-				promptId = 582;
+			case CONFIRM_OPTOUT:
+				promptId = IStringConstants.STRING_SHARING_DISABLED;
 				if (m_engine.getTrackingEnabled())
 				{
-					promptId = 581;
+					promptId = IStringConstants.STRING_SHARING_ENABLED;
 				}
 				break;
 			}
@@ -569,7 +569,7 @@ namespace nf9_xna
 				case 13:
 					break;
 				case 14:
-					if (m_statePhase == 2)
+					if (m_statePhase == STATE_PHASE_POST)
 					{
 						break;
 					}
@@ -590,7 +590,7 @@ namespace nf9_xna
 					rightState = 1;
 					break;
 				case 36:
-					if (m_statePhase != 1)
+					if (m_statePhase != STATE_PHASE_ACTIVE)
 					{
 						break;
 					}
@@ -598,7 +598,7 @@ namespace nf9_xna
 					leftState = 16;
 					break;
 				case 37:
-					if (m_statePhase != 1)
+					if (m_statePhase != STATE_PHASE_ACTIVE)
 					{
 						break;
 					}
@@ -715,15 +715,14 @@ namespace nf9_xna
 			{
 				updateCamera(timeStep);
 			}
-			qem.updateAnim(STATE_CAREER_EVENTSELECTPLAYMOVIE, timeStep);
+			qem.updateAnim(QuadEffectManager.ANIM_CAR_LOCKED_ICON_FADE_IN, timeStep);
 		}
 		
 		public bool showPadlock()
 		{
 			bool showPadlock;
-			int nNextState = m_state;
 			// Multiplayer selection never shows a padlock, whatever the lock state.
-			if (nNextState == STATE_MULTIPLAYER_CARSELECT)
+			if (m_state == STATE_MULTIPLAYER_CARSELECT)
 			{
 				return false;
 			}
@@ -749,17 +748,17 @@ namespace nf9_xna
 			{
 				switch (raceType)
 				{
-				case 0:
+				case AppEngine.RACE_TYPE_TUTORIAL:
 					m_engine.onTutorialStart();
 					// The tutorial always uses car 17 in sector 4, event 0.
 					m_engine.rmsSetActiveCarIndex(17);
 					m_engine.setCurrentRaceSectorIndex(4);
 					m_engine.setCurrentRaceEventIndex(0);
 					break;
-				case 1:
+				case AppEngine.RACE_TYPE_QUICK:
 					m_engine.setRandomCurrentRaceEvent();
 					break;
-				case 3:
+				case AppEngine.RACE_TYPE_MULTIPLAYER:
 					// Restarts the network link and sends this car's setup, then waits in the
 					// multiplayer state without loading a track.
 					UDP.shutMeDown();
@@ -782,7 +781,7 @@ namespace nf9_xna
 				m_engine.saveRMSGameData();
 			}
 			// Multiplayer restarts load the track but wait for peers instead of starting the game.
-			if (raceType == 3)
+			if (raceType == AppEngine.RACE_TYPE_MULTIPLAYER)
 			{
 				m_state = STATE_MULTIPLAYER_WAIT;
 				return;
@@ -810,7 +809,7 @@ namespace nf9_xna
 			int level = group.carLevelArray[playerCarIndex];
 			int numLevels = group.itemArray.Length;
 			// For upgrade type 1, any group other than 0 always counts as having levels left.
-			if (m_tunershopUpgradeType == 1 && selectedIndex != 0)
+			if (m_tunershopUpgradeType == TUNERSHOP_GROUP_STYLE && selectedIndex != 0)
 			{
 				return true;
 			}
@@ -844,7 +843,7 @@ namespace nf9_xna
 		/// <summary>
 		/// Camera heights are 16.16 fixed point. For example, 16384 is 0.25 and 3276 is about 0.05.
 		/// </summary>
-		private static readonly int ROTATE_FROM_HEIGHT_TUNERSHOP = CARCAM_NEARCLIP;
+		private static readonly int ROTATE_FROM_HEIGHT_TUNERSHOP = 19660;
 		private static readonly int ROTATE_AT_HEIGHT_TUNERSHOP = 3276;
 		private static readonly int ROTATE_FROM_HEIGHT_TUNERSHOP_VISUALS_MENU = 13107;
 		private static readonly int ROTATE_AT_HEIGHT_TUNERSHOP_VISUALS_MENU = 5242;
@@ -855,8 +854,8 @@ namespace nf9_xna
 		private static readonly int[] CAR_STAT_ORIENTATION_MESH = new int[2]{92,125};
 		private static readonly int[][] CAR_STAT_BAR_GROUPS = new int[][]
 		{
-			new int[]{STATE_CAREER_CHOOSE_CAR, STATE_CAREER_VIEW_CAR, STATE_CAREER_TUNERSHOP, 28},
-			new int[]{STATE_CAREER_TUNERSHOP_PERFORMANCE, 30, STATE_CAREER_TUNERSHOP_PAINTJOB, 32}
+			new int[]{25, 26, 27, 28},
+			new int[]{29, 30, 31, 32}
 		};
 		private static readonly int[][][] CAR_STAT_BAR_ANIMS;
 		private static readonly int[][] CARCAMERA_ANIMS;
@@ -870,15 +869,15 @@ namespace nf9_xna
 			{
 				new int[][]
 				{
-					new int[]{STATE_CAREER_BOSSBEATEN, 40, STATE_START_GAME, -1, -1},
-					new int[]{STATE_MULTIPLAYER_CARSELECT, STATE_MULTIPLAYER_WAIT, STATE_UPSELL, -1, -1},
-					new int[]{STATE_LEADERBOARD, STATE_GAME_COMPLETE, STATE_LEADERBOARDS, -1, -1},
-					new int[]{STATE_ACHIEVEMENTS, STATE_PURCHASE_FULL_VERSION, MENU_SCROLL_SPEED, -1, -1}
+					new int[]{39, 40, 41, -1, -1},
+					new int[]{42, 43, 44, -1, -1},
+					new int[]{45, 46, 47, -1, -1},
+					new int[]{48, 49, 50, -1, -1}
 				},
 				new int[][]
 				{
 					new int[]{52, 53, 54, 55, 56},
-					new int[]{57, 58, 59, MARGIN_STATBAR_WIDTH, 61},
+					new int[]{57, 58, 59, 60, 61},
 					new int[]{62, 63, 64, 65, 66},
 					new int[]{67, 68, 69, 70, 71}
 				}
@@ -887,7 +886,7 @@ namespace nf9_xna
 			// helperCreateLookAtTransform call above, from point then target point.
 			CARCAMERA_ANIMS = new int[][]
 			{
-				new int[]{-52428, CARCAM_NEARCLIP, 42598, 13107, 9830, 3276},
+				new int[]{-52428, 19660, 42598, 13107, 9830, 3276},
 				new int[]{-68812, 13107, 0, 0, 6553, 0},
 				new int[]{50135, 20971, 27852, 98304, 20971, 27852},
 				new int[]{-6553, 13107, 58982, 13107, 6553, 0},
@@ -1404,7 +1403,7 @@ namespace nf9_xna
 			m_sectorSelectedEventIndex[secIndex] = evtIndex;
 			resetEventSelectTrackDisplay();
 			setEventSelectWindowValues();
-			m_engine.getMediaManager().playMedia(1, 4, 100);
+			m_engine.getMediaManager().playMedia(MediaManager.GROUP_MENU, 4, 100);
 		}
 
 		/// <summary>
