@@ -24,53 +24,53 @@ namespace nf9_xna
 			// this, a reload would chain onto the previous track.
 			m_trackRailSpline.clear();
 
-			Image2D[] array = null;
+			Image2D[] textures = null;
 			// Only these five environment IDs get preloaded textures; any other ID passes a null
 			// texture array to loadM3GFile.
 			switch (environmentID)
 			{
 			case 38:
 				{
-					array = new Image2D[LOAD_TRACK_ARRAYS[0].Length];
+					textures = new Image2D[LOAD_TRACK_ARRAYS[0].Length];
 					for (int i = 0; i < LOAD_TRACK_ARRAYS[0].Length; i++)
 					{
-						array[i] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[0][i], 0);
+						textures[i] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[0][i], 0);
 					}
 					break;
 				}
 			case 42:
 				{
-					array = new Image2D[LOAD_TRACK_ARRAYS[1].Length];
+					textures = new Image2D[LOAD_TRACK_ARRAYS[1].Length];
 					for (int j = 0; j < LOAD_TRACK_ARRAYS[1].Length; j++)
 					{
-						array[j] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[1][j], 0);
+						textures[j] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[1][j], 0);
 					}
 					break;
 				}
 			case 59:
 				{
-					array = new Image2D[LOAD_TRACK_ARRAYS[2].Length];
+					textures = new Image2D[LOAD_TRACK_ARRAYS[2].Length];
 					for (int k = 0; k < LOAD_TRACK_ARRAYS[2].Length; k++)
 					{
-						array[k] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[2][k], 0);
+						textures[k] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[2][k], 0);
 					}
 					break;
 				}
 			case 60:
 				{
-					array = new Image2D[LOAD_TRACK_ARRAYS[3].Length];
+					textures = new Image2D[LOAD_TRACK_ARRAYS[3].Length];
 					for (int l = 0; l < LOAD_TRACK_ARRAYS[3].Length; l++)
 					{
-						array[l] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[3][l], 0);
+						textures[l] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[3][l], 0);
 					}
 					break;
 				}
 			case 65:
 				{
-					array = new Image2D[LOAD_TRACK_ARRAYS[4].Length];
+					textures = new Image2D[LOAD_TRACK_ARRAYS[4].Length];
 					for (int m = 0; m < LOAD_TRACK_ARRAYS[4].Length; m++)
 					{
-						array[m] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[4][m], 0);
+						textures[m] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[4][m], 0);
 					}
 					break;
 				}
@@ -78,16 +78,16 @@ namespace nf9_xna
 
 			// The texture array is only needed while the M3G file resolves its images, so it is
 			// dropped straight after.
-			Object3D[] array2 = resourceManager.loadM3GFile(environmentID, array);
-			array = null;
+			Object3D[] loadedObjects = resourceManager.loadM3GFile(environmentID, textures);
+			textures = null;
 			World world = null;
 			// The first Object3D that casts to World is used. If none is found, world stays null
 			// and the first section mesh lookup below throws.
-			if (array2 != null)
+			if (loadedObjects != null)
 			{
-				for (int n = 0; n < array2.Length; n++)
+				for (int n = 0; n < loadedObjects.Length; n++)
 				{
-					world = World.m3g_cast(array2[n]);
+					world = World.m3g_cast(loadedObjects[n]);
 					if (world != null)
 					{
 						break;
@@ -97,104 +97,103 @@ namespace nf9_xna
 
 			InputStream stream = ResourceManager.loadBinaryFile(resID);
 			DataInputStream dataInputStream = new DataInputStream(stream);
-			int[] array3 = s_tempInt4_1;
-			int[][] array4 = s_tempInt4x4;
+			int[] tempPoint = s_tempInt4_1;
+			int[][] boxCorners = s_tempInt4x4;
 			// Per section the file holds two floats for X and Z, two shorts for rotation and
 			// flags, one unsigned short for the section type, and then a count-prefixed list of
 			// meshes.
 			m_numTrackSections = (byte)dataInputStream.readUnsignedByte();
 			m_trackGroup = new Group();
-			m_trackSectionGroups = new Group[(int)m_numTrackSections];
+			m_trackSectionGroups = new Group[m_numTrackSections];
 			m_world.addChild(m_trackGroup);
-			m_trackBoundingBoxes = new BoundingRectangle[(int)m_numTrackSections];
-			Transform s_tempTransform = SceneGame.s_tempTransform;
-			for (int num = 0; num < (int)m_numTrackSections; num++)
+			m_trackBoundingBoxes = new BoundingRectangle[m_numTrackSections];
+			Transform sectionTransform = SceneGame.s_tempTransform;
+			for (int section = 0; section < m_numTrackSections; section++)
 			{
-				float num2 = dataInputStream.readFloat();
-				float num3 = dataInputStream.readFloat();
-				int num4 = (int)dataInputStream.readShort();
-				int num5 = (int)dataInputStream.readShort();
-				int num6 = 0;
+				float sectionX = dataInputStream.readFloat();
+				float sectionZ = dataInputStream.readFloat();
+				int rotationDegrees = dataInputStream.readShort();
+				int sectionFlags = dataInputStream.readShort();
+				int lightingFlags = 0;
 				// Bit 0 of the section flags mirrors the section. The mirror is applied as a
 				// negative X scale and also negates the spline node values below.
-				bool flag = (num5 & 1) != 0;
+				bool mirrored = (sectionFlags & 1) != 0;
 				// id is the section type after remapping through the lookup table. It selects the
 				// spline nodes and bounding box used further down.
 				int id = ResourceManager.TRACK_SECTION_LOOKUPS[dataInputStream.readUnsignedShort()];
-				midp.System.println("section" + num + ": " + num2 / 65536f + ", " + num3 / 65536f + " rot=" + num4);
-				s_tempTransform.setIdentity();
-				s_tempTransform.postTranslate(num2, 0f, num3);
-				if (flag)
+				midp.System.println("section" + section + ": " + sectionX / 65536f + ", " + sectionZ / 65536f + " rot=" + rotationDegrees);
+				sectionTransform.setIdentity();
+				sectionTransform.postTranslate(sectionX, 0f, sectionZ);
+				if (mirrored)
 				{
 					// Scale values are 16.16 fixed point with 65536 meaning 1.0. 65601 is about
 					// 1.001, a slight widening in X and Z, and -65601 additionally flips X for
 					// mirrored sections.
-					AppEngine.postScalex(s_tempTransform, -65601, 65536, 65601);
+					AppEngine.postScalex(sectionTransform, -65601, 65536, 65601);
 				}
 				else
 				{
-					AppEngine.postScalex(s_tempTransform, 65601, 65536, 65601);
+					AppEngine.postScalex(sectionTransform, 65601, 65536, 65601);
 				}
 				// The rotation is stored in whole degrees, so shifting left by 16 turns it into
 				// fixed point; for example, 90 becomes 5898240. It is negated around the Y axis.
-				AppEngine.postRotatex(s_tempTransform, -(num4 << 16), 0, 65536, 0);
+				AppEngine.postRotatex(sectionTransform, -(rotationDegrees << 16), 0, 65536, 0);
 				Group node = new Group();
-				node.setTransform(ref s_tempTransform);
+				node.setTransform(ref sectionTransform);
 				// Sections are built hidden. Visibility is switched on later, per section, during
 				// play.
 				node.setRenderingEnable(false);
-				for (int num7 = dataInputStream.readUnsignedByte(); num7 > 0; num7--)
+				for (int meshCount = dataInputStream.readUnsignedByte(); meshCount > 0; meshCount--)
 				{
-					int num8 = ResourceManager.TRACK_SECTION_LOOKUPS[(int)dataInputStream.readShort()];
-					int num9 = dataInputStream.readUnsignedShort();
-					int num10 = num8;
-					// Each mesh type ORs feature bits into num6. Those bits are stored on every
+					int meshType = ResourceManager.TRACK_SECTION_LOOKUPS[dataInputStream.readShort()];
+					int meshIndex = dataInputStream.readUnsignedShort();
+					// Each mesh type ORs feature bits into lightingFlags. Those bits are stored on every
 					// spline node of the section. Types not listed here add nothing.
-					switch (num10)
+					switch (meshType)
 					{
 						case 0:
 							{
-								num6 |= 66560;
+								lightingFlags |= 66560;
 								break;
 							}
 						case 3:
 							{
-								num6 |= 2048;
+								lightingFlags |= 2048;
 								break;
 							}
 						case 24:
 							{
-								num6 |= 1025;
+								lightingFlags |= 1025;
 								break;
 							}
 						case 38:
 							{
-								num6 |= 18432;
+								lightingFlags |= 18432;
 								break;
 							}
 						case 48:
 							{
-								num6 |= 9216;
+								lightingFlags |= 9216;
 								break;
 							}
 						case 51:
 							{
-								num6 |= 2048;
+								lightingFlags |= 2048;
 								break;
 							}
 						case 54:
 							{
-								num6 |= 67584;
+								lightingFlags |= 67584;
 								break;
 							}
 						case 61:
 							{
-								num6 |= 131072;
+								lightingFlags |= 131072;
 								break;
 							}
 						case 68:
 							{
-								num6 |= 33792;
+								lightingFlags |= 33792;
 								break;
 							}
 						case 92:
@@ -205,88 +204,88 @@ namespace nf9_xna
 						case 515:
 						case 523:
 							{
-								num6 |= 513;
+								lightingFlags |= 513;
 								break;
 							}
 						case 106:
 							{
-								num6 |= 69632;
+								lightingFlags |= 69632;
 								break;
 							}
 						case 112:
 							{
-								num6 |= 136;
+								lightingFlags |= 136;
 								break;
 							}
 						case 114:
 							{
-								num6 |= 130;
+								lightingFlags |= 130;
 								break;
 							}
 						case 116:
 							{
-								num6 |= 128;
+								lightingFlags |= 128;
 								break;
 							}
 						case 118:
 							{
-								num6 |= 144;
+								lightingFlags |= 144;
 								break;
 							}
 						case 143:
 							{
-								num6 |= 132;
+								lightingFlags |= 132;
 								break;
 							}
 						case 145:
 							{
-								num6 |= 36864;
+								lightingFlags |= 36864;
 								break;
 							}
 						case 159:
 							{
-								num6 |= 32;
+								lightingFlags |= 32;
 								break;
 							}
 						case 389:
 							{
-								num6 |= 264;
+								lightingFlags |= 264;
 								break;
 							}
 						case 392:
 							{
-								num6 |= 258;
+								lightingFlags |= 258;
 								break;
 							}
 						case 394:
 							{
-								num6 |= 256;
+								lightingFlags |= 256;
 								break;
 							}
 						case 396:
 							{
-								num6 |= 272;
+								lightingFlags |= 272;
 								break;
 							}
 						case 536:
 							{
-								num6 |= 72;
+								lightingFlags |= 72;
 								break;
 							}
 						case 539:
 							{
-								num6 |= 64;
+								lightingFlags |= 64;
 								break;
 							}
 						case 541:
 							{
-								num6 |= 80;
+								lightingFlags |= 80;
 								break;
 							}
 					}
-					// num9 is a child index into the loaded World. The mesh is duplicated, so the
+					// meshIndex is a child index into the loaded World. The mesh is duplicated, so the
 					// same source mesh can be placed in several sections.
-					Group group = (Group)world.getChild(num9);
+					Group group = (Group)world.getChild(meshIndex);
 					Mesh mesh = (Mesh)group.getChild(0).duplicate();
 					Appearance appearance = mesh.getAppearance(0);
 					CompositingMode compositingMode = appearance.getCompositingMode();
@@ -313,62 +312,62 @@ namespace nf9_xna
 					node.addChild(mesh);
 				}
 				m_trackGroup.addChild(node);
-				m_trackSectionGroups[num] = node;
-				int num11 = 0;
+				m_trackSectionGroups[section] = node;
+				int extraFlags = 0;
 				int[][] splineNodes = appEngine.getSplineNodes(id);
-				for (int num12 = 0; num12 < splineNodes.Length; num12++)
+				for (int nodeIndex = 0; nodeIndex < splineNodes.Length; nodeIndex++)
 				{
 					// The spline node's X, Y and Z are copied into a homogeneous vector with w set
 					// to 1.0 (65536), so the section transform applies translation as well as
 					// rotation and scale.
-					Array.Copy(splineNodes[num12], 0, array3, 0, 3);
-					array3[3] = 65536;
-					AppEngine.transformx(s_tempTransform, array3);
+					Array.Copy(splineNodes[nodeIndex], 0, tempPoint, 0, 3);
+					tempPoint[3] = 65536;
+					AppEngine.transformx(sectionTransform, tempPoint);
 					// The fourth value of a node is negated for mirrored sections, to match the X
 					// flip.
-					int num13 = splineNodes[num12][3];
-					if (flag)
+					int cornerRating = splineNodes[nodeIndex][3];
+					if (mirrored)
 					{
-						num13 = -num13;
+						cornerRating = -cornerRating;
 					}
 					// Each node records its section flags, the feature bits and the section index,
 					// so later lookups can map spline positions back to sections.
-					m_trackRailSpline.addNode(array3[0], array3[1], array3[2], num13, (int)num5 | num11, num6, num);
+					m_trackRailSpline.addNode(tempPoint[0], tempPoint[1], tempPoint[2], cornerRating, sectionFlags | extraFlags, lightingFlags, section);
 				}
 				int[] splineBoundingBox = appEngine.getSplineBoundingBox(id);
 				// The four corners of the section's local X/Z box are transformed into world
 				// space. The min and max of the results give an axis-aligned world box that still
 				// covers the section after rotation.
-				array4[0] = new int[4];
-				array4[0][0] = splineBoundingBox[0];
-				array4[0][1] = 0;
-				array4[0][2] = splineBoundingBox[1];
-				array4[0][3] = 65536;
-				array4[1] = new int[4];
-				array4[1][0] = splineBoundingBox[0];
-				array4[1][1] = 0;
-				array4[1][2] = splineBoundingBox[3];
-				array4[1][3] = 65536;
-				array4[2] = new int[4];
-				array4[2][0] = splineBoundingBox[2];
-				array4[2][1] = 0;
-				array4[2][2] = splineBoundingBox[1];
-				array4[2][3] = 65536;
-				array4[3] = new int[4];
-				array4[3][0] = splineBoundingBox[2];
-				array4[3][1] = 0;
-				array4[3][2] = splineBoundingBox[3];
-				array4[3][3] = 65536;
-				AppEngine.transformx(s_tempTransform, array4[0]);
-				AppEngine.transformx(s_tempTransform, array4[1]);
-				AppEngine.transformx(s_tempTransform, array4[2]);
-				AppEngine.transformx(s_tempTransform, array4[3]);
-				m_trackBoundingBoxes[num] = new BoundingRectangle();
-				int num14 = midp.Math.min(midp.Math.min(array4[0][0], array4[1][0]), midp.Math.min(array4[2][0], array4[3][0]));
-				int num15 = midp.Math.min(midp.Math.min(array4[0][2], array4[1][2]), midp.Math.min(array4[2][2], array4[3][2]));
-				int num16 = midp.Math.max(midp.Math.max(array4[0][0], array4[1][0]), midp.Math.max(array4[2][0], array4[3][0]));
-				int num17 = midp.Math.max(midp.Math.max(array4[0][2], array4[1][2]), midp.Math.max(array4[2][2], array4[3][2]));
-				m_trackBoundingBoxes[num].set(num14, num15, num16, num17);
+				boxCorners[0] = new int[4];
+				boxCorners[0][0] = splineBoundingBox[0];
+				boxCorners[0][1] = 0;
+				boxCorners[0][2] = splineBoundingBox[1];
+				boxCorners[0][3] = 65536;
+				boxCorners[1] = new int[4];
+				boxCorners[1][0] = splineBoundingBox[0];
+				boxCorners[1][1] = 0;
+				boxCorners[1][2] = splineBoundingBox[3];
+				boxCorners[1][3] = 65536;
+				boxCorners[2] = new int[4];
+				boxCorners[2][0] = splineBoundingBox[2];
+				boxCorners[2][1] = 0;
+				boxCorners[2][2] = splineBoundingBox[1];
+				boxCorners[2][3] = 65536;
+				boxCorners[3] = new int[4];
+				boxCorners[3][0] = splineBoundingBox[2];
+				boxCorners[3][1] = 0;
+				boxCorners[3][2] = splineBoundingBox[3];
+				boxCorners[3][3] = 65536;
+				AppEngine.transformx(sectionTransform, boxCorners[0]);
+				AppEngine.transformx(sectionTransform, boxCorners[1]);
+				AppEngine.transformx(sectionTransform, boxCorners[2]);
+				AppEngine.transformx(sectionTransform, boxCorners[3]);
+				m_trackBoundingBoxes[section] = new BoundingRectangle();
+				int minX = midp.Math.min(midp.Math.min(boxCorners[0][0], boxCorners[1][0]), midp.Math.min(boxCorners[2][0], boxCorners[3][0]));
+				int minZ = midp.Math.min(midp.Math.min(boxCorners[0][2], boxCorners[1][2]), midp.Math.min(boxCorners[2][2], boxCorners[3][2]));
+				int maxX = midp.Math.max(midp.Math.max(boxCorners[0][0], boxCorners[1][0]), midp.Math.max(boxCorners[2][0], boxCorners[3][0]));
+				int maxZ = midp.Math.max(midp.Math.max(boxCorners[0][2], boxCorners[1][2]), midp.Math.max(boxCorners[2][2], boxCorners[3][2]));
+				m_trackBoundingBoxes[section].set(minX, minZ, maxX, maxZ);
 			}
 			world = null;
 			// Bit 1 of m_trackFlags marks a point-to-point track. Bit 1 clear passes true, which
@@ -376,53 +375,53 @@ namespace nf9_xna
 			m_trackRailSpline.buildSpline((m_trackFlags & 2) == 0);
 			// The object list holds X and Z as ints, a rotation short, and a type short that is
 			// remapped through the lookup table.
-			int num18 = (int)dataInputStream.readShort();
-			array3 = s_tempInt4_1;
-			int[] array5 = new int[num18];
-			int[] array6 = new int[num18];
-			byte[] array7 = new byte[num18];
-			short[] array8 = new short[num18];
-			short[] array9 = new short[num18];
-			bool[] array10 = new bool[num18];
-			for (int num19 = 0; num19 < num18; num19++)
+			int objectCount = dataInputStream.readShort();
+			tempPoint = s_tempInt4_1;
+			int[] objectXs = new int[objectCount];
+			int[] objectZs = new int[objectCount];
+			byte[] objectTypes = new byte[objectCount];
+			short[] objectRotations = new short[objectCount];
+			short[] objectSections = new short[objectCount];
+			bool[] objectSpawned = new bool[objectCount];
+			for (int objectIndex = 0; objectIndex < objectCount; objectIndex++)
 			{
-				int num20 = dataInputStream.readInt();
-				int num21 = dataInputStream.readInt();
-				array8[num19] = dataInputStream.readShort();
-				array7[num19] = (byte)ResourceManager.TRACK_SECTION_LOOKUPS[(int)dataInputStream.readShort()];
+				int worldX = dataInputStream.readInt();
+				int worldZ = dataInputStream.readInt();
+				objectRotations[objectIndex] = dataInputStream.readShort();
+				objectTypes[objectIndex] = (byte)ResourceManager.TRACK_SECTION_LOOKUPS[dataInputStream.readShort()];
 				// A negative section means the object lies outside every section box. It is logged
 				// and still kept, with -1 as its section.
-				int num22 = determineObjectTrackSection(num20, num21);
-				array9[num19] = (short)num22;
-				if (num22 < 0)
+				int objectSection = determineObjectTrackSection(worldX, worldZ);
+				objectSections[objectIndex] = (short)objectSection;
+				if (objectSection < 0)
 				{
 					midp.System.println(string.Concat(new object[]
 					{
 						"object outside bounding box: index, refType, section, x, z: ",
-						num19,
+						objectIndex,
 						", ",
-						array7[num19],
+						objectTypes[objectIndex],
 						", ",
-						num22,
+						objectSection,
 						", ",
-						num20 >> 16,
+						worldX >> 16,
 						", ",
-						num21 >> 16
+						worldZ >> 16
 					}));
 				}
-				// World X and Z are converted to spline coordinates. The Z slot (array3[1]) is
+				// World X and Z are converted to spline coordinates. The Z slot (tempPoint[1]) is
 				// used later as a distance along the track.
-				m_trackRailSpline.coordWorldToSpline(ref array3, num20, num21, num22);
-				array5[num19] = array3[0];
-				array6[num19] = array3[1];
-				array10[num19] = false;
+				m_trackRailSpline.coordWorldToSpline(ref tempPoint, worldX, worldZ, objectSection);
+				objectXs[objectIndex] = tempPoint[0];
+				objectZs[objectIndex] = tempPoint[1];
+				objectSpawned[objectIndex] = false;
 			}
-			m_objectRefXs = array5;
-			m_objectRefZs = array6;
-			m_objectRefRotations = array8;
-			m_objectRefSections = array9;
-			m_objectRefTypes = array7;
-			m_objectRefSpawned = array10;
+			m_objectRefXs = objectXs;
+			m_objectRefZs = objectZs;
+			m_objectRefRotations = objectRotations;
+			m_objectRefSections = objectSections;
+			m_objectRefTypes = objectTypes;
+			m_objectRefSpawned = objectSpawned;
 			int trackStartLineDistF = 0;
 			int trackFinishLineDistF = m_trackRailSpline.getMaxDistance();
 			// On point-to-point tracks, the start and finish distances come from the objects of
@@ -430,19 +429,19 @@ namespace nf9_xna
 			// indexOf's result is used as an index unchecked.
 			if ((m_trackFlags & 2) != 0)
 			{
-				int num23 = AppEngine.indexOf(45, m_objectRefTypes);
-				trackStartLineDistF = m_objectRefZs[num23];
-				num23 = AppEngine.indexOf(46, m_objectRefTypes);
-				trackFinishLineDistF = m_objectRefZs[num23];
+				int lineObjectIndex = AppEngine.indexOf(45, m_objectRefTypes);
+				trackStartLineDistF = m_objectRefZs[lineObjectIndex];
+				lineObjectIndex = AppEngine.indexOf(46, m_objectRefTypes);
+				trackFinishLineDistF = m_objectRefZs[lineObjectIndex];
 				m_raceMaxLaps = 1;
 			}
 			m_trackStartLineDistF = trackStartLineDistF;
 			m_trackFinishLineDistF = trackFinishLineDistF;
 			// Counts objects with flag 4 set. loadCarModels builds one attacker model for each of
 			// these objects.
-			for (int num24 = 0; num24 < m_objectRefTypes.Length; num24++)
+			for (int i = 0; i < m_objectRefTypes.Length; i++)
 			{
-				if ((m_engine.getObjectFlags((int)m_objectRefTypes[num24]) & 4) != 0)
+				if ((m_engine.getObjectFlags(m_objectRefTypes[i]) & 4) != 0)
 				{
 					m_attackerCount++;
 				}
