@@ -462,19 +462,19 @@ namespace nf9_xna
 			AppEngine engine = m_engine;
 			ResourceManager resourceManager = engine.getResourceManager();
 			QuadEffectManager quadEffectManager = engine.getQuadEffectManager();
-			Image2D image2D = resourceManager.cachedLoadM3GImage2D(POST_DRIFT_BOOST_TIME_MULT, 2);
-			m_masterTexture = image2D;
+			Image2D masterTexture = resourceManager.cachedLoadM3GImage2D(111, 2);
+			m_masterTexture = masterTexture;
 			m_nitroMeshes = new Node[5];
 			m_nitroMeshes[0] = resourceManager.cachedLoadMergedM3GNode(526);
 			m_nitroMeshes[1] = resourceManager.cachedLoadMergedM3GNode(527);
 			m_nitroMeshes[2] = resourceManager.cachedLoadMergedM3GNode(528);
 			m_nitroMeshes[3] = resourceManager.cachedLoadMergedM3GNode(529);
 			m_nitroMeshes[4] = resourceManager.cachedLoadMergedM3GNode(530);
-			AppEngine.helperApplyTexture(m_nitroMeshes[0], image2D);
-			AppEngine.helperApplyTexture(m_nitroMeshes[1], image2D);
-			AppEngine.helperApplyTexture(m_nitroMeshes[2], image2D);
-			AppEngine.helperApplyTexture(m_nitroMeshes[3], image2D);
-			AppEngine.helperApplyTexture(m_nitroMeshes[4], image2D);
+			AppEngine.helperApplyTexture(m_nitroMeshes[0], masterTexture);
+			AppEngine.helperApplyTexture(m_nitroMeshes[1], masterTexture);
+			AppEngine.helperApplyTexture(m_nitroMeshes[2], masterTexture);
+			AppEngine.helperApplyTexture(m_nitroMeshes[3], masterTexture);
+			AppEngine.helperApplyTexture(m_nitroMeshes[4], masterTexture);
 			AppEngine.helperApplyObjectAppearance(m_nitroMeshes[0]);
 			AppEngine.helperApplyObjectAppearance(m_nitroMeshes[1]);
 			AppEngine.helperApplyObjectAppearance(m_nitroMeshes[2]);
@@ -487,19 +487,19 @@ namespace nf9_xna
 			AppEngine.helperCommitMesh(m_nitroMeshes[4]);
 			quadEffectManager.setMeshVisible(29, true);
 			m_brakesMesh = resourceManager.cachedLoadMergedM3GNode(512);
-			AppEngine.helperApplyTexture(m_brakesMesh, image2D);
+			AppEngine.helperApplyTexture(m_brakesMesh, masterTexture);
 			AppEngine.helperApplyObjectAppearance(m_brakesMesh);
 			AppEngine.helperCommitMesh(m_brakesMesh);
 			m_headlightsMesh = resourceManager.cachedLoadMergedM3GNode(522);
-			AppEngine.helperApplyTexture(m_headlightsMesh, image2D);
+			AppEngine.helperApplyTexture(m_headlightsMesh, masterTexture);
 			AppEngine.helperApplyObjectAppearance(m_headlightsMesh);
 			AppEngine.helperCommitMesh(m_headlightsMesh);
-			Image2D image2D2 = resourceManager.loadImage2D(120, 0);
+			Image2D indicatorTexture = resourceManager.loadImage2D(120, 0);
 			m_healthMesh = resourceManager.cachedLoadMergedM3GNode(523);
-			AppEngine.helperApplyTexture(m_healthMesh, image2D2);
-			AppEngine.helperApplyAppearance(m_healthMesh, STATE_CHANGESCENE);
+			AppEngine.helperApplyTexture(m_healthMesh, indicatorTexture);
+			AppEngine.helperApplyAppearance(m_healthMesh, GlobalConstants.APP_ADD_HEALTH);
 			AppEngine.helperCommitMesh(m_healthMesh);
-			short[] array = new short[]
+			short[] markerMeshIds = new short[]
 			{
 				513,
 				514,
@@ -510,29 +510,29 @@ namespace nf9_xna
 				519,
 				520
 			};
-			m_carMarkers = new Node[array.Length];
+			m_carMarkers = new Node[markerMeshIds.Length];
 			for (int i = 0; i < m_carMarkers.Length; i++)
 			{
-				Node node = resourceManager.cachedLoadMergedM3GNode(array[i]);
-				AppEngine.helperApplyTexture(node, image2D2);
-				AppEngine.helperApplyAppearance(node, STATE_CHANGESCENE);
+				Node node = resourceManager.cachedLoadMergedM3GNode(markerMeshIds[i]);
+				AppEngine.helperApplyTexture(node, indicatorTexture);
+				AppEngine.helperApplyAppearance(node, GlobalConstants.APP_ADD_HEALTH);
 				m_carMarkers[i] = node;
 				node.setScalex(196608, 196608, 196608);
 				quadEffectManager.addRawChild(node);
 				node.setRenderingEnable(false);
 			}
-			// num sets how many civilian models are made per civilian car type. num2 is the car
-			// flag that marks a civilian type.
-			int num = 2;
-			int num2 = 8;
-			int num3 = MAX_COLLISION_PAIRS;
-			int num4 = 0;
-			int num5 = 0;
+			// civilianModelsPerType sets how many civilian models are made per civilian car type.
+			// civilianCarFlag is the car flag that marks a civilian type.
+			int civilianModelsPerType = 2;
+			int civilianCarFlag = 8;
+			int defaultCopCarType = 20;
+			int defaultCopCount = 0;
+			int minDefaultCops = 0;
 			// These event types need at least two attackers of the default type
-			// MAX_COLLISION_PAIRS. Any missing are created in the padding loop below.
-			if (m_eventType == 6 || m_eventType == 3 || m_eventType == 5)
+			// defaultCopCarType. Any missing are created in the padding loop below.
+			if (m_eventType == EVENT_TYPE_BOUNTY || m_eventType == EVENT_TYPE_COP_TAKEOUT || m_eventType == EVENT_TYPE_HOT_CAR)
 			{
-				num5 = 2;
+				minDefaultCops = 2;
 			}
 			m_civyCarModels = new midp.Vector();
 			m_racerCarModels = new midp.Vector();
@@ -542,9 +542,9 @@ namespace nf9_xna
 			int numCars = engine.getNumCars();
 			for (int j = 0; j < numCars; j++)
 			{
-				if (engine.getCarFlags(j, num2))
+				if (engine.getCarFlags(j, civilianCarFlag))
 				{
-					for (int k = 0; k < num; k++)
+					for (int k = 0; k < civilianModelsPerType; k++)
 					{
 						CarModel carModel = new CarModel();
 						carModel.loadInGameCar(j);
@@ -554,10 +554,10 @@ namespace nf9_xna
 						m_civyCarModels.addElement(carModel);
 					}
 				}
-				int num6 = -1;
+				int opponentSlot = -1;
 				// A model is made once for each appearance of car j in the opponent list, so
 				// duplicate opponents each get their own model.
-				while ((num6 = AppEngine.indexOf(j, opponentArray, num6 + 1)) != -1)
+				while ((opponentSlot = AppEngine.indexOf(j, opponentArray, opponentSlot + 1)) != -1)
 				{
 					CarModel carModel = new CarModel();
 					carModel.loadInGameCar(j);
@@ -566,15 +566,15 @@ namespace nf9_xna
 					// depends on whether rand includes it.
 					carModel.addNitro(m_nitroMeshes[m_engine.rand(0, 3)]);
 					carModel.addReflections(m_reflectionMap);
-					if (m_eventType != 4)
+					if (m_eventType != EVENT_TYPE_HIGHWAY_BATTLE)
 					{
 						carModel.addCarMarkers(ref m_carMarkers);
 					}
-					if (opponentColorArray[num6] != -1)
+					if (opponentColorArray[opponentSlot] != -1)
 					{
-						carModel.setCarColor(opponentColorArray[num6]);
+						carModel.setCarColor(opponentColorArray[opponentSlot]);
 					}
-					if (m_eventType == 4)
+					if (m_eventType == EVENT_TYPE_HIGHWAY_BATTLE)
 					{
 						carModel.addHealthbar(m_healthMesh);
 					}
@@ -584,47 +584,47 @@ namespace nf9_xna
 			}
 			for (int l = 0; l < m_objectRefTypes.Length; l++)
 			{
-				int refType = (int)m_objectRefTypes[l];
+				int refType = m_objectRefTypes[l];
 				if ((engine.getObjectFlags(refType) & 4) != 0)
 				{
 					int objectCarType = engine.getObjectCarType(refType);
-					CarModel carModel2 = new CarModel();
-					carModel2.loadInGameCar(objectCarType);
-					carModel2.addBrakeLights(m_brakesMesh);
-					carModel2.addReflections(m_reflectionMap);
-					if (m_eventType != 5)
+					CarModel attackerModel = new CarModel();
+					attackerModel.loadInGameCar(objectCarType);
+					attackerModel.addBrakeLights(m_brakesMesh);
+					attackerModel.addReflections(m_reflectionMap);
+					if (m_eventType != EVENT_TYPE_HOT_CAR)
 					{
-						carModel2.addHealthbar(m_healthMesh);
-						carModel2.setVisibilityHealthbar(false);
+						attackerModel.addHealthbar(m_healthMesh);
+						attackerModel.setVisibilityHealthbar(false);
 					}
 					int objectColor = m_engine.getObjectColor(refType);
 					// -16777216 is 0xFF000000, which means keep the model's default colour.
 					if (objectColor != -16777216)
 					{
-						carModel2.setCarColor(objectColor);
+						attackerModel.setCarColor(objectColor);
 					}
-					carModel2.commit();
-					m_attackerCarModels.addElement(carModel2);
-					if (objectCarType == num3)
+					attackerModel.commit();
+					m_attackerCarModels.addElement(attackerModel);
+					if (objectCarType == defaultCopCarType)
 					{
-						num4++;
+						defaultCopCount++;
 					}
 				}
 			}
-			for (; num4 < num5; num4++)
+			for (; defaultCopCount < minDefaultCops; defaultCopCount++)
 			{
 				CarModel carModel = new CarModel();
-				carModel.loadInGameCar(num3);
+				carModel.loadInGameCar(defaultCopCarType);
 				carModel.addBrakeLights(m_brakesMesh);
 				carModel.addReflections(m_reflectionMap);
 				carModel.commit();
 				m_attackerCarModels.addElement(carModel);
 			}
-			// The markers were built with STATE_CHANGESCENE appearance; once every car has taken
-			// them, they are switched to STATE_UPLOAD and committed.
+			// The markers were built with APP_ADD_HEALTH appearance; once every car has taken
+			// them, they are switched to APP_ADD_MARKERS and committed.
 			for (int m = 0; m < m_carMarkers.Length; m++)
 			{
-				AppEngine.helperApplyAppearance(m_carMarkers[m], STATE_UPLOAD);
+				AppEngine.helperApplyAppearance(m_carMarkers[m], GlobalConstants.APP_ADD_MARKERS);
 				AppEngine.helperCommitMesh(m_carMarkers[m]);
 			}
 		}
@@ -641,22 +641,22 @@ namespace nf9_xna
 			m_playerCarSteeringRecentreIncF = m_engine.getCarNowRacingParamSteeringRecentreInc();
 			// Gears 0 and 1 have a low-rev speed of zero, and gear i takes the top speed of gear
 			// i-2 as its floor. This assumes at least two gears.
-			int[] array = new int[m_engine.getCarNumGears()];
-			array[0] = 0;
-			array[1] = 0;
-			for (int i = 2; i < array.Length; i++)
+			int[] lowRevSpeeds = new int[m_engine.getCarNumGears()];
+			lowRevSpeeds[0] = 0;
+			lowRevSpeeds[1] = 0;
+			for (int i = 2; i < lowRevSpeeds.Length; i++)
 			{
-				array[i] = m_playerCar.getGearMaxSpeed(i - 2);
+				lowRevSpeeds[i] = m_playerCar.getGearMaxSpeed(i - 2);
 			}
-			m_playerCarLowRevSpeedsF = array;
-			int[] array2 = new int[m_engine.getCarNumGears()];
-			for (int j = 0; j < array2.Length; j++)
+			m_playerCarLowRevSpeedsF = lowRevSpeeds;
+			int[] revDivs = new int[m_engine.getCarNumGears()];
+			for (int j = 0; j < revDivs.Length; j++)
 			{
 				// Each entry is 1.0 divided by the width of the gear's speed band, so the rev
 				// fraction can be found by multiplying. A band width of zero would divide by zero.
-				array2[j] = MathExt.Fdiv(65536, m_playerCar.getGearMaxSpeed(j) - m_playerCarLowRevSpeedsF[j]);
+				revDivs[j] = MathExt.Fdiv(65536, m_playerCar.getGearMaxSpeed(j) - m_playerCarLowRevSpeedsF[j]);
 			}
-			m_playerCarRevDivsF = array2;
+			m_playerCarRevDivsF = revDivs;
 		}
 
 		public override void pause()
