@@ -663,20 +663,20 @@ namespace nf9_xna
 		{
 			// While loading, pausing sets the loading thread state to 1 unless it is already 2.
 			// resume only clears it from 1 back to 0.
-			if (m_state == 0 && m_loadingThreadState != 2)
+			if (m_state == STATE_LOADING && m_loadingThreadState != LOADINGTHREAD_STATE_QUIT)
 			{
-				m_loadingThreadState = 1;
+				m_loadingThreadState = LOADINGTHREAD_STATE_WAIT;
 			}
 			setGameSoundEnabled(false);
 		}
 
 		public override void resume()
 		{
-			if (m_state == 0 && m_loadingThreadState == 1)
+			if (m_state == STATE_LOADING && m_loadingThreadState == LOADINGTHREAD_STATE_WAIT)
 			{
-				m_loadingThreadState = 0;
+				m_loadingThreadState = LOADINGTHREAD_STATE_IDLE;
 			}
-			hudRedraw(-1);
+			hudRedraw(HE_ALL);
 			updateHUD(0);
 			if (m_menuState != 0)
 			{
@@ -706,7 +706,7 @@ namespace nf9_xna
 			m_engine.unloadSceneGame();
 			unloadSounds();
 			m_engine.requestGC(false);
-			quadEffectManager.playAnim(POPUP_BODY_OFFSET_Y, 0);
+			quadEffectManager.playAnim(QuadEffectManager.ANIM_TUTE_STEER, 0);
 			quadEffectManager.setMeshVisible(37, false);
 			quadEffectManager.setMeshVisible(38, false);
 			quadEffectManager.setMeshVisible(39, false);
@@ -739,8 +739,7 @@ namespace nf9_xna
 				}
 				return;
 			}
-			int menuState = m_menuState;
-			switch (menuState)
+			switch (m_menuState)
 			{
 			case 1:
 				{
@@ -774,25 +773,24 @@ namespace nf9_xna
 					quadEffectManager.updateAnim(124, timeStep);
 					if (!m_engine.isWindowEnabled() && !m_engine.titleVisible())
 					{
-						quadEffectManager.setGroupVisible(STEERING_RIGHT, false);
+						quadEffectManager.setGroupVisible(QuadEffectManager.GROUP_TOUCH_FLASH, false);
 						menuStateTransition(1);
 					}
 					break;
 				}
 			case 7:
 				{
-					int windowState = m_engine.getWindowState();
+					int prevWindowState = m_engine.getWindowState();
 					m_engine.updateWindow(timeStep);
-					int windowState2 = m_engine.getWindowState();
+					int windowState = m_engine.getWindowState();
 					int windowButtonPressed = m_engine.getWindowButtonPressed();
 					// Fading out starts only on the frame the window first reaches state 3 after
 					// button 1. The state change waits until the window is closed and fully faded.
-					if (windowState != 3 && windowState2 == 3 && windowButtonPressed == 1)
+					if (prevWindowState != 3 && windowState == 3 && windowButtonPressed == 1)
 					{
 						m_engine.startFadeOut();
 					}
-					int num = windowButtonPressed;
-					switch (num)
+					switch (windowButtonPressed)
 					{
 					case 1:
 						{
@@ -817,22 +815,22 @@ namespace nf9_xna
 			case 6:
 				{
 					m_engine.updateWindow(timeStep);
-					int windowState3 = m_engine.getWindowState();
-					int windowButtonPressed2 = m_engine.getWindowButtonPressed();
-					if (windowState3 == 0 && windowButtonPressed2 == 2)
+					int windowState = m_engine.getWindowState();
+					int windowButtonPressed = m_engine.getWindowButtonPressed();
+					if (windowState == 0 && windowButtonPressed == 2)
 					{
 						menuStateTransition(1);
 					}
 					else
 					{
-						if (windowState3 == 3 && windowButtonPressed2 == 1)
+						if (windowState == 3 && windowButtonPressed == 1)
 						{
 							fadeStateTransition(13);
 							m_engine.clearWindowButtonPressed();
 						}
 						else
 						{
-							if (m_state == 13 && windowState3 == 0)
+							if (m_state == 13 && windowState == 0)
 							{
 								menuStateTransition(0);
 								m_engine.clearWindow(true);
@@ -875,8 +873,7 @@ namespace nf9_xna
 						else
 						{
 							processMenuBack();
-							int num = m_menuState;
-							switch (num)
+							switch (m_menuState)
 							{
 							case 6:
 							case 7:
@@ -888,8 +885,8 @@ namespace nf9_xna
 						}
 					}
 				}
-				GamePadState state2 = GamePad.GetState(PlayerIndex.One);
-				if (state2.Buttons.Back == ButtonState.Pressed)
+				GamePadState padState = GamePad.GetState(PlayerIndex.One);
+				if (padState.Buttons.Back == ButtonState.Pressed)
 				{
 					backWasPressed = true;
 					return;
@@ -1001,7 +998,7 @@ namespace nf9_xna
 					}
 					if (m_engine.isGameFinished())
 					{
-						awardAchievement(5);
+						awardAchievement((int)Achievement.ACHIEVEMENT_GAME_FINISHED);
 					}
 				}
 				break;
@@ -1063,22 +1060,22 @@ namespace nf9_xna
 				break;
 			case 12:
 			{
-				int windowState4 = m_engine.getWindowState();
+				int prevWindowState = m_engine.getWindowState();
 				m_engine.updateWindow(timeStep);
-				int windowState5 = m_engine.getWindowState();
-				if (windowState4 != 3 && windowState5 == 3)
+				int windowState = m_engine.getWindowState();
+				if (prevWindowState != 3 && windowState == 3)
 				{
 					m_engine.clearWindow(false);
 					m_engine.startFadeOut();
 				}
-				else if (windowState5 == 0 && m_engine.fadeColourReached())
+				else if (windowState == 0 && m_engine.fadeColourReached())
 				{
-					int windowButtonPressed3 = m_engine.getWindowButtonPressed();
-					if (windowButtonPressed3 == 1)
+					int windowButtonPressed = m_engine.getWindowButtonPressed();
+					if (windowButtonPressed == 1)
 					{
 						stateTransition(1);
 					}
-					else if (windowButtonPressed3 == 2)
+					else if (windowButtonPressed == 2)
 					{
 						stateTransition(STATE_CHANGESCENE);
 					}
@@ -1093,9 +1090,9 @@ namespace nf9_xna
 			updateHUD(timeStep);
 			if (backWasPressed)
 			{
-				GamePadState state3 = GamePad.GetState(PlayerIndex.One);
-				GamePadButtons buttons2 = state3.Buttons;
-				if (buttons2.Back == ButtonState.Released)
+				GamePadState state = GamePad.GetState(PlayerIndex.One);
+				GamePadButtons buttons = state.Buttons;
+				if (buttons.Back == ButtonState.Released)
 				{
 					// Back in loading does nothing. During cutscenes it skips a page unless a
 					// transition is running. Any state without its own case opens the pause menu.
