@@ -40,7 +40,7 @@ namespace nf9_xna
 		private void renderAICar(Graphics3D g3D, int opponentCarIndex)
 		{
 			TrackObject trackObject = m_trackObjects[opponentCarIndex];
-			CarModel modelObj = trackObject.getCarModel();
+			CarModel carModel = trackObject.getCarModel();
 			// Unit scale is the default. A car at zero or negative distance keeps both lights and
 			// the marker at their normal size.
 			int leftLightScale = 1 << 16;
@@ -55,14 +55,14 @@ namespace nf9_xna
 				int lightScale = (1 << 16) + MathExt.Fmul(MathExt.Fmul(distanceF, MAX_VISIBLE_CAR_DISTANCE_INV), (1 << 16) * 5);
 				markerScale = (1 << 16) + MathExt.Fmul(MathExt.Fmul(distanceF, MAX_VISIBLE_CAR_DISTANCE_INV), (1 << 16) * 17);
 				// This is positive only while the filtered field-of-view value is below 75. With a
-				// filtered value of 65, fov_dist1 is 10 << 16, and both scales are multiplied by
+				// filtered value of 65, fovShortfallF is 10 << 16, and both scales are multiplied by
 				// one minus that times STYLEPOINTS_SLIPSTREAM_MULT.
-				int fov_dist1 = (75 << 16) - (int)((1 << 16) * m_fovFilter.getFilteredValue());
-				if (fov_dist1 > 0)
+				int fovShortfallF = (75 << 16) - (int)((1 << 16) * m_fovFilter.getFilteredValue());
+				if (fovShortfallF > 0)
 				{
-					int fov_m1 = (1 << 16) - MathExt.Fmul(fov_dist1, STYLEPOINTS_SLIPSTREAM_MULT);
-					lightScale = MathExt.Fmul(fov_m1, lightScale);
-					markerScale = MathExt.Fmul(fov_m1, markerScale);
+					int fovScaleF = (1 << 16) - MathExt.Fmul(fovShortfallF, STYLEPOINTS_SLIPSTREAM_MULT);
+					lightScale = MathExt.Fmul(fovScaleF, lightScale);
+					markerScale = MathExt.Fmul(fovScaleF, markerScale);
 				}
 				// Only one side's light is enlarged: the left one for LEFT_COP, the right one for
 				// every other type. The other light stays at unit scale.
@@ -77,8 +77,8 @@ namespace nf9_xna
 					rightLightScale = lightScale;
 				}
 			} // if(distanceF>0)
-			modelObj.setLightScales(leftLightScale, rightLightScale);
-			modelObj.setMarkerScales(markerScale);
+			carModel.setLightScales(leftLightScale, rightLightScale);
+			carModel.setMarkerScales(markerScale);
 			int LOD;
 			// Detail level is picked from distance. More than two units behind (-131072 is -2 <<
 			// 16) gives 4, within 8 units ahead gives 0, below MAX_VISIBLE_LIGHT_DISTANCE gives 2,
@@ -104,8 +104,8 @@ namespace nf9_xna
 			{
 				LOD = 3;
 			}
-			modelObj.setLOD(LOD);
-			modelObj.updateHemisphereMap(m_trackCameraPreRotateTransform);
+			carModel.setLOD(LOD);
+			carModel.updateHemisphereMap(m_trackCameraPreRotateTransform);
 		}
 		/// <summary>
 		/// True whenever the game is neither running nor paused, or while any menu state is open.
@@ -169,9 +169,9 @@ namespace nf9_xna
 					// is started again whenever it is not already playing, and the popup meshes
 					// are shown. The drifting transition hides them again.
 					if (((m_tutorialMessageYF >> 16) <= (m_engine.getHeight() - YSize))
-						&& (!manager.isAnimating(POPUP_BODY_OFFSET_Y)))
+						&& (!manager.isAnimating(QuadEffectManager.ANIM_TUTE_STEER)))
 					{
-						manager.playAnim(POPUP_BODY_OFFSET_Y, ANIM_POPUP_BODY_OUT);
+						manager.playAnim(QuadEffectManager.ANIM_TUTE_STEER, ANIM_POPUP_BODY_OUT);
 						manager.setMeshVisible(MESH_POPUP_EXCLAMATION, true);
 						manager.setMeshVisible(MESH_POPUP_EXCLAMATION_SHADOW, true);
 						manager.setMeshVisible(MESH_POPUP_QUESTION, true);
@@ -180,7 +180,7 @@ namespace nf9_xna
 					{
 						tutorialStateTransition((int)GameState.STATE_TUTORIAL_DRIFTING);
 					}
-					m_engine.getQuadEffectManager().updateAnim(POPUP_BODY_OFFSET_Y, timeStep);
+					m_engine.getQuadEffectManager().updateAnim(QuadEffectManager.ANIM_TUTE_STEER, timeStep);
 					break;
 				case 5: //drifting
 					if (m_tutorialStateTimer < 0)
@@ -327,7 +327,7 @@ namespace nf9_xna
 					break;
 				case (int)GameState.STATE_TUTORIAL_DRIFTING:
 					QuadEffectManager manager = m_engine.getQuadEffectManager();
-					manager.playAnim(POPUP_BODY_OFFSET_Y, ANIM_POPUP_BODY_IN);
+					manager.playAnim(QuadEffectManager.ANIM_TUTE_STEER, ANIM_POPUP_BODY_IN);
 					manager.setMeshVisible(MESH_POPUP_EXCLAMATION, false);
 					manager.setMeshVisible(MESH_POPUP_EXCLAMATION_SHADOW, false);
 					manager.setMeshVisible(MESH_POPUP_QUESTION, false);
