@@ -151,7 +151,7 @@ namespace nf9_xna
 				case 3: //banging
 					// Braking advances only once goal bit 6 is set and the current hint has
 					// finished sliding in (message state 1).
-					if (playerCar.isBraking() && ((m_tutorialGoalsReached & (1 << 6)) != 0) && (m_tutorialMessageState == 1))
+					if (playerCar.isBraking() && ((m_tutorialGoalsReached & TUT_GOAL_BRAKE) != 0) && (m_tutorialMessageState == 1))
 					{
 						tutorialStateTransition((int)GameState.STATE_TUTORIAL_BOOSTING);
 					}
@@ -159,7 +159,7 @@ namespace nf9_xna
 				case 4: //boosting
 					// Both goal bits 0 and 1 are needed. tutorialGoalReached then starts a 1000 ms
 					// hold, and the state changes only after that hold runs out.
-					bool processFinished = ((m_tutorialGoalsReached & (1 << 0)) != 0) && ((m_tutorialGoalsReached & (1 << 1)) != 0);
+					bool processFinished = ((m_tutorialGoalsReached & TUT_GOAL_STEER_LEFT) != 0) && ((m_tutorialGoalsReached & TUT_GOAL_STEER_RIGHT) != 0);
 					if (processFinished)
 					{
 						tutorialGoalReached();
@@ -200,7 +200,7 @@ namespace nf9_xna
 					}
 					break;
 				case 6: //styling
-					bool processFinished2 = ((m_tutorialGoalsReached & (1 << 2)) != 0);
+					bool processFinished2 = ((m_tutorialGoalsReached & TUT_GOAL_SPEEDBREAK) != 0);
 					if (processFinished2)
 					{
 						tutorialGoalReached();
@@ -217,7 +217,7 @@ namespace nf9_xna
 					}
 					break;
 				case 8: //srp1
-					bool processFinished3 = ((m_tutorialGoalsReached & (1 << 5)) != 0);
+					bool processFinished3 = ((m_tutorialGoalsReached & TUT_GOAL_DRIFT) != 0);
 					if (processFinished3)
 					{
 						tutorialGoalReached();
@@ -228,7 +228,7 @@ namespace nf9_xna
 					}
 					break;
 				case 9: //srp2
-					bool processFinished4 = ((m_tutorialGoalsReached & (1 << 3)) != 0);
+					bool processFinished4 = ((m_tutorialGoalsReached & TUT_GOAL_SLIPSTREAM) != 0);
 					if (processFinished4)
 					{
 						tutorialGoalReached();
@@ -241,7 +241,7 @@ namespace nf9_xna
 					}
 					break;
 				case 10: //srp3
-					bool processFinished5 = ((m_tutorialGoalsReached & (1 << 4)) != 0);
+					bool processFinished5 = ((m_tutorialGoalsReached & TUT_GOAL_NITRO) != 0);
 					if (processFinished5)
 					{
 						tutorialGoalReached();
