@@ -657,20 +657,20 @@ namespace nf9_xna
 						// middle third is repeated under a moving clip, then its right third, so
 						// the label stretches without scaling the image.
 						int wid = 2 * m_engine.getWidth() / 9;
-						int label_width_width_3 = imgLabel.getWidth() / 3;
-						int p = curPos - ((wid) >> 1) - ((label_width_width_3) >> 1);
-						int p2 = p;
-						g.setClip(p, 0, label_width_width_3, m_engine.getHeight());
-						g.drawImage(imgLabel, p, 125 - imgArrow.getHeight() - 2, 17);
-						p2 += label_width_width_3;
-						while (p2 < p + wid)
+						int labelThirdWidth = imgLabel.getWidth() / 3;
+						int labelLeft = curPos - ((wid) >> 1) - ((labelThirdWidth) >> 1);
+						int sliceX = labelLeft;
+						g.setClip(labelLeft, 0, labelThirdWidth, m_engine.getHeight());
+						g.drawImage(imgLabel, labelLeft, 125 - imgArrow.getHeight() - 2, 17);
+						sliceX += labelThirdWidth;
+						while (sliceX < labelLeft + wid)
 						{
-							g.setClip(p2, 0, label_width_width_3, m_engine.getHeight());
-							g.drawImage(imgLabel, p2 - label_width_width_3, 125 - imgArrow.getHeight() - 2, 17);
-							p2 += label_width_width_3;
-						} // while p2
-						g.setClip(p2, 0, label_width_width_3, m_engine.getHeight());
-						g.drawImage(imgLabel, p2 - label_width_width_3 * 2, 125 - imgArrow.getHeight() - 2, 17);
+							g.setClip(sliceX, 0, labelThirdWidth, m_engine.getHeight());
+							g.drawImage(imgLabel, sliceX - labelThirdWidth, 125 - imgArrow.getHeight() - 2, 17);
+							sliceX += labelThirdWidth;
+						} // while sliceX
+						g.setClip(sliceX, 0, labelThirdWidth, m_engine.getHeight());
+						g.drawImage(imgLabel, sliceX - labelThirdWidth * 2, 125 - imgArrow.getHeight() - 2, 17);
 						// The clip is reset before the arrow and caption are drawn, and again
 						// after the loop, so nothing drawn later stays clipped.
 						g.setClip(0, 0, m_engine.getWidth(), m_engine.getHeight());
