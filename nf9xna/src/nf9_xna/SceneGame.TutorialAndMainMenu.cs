@@ -142,13 +142,13 @@ namespace nf9_xna
 						tutorialStateTransition((int)GameState.STATE_TUTORIAL_INTRO);
 					}
 					break;
-				case 2: //intro
+				case (int)GameState.STATE_TUTORIAL_INTRO: //intro
 					if (m_tutorialStateTimer < 0)
 					{
 						tutorialStateTransition((int)GameState.STATE_TUTORIAL_COLLIDING);
 					}
 					break;
-				case 3: //banging
+				case (int)GameState.STATE_TUTORIAL_COLLIDING: //banging
 					// Braking advances only once goal bit 6 is set and the current hint has
 					// finished sliding in (message state 1).
 					if (playerCar.isBraking() && ((m_tutorialGoalsReached & TUT_GOAL_BRAKE) != 0) && (m_tutorialMessageState == 1))
@@ -156,7 +156,7 @@ namespace nf9_xna
 						tutorialStateTransition((int)GameState.STATE_TUTORIAL_BOOSTING);
 					}
 					break;
-				case 4: //boosting
+				case (int)GameState.STATE_TUTORIAL_BOOSTING: //boosting
 					// Both goal bits 0 and 1 are needed. tutorialGoalReached then starts a 1000 ms
 					// hold, and the state changes only after that hold runs out.
 					bool processFinished = ((m_tutorialGoalsReached & TUT_GOAL_STEER_LEFT) != 0) && ((m_tutorialGoalsReached & TUT_GOAL_STEER_RIGHT) != 0);
@@ -182,7 +182,7 @@ namespace nf9_xna
 					}
 					m_engine.getQuadEffectManager().updateAnim(QuadEffectManager.ANIM_TUTE_STEER, timeStep);
 					break;
-				case 5: //drifting
+				case (int)GameState.STATE_TUTORIAL_DRIFTING: //drifting
 					if (m_tutorialStateTimer < 0)
 					{
 						// This runs after the 10000 ms drifting period. Opponents and cops are
@@ -199,7 +199,7 @@ namespace nf9_xna
 						}
 					}
 					break;
-				case 6: //styling
+				case (int)GameState.STATE_TUTORIAL_STYLING: //styling
 					bool processFinished2 = ((m_tutorialGoalsReached & TUT_GOAL_SPEEDBREAK) != 0);
 					if (processFinished2)
 					{
@@ -210,13 +210,13 @@ namespace nf9_xna
 						tutorialStateTransition((int)GameState.STATE_TUTORIAL_BOOSTING2);
 					}
 					break;
-				case 7: //boosting2
+				case (int)GameState.STATE_TUTORIAL_BOOSTING2: //boosting2
 					if (m_tutorialStateTimer < 0)
 					{
 						tutorialStateTransition((int)GameState.STATE_SRP1);
 					}
 					break;
-				case 8: //srp1
+				case (int)GameState.STATE_SRP1: //srp1
 					bool processFinished3 = ((m_tutorialGoalsReached & TUT_GOAL_DRIFT) != 0);
 					if (processFinished3)
 					{
@@ -227,7 +227,7 @@ namespace nf9_xna
 						tutorialStateTransition((int)GameState.STATE_SRP2);
 					}
 					break;
-				case 9: //srp2
+				case (int)GameState.STATE_SRP2: //srp2
 					bool processFinished4 = ((m_tutorialGoalsReached & TUT_GOAL_SLIPSTREAM) != 0);
 					if (processFinished4)
 					{
@@ -240,7 +240,7 @@ namespace nf9_xna
 						tutorialStateTransition((int)GameState.STATE_SRP3);
 					}
 					break;
-				case 10: //srp3
+				case (int)GameState.STATE_SRP3: //srp3
 					bool processFinished5 = ((m_tutorialGoalsReached & TUT_GOAL_NITRO) != 0);
 					if (processFinished5)
 					{
@@ -251,7 +251,7 @@ namespace nf9_xna
 						tutorialStateTransition((int)GameState.STATE_YELLOW_LIGHT);
 					}
 					break;
-				case 11: //yellowLight
+				case (int)GameState.STATE_YELLOW_LIGHT: //yellowLight
 					if (m_tutorialStateTimer < 0)
 					{
 						// When the timer runs out, the message is held in its slide-out state
@@ -284,19 +284,19 @@ namespace nf9_xna
 			}
 			switch (m_tutorialState)
 			{
-				case 4: //boosting - stay boosting for a while
+				case (int)GameState.STATE_TUTORIAL_BOOSTING: //boosting - stay boosting for a while
 					m_tutorialStateTimer = 1000;
 					break;
-				case 6: //styling - stay still for a while
+				case (int)GameState.STATE_TUTORIAL_STYLING: //styling - stay still for a while
 					m_tutorialStateTimer = 1000;
 					break;
-				case 8: //srp1 - stay still for a while
+				case (int)GameState.STATE_SRP1: //srp1 - stay still for a while
 					m_tutorialStateTimer = 1000;
 					break;
-				case 9: //srp2 - destroy special opponent
+				case (int)GameState.STATE_SRP2: //srp2 - destroy special opponent
 					m_tutorialEnemy.startDying();
 					break;
-				case 10: //srp3 - stay boosting for a while
+				case (int)GameState.STATE_SRP3: //srp3 - stay boosting for a while
 					m_tutorialStateTimer = 1000;
 					break;
 			} //switch
