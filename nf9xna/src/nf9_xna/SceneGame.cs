@@ -119,7 +119,7 @@ namespace nf9_xna
       /// Tied to the LOD distance, so wheels stop being shown at the same range where the LOD
       /// switch happens. Changing the LOD distance moves this one too.
       /// </summary>
-      public const int MAX_VISIBLE_WHEEL_DISTANCE = (int)((MAX_VISIBLE_LOD_DISTANCE));
+      public const int MAX_VISIBLE_WHEEL_DISTANCE = MAX_VISIBLE_LOD_DISTANCE;
       public const int MAX_VISIBLE_BEHIND_DISTANCE = 131072;
       public const int MAX_VISIBLE_HEALTH_DISTANCE = (int)((4f) * G.FX_BASE_F);
       public const int MAX_VISIBLE_MARKER_DISTANCE_AHEAD = (int)((20f) * G.FX_BASE_F);
