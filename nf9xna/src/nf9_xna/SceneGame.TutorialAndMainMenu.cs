@@ -40,7 +40,7 @@ namespace nf9_xna
 		private void renderAICar(Graphics3D g3D, int opponentCarIndex)
 		{
 			TrackObject trackObject = m_trackObjects[opponentCarIndex];
-			CarModel modelObj = trackObject.getCarModel();
+			CarModel carModel = trackObject.getCarModel();
 			// Unit scale is the default. A car at zero or negative distance keeps both lights and
 			// the marker at their normal size.
 			int leftLightScale = 1 << 16;
@@ -55,14 +55,14 @@ namespace nf9_xna
 				int lightScale = (1 << 16) + MathExt.Fmul(MathExt.Fmul(distanceF, MAX_VISIBLE_CAR_DISTANCE_INV), (1 << 16) * 5);
 				markerScale = (1 << 16) + MathExt.Fmul(MathExt.Fmul(distanceF, MAX_VISIBLE_CAR_DISTANCE_INV), (1 << 16) * 17);
 				// This is positive only while the filtered field-of-view value is below 75. With a
-				// filtered value of 65, fov_dist1 is 10 << 16, and both scales are multiplied by
+				// filtered value of 65, fovShortfallF is 10 << 16, and both scales are multiplied by
 				// one minus that times STYLEPOINTS_SLIPSTREAM_MULT.
-				int fov_dist1 = (75 << 16) - (int)((1 << 16) * m_fovFilter.getFilteredValue());
-				if (fov_dist1 > 0)
+				int fovShortfallF = (75 << 16) - (int)((1 << 16) * m_fovFilter.getFilteredValue());
+				if (fovShortfallF > 0)
 				{
-					int fov_m1 = (1 << 16) - MathExt.Fmul(fov_dist1, STYLEPOINTS_SLIPSTREAM_MULT);
-					lightScale = MathExt.Fmul(fov_m1, lightScale);
-					markerScale = MathExt.Fmul(fov_m1, markerScale);
+					int fovScaleF = (1 << 16) - MathExt.Fmul(fovShortfallF, STYLEPOINTS_SLIPSTREAM_MULT);
+					lightScale = MathExt.Fmul(fovScaleF, lightScale);
+					markerScale = MathExt.Fmul(fovScaleF, markerScale);
 				}
 				// Only one side's light is enlarged: the left one for LEFT_COP, the right one for
 				// every other type. The other light stays at unit scale.
@@ -77,8 +77,8 @@ namespace nf9_xna
 					rightLightScale = lightScale;
 				}
 			} // if(distanceF>0)
-			modelObj.setLightScales(leftLightScale, rightLightScale);
-			modelObj.setMarkerScales(markerScale);
+			carModel.setLightScales(leftLightScale, rightLightScale);
+			carModel.setMarkerScales(markerScale);
 			int LOD;
 			// Detail level is picked from distance. More than two units behind (-131072 is -2 <<
 			// 16) gives 4, within 8 units ahead gives 0, below MAX_VISIBLE_LIGHT_DISTANCE gives 2,
@@ -104,8 +104,8 @@ namespace nf9_xna
 			{
 				LOD = 3;
 			}
-			modelObj.setLOD(LOD);
-			modelObj.updateHemisphereMap(m_trackCameraPreRotateTransform);
+			carModel.setLOD(LOD);
+			carModel.updateHemisphereMap(m_trackCameraPreRotateTransform);
 		}
 		/// <summary>
 		/// True whenever the game is neither running nor paused, or while any menu state is open.
@@ -142,24 +142,24 @@ namespace nf9_xna
 						tutorialStateTransition((int)GameState.STATE_TUTORIAL_INTRO);
 					}
 					break;
-				case 2: //intro
+				case (int)GameState.STATE_TUTORIAL_INTRO: //intro
 					if (m_tutorialStateTimer < 0)
 					{
 						tutorialStateTransition((int)GameState.STATE_TUTORIAL_COLLIDING);
 					}
 					break;
-				case 3: //banging
+				case (int)GameState.STATE_TUTORIAL_COLLIDING: //banging
 					// Braking advances only once goal bit 6 is set and the current hint has
 					// finished sliding in (message state 1).
-					if (playerCar.isBraking() && ((m_tutorialGoalsReached & (1 << 6)) != 0) && (m_tutorialMessageState == 1))
+					if (playerCar.isBraking() && ((m_tutorialGoalsReached & TUT_GOAL_BRAKE) != 0) && (m_tutorialMessageState == 1))
 					{
 						tutorialStateTransition((int)GameState.STATE_TUTORIAL_BOOSTING);
 					}
 					break;
-				case 4: //boosting
+				case (int)GameState.STATE_TUTORIAL_BOOSTING: //boosting
 					// Both goal bits 0 and 1 are needed. tutorialGoalReached then starts a 1000 ms
 					// hold, and the state changes only after that hold runs out.
-					bool processFinished = ((m_tutorialGoalsReached & (1 << 0)) != 0) && ((m_tutorialGoalsReached & (1 << 1)) != 0);
+					bool processFinished = ((m_tutorialGoalsReached & TUT_GOAL_STEER_LEFT) != 0) && ((m_tutorialGoalsReached & TUT_GOAL_STEER_RIGHT) != 0);
 					if (processFinished)
 					{
 						tutorialGoalReached();
@@ -169,9 +169,9 @@ namespace nf9_xna
 					// is started again whenever it is not already playing, and the popup meshes
 					// are shown. The drifting transition hides them again.
 					if (((m_tutorialMessageYF >> 16) <= (m_engine.getHeight() - YSize))
-						&& (!manager.isAnimating(POPUP_BODY_OFFSET_Y)))
+						&& (!manager.isAnimating(QuadEffectManager.ANIM_TUTE_STEER)))
 					{
-						manager.playAnim(POPUP_BODY_OFFSET_Y, ANIM_POPUP_BODY_OUT);
+						manager.playAnim(QuadEffectManager.ANIM_TUTE_STEER, ANIM_POPUP_BODY_OUT);
 						manager.setMeshVisible(MESH_POPUP_EXCLAMATION, true);
 						manager.setMeshVisible(MESH_POPUP_EXCLAMATION_SHADOW, true);
 						manager.setMeshVisible(MESH_POPUP_QUESTION, true);
@@ -180,9 +180,9 @@ namespace nf9_xna
 					{
 						tutorialStateTransition((int)GameState.STATE_TUTORIAL_DRIFTING);
 					}
-					m_engine.getQuadEffectManager().updateAnim(POPUP_BODY_OFFSET_Y, timeStep);
+					m_engine.getQuadEffectManager().updateAnim(QuadEffectManager.ANIM_TUTE_STEER, timeStep);
 					break;
-				case 5: //drifting
+				case (int)GameState.STATE_TUTORIAL_DRIFTING: //drifting
 					if (m_tutorialStateTimer < 0)
 					{
 						// This runs after the 10000 ms drifting period. Opponents and cops are
@@ -199,8 +199,8 @@ namespace nf9_xna
 						}
 					}
 					break;
-				case 6: //styling
-					bool processFinished2 = ((m_tutorialGoalsReached & (1 << 2)) != 0);
+				case (int)GameState.STATE_TUTORIAL_STYLING: //styling
+					bool processFinished2 = ((m_tutorialGoalsReached & TUT_GOAL_SPEEDBREAK) != 0);
 					if (processFinished2)
 					{
 						tutorialGoalReached();
@@ -210,14 +210,14 @@ namespace nf9_xna
 						tutorialStateTransition((int)GameState.STATE_TUTORIAL_BOOSTING2);
 					}
 					break;
-				case 7: //boosting2
+				case (int)GameState.STATE_TUTORIAL_BOOSTING2: //boosting2
 					if (m_tutorialStateTimer < 0)
 					{
 						tutorialStateTransition((int)GameState.STATE_SRP1);
 					}
 					break;
-				case 8: //srp1
-					bool processFinished3 = ((m_tutorialGoalsReached & (1 << 5)) != 0);
+				case (int)GameState.STATE_SRP1: //srp1
+					bool processFinished3 = ((m_tutorialGoalsReached & TUT_GOAL_DRIFT) != 0);
 					if (processFinished3)
 					{
 						tutorialGoalReached();
@@ -227,8 +227,8 @@ namespace nf9_xna
 						tutorialStateTransition((int)GameState.STATE_SRP2);
 					}
 					break;
-				case 9: //srp2
-					bool processFinished4 = ((m_tutorialGoalsReached & (1 << 3)) != 0);
+				case (int)GameState.STATE_SRP2: //srp2
+					bool processFinished4 = ((m_tutorialGoalsReached & TUT_GOAL_SLIPSTREAM) != 0);
 					if (processFinished4)
 					{
 						tutorialGoalReached();
@@ -240,8 +240,8 @@ namespace nf9_xna
 						tutorialStateTransition((int)GameState.STATE_SRP3);
 					}
 					break;
-				case 10: //srp3
-					bool processFinished5 = ((m_tutorialGoalsReached & (1 << 4)) != 0);
+				case (int)GameState.STATE_SRP3: //srp3
+					bool processFinished5 = ((m_tutorialGoalsReached & TUT_GOAL_NITRO) != 0);
 					if (processFinished5)
 					{
 						tutorialGoalReached();
@@ -251,7 +251,7 @@ namespace nf9_xna
 						tutorialStateTransition((int)GameState.STATE_YELLOW_LIGHT);
 					}
 					break;
-				case 11: //yellowLight
+				case (int)GameState.STATE_YELLOW_LIGHT: //yellowLight
 					if (m_tutorialStateTimer < 0)
 					{
 						// When the timer runs out, the message is held in its slide-out state
@@ -284,19 +284,19 @@ namespace nf9_xna
 			}
 			switch (m_tutorialState)
 			{
-				case 4: //boosting - stay boosting for a while
+				case (int)GameState.STATE_TUTORIAL_BOOSTING: //boosting - stay boosting for a while
 					m_tutorialStateTimer = 1000;
 					break;
-				case 6: //styling - stay still for a while
+				case (int)GameState.STATE_TUTORIAL_STYLING: //styling - stay still for a while
 					m_tutorialStateTimer = 1000;
 					break;
-				case 8: //srp1 - stay still for a while
+				case (int)GameState.STATE_SRP1: //srp1 - stay still for a while
 					m_tutorialStateTimer = 1000;
 					break;
-				case 9: //srp2 - destroy special opponent
+				case (int)GameState.STATE_SRP2: //srp2 - destroy special opponent
 					m_tutorialEnemy.startDying();
 					break;
-				case 10: //srp3 - stay boosting for a while
+				case (int)GameState.STATE_SRP3: //srp3 - stay boosting for a while
 					m_tutorialStateTimer = 1000;
 					break;
 			} //switch
@@ -327,7 +327,7 @@ namespace nf9_xna
 					break;
 				case (int)GameState.STATE_TUTORIAL_DRIFTING:
 					QuadEffectManager manager = m_engine.getQuadEffectManager();
-					manager.playAnim(POPUP_BODY_OFFSET_Y, ANIM_POPUP_BODY_IN);
+					manager.playAnim(QuadEffectManager.ANIM_TUTE_STEER, ANIM_POPUP_BODY_IN);
 					manager.setMeshVisible(MESH_POPUP_EXCLAMATION, false);
 					manager.setMeshVisible(MESH_POPUP_EXCLAMATION_SHADOW, false);
 					manager.setMeshVisible(MESH_POPUP_QUESTION, false);
@@ -657,20 +657,20 @@ namespace nf9_xna
 						// middle third is repeated under a moving clip, then its right third, so
 						// the label stretches without scaling the image.
 						int wid = 2 * m_engine.getWidth() / 9;
-						int label_width_width_3 = imgLabel.getWidth() / 3;
-						int p = curPos - ((wid) >> 1) - ((label_width_width_3) >> 1);
-						int p2 = p;
-						g.setClip(p, 0, label_width_width_3, m_engine.getHeight());
-						g.drawImage(imgLabel, p, 125 - imgArrow.getHeight() - 2, 17);
-						p2 += label_width_width_3;
-						while (p2 < p + wid)
+						int labelThirdWidth = imgLabel.getWidth() / 3;
+						int labelLeft = curPos - ((wid) >> 1) - ((labelThirdWidth) >> 1);
+						int sliceX = labelLeft;
+						g.setClip(labelLeft, 0, labelThirdWidth, m_engine.getHeight());
+						g.drawImage(imgLabel, labelLeft, 125 - imgArrow.getHeight() - 2, 17);
+						sliceX += labelThirdWidth;
+						while (sliceX < labelLeft + wid)
 						{
-							g.setClip(p2, 0, label_width_width_3, m_engine.getHeight());
-							g.drawImage(imgLabel, p2 - label_width_width_3, 125 - imgArrow.getHeight() - 2, 17);
-							p2 += label_width_width_3;
-						} // while p2
-						g.setClip(p2, 0, label_width_width_3, m_engine.getHeight());
-						g.drawImage(imgLabel, p2 - label_width_width_3 * 2, 125 - imgArrow.getHeight() - 2, 17);
+							g.setClip(sliceX, 0, labelThirdWidth, m_engine.getHeight());
+							g.drawImage(imgLabel, sliceX - labelThirdWidth, 125 - imgArrow.getHeight() - 2, 17);
+							sliceX += labelThirdWidth;
+						} // while sliceX
+						g.setClip(sliceX, 0, labelThirdWidth, m_engine.getHeight());
+						g.drawImage(imgLabel, sliceX - labelThirdWidth * 2, 125 - imgArrow.getHeight() - 2, 17);
 						// The clip is reset before the arrow and caption are drawn, and again
 						// after the loop, so nothing drawn later stays clipped.
 						g.setClip(0, 0, m_engine.getWidth(), m_engine.getHeight());

@@ -24,53 +24,53 @@ namespace nf9_xna
 			// this, a reload would chain onto the previous track.
 			m_trackRailSpline.clear();
 
-			Image2D[] array = null;
+			Image2D[] textures = null;
 			// Only these five environment IDs get preloaded textures; any other ID passes a null
 			// texture array to loadM3GFile.
 			switch (environmentID)
 			{
 			case 38:
 				{
-					array = new Image2D[LOAD_TRACK_ARRAYS[0].Length];
+					textures = new Image2D[LOAD_TRACK_ARRAYS[0].Length];
 					for (int i = 0; i < LOAD_TRACK_ARRAYS[0].Length; i++)
 					{
-						array[i] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[0][i], 0);
+						textures[i] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[0][i], 0);
 					}
 					break;
 				}
 			case 42:
 				{
-					array = new Image2D[LOAD_TRACK_ARRAYS[1].Length];
+					textures = new Image2D[LOAD_TRACK_ARRAYS[1].Length];
 					for (int j = 0; j < LOAD_TRACK_ARRAYS[1].Length; j++)
 					{
-						array[j] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[1][j], 0);
+						textures[j] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[1][j], 0);
 					}
 					break;
 				}
 			case 59:
 				{
-					array = new Image2D[LOAD_TRACK_ARRAYS[2].Length];
+					textures = new Image2D[LOAD_TRACK_ARRAYS[2].Length];
 					for (int k = 0; k < LOAD_TRACK_ARRAYS[2].Length; k++)
 					{
-						array[k] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[2][k], 0);
+						textures[k] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[2][k], 0);
 					}
 					break;
 				}
 			case 60:
 				{
-					array = new Image2D[LOAD_TRACK_ARRAYS[3].Length];
+					textures = new Image2D[LOAD_TRACK_ARRAYS[3].Length];
 					for (int l = 0; l < LOAD_TRACK_ARRAYS[3].Length; l++)
 					{
-						array[l] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[3][l], 0);
+						textures[l] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[3][l], 0);
 					}
 					break;
 				}
 			case 65:
 				{
-					array = new Image2D[LOAD_TRACK_ARRAYS[4].Length];
+					textures = new Image2D[LOAD_TRACK_ARRAYS[4].Length];
 					for (int m = 0; m < LOAD_TRACK_ARRAYS[4].Length; m++)
 					{
-						array[m] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[4][m], 0);
+						textures[m] = resourceManager.loadImage2D(LOAD_TRACK_ARRAYS[4][m], 0);
 					}
 					break;
 				}
@@ -78,16 +78,16 @@ namespace nf9_xna
 
 			// The texture array is only needed while the M3G file resolves its images, so it is
 			// dropped straight after.
-			Object3D[] array2 = resourceManager.loadM3GFile(environmentID, array);
-			array = null;
+			Object3D[] loadedObjects = resourceManager.loadM3GFile(environmentID, textures);
+			textures = null;
 			World world = null;
 			// The first Object3D that casts to World is used. If none is found, world stays null
 			// and the first section mesh lookup below throws.
-			if (array2 != null)
+			if (loadedObjects != null)
 			{
-				for (int n = 0; n < array2.Length; n++)
+				for (int n = 0; n < loadedObjects.Length; n++)
 				{
-					world = World.m3g_cast(array2[n]);
+					world = World.m3g_cast(loadedObjects[n]);
 					if (world != null)
 					{
 						break;
@@ -97,104 +97,103 @@ namespace nf9_xna
 
 			InputStream stream = ResourceManager.loadBinaryFile(resID);
 			DataInputStream dataInputStream = new DataInputStream(stream);
-			int[] array3 = s_tempInt4_1;
-			int[][] array4 = s_tempInt4x4;
+			int[] tempPoint = s_tempInt4_1;
+			int[][] boxCorners = s_tempInt4x4;
 			// Per section the file holds two floats for X and Z, two shorts for rotation and
 			// flags, one unsigned short for the section type, and then a count-prefixed list of
 			// meshes.
 			m_numTrackSections = (byte)dataInputStream.readUnsignedByte();
 			m_trackGroup = new Group();
-			m_trackSectionGroups = new Group[(int)m_numTrackSections];
+			m_trackSectionGroups = new Group[m_numTrackSections];
 			m_world.addChild(m_trackGroup);
-			m_trackBoundingBoxes = new BoundingRectangle[(int)m_numTrackSections];
-			Transform s_tempTransform = SceneGame.s_tempTransform;
-			for (int num = 0; num < (int)m_numTrackSections; num++)
+			m_trackBoundingBoxes = new BoundingRectangle[m_numTrackSections];
+			Transform sectionTransform = SceneGame.s_tempTransform;
+			for (int section = 0; section < m_numTrackSections; section++)
 			{
-				float num2 = dataInputStream.readFloat();
-				float num3 = dataInputStream.readFloat();
-				int num4 = (int)dataInputStream.readShort();
-				int num5 = (int)dataInputStream.readShort();
-				int num6 = 0;
+				float sectionX = dataInputStream.readFloat();
+				float sectionZ = dataInputStream.readFloat();
+				int rotationDegrees = dataInputStream.readShort();
+				int sectionFlags = dataInputStream.readShort();
+				int lightingFlags = 0;
 				// Bit 0 of the section flags mirrors the section. The mirror is applied as a
 				// negative X scale and also negates the spline node values below.
-				bool flag = (num5 & 1) != 0;
+				bool mirrored = (sectionFlags & 1) != 0;
 				// id is the section type after remapping through the lookup table. It selects the
 				// spline nodes and bounding box used further down.
 				int id = ResourceManager.TRACK_SECTION_LOOKUPS[dataInputStream.readUnsignedShort()];
-				midp.System.println("section" + num + ": " + num2 / 65536f + ", " + num3 / 65536f + " rot=" + num4);
-				s_tempTransform.setIdentity();
-				s_tempTransform.postTranslate(num2, 0f, num3);
-				if (flag)
+				midp.System.println("section" + section + ": " + sectionX / 65536f + ", " + sectionZ / 65536f + " rot=" + rotationDegrees);
+				sectionTransform.setIdentity();
+				sectionTransform.postTranslate(sectionX, 0f, sectionZ);
+				if (mirrored)
 				{
 					// Scale values are 16.16 fixed point with 65536 meaning 1.0. 65601 is about
 					// 1.001, a slight widening in X and Z, and -65601 additionally flips X for
 					// mirrored sections.
-					AppEngine.postScalex(s_tempTransform, -65601, 65536, 65601);
+					AppEngine.postScalex(sectionTransform, -65601, 65536, 65601);
 				}
 				else
 				{
-					AppEngine.postScalex(s_tempTransform, 65601, 65536, 65601);
+					AppEngine.postScalex(sectionTransform, 65601, 65536, 65601);
 				}
 				// The rotation is stored in whole degrees, so shifting left by 16 turns it into
 				// fixed point; for example, 90 becomes 5898240. It is negated around the Y axis.
-				AppEngine.postRotatex(s_tempTransform, -(num4 << 16), 0, 65536, 0);
+				AppEngine.postRotatex(sectionTransform, -(rotationDegrees << 16), 0, 65536, 0);
 				Group node = new Group();
-				node.setTransform(ref s_tempTransform);
+				node.setTransform(ref sectionTransform);
 				// Sections are built hidden. Visibility is switched on later, per section, during
 				// play.
 				node.setRenderingEnable(false);
-				for (int num7 = dataInputStream.readUnsignedByte(); num7 > 0; num7--)
+				for (int meshCount = dataInputStream.readUnsignedByte(); meshCount > 0; meshCount--)
 				{
-					int num8 = ResourceManager.TRACK_SECTION_LOOKUPS[(int)dataInputStream.readShort()];
-					int num9 = dataInputStream.readUnsignedShort();
-					int num10 = num8;
-					// Each mesh type ORs feature bits into num6. Those bits are stored on every
+					int meshType = ResourceManager.TRACK_SECTION_LOOKUPS[dataInputStream.readShort()];
+					int meshIndex = dataInputStream.readUnsignedShort();
+					// Each mesh type ORs feature bits into lightingFlags. Those bits are stored on every
 					// spline node of the section. Types not listed here add nothing.
-					switch (num10)
+					switch (meshType)
 					{
 						case 0:
 							{
-								num6 |= 66560;
+								lightingFlags |= 66560;
 								break;
 							}
 						case 3:
 							{
-								num6 |= 2048;
+								lightingFlags |= 2048;
 								break;
 							}
 						case 24:
 							{
-								num6 |= 1025;
+								lightingFlags |= 1025;
 								break;
 							}
 						case 38:
 							{
-								num6 |= 18432;
+								lightingFlags |= 18432;
 								break;
 							}
 						case 48:
 							{
-								num6 |= 9216;
+								lightingFlags |= 9216;
 								break;
 							}
 						case 51:
 							{
-								num6 |= 2048;
+								lightingFlags |= 2048;
 								break;
 							}
 						case 54:
 							{
-								num6 |= 67584;
+								lightingFlags |= 67584;
 								break;
 							}
 						case 61:
 							{
-								num6 |= 131072;
+								lightingFlags |= 131072;
 								break;
 							}
 						case 68:
 							{
-								num6 |= 33792;
+								lightingFlags |= 33792;
 								break;
 							}
 						case 92:
@@ -205,88 +204,88 @@ namespace nf9_xna
 						case 515:
 						case 523:
 							{
-								num6 |= 513;
+								lightingFlags |= 513;
 								break;
 							}
 						case 106:
 							{
-								num6 |= 69632;
+								lightingFlags |= 69632;
 								break;
 							}
 						case 112:
 							{
-								num6 |= 136;
+								lightingFlags |= 136;
 								break;
 							}
 						case 114:
 							{
-								num6 |= 130;
+								lightingFlags |= 130;
 								break;
 							}
 						case 116:
 							{
-								num6 |= 128;
+								lightingFlags |= 128;
 								break;
 							}
 						case 118:
 							{
-								num6 |= 144;
+								lightingFlags |= 144;
 								break;
 							}
 						case 143:
 							{
-								num6 |= 132;
+								lightingFlags |= 132;
 								break;
 							}
 						case 145:
 							{
-								num6 |= 36864;
+								lightingFlags |= 36864;
 								break;
 							}
 						case 159:
 							{
-								num6 |= 32;
+								lightingFlags |= 32;
 								break;
 							}
 						case 389:
 							{
-								num6 |= 264;
+								lightingFlags |= 264;
 								break;
 							}
 						case 392:
 							{
-								num6 |= 258;
+								lightingFlags |= 258;
 								break;
 							}
 						case 394:
 							{
-								num6 |= 256;
+								lightingFlags |= 256;
 								break;
 							}
 						case 396:
 							{
-								num6 |= 272;
+								lightingFlags |= 272;
 								break;
 							}
 						case 536:
 							{
-								num6 |= 72;
+								lightingFlags |= 72;
 								break;
 							}
 						case 539:
 							{
-								num6 |= 64;
+								lightingFlags |= 64;
 								break;
 							}
 						case 541:
 							{
-								num6 |= 80;
+								lightingFlags |= 80;
 								break;
 							}
 					}
-					// num9 is a child index into the loaded World. The mesh is duplicated, so the
+					// meshIndex is a child index into the loaded World. The mesh is duplicated, so the
 					// same source mesh can be placed in several sections.
-					Group group = (Group)world.getChild(num9);
+					Group group = (Group)world.getChild(meshIndex);
 					Mesh mesh = (Mesh)group.getChild(0).duplicate();
 					Appearance appearance = mesh.getAppearance(0);
 					CompositingMode compositingMode = appearance.getCompositingMode();
@@ -313,62 +312,62 @@ namespace nf9_xna
 					node.addChild(mesh);
 				}
 				m_trackGroup.addChild(node);
-				m_trackSectionGroups[num] = node;
-				int num11 = 0;
+				m_trackSectionGroups[section] = node;
+				int extraFlags = 0;
 				int[][] splineNodes = appEngine.getSplineNodes(id);
-				for (int num12 = 0; num12 < splineNodes.Length; num12++)
+				for (int nodeIndex = 0; nodeIndex < splineNodes.Length; nodeIndex++)
 				{
 					// The spline node's X, Y and Z are copied into a homogeneous vector with w set
 					// to 1.0 (65536), so the section transform applies translation as well as
 					// rotation and scale.
-					Array.Copy(splineNodes[num12], 0, array3, 0, 3);
-					array3[3] = 65536;
-					AppEngine.transformx(s_tempTransform, array3);
+					Array.Copy(splineNodes[nodeIndex], 0, tempPoint, 0, 3);
+					tempPoint[3] = 65536;
+					AppEngine.transformx(sectionTransform, tempPoint);
 					// The fourth value of a node is negated for mirrored sections, to match the X
 					// flip.
-					int num13 = splineNodes[num12][3];
-					if (flag)
+					int cornerRating = splineNodes[nodeIndex][3];
+					if (mirrored)
 					{
-						num13 = -num13;
+						cornerRating = -cornerRating;
 					}
 					// Each node records its section flags, the feature bits and the section index,
 					// so later lookups can map spline positions back to sections.
-					m_trackRailSpline.addNode(array3[0], array3[1], array3[2], num13, (int)num5 | num11, num6, num);
+					m_trackRailSpline.addNode(tempPoint[0], tempPoint[1], tempPoint[2], cornerRating, sectionFlags | extraFlags, lightingFlags, section);
 				}
 				int[] splineBoundingBox = appEngine.getSplineBoundingBox(id);
 				// The four corners of the section's local X/Z box are transformed into world
 				// space. The min and max of the results give an axis-aligned world box that still
 				// covers the section after rotation.
-				array4[0] = new int[4];
-				array4[0][0] = splineBoundingBox[0];
-				array4[0][1] = 0;
-				array4[0][2] = splineBoundingBox[1];
-				array4[0][3] = 65536;
-				array4[1] = new int[4];
-				array4[1][0] = splineBoundingBox[0];
-				array4[1][1] = 0;
-				array4[1][2] = splineBoundingBox[3];
-				array4[1][3] = 65536;
-				array4[2] = new int[4];
-				array4[2][0] = splineBoundingBox[2];
-				array4[2][1] = 0;
-				array4[2][2] = splineBoundingBox[1];
-				array4[2][3] = 65536;
-				array4[3] = new int[4];
-				array4[3][0] = splineBoundingBox[2];
-				array4[3][1] = 0;
-				array4[3][2] = splineBoundingBox[3];
-				array4[3][3] = 65536;
-				AppEngine.transformx(s_tempTransform, array4[0]);
-				AppEngine.transformx(s_tempTransform, array4[1]);
-				AppEngine.transformx(s_tempTransform, array4[2]);
-				AppEngine.transformx(s_tempTransform, array4[3]);
-				m_trackBoundingBoxes[num] = new BoundingRectangle();
-				int num14 = midp.Math.min(midp.Math.min(array4[0][0], array4[1][0]), midp.Math.min(array4[2][0], array4[3][0]));
-				int num15 = midp.Math.min(midp.Math.min(array4[0][2], array4[1][2]), midp.Math.min(array4[2][2], array4[3][2]));
-				int num16 = midp.Math.max(midp.Math.max(array4[0][0], array4[1][0]), midp.Math.max(array4[2][0], array4[3][0]));
-				int num17 = midp.Math.max(midp.Math.max(array4[0][2], array4[1][2]), midp.Math.max(array4[2][2], array4[3][2]));
-				m_trackBoundingBoxes[num].set(num14, num15, num16, num17);
+				boxCorners[0] = new int[4];
+				boxCorners[0][0] = splineBoundingBox[0];
+				boxCorners[0][1] = 0;
+				boxCorners[0][2] = splineBoundingBox[1];
+				boxCorners[0][3] = 65536;
+				boxCorners[1] = new int[4];
+				boxCorners[1][0] = splineBoundingBox[0];
+				boxCorners[1][1] = 0;
+				boxCorners[1][2] = splineBoundingBox[3];
+				boxCorners[1][3] = 65536;
+				boxCorners[2] = new int[4];
+				boxCorners[2][0] = splineBoundingBox[2];
+				boxCorners[2][1] = 0;
+				boxCorners[2][2] = splineBoundingBox[1];
+				boxCorners[2][3] = 65536;
+				boxCorners[3] = new int[4];
+				boxCorners[3][0] = splineBoundingBox[2];
+				boxCorners[3][1] = 0;
+				boxCorners[3][2] = splineBoundingBox[3];
+				boxCorners[3][3] = 65536;
+				AppEngine.transformx(sectionTransform, boxCorners[0]);
+				AppEngine.transformx(sectionTransform, boxCorners[1]);
+				AppEngine.transformx(sectionTransform, boxCorners[2]);
+				AppEngine.transformx(sectionTransform, boxCorners[3]);
+				m_trackBoundingBoxes[section] = new BoundingRectangle();
+				int minX = midp.Math.min(midp.Math.min(boxCorners[0][0], boxCorners[1][0]), midp.Math.min(boxCorners[2][0], boxCorners[3][0]));
+				int minZ = midp.Math.min(midp.Math.min(boxCorners[0][2], boxCorners[1][2]), midp.Math.min(boxCorners[2][2], boxCorners[3][2]));
+				int maxX = midp.Math.max(midp.Math.max(boxCorners[0][0], boxCorners[1][0]), midp.Math.max(boxCorners[2][0], boxCorners[3][0]));
+				int maxZ = midp.Math.max(midp.Math.max(boxCorners[0][2], boxCorners[1][2]), midp.Math.max(boxCorners[2][2], boxCorners[3][2]));
+				m_trackBoundingBoxes[section].set(minX, minZ, maxX, maxZ);
 			}
 			world = null;
 			// Bit 1 of m_trackFlags marks a point-to-point track. Bit 1 clear passes true, which
@@ -376,53 +375,53 @@ namespace nf9_xna
 			m_trackRailSpline.buildSpline((m_trackFlags & 2) == 0);
 			// The object list holds X and Z as ints, a rotation short, and a type short that is
 			// remapped through the lookup table.
-			int num18 = (int)dataInputStream.readShort();
-			array3 = s_tempInt4_1;
-			int[] array5 = new int[num18];
-			int[] array6 = new int[num18];
-			byte[] array7 = new byte[num18];
-			short[] array8 = new short[num18];
-			short[] array9 = new short[num18];
-			bool[] array10 = new bool[num18];
-			for (int num19 = 0; num19 < num18; num19++)
+			int objectCount = dataInputStream.readShort();
+			tempPoint = s_tempInt4_1;
+			int[] objectXs = new int[objectCount];
+			int[] objectZs = new int[objectCount];
+			byte[] objectTypes = new byte[objectCount];
+			short[] objectRotations = new short[objectCount];
+			short[] objectSections = new short[objectCount];
+			bool[] objectSpawned = new bool[objectCount];
+			for (int objectIndex = 0; objectIndex < objectCount; objectIndex++)
 			{
-				int num20 = dataInputStream.readInt();
-				int num21 = dataInputStream.readInt();
-				array8[num19] = dataInputStream.readShort();
-				array7[num19] = (byte)ResourceManager.TRACK_SECTION_LOOKUPS[(int)dataInputStream.readShort()];
+				int worldX = dataInputStream.readInt();
+				int worldZ = dataInputStream.readInt();
+				objectRotations[objectIndex] = dataInputStream.readShort();
+				objectTypes[objectIndex] = (byte)ResourceManager.TRACK_SECTION_LOOKUPS[dataInputStream.readShort()];
 				// A negative section means the object lies outside every section box. It is logged
 				// and still kept, with -1 as its section.
-				int num22 = determineObjectTrackSection(num20, num21);
-				array9[num19] = (short)num22;
-				if (num22 < 0)
+				int objectSection = determineObjectTrackSection(worldX, worldZ);
+				objectSections[objectIndex] = (short)objectSection;
+				if (objectSection < 0)
 				{
 					midp.System.println(string.Concat(new object[]
 					{
 						"object outside bounding box: index, refType, section, x, z: ",
-						num19,
+						objectIndex,
 						", ",
-						array7[num19],
+						objectTypes[objectIndex],
 						", ",
-						num22,
+						objectSection,
 						", ",
-						num20 >> 16,
+						worldX >> 16,
 						", ",
-						num21 >> 16
+						worldZ >> 16
 					}));
 				}
-				// World X and Z are converted to spline coordinates. The Z slot (array3[1]) is
+				// World X and Z are converted to spline coordinates. The Z slot (tempPoint[1]) is
 				// used later as a distance along the track.
-				m_trackRailSpline.coordWorldToSpline(ref array3, num20, num21, num22);
-				array5[num19] = array3[0];
-				array6[num19] = array3[1];
-				array10[num19] = false;
+				m_trackRailSpline.coordWorldToSpline(ref tempPoint, worldX, worldZ, objectSection);
+				objectXs[objectIndex] = tempPoint[0];
+				objectZs[objectIndex] = tempPoint[1];
+				objectSpawned[objectIndex] = false;
 			}
-			m_objectRefXs = array5;
-			m_objectRefZs = array6;
-			m_objectRefRotations = array8;
-			m_objectRefSections = array9;
-			m_objectRefTypes = array7;
-			m_objectRefSpawned = array10;
+			m_objectRefXs = objectXs;
+			m_objectRefZs = objectZs;
+			m_objectRefRotations = objectRotations;
+			m_objectRefSections = objectSections;
+			m_objectRefTypes = objectTypes;
+			m_objectRefSpawned = objectSpawned;
 			int trackStartLineDistF = 0;
 			int trackFinishLineDistF = m_trackRailSpline.getMaxDistance();
 			// On point-to-point tracks, the start and finish distances come from the objects of
@@ -430,19 +429,19 @@ namespace nf9_xna
 			// indexOf's result is used as an index unchecked.
 			if ((m_trackFlags & 2) != 0)
 			{
-				int num23 = AppEngine.indexOf(45, m_objectRefTypes);
-				trackStartLineDistF = m_objectRefZs[num23];
-				num23 = AppEngine.indexOf(46, m_objectRefTypes);
-				trackFinishLineDistF = m_objectRefZs[num23];
+				int lineObjectIndex = AppEngine.indexOf(45, m_objectRefTypes);
+				trackStartLineDistF = m_objectRefZs[lineObjectIndex];
+				lineObjectIndex = AppEngine.indexOf(46, m_objectRefTypes);
+				trackFinishLineDistF = m_objectRefZs[lineObjectIndex];
 				m_raceMaxLaps = 1;
 			}
 			m_trackStartLineDistF = trackStartLineDistF;
 			m_trackFinishLineDistF = trackFinishLineDistF;
 			// Counts objects with flag 4 set. loadCarModels builds one attacker model for each of
 			// these objects.
-			for (int num24 = 0; num24 < m_objectRefTypes.Length; num24++)
+			for (int i = 0; i < m_objectRefTypes.Length; i++)
 			{
-				if ((m_engine.getObjectFlags((int)m_objectRefTypes[num24]) & 4) != 0)
+				if ((m_engine.getObjectFlags(m_objectRefTypes[i]) & 4) != 0)
 				{
 					m_attackerCount++;
 				}
@@ -463,19 +462,19 @@ namespace nf9_xna
 			AppEngine engine = m_engine;
 			ResourceManager resourceManager = engine.getResourceManager();
 			QuadEffectManager quadEffectManager = engine.getQuadEffectManager();
-			Image2D image2D = resourceManager.cachedLoadM3GImage2D(POST_DRIFT_BOOST_TIME_MULT, 2);
-			m_masterTexture = image2D;
+			Image2D masterTexture = resourceManager.cachedLoadM3GImage2D(111, 2);
+			m_masterTexture = masterTexture;
 			m_nitroMeshes = new Node[5];
 			m_nitroMeshes[0] = resourceManager.cachedLoadMergedM3GNode(526);
 			m_nitroMeshes[1] = resourceManager.cachedLoadMergedM3GNode(527);
 			m_nitroMeshes[2] = resourceManager.cachedLoadMergedM3GNode(528);
 			m_nitroMeshes[3] = resourceManager.cachedLoadMergedM3GNode(529);
 			m_nitroMeshes[4] = resourceManager.cachedLoadMergedM3GNode(530);
-			AppEngine.helperApplyTexture(m_nitroMeshes[0], image2D);
-			AppEngine.helperApplyTexture(m_nitroMeshes[1], image2D);
-			AppEngine.helperApplyTexture(m_nitroMeshes[2], image2D);
-			AppEngine.helperApplyTexture(m_nitroMeshes[3], image2D);
-			AppEngine.helperApplyTexture(m_nitroMeshes[4], image2D);
+			AppEngine.helperApplyTexture(m_nitroMeshes[0], masterTexture);
+			AppEngine.helperApplyTexture(m_nitroMeshes[1], masterTexture);
+			AppEngine.helperApplyTexture(m_nitroMeshes[2], masterTexture);
+			AppEngine.helperApplyTexture(m_nitroMeshes[3], masterTexture);
+			AppEngine.helperApplyTexture(m_nitroMeshes[4], masterTexture);
 			AppEngine.helperApplyObjectAppearance(m_nitroMeshes[0]);
 			AppEngine.helperApplyObjectAppearance(m_nitroMeshes[1]);
 			AppEngine.helperApplyObjectAppearance(m_nitroMeshes[2]);
@@ -488,19 +487,19 @@ namespace nf9_xna
 			AppEngine.helperCommitMesh(m_nitroMeshes[4]);
 			quadEffectManager.setMeshVisible(29, true);
 			m_brakesMesh = resourceManager.cachedLoadMergedM3GNode(512);
-			AppEngine.helperApplyTexture(m_brakesMesh, image2D);
+			AppEngine.helperApplyTexture(m_brakesMesh, masterTexture);
 			AppEngine.helperApplyObjectAppearance(m_brakesMesh);
 			AppEngine.helperCommitMesh(m_brakesMesh);
 			m_headlightsMesh = resourceManager.cachedLoadMergedM3GNode(522);
-			AppEngine.helperApplyTexture(m_headlightsMesh, image2D);
+			AppEngine.helperApplyTexture(m_headlightsMesh, masterTexture);
 			AppEngine.helperApplyObjectAppearance(m_headlightsMesh);
 			AppEngine.helperCommitMesh(m_headlightsMesh);
-			Image2D image2D2 = resourceManager.loadImage2D(120, 0);
+			Image2D indicatorTexture = resourceManager.loadImage2D(120, 0);
 			m_healthMesh = resourceManager.cachedLoadMergedM3GNode(523);
-			AppEngine.helperApplyTexture(m_healthMesh, image2D2);
-			AppEngine.helperApplyAppearance(m_healthMesh, STATE_CHANGESCENE);
+			AppEngine.helperApplyTexture(m_healthMesh, indicatorTexture);
+			AppEngine.helperApplyAppearance(m_healthMesh, GlobalConstants.APP_ADD_HEALTH);
 			AppEngine.helperCommitMesh(m_healthMesh);
-			short[] array = new short[]
+			short[] markerMeshIds = new short[]
 			{
 				513,
 				514,
@@ -511,29 +510,29 @@ namespace nf9_xna
 				519,
 				520
 			};
-			m_carMarkers = new Node[array.Length];
+			m_carMarkers = new Node[markerMeshIds.Length];
 			for (int i = 0; i < m_carMarkers.Length; i++)
 			{
-				Node node = resourceManager.cachedLoadMergedM3GNode(array[i]);
-				AppEngine.helperApplyTexture(node, image2D2);
-				AppEngine.helperApplyAppearance(node, STATE_CHANGESCENE);
+				Node node = resourceManager.cachedLoadMergedM3GNode(markerMeshIds[i]);
+				AppEngine.helperApplyTexture(node, indicatorTexture);
+				AppEngine.helperApplyAppearance(node, GlobalConstants.APP_ADD_HEALTH);
 				m_carMarkers[i] = node;
 				node.setScalex(196608, 196608, 196608);
 				quadEffectManager.addRawChild(node);
 				node.setRenderingEnable(false);
 			}
-			// num sets how many civilian models are made per civilian car type. num2 is the car
-			// flag that marks a civilian type.
-			int num = 2;
-			int num2 = 8;
-			int num3 = MAX_COLLISION_PAIRS;
-			int num4 = 0;
-			int num5 = 0;
+			// civilianModelsPerType sets how many civilian models are made per civilian car type.
+			// civilianCarFlag is the car flag that marks a civilian type.
+			int civilianModelsPerType = 2;
+			int civilianCarFlag = 8;
+			int defaultCopCarType = 20;
+			int defaultCopCount = 0;
+			int minDefaultCops = 0;
 			// These event types need at least two attackers of the default type
-			// MAX_COLLISION_PAIRS. Any missing are created in the padding loop below.
-			if (m_eventType == 6 || m_eventType == 3 || m_eventType == 5)
+			// defaultCopCarType. Any missing are created in the padding loop below.
+			if (m_eventType == EVENT_TYPE_BOUNTY || m_eventType == EVENT_TYPE_COP_TAKEOUT || m_eventType == EVENT_TYPE_HOT_CAR)
 			{
-				num5 = 2;
+				minDefaultCops = 2;
 			}
 			m_civyCarModels = new midp.Vector();
 			m_racerCarModels = new midp.Vector();
@@ -543,9 +542,9 @@ namespace nf9_xna
 			int numCars = engine.getNumCars();
 			for (int j = 0; j < numCars; j++)
 			{
-				if (engine.getCarFlags(j, num2))
+				if (engine.getCarFlags(j, civilianCarFlag))
 				{
-					for (int k = 0; k < num; k++)
+					for (int k = 0; k < civilianModelsPerType; k++)
 					{
 						CarModel carModel = new CarModel();
 						carModel.loadInGameCar(j);
@@ -555,10 +554,10 @@ namespace nf9_xna
 						m_civyCarModels.addElement(carModel);
 					}
 				}
-				int num6 = -1;
+				int opponentSlot = -1;
 				// A model is made once for each appearance of car j in the opponent list, so
 				// duplicate opponents each get their own model.
-				while ((num6 = AppEngine.indexOf(j, opponentArray, num6 + 1)) != -1)
+				while ((opponentSlot = AppEngine.indexOf(j, opponentArray, opponentSlot + 1)) != -1)
 				{
 					CarModel carModel = new CarModel();
 					carModel.loadInGameCar(j);
@@ -567,15 +566,15 @@ namespace nf9_xna
 					// depends on whether rand includes it.
 					carModel.addNitro(m_nitroMeshes[m_engine.rand(0, 3)]);
 					carModel.addReflections(m_reflectionMap);
-					if (m_eventType != 4)
+					if (m_eventType != EVENT_TYPE_HIGHWAY_BATTLE)
 					{
 						carModel.addCarMarkers(ref m_carMarkers);
 					}
-					if (opponentColorArray[num6] != -1)
+					if (opponentColorArray[opponentSlot] != -1)
 					{
-						carModel.setCarColor(opponentColorArray[num6]);
+						carModel.setCarColor(opponentColorArray[opponentSlot]);
 					}
-					if (m_eventType == 4)
+					if (m_eventType == EVENT_TYPE_HIGHWAY_BATTLE)
 					{
 						carModel.addHealthbar(m_healthMesh);
 					}
@@ -585,47 +584,47 @@ namespace nf9_xna
 			}
 			for (int l = 0; l < m_objectRefTypes.Length; l++)
 			{
-				int refType = (int)m_objectRefTypes[l];
+				int refType = m_objectRefTypes[l];
 				if ((engine.getObjectFlags(refType) & 4) != 0)
 				{
 					int objectCarType = engine.getObjectCarType(refType);
-					CarModel carModel2 = new CarModel();
-					carModel2.loadInGameCar(objectCarType);
-					carModel2.addBrakeLights(m_brakesMesh);
-					carModel2.addReflections(m_reflectionMap);
-					if (m_eventType != 5)
+					CarModel attackerModel = new CarModel();
+					attackerModel.loadInGameCar(objectCarType);
+					attackerModel.addBrakeLights(m_brakesMesh);
+					attackerModel.addReflections(m_reflectionMap);
+					if (m_eventType != EVENT_TYPE_HOT_CAR)
 					{
-						carModel2.addHealthbar(m_healthMesh);
-						carModel2.setVisibilityHealthbar(false);
+						attackerModel.addHealthbar(m_healthMesh);
+						attackerModel.setVisibilityHealthbar(false);
 					}
 					int objectColor = m_engine.getObjectColor(refType);
 					// -16777216 is 0xFF000000, which means keep the model's default colour.
 					if (objectColor != -16777216)
 					{
-						carModel2.setCarColor(objectColor);
+						attackerModel.setCarColor(objectColor);
 					}
-					carModel2.commit();
-					m_attackerCarModels.addElement(carModel2);
-					if (objectCarType == num3)
+					attackerModel.commit();
+					m_attackerCarModels.addElement(attackerModel);
+					if (objectCarType == defaultCopCarType)
 					{
-						num4++;
+						defaultCopCount++;
 					}
 				}
 			}
-			for (; num4 < num5; num4++)
+			for (; defaultCopCount < minDefaultCops; defaultCopCount++)
 			{
 				CarModel carModel = new CarModel();
-				carModel.loadInGameCar(num3);
+				carModel.loadInGameCar(defaultCopCarType);
 				carModel.addBrakeLights(m_brakesMesh);
 				carModel.addReflections(m_reflectionMap);
 				carModel.commit();
 				m_attackerCarModels.addElement(carModel);
 			}
-			// The markers were built with STATE_CHANGESCENE appearance; once every car has taken
-			// them, they are switched to STATE_UPLOAD and committed.
+			// The markers were built with APP_ADD_HEALTH appearance; once every car has taken
+			// them, they are switched to APP_ADD_MARKERS and committed.
 			for (int m = 0; m < m_carMarkers.Length; m++)
 			{
-				AppEngine.helperApplyAppearance(m_carMarkers[m], STATE_UPLOAD);
+				AppEngine.helperApplyAppearance(m_carMarkers[m], GlobalConstants.APP_ADD_MARKERS);
 				AppEngine.helperCommitMesh(m_carMarkers[m]);
 			}
 		}
@@ -642,42 +641,42 @@ namespace nf9_xna
 			m_playerCarSteeringRecentreIncF = m_engine.getCarNowRacingParamSteeringRecentreInc();
 			// Gears 0 and 1 have a low-rev speed of zero, and gear i takes the top speed of gear
 			// i-2 as its floor. This assumes at least two gears.
-			int[] array = new int[m_engine.getCarNumGears()];
-			array[0] = 0;
-			array[1] = 0;
-			for (int i = 2; i < array.Length; i++)
+			int[] lowRevSpeeds = new int[m_engine.getCarNumGears()];
+			lowRevSpeeds[0] = 0;
+			lowRevSpeeds[1] = 0;
+			for (int i = 2; i < lowRevSpeeds.Length; i++)
 			{
-				array[i] = m_playerCar.getGearMaxSpeed(i - 2);
+				lowRevSpeeds[i] = m_playerCar.getGearMaxSpeed(i - 2);
 			}
-			m_playerCarLowRevSpeedsF = array;
-			int[] array2 = new int[m_engine.getCarNumGears()];
-			for (int j = 0; j < array2.Length; j++)
+			m_playerCarLowRevSpeedsF = lowRevSpeeds;
+			int[] revDivs = new int[m_engine.getCarNumGears()];
+			for (int j = 0; j < revDivs.Length; j++)
 			{
 				// Each entry is 1.0 divided by the width of the gear's speed band, so the rev
 				// fraction can be found by multiplying. A band width of zero would divide by zero.
-				array2[j] = MathExt.Fdiv(65536, m_playerCar.getGearMaxSpeed(j) - m_playerCarLowRevSpeedsF[j]);
+				revDivs[j] = MathExt.Fdiv(65536, m_playerCar.getGearMaxSpeed(j) - m_playerCarLowRevSpeedsF[j]);
 			}
-			m_playerCarRevDivsF = array2;
+			m_playerCarRevDivsF = revDivs;
 		}
 
 		public override void pause()
 		{
 			// While loading, pausing sets the loading thread state to 1 unless it is already 2.
 			// resume only clears it from 1 back to 0.
-			if (m_state == 0 && m_loadingThreadState != 2)
+			if (m_state == STATE_LOADING && m_loadingThreadState != LOADINGTHREAD_STATE_QUIT)
 			{
-				m_loadingThreadState = 1;
+				m_loadingThreadState = LOADINGTHREAD_STATE_WAIT;
 			}
 			setGameSoundEnabled(false);
 		}
 
 		public override void resume()
 		{
-			if (m_state == 0 && m_loadingThreadState == 1)
+			if (m_state == STATE_LOADING && m_loadingThreadState == LOADINGTHREAD_STATE_WAIT)
 			{
-				m_loadingThreadState = 0;
+				m_loadingThreadState = LOADINGTHREAD_STATE_IDLE;
 			}
-			hudRedraw(-1);
+			hudRedraw(HE_ALL);
 			updateHUD(0);
 			if (m_menuState != 0)
 			{
@@ -707,7 +706,7 @@ namespace nf9_xna
 			m_engine.unloadSceneGame();
 			unloadSounds();
 			m_engine.requestGC(false);
-			quadEffectManager.playAnim(POPUP_BODY_OFFSET_Y, 0);
+			quadEffectManager.playAnim(QuadEffectManager.ANIM_TUTE_STEER, 0);
 			quadEffectManager.setMeshVisible(37, false);
 			quadEffectManager.setMeshVisible(38, false);
 			quadEffectManager.setMeshVisible(39, false);
@@ -740,8 +739,7 @@ namespace nf9_xna
 				}
 				return;
 			}
-			int menuState = m_menuState;
-			switch (menuState)
+			switch (m_menuState)
 			{
 			case 1:
 				{
@@ -775,25 +773,24 @@ namespace nf9_xna
 					quadEffectManager.updateAnim(124, timeStep);
 					if (!m_engine.isWindowEnabled() && !m_engine.titleVisible())
 					{
-						quadEffectManager.setGroupVisible(STEERING_RIGHT, false);
+						quadEffectManager.setGroupVisible(QuadEffectManager.GROUP_TOUCH_FLASH, false);
 						menuStateTransition(1);
 					}
 					break;
 				}
 			case 7:
 				{
-					int windowState = m_engine.getWindowState();
+					int prevWindowState = m_engine.getWindowState();
 					m_engine.updateWindow(timeStep);
-					int windowState2 = m_engine.getWindowState();
+					int windowState = m_engine.getWindowState();
 					int windowButtonPressed = m_engine.getWindowButtonPressed();
 					// Fading out starts only on the frame the window first reaches state 3 after
 					// button 1. The state change waits until the window is closed and fully faded.
-					if (windowState != 3 && windowState2 == 3 && windowButtonPressed == 1)
+					if (prevWindowState != 3 && windowState == 3 && windowButtonPressed == 1)
 					{
 						m_engine.startFadeOut();
 					}
-					int num = windowButtonPressed;
-					switch (num)
+					switch (windowButtonPressed)
 					{
 					case 1:
 						{
@@ -818,22 +815,22 @@ namespace nf9_xna
 			case 6:
 				{
 					m_engine.updateWindow(timeStep);
-					int windowState3 = m_engine.getWindowState();
-					int windowButtonPressed2 = m_engine.getWindowButtonPressed();
-					if (windowState3 == 0 && windowButtonPressed2 == 2)
+					int windowState = m_engine.getWindowState();
+					int windowButtonPressed = m_engine.getWindowButtonPressed();
+					if (windowState == 0 && windowButtonPressed == 2)
 					{
 						menuStateTransition(1);
 					}
 					else
 					{
-						if (windowState3 == 3 && windowButtonPressed2 == 1)
+						if (windowState == 3 && windowButtonPressed == 1)
 						{
 							fadeStateTransition(13);
 							m_engine.clearWindowButtonPressed();
 						}
 						else
 						{
-							if (m_state == 13 && windowState3 == 0)
+							if (m_state == 13 && windowState == 0)
 							{
 								menuStateTransition(0);
 								m_engine.clearWindow(true);
@@ -876,8 +873,7 @@ namespace nf9_xna
 						else
 						{
 							processMenuBack();
-							int num = m_menuState;
-							switch (num)
+							switch (m_menuState)
 							{
 							case 6:
 							case 7:
@@ -889,8 +885,8 @@ namespace nf9_xna
 						}
 					}
 				}
-				GamePadState state2 = GamePad.GetState(PlayerIndex.One);
-				if (state2.Buttons.Back == ButtonState.Pressed)
+				GamePadState padState = GamePad.GetState(PlayerIndex.One);
+				if (padState.Buttons.Back == ButtonState.Pressed)
 				{
 					backWasPressed = true;
 					return;
@@ -1002,7 +998,7 @@ namespace nf9_xna
 					}
 					if (m_engine.isGameFinished())
 					{
-						awardAchievement(5);
+						awardAchievement((int)Achievement.ACHIEVEMENT_GAME_FINISHED);
 					}
 				}
 				break;
@@ -1064,22 +1060,22 @@ namespace nf9_xna
 				break;
 			case 12:
 			{
-				int windowState4 = m_engine.getWindowState();
+				int prevWindowState = m_engine.getWindowState();
 				m_engine.updateWindow(timeStep);
-				int windowState5 = m_engine.getWindowState();
-				if (windowState4 != 3 && windowState5 == 3)
+				int windowState = m_engine.getWindowState();
+				if (prevWindowState != 3 && windowState == 3)
 				{
 					m_engine.clearWindow(false);
 					m_engine.startFadeOut();
 				}
-				else if (windowState5 == 0 && m_engine.fadeColourReached())
+				else if (windowState == 0 && m_engine.fadeColourReached())
 				{
-					int windowButtonPressed3 = m_engine.getWindowButtonPressed();
-					if (windowButtonPressed3 == 1)
+					int windowButtonPressed = m_engine.getWindowButtonPressed();
+					if (windowButtonPressed == 1)
 					{
 						stateTransition(1);
 					}
-					else if (windowButtonPressed3 == 2)
+					else if (windowButtonPressed == 2)
 					{
 						stateTransition(STATE_CHANGESCENE);
 					}
@@ -1094,9 +1090,9 @@ namespace nf9_xna
 			updateHUD(timeStep);
 			if (backWasPressed)
 			{
-				GamePadState state3 = GamePad.GetState(PlayerIndex.One);
-				GamePadButtons buttons2 = state3.Buttons;
-				if (buttons2.Back == ButtonState.Released)
+				GamePadState state = GamePad.GetState(PlayerIndex.One);
+				GamePadButtons buttons = state.Buttons;
+				if (buttons.Back == ButtonState.Released)
 				{
 					// Back in loading does nothing. During cutscenes it skips a page unless a
 					// transition is running. Any state without its own case opens the pause menu.
