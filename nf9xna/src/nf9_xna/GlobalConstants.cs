@@ -37,8 +37,7 @@ namespace nf9_xna
 			internal const int MENU_TITLE_HEIGHT					= 40;
 			internal const int STRING_BUFFER_SIZE					= 75;
 			/// <summary>
-			/// Used as a left-shift count, so applying it multiplies by 64, as MiniMapNode does to
-			/// its x and z: 10 becomes 640.
+			/// Used as a left-shift count, so applying it multiplies by 64: 10 becomes 640.
 			/// </summary>
 			internal const int SHIFT_MS_TO_SECS						= 6;
 

@@ -27,7 +27,7 @@ namespace nf9_xna
         public const int MENU_ACHIEVEMENTS = 5;
         public const int MENU_LEADERBOARDS = 6;
 
-        // menu sounds, group 1 of the media manager, loaded by AppEngine.loadSounds
+        // menu sounds, group 1 of the media manager, loaded by SceneMenu
         private const int SOUND_NAVIGATE = 10;
         private const int SOUND_SELECT = 11;
 
