@@ -29,21 +29,6 @@ namespace nf9_xna
 		public const int EVENT_TYPE_TUTORIAL = 9;
 
 		// the pause menu (icon menu) and its screens
-		public const int ANIM_MENU_BTNTAG = QuadEffectManager.ANIM_ICON_MENU_TEXT_BOX_WIDTH;
-		public const int ANIM_POPUP_BODY_IN = AnimPlayerQuad.PLAY_RESTART;
-		public const int ANIM_POPUP_BODY_OUT = AnimPlayerQuad.PLAY_RESTART;
-		public const int MESH_POPUP_EXCLAMATION = QuadEffectManager.MESH_TUTE_STEER_1;
-		public const int MESH_POPUP_EXCLAMATION_SHADOW = QuadEffectManager.MESH_TUTE_STEER_2;
-		public const int MESH_POPUP_QUESTION = QuadEffectManager.MESH_TUTE_STEER_3;
-		public const int MIDP_FONT_STYLE_MEDIUM = AppEngine.FONT_TUTORIAL;
-		/// <summary>
-		/// The pause menu's items open these menu states: restart asks to restart, return asks to
-		/// leave, then options and help.
-		/// </summary>
-		public const int MENU_RESTART = MENU_STATE_CONFIRMRESTART;
-		public const int MENU_EXIT = MENU_STATE_CONFIRMEXIT;
-		public const int MENU_OPTIONS = MENU_STATE_OPTIONS;
-		public const int MENU_HELP = MENU_STATE_HELP;
 		/// <summary>
 		/// Icon images and labels of the pause menu, indexed by MENU_ICON_*. No art ships: every icon
 		/// is the blank image.

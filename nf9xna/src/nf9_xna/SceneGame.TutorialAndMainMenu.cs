@@ -165,16 +165,16 @@ namespace nf9_xna
 						tutorialGoalReached();
 					}
 					QuadEffectManager manager = m_engine.getQuadEffectManager(); 
-					// Once the hint box has risen to its resting height, the popup body animation
-					// is started again whenever it is not already playing, and the popup meshes
+					// Once the hint box has risen to its resting height, the steering animation
+					// is started again whenever it is not already playing, and its three meshes
 					// are shown. The drifting transition hides them again.
 					if (((m_tutorialMessageYF >> 16) <= (m_engine.getHeight() - YSize))
 						&& (!manager.isAnimating(QuadEffectManager.ANIM_TUTE_STEER)))
 					{
-						manager.playAnim(QuadEffectManager.ANIM_TUTE_STEER, ANIM_POPUP_BODY_OUT);
-						manager.setMeshVisible(MESH_POPUP_EXCLAMATION, true);
-						manager.setMeshVisible(MESH_POPUP_EXCLAMATION_SHADOW, true);
-						manager.setMeshVisible(MESH_POPUP_QUESTION, true);
+						manager.playAnim(QuadEffectManager.ANIM_TUTE_STEER, AnimPlayerQuad.PLAY_RESTART);
+						manager.setMeshVisible(QuadEffectManager.MESH_TUTE_STEER_1, true);
+						manager.setMeshVisible(QuadEffectManager.MESH_TUTE_STEER_2, true);
+						manager.setMeshVisible(QuadEffectManager.MESH_TUTE_STEER_3, true);
 					}
 					if (processFinished && m_tutorialStateTimer < 0)
 					{
@@ -327,10 +327,10 @@ namespace nf9_xna
 					break;
 				case (int)GameState.STATE_TUTORIAL_DRIFTING:
 					QuadEffectManager manager = m_engine.getQuadEffectManager();
-					manager.playAnim(QuadEffectManager.ANIM_TUTE_STEER, ANIM_POPUP_BODY_IN);
-					manager.setMeshVisible(MESH_POPUP_EXCLAMATION, false);
-					manager.setMeshVisible(MESH_POPUP_EXCLAMATION_SHADOW, false);
-					manager.setMeshVisible(MESH_POPUP_QUESTION, false);
+					manager.playAnim(QuadEffectManager.ANIM_TUTE_STEER, AnimPlayerQuad.PLAY_RESTART);
+					manager.setMeshVisible(QuadEffectManager.MESH_TUTE_STEER_1, false);
+					manager.setMeshVisible(QuadEffectManager.MESH_TUTE_STEER_2, false);
+					manager.setMeshVisible(QuadEffectManager.MESH_TUTE_STEER_3, false);
 					// Only cops are active during drifting. The drifting case of updateTutorial
 					// turns opponents back on once its 10000 ms runs out.
 					m_trafficFlags = (int)TrackEvent.TRAFFIC_FLAG_COPS_ACTIVE;
@@ -423,7 +423,7 @@ namespace nf9_xna
 			// Text is wrapped into chunk 0 at the screen width less 8 pixels, 4 on each side.
 			// getTutorialMessageHeight and renderTutorialMessage read that same chunk.
 			int maxLineWidth = m_engine.getWidth() - (4 << 1);
-			m_engine.wrapStringChunk(0, m_tutorialMessageNext, MIDP_FONT_STYLE_MEDIUM, maxLineWidth);
+			m_engine.wrapStringChunk(0, m_tutorialMessageNext, AppEngine.FONT_TUTORIAL, maxLineWidth);
 			m_tutorialMessage = m_tutorialMessageNext;
 			m_tutorialMessageNext = -1;
 			m_tutorialMessageState = 0;
@@ -474,9 +474,9 @@ namespace nf9_xna
 		} //updateTutorialMessage()
 		private int getTutorialMessageHeight()
 		{
-			// Height is wrapped lines × medium line height plus 8 pixels of padding, never less
+			// Height is wrapped lines × tutorial font line height plus 8 pixels of padding, never less
 			// than TUTORIAL_MESSAGE_HEIGHT. For example, 3 lines of 20 pixels give 68.
-			int YSizeChunk = (m_engine.getNumWrappedLinesChunk(0) * m_engine.getLineHeight(MIDP_FONT_STYLE_MEDIUM)) + 8;
+			int YSizeChunk = (m_engine.getNumWrappedLinesChunk(0) * m_engine.getLineHeight(AppEngine.FONT_TUTORIAL)) + 8;
 			int YSize = (YSizeChunk > TUTORIAL_MESSAGE_HEIGHT) ? YSizeChunk : TUTORIAL_MESSAGE_HEIGHT;
 			return YSize;
 		}
@@ -488,7 +488,7 @@ namespace nf9_xna
 			// and placed at the box's vertical middle.
 			AnimationManager.setColor(g, 0);
 			g.fillRect(0, m_tutorialMessageYF >> 16, m_engine.getWidth(), YSize);
-			m_engine.drawWrappedStringChunk(0, g, MIDP_FONT_STYLE_MEDIUM, m_engine.getHalfWidth(), (m_tutorialMessageYF >> 16) + (YSize >> 1), 18);
+			m_engine.drawWrappedStringChunk(0, g, AppEngine.FONT_TUTORIAL, m_engine.getHalfWidth(), (m_tutorialMessageYF >> 16) + (YSize >> 1), 18);
 			g.End();
 		}
 
@@ -559,7 +559,7 @@ namespace nf9_xna
 		private void updateMainMenu(int timeStep)
 		{
 			QuadEffectManager manager = m_engine.getQuadEffectManager();
-			manager.updateAnim(ANIM_MENU_BTNTAG, timeStep);
+			manager.updateAnim(QuadEffectManager.ANIM_ICON_MENU_TEXT_BOX_WIDTH, timeStep);
 			if (m_state == STATE_CHANGESCENE && m_engine.fadeColourReached())
 			{
 				m_engine.initTitle(176, 176);
@@ -599,22 +599,22 @@ namespace nf9_xna
 							menuStateTransition(m_menuNextState);
 							break;
 						case 0:	// Play
-							m_menuNextState = MENU_RESTART;
+							m_menuNextState = MENU_STATE_CONFIRMRESTART;
 							m_engine.clearIconMenu(true);
 							menuStateTransition(m_menuNextState);
 							break;
 						case 1: // Drive
-							m_menuNextState = MENU_EXIT;
+							m_menuNextState = MENU_STATE_CONFIRMEXIT;
 							m_engine.clearIconMenu(true);
 							menuStateTransition(m_menuNextState);
 							break;
 						case 2: // Cops
-							m_menuNextState = MENU_OPTIONS;
+							m_menuNextState = MENU_STATE_OPTIONS;
 							m_engine.clearIconMenu(false);
 							menuStateTransition(m_menuNextState);
 							break;
 						case 3: // Garage
-							m_menuNextState = MENU_HELP;
+							m_menuNextState = MENU_STATE_HELP;
 							m_engine.clearIconMenu(true);
 							menuStateTransition(m_menuNextState);
 							break;
@@ -675,7 +675,7 @@ namespace nf9_xna
 						// after the loop, so nothing drawn later stays clipped.
 						g.setClip(0, 0, m_engine.getWidth(), m_engine.getHeight());
 						g.drawImage(imgArrow, curPos, 159, 34);
-						m_engine.drawString(g, MAIN_MENU_STRINGS[menuItems[i]], MIDP_FONT_STYLE_MEDIUM, curPos, 120, 66);
+						m_engine.drawString(g, MAIN_MENU_STRINGS[menuItems[i]], AppEngine.FONT_TUTORIAL, curPos, 120, 66);
 					}
 					g.drawImage(imgIcons[menuItems[i]], curPos, 200, 18);
 					curPos += 122;
