@@ -591,29 +591,29 @@ namespace nf9_xna
 					m_engine.getQuadEffectManager().setGroupVisible(QuadEffectManager.GROUP_BTN_BACK, false);
 					switch (itemToProcess)
 					{
-						// An item of −1 returns to menu state 0. Cops clears the icon menu with
+						// An item of −1 returns to menu state 0. Options clears the icon menu with
 						// false, while the other screens clear it with true.
 						case -1:
 							m_menuNextState = 0;
 							m_engine.clearIconMenu(true);
 							menuStateTransition(m_menuNextState);
 							break;
-						case 0:	// Play
+						case 0:	// Restart
 							m_menuNextState = MENU_STATE_CONFIRMRESTART;
 							m_engine.clearIconMenu(true);
 							menuStateTransition(m_menuNextState);
 							break;
-						case 1: // Drive
+						case 1: // Exit
 							m_menuNextState = MENU_STATE_CONFIRMEXIT;
 							m_engine.clearIconMenu(true);
 							menuStateTransition(m_menuNextState);
 							break;
-						case 2: // Cops
+						case 2: // Options
 							m_menuNextState = MENU_STATE_OPTIONS;
 							m_engine.clearIconMenu(false);
 							menuStateTransition(m_menuNextState);
 							break;
-						case 3: // Garage
+						case 3: // Help
 							m_menuNextState = MENU_STATE_HELP;
 							m_engine.clearIconMenu(true);
 							menuStateTransition(m_menuNextState);
