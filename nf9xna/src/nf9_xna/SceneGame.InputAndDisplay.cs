@@ -815,7 +815,7 @@ namespace nf9_xna
 			if ((s_achievementsAwarded & (1 << achievement)) == 0)
 			{
 				s_achievementsAwarded |= 1 << achievement;
-				acheivementPopup = true;
+				achievementPopup = true;
 			}
 		}
 

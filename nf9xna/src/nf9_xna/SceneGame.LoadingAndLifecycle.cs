@@ -865,9 +865,9 @@ namespace nf9_xna
 							scrollState = 2;
 							itemToProcess = -1;
 						}
-						else if (acheivementPopup)
+						else if (achievementPopup)
 						{
-							acheivementPopup = false;
+							achievementPopup = false;
 							backWasPressed = false;
 						}
 						else

@@ -36,7 +36,7 @@ namespace nf9_xna
 		public static readonly string[] MAIN_MENU_ICONS = { "menu_button_icon_restart", "menu_button_icon_exit", "menu_button_icon_options", "menu_button_icon_help", "menu_button_icon_achievements", "menu_button_icon_leaderboards" };
 		public static readonly int[] MAIN_MENU_STRINGS = { IStringConstants.STRING_RESTART, IStringConstants.STRING_EXIT, IStringConstants.STRING_OPTIONS, IStringConstants.STRING_HELP, IStringConstants.STRING_ACHIEVEMENTS, IStringConstants.STRING_LEADERBOARDS };
 
-		public bool acheivementPopup;
+		public bool achievementPopup;
 		public int itemSelected = -1;
 		public int itemToProcess = -1;
 
