@@ -741,22 +741,22 @@ namespace nf9_xna
 			}
 			switch (m_menuState)
 			{
-			case 1:
+			case MENU_STATE_MAIN:
 				{
 					updateMainMenu(timeStep);
 					break;
 				}
-			case 9:
+			case MENU_STATE_LEADERBOARDS:
 				{
 					updateLeaderboards();
 					break;
 				}
-			case 4:
+			case MENU_STATE_OPTIONS:
 				{
 					updateRotateMenu(ref m_menuOptions, timeStep);
 					break;
 				}
-			case 5:
+			case MENU_STATE_OPTIONS_SOUND:
 				{
 					updateVolumes(timeStep);
 					if (!isVolumesRendering())
@@ -765,8 +765,8 @@ namespace nf9_xna
 					}
 					break;
 				}
-			case 2:
-			case 3:
+			case MENU_STATE_HELP:
+			case MENU_STATE_ABOUT:
 				{
 					m_engine.updateWindow(timeStep);
 					m_engine.updateTitle(timeStep);
@@ -774,11 +774,11 @@ namespace nf9_xna
 					if (!m_engine.isWindowEnabled() && !m_engine.titleVisible())
 					{
 						quadEffectManager.setGroupVisible(QuadEffectManager.GROUP_TOUCH_FLASH, false);
-						menuStateTransition(1);
+						menuStateTransition(MENU_STATE_MAIN);
 					}
 					break;
 				}
-			case 7:
+			case MENU_STATE_CONFIRMRESTART:
 				{
 					int prevWindowState = m_engine.getWindowState();
 					m_engine.updateWindow(timeStep);
@@ -796,8 +796,8 @@ namespace nf9_xna
 						{
 							if (!m_engine.isWindowEnabled() && m_engine.isFadedOut())
 							{
-								menuStateTransition(0);
-								stateTransition(1);
+								menuStateTransition(MENU_STATE_NONE);
+								stateTransition(STATE_STARTRACE);
 							}
 							break;
 						}
@@ -805,41 +805,41 @@ namespace nf9_xna
 						{
 							if (!m_engine.isWindowEnabled())
 							{
-								menuStateTransition(1);
+								menuStateTransition(MENU_STATE_MAIN);
 							}
 							break;
 						}
 					}
 					break;
 				}
-			case 6:
+			case MENU_STATE_CONFIRMEXIT:
 				{
 					m_engine.updateWindow(timeStep);
 					int windowState = m_engine.getWindowState();
 					int windowButtonPressed = m_engine.getWindowButtonPressed();
 					if (windowState == 0 && windowButtonPressed == 2)
 					{
-						menuStateTransition(1);
+						menuStateTransition(MENU_STATE_MAIN);
 					}
 					else
 					{
 						if (windowState == 3 && windowButtonPressed == 1)
 						{
-							fadeStateTransition(13);
+							fadeStateTransition(STATE_CHANGESCENE);
 							m_engine.clearWindowButtonPressed();
 						}
 						else
 						{
 							if (m_state == 13 && windowState == 0)
 							{
-								menuStateTransition(0);
+								menuStateTransition(MENU_STATE_NONE);
 								m_engine.clearWindow(true);
 							}
 							else
 							{
 								if (m_state == 13 && m_engine.fadeColourReached())
 								{
-									menuStateTransition(0);
+									menuStateTransition(MENU_STATE_NONE);
 								}
 							}
 						}
@@ -875,8 +875,8 @@ namespace nf9_xna
 							processMenuBack();
 							switch (m_menuState)
 							{
-							case 6:
-							case 7:
+							case MENU_STATE_CONFIRMEXIT:
+							case MENU_STATE_CONFIRMRESTART:
 								{
 									m_engine.confirmBackPressed();
 									break;
@@ -896,16 +896,16 @@ namespace nf9_xna
 			}
 			switch (m_state)
 			{
-			case 0:
-			case 2:
+			case STATE_LOADING:
+			case STATE_STATS:
 				updateLoading(timeStep);
 				m_engine.updateScrollers(timeStep);
 				m_engine.updateLoading(timeStep);
 				break;
-			case 1:
+			case STATE_STARTRACE:
 				updateMain(timeStep);
 				break;
-			case 3:
+			case STATE_INTROCAM:
 				updatePointerDriving(timeStep);
 				updateIntroObjects(timeStep);
 				updateIntroReving(timeStep);
@@ -917,14 +917,14 @@ namespace nf9_xna
 				updateTrackVisibility();
 				updateAmbient(timeStep);
 				break;
-			case 4:
-			case 7:
+			case STATE_INTROCUTSCENE:
+			case STATE_CUTSCENE:
 				updateIntroObjects(timeStep);
 				updateIntroReving(timeStep);
 				updateCutscene(timeStep);
 				updateAmbient(timeStep);
 				break;
-			case 5:
+			case STATE_STARTLIGHTS:
 				updateIntroReving(timeStep);
 				// Until the scheduled race time is within 3000 ms, only the engine revving runs. A
 				// next_race of 0 means no wait.
@@ -935,7 +935,7 @@ namespace nf9_xna
 					updateMain(timeStep);
 				}
 				break;
-			case 6:
+			case STATE_MAIN:
 				if (m_eventType == 9)
 				{
 					updateTutorial(timeStep);
@@ -943,9 +943,9 @@ namespace nf9_xna
 				updatePointerDriving(timeStep);
 				updateMain(timeStep);
 				break;
-			case 8:
-			case 9:
-			case 10:
+			case STATE_SUCCESS:
+			case STATE_FAIL:
+			case STATE_BUSTED:
 				updateIntroObjects(timeStep);
 				if (m_cameraAnimating)
 				{
@@ -971,7 +971,7 @@ namespace nf9_xna
 				updatePostRace(timeStep);
 				quadEffectManager.updateAnim(22, timeStep);
 				break;
-			case 11:
+			case STATE_POST_RACE:
 				updatePostRace(timeStep);
 				if (m_postRaceScreenState == 6)
 				{
@@ -1002,7 +1002,7 @@ namespace nf9_xna
 					}
 				}
 				break;
-			case 13:
+			case STATE_CHANGESCENE:
 				m_engine.getMediaManager().setGroupVolume(0, 1f);
 				if (m_engine.isCurrentRaceCareer())
 				{
@@ -1058,7 +1058,7 @@ namespace nf9_xna
 					}
 				}
 				break;
-			case 12:
+			case STATE_RETRY:
 			{
 				int prevWindowState = m_engine.getWindowState();
 				m_engine.updateWindow(timeStep);
@@ -1073,7 +1073,7 @@ namespace nf9_xna
 					int windowButtonPressed = m_engine.getWindowButtonPressed();
 					if (windowButtonPressed == 1)
 					{
-						stateTransition(1);
+						stateTransition(STATE_STARTRACE);
 					}
 					else if (windowButtonPressed == 2)
 					{
@@ -1098,13 +1098,13 @@ namespace nf9_xna
 					// transition is running. Any state without its own case opens the pause menu.
 					switch (m_state)
 					{
-					case 0:
+					case STATE_LOADING:
 						break;
-					case 12:
+					case STATE_RETRY:
 						m_engine.confirmBackPressed();
 						break;
-					case 4:
-					case 7:
+					case STATE_INTROCUTSCENE:
+					case STATE_CUTSCENE:
 						if (m_engine.transitioningOut())
 						{
 							break;
@@ -1112,16 +1112,16 @@ namespace nf9_xna
 						m_smsDismissed = true;
 						m_engine.nextPage();
 						break;
-					case 8:
-					case 9:
-					case 10:
-					case 11:
+					case STATE_SUCCESS:
+					case STATE_FAIL:
+					case STATE_BUSTED:
+					case STATE_POST_RACE:
 						processBackPostRace();
 						break;
 					default:
 						pointerStateTransition(0);
 						midp.System.println("pause!");
-						menuStateTransition(1);
+						menuStateTransition(MENU_STATE_MAIN);
 						break;
 					}
 				}
