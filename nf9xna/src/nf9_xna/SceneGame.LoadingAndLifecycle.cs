@@ -678,18 +678,18 @@ namespace nf9_xna
 			}
 			hudRedraw(HE_ALL);
 			updateHUD(0);
-			if (m_menuState != 0)
+			if (m_menuState != MENU_STATE_NONE)
 			{
 				return;
 			}
 			// If the game is in one of these race or post-race states, resuming opens the pause
 			// menu instead of turning the sound back on.
-			if (m_state != 6 && m_state != 3 && m_state != 8 && m_state != 9)
+			if (m_state != STATE_MAIN && m_state != STATE_INTROCAM && m_state != STATE_SUCCESS && m_state != STATE_FAIL)
 			{
 				setGameSoundEnabled(true);
 				return;
 			}
-			menuStateTransition(1);
+			menuStateTransition(MENU_STATE_MAIN);
 		}
 
 		public override void end()
@@ -731,7 +731,7 @@ namespace nf9_xna
 				{
 					int afterFadeState = m_afterFadeState;
 					m_afterFadeState = -1;
-					if (afterFadeState != 13)
+					if (afterFadeState != STATE_CHANGESCENE)
 					{
 						m_engine.startFadeIn();
 					}
@@ -830,14 +830,14 @@ namespace nf9_xna
 						}
 						else
 						{
-							if (m_state == 13 && windowState == 0)
+							if (m_state == STATE_CHANGESCENE && windowState == 0)
 							{
 								menuStateTransition(MENU_STATE_NONE);
 								m_engine.clearWindow(true);
 							}
 							else
 							{
-								if (m_state == 13 && m_engine.fadeColourReached())
+								if (m_state == STATE_CHANGESCENE && m_engine.fadeColourReached())
 								{
 									menuStateTransition(MENU_STATE_NONE);
 								}
@@ -848,7 +848,7 @@ namespace nf9_xna
 				}
 			}
 			updateAccelerometer();
-			if (m_menuState != 0)
+			if (m_menuState != MENU_STATE_NONE)
 			{
 				updateHUD(timeStep);
 				// Back acts on release: the press sets a flag, and the action runs on the next
@@ -859,7 +859,7 @@ namespace nf9_xna
 					GamePadButtons buttons = state.Buttons;
 					if (buttons.Back == ButtonState.Released)
 					{
-						if (m_menuState == 1)
+						if (m_menuState == MENU_STATE_MAIN)
 						{
 							m_engine.getMediaManager().playMedia(1, 5, 100);
 							scrollState = 2;
@@ -953,7 +953,7 @@ namespace nf9_xna
 				}
 				updateCamera(timeStep);
 				updateAllNodes();
-				if (m_state == 10)
+				if (m_state == STATE_BUSTED)
 				{
 					for (int i = m_trackObjects.Length - 1; i != -1; i--)
 					{

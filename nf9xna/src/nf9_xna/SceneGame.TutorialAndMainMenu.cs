@@ -565,7 +565,7 @@ namespace nf9_xna
 				m_engine.initTitle(176, 176);
 				m_engine.getQuadEffectManager().setGroupVisible(QuadEffectManager.GROUP_MAIN_MENU_BUTTONTAG, false);
 				m_engine.getQuadEffectManager().setGroupVisible(QuadEffectManager.GROUP_BTN_BACK, false);
-				menuStateTransition(0);
+				menuStateTransition(MENU_STATE_NONE);
 			}
 			if (scrollState == 1)
 			{
@@ -594,7 +594,7 @@ namespace nf9_xna
 						// An item of −1 returns to menu state 0. Options clears the icon menu with
 						// false, while the other screens clear it with true.
 						case -1:
-							m_menuNextState = 0;
+							m_menuNextState = MENU_STATE_NONE;
 							m_engine.clearIconMenu(true);
 							menuStateTransition(m_menuNextState);
 							break;
