@@ -707,9 +707,9 @@ namespace nf9_xna
 			unloadSounds();
 			m_engine.requestGC(false);
 			quadEffectManager.playAnim(QuadEffectManager.ANIM_TUTE_STEER, 0);
-			quadEffectManager.setMeshVisible(37, false);
-			quadEffectManager.setMeshVisible(38, false);
-			quadEffectManager.setMeshVisible(39, false);
+			quadEffectManager.setMeshVisible(QuadEffectManager.MESH_TUTE_STEER_1, false);
+			quadEffectManager.setMeshVisible(QuadEffectManager.MESH_TUTE_STEER_2, false);
+			quadEffectManager.setMeshVisible(QuadEffectManager.MESH_TUTE_STEER_3, false);
 		}
 
 		public override void update(int timeStep)
@@ -770,7 +770,7 @@ namespace nf9_xna
 				{
 					m_engine.updateWindow(timeStep);
 					m_engine.updateTitle(timeStep);
-					quadEffectManager.updateAnim(124, timeStep);
+					quadEffectManager.updateAnim(QuadEffectManager.ANIM_TOUCH_FLASH, timeStep);
 					if (!m_engine.isWindowEnabled() && !m_engine.titleVisible())
 					{
 						quadEffectManager.setGroupVisible(QuadEffectManager.GROUP_TOUCH_FLASH, false);
@@ -936,7 +936,7 @@ namespace nf9_xna
 				}
 				break;
 			case STATE_MAIN:
-				if (m_eventType == 9)
+				if (m_eventType == EVENT_TYPE_TUTORIAL)
 				{
 					updateTutorial(timeStep);
 				}
@@ -958,7 +958,7 @@ namespace nf9_xna
 					for (int i = m_trackObjects.Length - 1; i != -1; i--)
 					{
 						TrackObject trackObject = m_trackObjects[i];
-						if (trackObject.isInitialised() && trackObject.getFlags(4) && trackObject.getCarModel() != null)
+						if (trackObject.isInitialised() && trackObject.getFlags(TrackObject.FLAG_COP) && trackObject.getCarModel() != null)
 						{
 							trackObject.getCarModel().animateLights(timeStep);
 						}
@@ -973,7 +973,7 @@ namespace nf9_xna
 				break;
 			case STATE_POST_RACE:
 				updatePostRace(timeStep);
-				if (m_postRaceScreenState == 6)
+				if (m_postRaceScreenState == POST_RACE_STATE_FIN)
 				{
 					if (m_postRaceScreenList == 0)
 					{
@@ -991,7 +991,7 @@ namespace nf9_xna
 							if ((m_postRaceScreenList & m_postRaceScreen) != 0)
 							{
 								m_postRaceScreenList &= ~m_postRaceScreen;
-								m_postRaceScreenState = 0;
+								m_postRaceScreenState = POST_RACE_STATE_ENTER;
 								break;
 							}
 						}
@@ -1039,7 +1039,7 @@ namespace nf9_xna
 				}
 				else
 				{
-					if (m_eventType == 9)
+					if (m_eventType == EVENT_TYPE_TUTORIAL)
 					{
 						m_engine.onTutorialFinished();
 						m_engine.saveRMSGameData();
