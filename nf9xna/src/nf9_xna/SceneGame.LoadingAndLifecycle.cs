@@ -678,18 +678,18 @@ namespace nf9_xna
 			}
 			hudRedraw(HE_ALL);
 			updateHUD(0);
-			if (m_menuState != 0)
+			if (m_menuState != MENU_STATE_NONE)
 			{
 				return;
 			}
 			// If the game is in one of these race or post-race states, resuming opens the pause
 			// menu instead of turning the sound back on.
-			if (m_state != 6 && m_state != 3 && m_state != 8 && m_state != 9)
+			if (m_state != STATE_MAIN && m_state != STATE_INTROCAM && m_state != STATE_SUCCESS && m_state != STATE_FAIL)
 			{
 				setGameSoundEnabled(true);
 				return;
 			}
-			menuStateTransition(1);
+			menuStateTransition(MENU_STATE_MAIN);
 		}
 
 		public override void end()
@@ -707,9 +707,9 @@ namespace nf9_xna
 			unloadSounds();
 			m_engine.requestGC(false);
 			quadEffectManager.playAnim(QuadEffectManager.ANIM_TUTE_STEER, 0);
-			quadEffectManager.setMeshVisible(37, false);
-			quadEffectManager.setMeshVisible(38, false);
-			quadEffectManager.setMeshVisible(39, false);
+			quadEffectManager.setMeshVisible(QuadEffectManager.MESH_TUTE_STEER_1, false);
+			quadEffectManager.setMeshVisible(QuadEffectManager.MESH_TUTE_STEER_2, false);
+			quadEffectManager.setMeshVisible(QuadEffectManager.MESH_TUTE_STEER_3, false);
 		}
 
 		public override void update(int timeStep)
@@ -731,7 +731,7 @@ namespace nf9_xna
 				{
 					int afterFadeState = m_afterFadeState;
 					m_afterFadeState = -1;
-					if (afterFadeState != 13)
+					if (afterFadeState != STATE_CHANGESCENE)
 					{
 						m_engine.startFadeIn();
 					}
@@ -741,22 +741,22 @@ namespace nf9_xna
 			}
 			switch (m_menuState)
 			{
-			case 1:
+			case MENU_STATE_MAIN:
 				{
 					updateMainMenu(timeStep);
 					break;
 				}
-			case 9:
+			case MENU_STATE_LEADERBOARDS:
 				{
 					updateLeaderboards();
 					break;
 				}
-			case 4:
+			case MENU_STATE_OPTIONS:
 				{
 					updateRotateMenu(ref m_menuOptions, timeStep);
 					break;
 				}
-			case 5:
+			case MENU_STATE_OPTIONS_SOUND:
 				{
 					updateVolumes(timeStep);
 					if (!isVolumesRendering())
@@ -765,20 +765,20 @@ namespace nf9_xna
 					}
 					break;
 				}
-			case 2:
-			case 3:
+			case MENU_STATE_HELP:
+			case MENU_STATE_ABOUT:
 				{
 					m_engine.updateWindow(timeStep);
 					m_engine.updateTitle(timeStep);
-					quadEffectManager.updateAnim(124, timeStep);
+					quadEffectManager.updateAnim(QuadEffectManager.ANIM_TOUCH_FLASH, timeStep);
 					if (!m_engine.isWindowEnabled() && !m_engine.titleVisible())
 					{
 						quadEffectManager.setGroupVisible(QuadEffectManager.GROUP_TOUCH_FLASH, false);
-						menuStateTransition(1);
+						menuStateTransition(MENU_STATE_MAIN);
 					}
 					break;
 				}
-			case 7:
+			case MENU_STATE_CONFIRMRESTART:
 				{
 					int prevWindowState = m_engine.getWindowState();
 					m_engine.updateWindow(timeStep);
@@ -796,8 +796,8 @@ namespace nf9_xna
 						{
 							if (!m_engine.isWindowEnabled() && m_engine.isFadedOut())
 							{
-								menuStateTransition(0);
-								stateTransition(1);
+								menuStateTransition(MENU_STATE_NONE);
+								stateTransition(STATE_STARTRACE);
 							}
 							break;
 						}
@@ -805,41 +805,41 @@ namespace nf9_xna
 						{
 							if (!m_engine.isWindowEnabled())
 							{
-								menuStateTransition(1);
+								menuStateTransition(MENU_STATE_MAIN);
 							}
 							break;
 						}
 					}
 					break;
 				}
-			case 6:
+			case MENU_STATE_CONFIRMEXIT:
 				{
 					m_engine.updateWindow(timeStep);
 					int windowState = m_engine.getWindowState();
 					int windowButtonPressed = m_engine.getWindowButtonPressed();
 					if (windowState == 0 && windowButtonPressed == 2)
 					{
-						menuStateTransition(1);
+						menuStateTransition(MENU_STATE_MAIN);
 					}
 					else
 					{
 						if (windowState == 3 && windowButtonPressed == 1)
 						{
-							fadeStateTransition(13);
+							fadeStateTransition(STATE_CHANGESCENE);
 							m_engine.clearWindowButtonPressed();
 						}
 						else
 						{
-							if (m_state == 13 && windowState == 0)
+							if (m_state == STATE_CHANGESCENE && windowState == 0)
 							{
-								menuStateTransition(0);
+								menuStateTransition(MENU_STATE_NONE);
 								m_engine.clearWindow(true);
 							}
 							else
 							{
-								if (m_state == 13 && m_engine.fadeColourReached())
+								if (m_state == STATE_CHANGESCENE && m_engine.fadeColourReached())
 								{
-									menuStateTransition(0);
+									menuStateTransition(MENU_STATE_NONE);
 								}
 							}
 						}
@@ -848,7 +848,7 @@ namespace nf9_xna
 				}
 			}
 			updateAccelerometer();
-			if (m_menuState != 0)
+			if (m_menuState != MENU_STATE_NONE)
 			{
 				updateHUD(timeStep);
 				// Back acts on release: the press sets a flag, and the action runs on the next
@@ -859,15 +859,15 @@ namespace nf9_xna
 					GamePadButtons buttons = state.Buttons;
 					if (buttons.Back == ButtonState.Released)
 					{
-						if (m_menuState == 1)
+						if (m_menuState == MENU_STATE_MAIN)
 						{
 							m_engine.getMediaManager().playMedia(1, 5, 100);
 							scrollState = 2;
 							itemToProcess = -1;
 						}
-						else if (acheivementPopup)
+						else if (achievementPopup)
 						{
-							acheivementPopup = false;
+							achievementPopup = false;
 							backWasPressed = false;
 						}
 						else
@@ -875,8 +875,8 @@ namespace nf9_xna
 							processMenuBack();
 							switch (m_menuState)
 							{
-							case 6:
-							case 7:
+							case MENU_STATE_CONFIRMEXIT:
+							case MENU_STATE_CONFIRMRESTART:
 								{
 									m_engine.confirmBackPressed();
 									break;
@@ -896,16 +896,16 @@ namespace nf9_xna
 			}
 			switch (m_state)
 			{
-			case 0:
-			case 2:
+			case STATE_LOADING:
+			case STATE_STATS:
 				updateLoading(timeStep);
 				m_engine.updateScrollers(timeStep);
 				m_engine.updateLoading(timeStep);
 				break;
-			case 1:
+			case STATE_STARTRACE:
 				updateMain(timeStep);
 				break;
-			case 3:
+			case STATE_INTROCAM:
 				updatePointerDriving(timeStep);
 				updateIntroObjects(timeStep);
 				updateIntroReving(timeStep);
@@ -917,14 +917,14 @@ namespace nf9_xna
 				updateTrackVisibility();
 				updateAmbient(timeStep);
 				break;
-			case 4:
-			case 7:
+			case STATE_INTROCUTSCENE:
+			case STATE_CUTSCENE:
 				updateIntroObjects(timeStep);
 				updateIntroReving(timeStep);
 				updateCutscene(timeStep);
 				updateAmbient(timeStep);
 				break;
-			case 5:
+			case STATE_STARTLIGHTS:
 				updateIntroReving(timeStep);
 				// Until the scheduled race time is within 3000 ms, only the engine revving runs. A
 				// next_race of 0 means no wait.
@@ -935,17 +935,17 @@ namespace nf9_xna
 					updateMain(timeStep);
 				}
 				break;
-			case 6:
-				if (m_eventType == 9)
+			case STATE_MAIN:
+				if (m_eventType == EVENT_TYPE_TUTORIAL)
 				{
 					updateTutorial(timeStep);
 				}
 				updatePointerDriving(timeStep);
 				updateMain(timeStep);
 				break;
-			case 8:
-			case 9:
-			case 10:
+			case STATE_SUCCESS:
+			case STATE_FAIL:
+			case STATE_BUSTED:
 				updateIntroObjects(timeStep);
 				if (m_cameraAnimating)
 				{
@@ -953,12 +953,12 @@ namespace nf9_xna
 				}
 				updateCamera(timeStep);
 				updateAllNodes();
-				if (m_state == 10)
+				if (m_state == STATE_BUSTED)
 				{
 					for (int i = m_trackObjects.Length - 1; i != -1; i--)
 					{
 						TrackObject trackObject = m_trackObjects[i];
-						if (trackObject.isInitialised() && trackObject.getFlags(4) && trackObject.getCarModel() != null)
+						if (trackObject.isInitialised() && trackObject.getFlags(TrackObject.FLAG_COP) && trackObject.getCarModel() != null)
 						{
 							trackObject.getCarModel().animateLights(timeStep);
 						}
@@ -971,9 +971,9 @@ namespace nf9_xna
 				updatePostRace(timeStep);
 				quadEffectManager.updateAnim(22, timeStep);
 				break;
-			case 11:
+			case STATE_POST_RACE:
 				updatePostRace(timeStep);
-				if (m_postRaceScreenState == 6)
+				if (m_postRaceScreenState == POST_RACE_STATE_FIN)
 				{
 					if (m_postRaceScreenList == 0)
 					{
@@ -991,7 +991,7 @@ namespace nf9_xna
 							if ((m_postRaceScreenList & m_postRaceScreen) != 0)
 							{
 								m_postRaceScreenList &= ~m_postRaceScreen;
-								m_postRaceScreenState = 0;
+								m_postRaceScreenState = POST_RACE_STATE_ENTER;
 								break;
 							}
 						}
@@ -1002,7 +1002,7 @@ namespace nf9_xna
 					}
 				}
 				break;
-			case 13:
+			case STATE_CHANGESCENE:
 				m_engine.getMediaManager().setGroupVolume(0, 1f);
 				if (m_engine.isCurrentRaceCareer())
 				{
@@ -1039,7 +1039,7 @@ namespace nf9_xna
 				}
 				else
 				{
-					if (m_eventType == 9)
+					if (m_eventType == EVENT_TYPE_TUTORIAL)
 					{
 						m_engine.onTutorialFinished();
 						m_engine.saveRMSGameData();
@@ -1058,7 +1058,7 @@ namespace nf9_xna
 					}
 				}
 				break;
-			case 12:
+			case STATE_RETRY:
 			{
 				int prevWindowState = m_engine.getWindowState();
 				m_engine.updateWindow(timeStep);
@@ -1073,7 +1073,7 @@ namespace nf9_xna
 					int windowButtonPressed = m_engine.getWindowButtonPressed();
 					if (windowButtonPressed == 1)
 					{
-						stateTransition(1);
+						stateTransition(STATE_STARTRACE);
 					}
 					else if (windowButtonPressed == 2)
 					{
@@ -1098,13 +1098,13 @@ namespace nf9_xna
 					// transition is running. Any state without its own case opens the pause menu.
 					switch (m_state)
 					{
-					case 0:
+					case STATE_LOADING:
 						break;
-					case 12:
+					case STATE_RETRY:
 						m_engine.confirmBackPressed();
 						break;
-					case 4:
-					case 7:
+					case STATE_INTROCUTSCENE:
+					case STATE_CUTSCENE:
 						if (m_engine.transitioningOut())
 						{
 							break;
@@ -1112,16 +1112,16 @@ namespace nf9_xna
 						m_smsDismissed = true;
 						m_engine.nextPage();
 						break;
-					case 8:
-					case 9:
-					case 10:
-					case 11:
+					case STATE_SUCCESS:
+					case STATE_FAIL:
+					case STATE_BUSTED:
+					case STATE_POST_RACE:
 						processBackPostRace();
 						break;
 					default:
 						pointerStateTransition(0);
 						midp.System.println("pause!");
-						menuStateTransition(1);
+						menuStateTransition(MENU_STATE_MAIN);
 						break;
 					}
 				}
