@@ -80,14 +80,4 @@ namespace nf9_xna
 		ACHIEVEMENT_TRACKTUTORIAL = 0,
 		ACHIEVEMENT_GAME_FINISHED = 5
 	}
-
-	/// <summary>
-	/// The scene states in which the race runs (STATE_MAIN) or is held for a cutscene
-	/// (STATE_CUTSCENE).
-	/// </summary>
-	public enum State
-	{
-		RUNNING = 6,
-		PAUSED = 7
-	}
 }

@@ -112,7 +112,7 @@ namespace nf9_xna
 		/// </summary>
 		public bool renderMainSoftKeys()
 		{
-			return ((m_state != (int)State.RUNNING) && (m_state != (int)State.PAUSED)) || (m_menuState != 0);
+			return ((m_state != STATE_MAIN) && (m_state != STATE_CUTSCENE)) || (m_menuState != 0);
 		}
 		/// <summary>
 		/// Runs one frame of the tutorial. Each case waits for its goal bits and/or for
@@ -464,7 +464,7 @@ namespace nf9_xna
 						// A queued message is only wrapped while the game is running. Since the
 						// box stays clamped at the bottom in the sliding-out state, the check
 						// repeats each frame and the message appears once play resumes.
-						if ((m_tutorialMessageNext != -1) && (m_state == (int)State.RUNNING))
+						if ((m_tutorialMessageNext != -1) && (m_state == STATE_MAIN))
 						{
 							wrapNextTutorialMessage();
 						}
