@@ -1,7 +1,7 @@
 /*
  * The race scene's enumerations: object types on the track, the tutorial's states, its messages,
- * the traffic flags of an event, the result flags, the achievements and the running state of the
- * scene. Their values are the ints the scene stores and switches on.
+ * the traffic flags of an event, the result flags and the achievements. Their values are the ints
+ * the scene stores and switches on.
  */
 namespace nf9_xna
 {
