@@ -6,7 +6,7 @@ using common;
 namespace nf9_xna
 {
 	// *****************************************************************************
-	// SceneMenu.cs
+	// SceneMenu.KeysAndCarStats.cs
 	// Description: controls the rendering and updating of the Frontend
 	// *****************************************************************************
 	public partial class SceneMenu : Scene
