@@ -601,7 +601,7 @@ public partial class SceneMenu : Scene
 			}
 		}
 		
-		qem.freeQuads(13);
+		qem.freeQuads(QuadEffectManager.GROUP_SCENE_MENU);
 	}
 	
 	private void processPointerOptionsSound(int _event, int x, int y, int pointerNum)
