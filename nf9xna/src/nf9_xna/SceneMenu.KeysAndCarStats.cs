@@ -112,7 +112,7 @@ namespace nf9_xna
 			case STATE_CAREER_TUNERSHOP_SPOILER: {
 				// Reloads the spoiler at the level actually owned, undoing any preview.
 				int curSpoiLevel = m_engine.getTunershopCurrentGroupLevel(
-					TUNERSHOP_GROUP_STYLE, SUPER_GROUP_GENERIC_LEVEL
+					TUNERSHOP_GROUP_STYLE, AppEngine.ACC_VIS_SPOILER
 				);
 				m_carGarage.getCarModel().loadSpoiler(curSpoiLevel);
 				m_carGarage.getCarModelReflection().loadSpoiler(curSpoiLevel);
@@ -143,19 +143,19 @@ namespace nf9_xna
 
 			/// Race Map Sector Select
 			case STATE_CAREER_SECTORSELECT: {
-				// Back is accepted only in the transition-in phase, so a press during a transition
+				// Back is accepted only in the active phase, so a press during a transition
 				// out cannot start a second transition.
-				if (m_statePhase == PHASE_TRANSITION_IN) {
-					E.playAnimReverse(ANIM_MAP_TRANS_MENU, ANIM_DURATION);
+				if (m_statePhase == STATE_PHASE_ACTIVE) {
+					E.playAnimReverse(ANIM_MAP_TRANS_MENU, AnimPlayerQuad.PLAY_RESTART);
 					stateTransitionOut(STATE_MAIN_MENU);
 				}
 				break;
 			}
 			/// Race Map Event Select
 			case STATE_CAREER_EVENTSELECT: {
-				if (m_statePhase == PHASE_TRANSITION_IN) {
+				if (m_statePhase == STATE_PHASE_ACTIVE) {
 					Sector currentSector = m_engine.getCurrentSector();
-					E.playAnimReverse(currentSector.mapTransEventInAnim, ANIM_DURATION);
+					E.playAnimReverse(currentSector.mapTransEventInAnim, AnimPlayerQuad.PLAY_RESTART);
 					// The bonus boss sector is reached without the sector map, so back goes
 					// straight to the main menu. Otherwise the sector-out animation is snapped to
 					// its last frame so the sector map appears with no zoom animation replayed.
@@ -276,9 +276,9 @@ namespace nf9_xna
 			/// only consider a Y/N response if we are currently in confirm mode
 			if (responded) {
 				switch (m_confirmType) {
-				case CONFIRM_EXIT_GAME_FLOW: {
+				case CONFIRM_NEWCAREER: {
 					if (positive) {
-						stateTransitionFade(STATE_CONFIRM_EXIT_CASE_SKIP);
+						stateTransitionFade(STATE_NEW_CAREER_TRANSITION);
 					}
 					break;
 				}
@@ -487,8 +487,8 @@ namespace nf9_xna
 				}
 				case CONFIRM_REPLAY_RACE: {
 					if (positive) {
-						startRace(RACE_LOAD_REPLAY, false);
-						m_engine.setSoftKeys(TEXT_INVALID, TEXT_INVALID);
+						startRace(AppEngine.RACE_TYPE_CAREER, false);
+						m_engine.setSoftKeys(0, 0);
 						m_engine.startFadeOut();
 					}
 					break;
@@ -523,7 +523,7 @@ namespace nf9_xna
 							// A yes toggles tracking; the text window is rebuilt in both cases.
 							m_engine.setTrackingEnabled(!m_engine.getTrackingEnabled());
 						}
-						m_engine.initWindowMultiPageText(MESSAGE_BOX_DEBUG_FONT_SIZE, INFO_BOX_X, INFO_BOX_Y);
+						m_engine.initWindowMultiPageText(IStringConstants.STRING_ABOUT, IStringConstants.STRING_NULL, IStringConstants.STRING_NULL);
 					}
 					stateTransitionFade(STATE_ABOUT_MENU);
 					break;
@@ -794,10 +794,10 @@ namespace nf9_xna
 				int y2 = y + 13 << UnsafeMath.FIXED_POINT_SHIFT;
 				int y3 = y + 36 << UnsafeMath.FIXED_POINT_SHIFT;
 				int[] barGroups = CAR_STAT_BAR_GROUPS[m_carStatsTypeIndex];
-				E.setGroupPosition(barGroups[CAR_STAT_SPEED], x, y0, MAX_Z_DEPTH);
-				E.setGroupPosition(barGroups[CAR_STAT_ACCELERATION], x, y1, MAX_Z_DEPTH);
-				E.setGroupPosition(barGroups[CAR_STAT_HANDLING], x, y2, MAX_Z_DEPTH);
-				E.setGroupPosition(barGroups[CAR_STAT_BRAKES], x, y3, MAX_Z_DEPTH);
+				E.setGroupPosition(barGroups[CAR_STAT_SPEED], x, y0, 0);
+				E.setGroupPosition(barGroups[CAR_STAT_ACCELERATION], x, y1, 0);
+				E.setGroupPosition(barGroups[CAR_STAT_HANDLING], x, y2, 0);
+				E.setGroupPosition(barGroups[CAR_STAT_BRAKES], x, y3, 0);
 
 				if (!E.isAnimating(CAR_STAT_TRANS_ANIM[m_carStatsTypeIndex])) {
 					if (m_carStatsState == CAR_STAT_STATE_FADE_IN) {
@@ -828,10 +828,10 @@ namespace nf9_xna
 			int quadLeft = E.getMeshLeft(orientationQuad) + CAR_STAT_TEXT_X;
 			int quadY = E.getMeshY(orientationQuad);
 
-			m_engine.drawString(g, STR_MAINMENU_SPEED, TEXT_SIZE_SMALL, quadLeft, quadY + CAR_STAT_TEXT_Y_SPEED, TEXT_JUSTIFY_RIGHT | TEXT_JUSTIFY_VCENTER);
-			m_engine.drawString(g, STR_MAINMENU_ACCEL, TEXT_SIZE_SMALL, quadLeft, quadY + CAR_STAT_TEXT_Y_ACCEL, TEXT_JUSTIFY_RIGHT | TEXT_JUSTIFY_VCENTER);
-			m_engine.drawString(g, STR_MAINMENU_HANDLE, TEXT_SIZE_SMALL, quadLeft, quadY + CAR_STAT_TEXT_Y_HANDLE, TEXT_JUSTIFY_RIGHT | TEXT_JUSTIFY_VCENTER);
-			m_engine.drawString(g, STR_MAINMENU_BRAKES, TEXT_SIZE_SMALL, quadLeft, quadY + CAR_STAT_TEXT_Y_BRAKES, TEXT_JUSTIFY_RIGHT | TEXT_JUSTIFY_VCENTER);
+			m_engine.drawString(g, IStringConstants.STRING_TUNERSHOP_ENGINE, TEXT_SIZE_SMALL, quadLeft, quadY + CAR_STAT_TEXT_Y_SPEED, TEXT_JUSTIFY_RIGHT | TEXT_JUSTIFY_VCENTER);
+			m_engine.drawString(g, IStringConstants.STRING_TUNERSHOP_TRANSMISSION, TEXT_SIZE_SMALL, quadLeft, quadY + CAR_STAT_TEXT_Y_ACCEL, TEXT_JUSTIFY_RIGHT | TEXT_JUSTIFY_VCENTER);
+			m_engine.drawString(g, IStringConstants.STRING_TUNERSHOP_TYRES, TEXT_SIZE_SMALL, quadLeft, quadY + CAR_STAT_TEXT_Y_HANDLE, TEXT_JUSTIFY_RIGHT | TEXT_JUSTIFY_VCENTER);
+			m_engine.drawString(g, IStringConstants.STRING_TUNERSHOP_NITRO, TEXT_SIZE_SMALL, quadLeft, quadY + CAR_STAT_TEXT_Y_BRAKES, TEXT_JUSTIFY_RIGHT | TEXT_JUSTIFY_VCENTER);
 
 			g.End();
 		}
@@ -916,41 +916,41 @@ namespace nf9_xna
 
 			m_engine.getQuadEffectManager().setGroupVisible(GROUP_MENU_BARS, true);
 			m_engine.getQuadEffectManager().setMeshVisible(QUAD_BACK_MENU, true);
-			m_engine.getQuadEffectManager().setMeshPosition(QUAD_BACK_MENU, offScreenMenuX, MENU_BACKER_Y_POS, MAX_Z_DEPTH);
+			m_engine.getQuadEffectManager().setMeshPosition(QUAD_BACK_MENU, offScreenMenuX, MENU_BACKER_Y_POS, 0);
 			
-			m_engine.getQuadEffectManager().setMeshVisible(QUAD_BACK_MENU_2, false);
+			m_engine.getQuadEffectManager().setMeshVisible(QuadEffectManager.MESH_ICON_MENU_BUTTON_MG_SELECTED, false);
 			m_engine.getQuadEffectManager().setMeshVisible(QUAD_SELECT_HIGHLIGHT, false);
 
 			for (int i = 0; i < m_engine.ICON_MENU_BUTTON_GROUPS.Length; i++) {
 				m_engine.getQuadEffectManager().setGroupVisible(m_engine.ICON_MENU_BUTTON_GROUPS[i], false);
 			}
 
-			MENU_MAIN_NUM_ICONS = m_engine.getEventClearedCount() >= EXIT_CASE_FLOW_EVENT_UNLOCK ? NUM_MENU_ICONS_CHEAT : NUM_MENU_ICONS;
+			MENU_MAIN_NUM_ICONS = m_engine.getEventClearedCount() >= AppEngine.NUM_CAREER_EVENTS ? NUM_MENU_ICONS_CHEAT : NUM_MENU_ICONS;
 
 			menuItems = new System.Collections.Generic.List<int>();
 
 			START_X = 91;
 
-			// Trial mode or a missing signed-in gamer leaves out the leaderboard and LIVE items.
+			// Trial mode or a missing signed-in gamer leaves out the leaderboard and more-games items.
 			// The secret item is added at the end in that case and at the front otherwise.
 			if (Game1.IsTrialMode || XNAConnect.getGamer() == null) {
-				menuItems.Add(MENU_NEW_GAME);
-				menuItems.Add(MENU_LOAD_GAME);
+				menuItems.Add(MENU_ICON_RACE);
+				menuItems.Add(MENU_ICON_MY_CARS);
 				menuItems.Add(MENU_ACHIEVEMENTS);
-				menuItems.Add(MENU_ABOUT);
-				if (m_engine.getEventClearedCount() >= EXIT_CASE_FLOW_EVENT_UNLOCK) {
-					menuItems.Add(SECRET);
+				menuItems.Add(MENU_ICON_OPTIONS);
+				if (m_engine.getEventClearedCount() >= AppEngine.NUM_CAREER_EVENTS) {
+					menuItems.Add(MENU_ICON_DRIFTMODE);
 				}
 
 			} else {
-				menuItems.Add(MENU_NEW_GAME);
-				menuItems.Add(MENU_LOAD_GAME);
+				menuItems.Add(MENU_ICON_RACE);
+				menuItems.Add(MENU_ICON_MY_CARS);
 				menuItems.Add(MENU_ACHIEVEMENTS);
-				menuItems.Add(MENU_ABOUT);
+				menuItems.Add(MENU_ICON_OPTIONS);
 				menuItems.Add(MENU_LEADERBOARDS);
-				menuItems.Add(MENU_XBOX_LIVE);
-				if (m_engine.getEventClearedCount() >= EXIT_CASE_FLOW_EVENT_UNLOCK) {
-					menuItems.Insert(0, SECRET);
+				menuItems.Add(MENU_ICON_MORE_GAMES);
+				if (m_engine.getEventClearedCount() >= AppEngine.NUM_CAREER_EVENTS) {
+					menuItems.Insert(0, MENU_ICON_DRIFTMODE);
 				}
 			}
 
@@ -1034,11 +1034,11 @@ namespace nf9_xna
 			int mapImageIndex = -1;
 			// The map background is picked by which sectors are unlocked.
 			if (sector1Locked) {
-				mapImageIndex = IMAGE_MAP_DESERT_BAY;
+				mapImageIndex = QuadEffectManager.TEXTURE_MAP_1_SECTOR_BG;
 			} else if (sector2Locked) {
-				mapImageIndex = IMAGE_MAP_DESERT_MOUNTAIN;
+				mapImageIndex = QuadEffectManager.TEXTURE_MAP_2_SECTOR_BG;
 			} else {
-				mapImageIndex = IMAGE_MAP_DESERT_MOUNTAIN_BAY;
+				mapImageIndex = QuadEffectManager.TEXTURE_MAP_3_SECTOR_BG;
 			}
 
 			E.setMeshTexture(QUAD_MAP_BACK, mapImageIndex);
@@ -1067,10 +1067,10 @@ namespace nf9_xna
 						if (m_engine.isEventUnlocked(i, j)) {
 							if (m_engine.getEventClearedStatus(i, j)) {
 								tex1 = QUAD_STARTPOINT_CLEARED[w];
-								tex2 = SPRITE_MAP_STARTPOINT_CLEARED;
+								tex2 = QuadEffectManager.TEXTURE_MAP_EVENT_ENDPOINT_CLEARED;
 							} else {
 								tex1 = QUAD_STARTPOINT_INCOMPLETE[w];
-								tex2 = SPRITE_MAP_STARTPOINT_INCOMPLETE;
+								tex2 = QuadEffectManager.TEXTURE_MAP_EVENT_ENDPOINT_INCOMPLETE;
 							}
 						} else {
 							tex1 = SPRITE_MAP_STARTPOINT_LOCKED;
@@ -1089,7 +1089,7 @@ namespace nf9_xna
 
 							int selectPosX = sector.mapTouchX + (sector.mapTouchW >> 1);
 							int selectPosY = sector.mapTouchY + (sector.mapTouchH >> 1) - CHOOSE_TRACK_TEXT_Y_OFFSET;
-							E.setMeshPosition(QUAD_MAP_CHOOSE_TRACK_TEXT, selectPosX << UnsafeMath.FIXED_POINT_SHIFT, selectPosY << UnsafeMath.FIXED_POINT_SHIFT, MAX_Z_DEPTH);
+							E.setMeshPosition(QUAD_MAP_CHOOSE_TRACK_TEXT, selectPosX << UnsafeMath.FIXED_POINT_SHIFT, selectPosY << UnsafeMath.FIXED_POINT_SHIFT, 0);
 						}
 					}
 				}
@@ -1109,7 +1109,7 @@ namespace nf9_xna
 				mm.playMedia(MediaManager.GROUP_MENU, 9, 100);
 			} else if (m_prevState == STATE_CAREER_EVENTSELECT) {
 				Sector curSector = m_engine.getCurrentSector();
-				E.playAnimReverse(curSector.mapTransSectorOutAnim, ANIM_DURATION);
+				E.playAnimReverse(curSector.mapTransSectorOutAnim, AnimPlayerQuad.PLAY_RESTART);
 				mm.playMedia(MediaManager.GROUP_MENU, 12, 100);
 			}
 			// The state is set directly here, without going through a transition.

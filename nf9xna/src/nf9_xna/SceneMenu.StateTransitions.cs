@@ -1125,7 +1125,7 @@ namespace nf9_xna
 			{
 				AppEngine.menuAppendItem(m_menuMain, 501);
 			}
-			if (m_engine.getEventClearedCount() >= EXIT_CASE_FLOW_EVENT_UNLOCK)
+			if (m_engine.getEventClearedCount() >= AppEngine.NUM_CAREER_EVENTS)
 			{
 				AppEngine.menuAppendItem(m_menuMain, MAIN_MENU_STRINGS[MENU_ICON_DRIFTMODE]);
 			}
@@ -1320,7 +1320,7 @@ namespace nf9_xna
 
 		private void initCareerTunerShopSpoiler()
 		{
-			initCareerTunerShopVisual(278, m_engine.getTunershopCurrentGroupLevel(TUNERSHOP_GROUP_STYLE, SUPER_GROUP_GENERIC_LEVEL), CAM_ANIM_TSHOP_SPOILER);
+			initCareerTunerShopVisual(278, m_engine.getTunershopCurrentGroupLevel(TUNERSHOP_GROUP_STYLE, AppEngine.ACC_VIS_SPOILER), CAM_ANIM_TSHOP_SPOILER);
 		}
 
 		private void initCareerTunerShopSusHeight()

@@ -814,10 +814,7 @@ public partial class SceneMenu : Scene
 
 	// Names the handlers read, pointed at the declared states and confirm types.
 	public const int STATE_CAREER_TUNERSHOP_PAINT				= STATE_CAREER_TUNERSHOP_PAINTJOB;
-	private const int STATE_CONFIRM_EXIT_CASE_SKIP				= STATE_NEW_CAREER_TRANSITION;
-	private const int PHASE_TRANSITION_IN						= STATE_PHASE_ACTIVE;
 	private const int CONFIRM_DEFAULT							= CONFIRM_INVALID;
-	private const int CONFIRM_EXIT_GAME_FLOW					= CONFIRM_NEWCAREER;
 	private const int CONFIRM_EXIT_GAME_TRIAL					= CONFIRM_FILESAVEERROR;
 	private const int CONFIRM_EXIT_GAME_SAFE					= CONFIRM_EXIT;
 	private const int CONFIRM_PURCHASE							= CONFIRM_BUYUPGRADE_PERF;
@@ -836,23 +833,13 @@ public partial class SceneMenu : Scene
 	// race types handed to AppEngine.setRaceParameters: 0 tutorial, 1 quick race, 2 career, 3 multiplayer
 	private const int RACE_LOAD_TRIAL_CONTINUE					= 1;
 	private const int RACE_LOAD_CAREER_CONTINUE					= 2;
-	private const int RACE_LOAD_REPLAY							= RACE_LOAD_CAREER_CONTINUE;
 
 	// sectors of the career map; the bonus sector holds the drift events
 	private const byte SECTOR_DESERT							= 1;
 	private const byte SECTOR_BAY								= 2;
 	private const int SECTOR_BONUS_BOSS							= 3;
-	/// <summary>
-	/// Events cleared before the drift events (the secret main menu item) open: three sectors of 8.
-	/// </summary>
-	private const int EXIT_CASE_FLOW_EVENT_UNLOCK				= 24;
 
-	// main menu items, indexes into MAIN_MENU_ICONS and MAIN_MENU_STRINGS
-	private const int MENU_NEW_GAME								= MENU_ICON_RACE;
-	private const int MENU_LOAD_GAME							= MENU_ICON_MY_CARS;
-	private const int MENU_ABOUT								= MENU_ICON_OPTIONS;
-	private const int MENU_XBOX_LIVE							= MENU_ICON_MORE_GAMES;
-	private const int SECRET									= MENU_ICON_DRIFTMODE;
+	// main menu: icon counts and the scrolling of the icon strip
 	private const int NUM_MENU_ICONS							= 6;
 	private const int NUM_MENU_ICONS_CHEAT						= 7;
 	private const int NUM_MENU_ICONS_VISIBLE					= 6;
@@ -863,33 +850,19 @@ public partial class SceneMenu : Scene
 
 	// quad table ids (QuadEffectManager)
 	private const int ANIM_MAP_TRANS_MENU						= QuadEffectManager.ANIM_MAP_TRANS_IN;
-	/// <summary>
-	/// Play property of the map transitions: hide the group when the animation ends.
-	/// </summary>
-	private const int ANIM_DURATION								= 2;
 	private const int CAM_STATE_GARAGE_TO_MAP					= CAM_ANIM_WALL;
 	private const int GROUP_MENU_BARS							= QuadEffectManager.GROUP_ICON_MENU;
 	private const int GROUP_MAP_BUTTONS							= QuadEffectManager.GROUP_MAP_SECTOR;
 	private const int QUAD_BACK_MENU							= QuadEffectManager.MESH_ICON_MENU_BACKING;
-	private const int QUAD_BACK_MENU_2							= QuadEffectManager.MESH_ICON_MENU_BUTTON_MG_SELECTED;
 	private const int QUAD_SELECT_HIGHLIGHT						= QuadEffectManager.MESH_ICON_MENU_BUTTON_SELECTED;
 	private const int QUAD_MAP_BACK								= QuadEffectManager.MESH_MAP_SECTOR_BG;
 	private const int QUAD_MAP_BACK_2							= QuadEffectManager.MESH_MAP_TRANS_BG;
 	private const int QUAD_MAP_SECTOR_DESERT_UNKNOWN			= QuadEffectManager.MESH_SECTOR_2_LOCK;
 	private const int QUAD_MAP_SECTOR_BAY_UNKNOWN				= QuadEffectManager.MESH_SECTOR_3_LOCK;
 	private const int QUAD_MAP_CHOOSE_TRACK_TEXT				= QuadEffectManager.MESH_MAP_SECTOR_ACTIVE_PULSE;
-	private const int IMAGE_MAP_DESERT_BAY						= QuadEffectManager.TEXTURE_MAP_1_SECTOR_BG;
-	private const int IMAGE_MAP_DESERT_MOUNTAIN					= QuadEffectManager.TEXTURE_MAP_2_SECTOR_BG;
-	private const int IMAGE_MAP_DESERT_MOUNTAIN_BAY				= QuadEffectManager.TEXTURE_MAP_3_SECTOR_BG;
 	private const int SPRITE_MAP_SELECTPOINT					= QuadEffectManager.TEXTURE_MAP_EVENT_STARTPOINT_INCOMPLETE_BASE;
-	private const int SPRITE_MAP_STARTPOINT_CLEARED				= QuadEffectManager.TEXTURE_MAP_EVENT_ENDPOINT_CLEARED;
-	private const int SPRITE_MAP_STARTPOINT_INCOMPLETE			= QuadEffectManager.TEXTURE_MAP_EVENT_ENDPOINT_INCOMPLETE;
 	private const int SPRITE_MAP_STARTPOINT_LOCKED				= QuadEffectManager.TEXTURE_MAP_EVENT_STARTPOINT_LOCKED;
 	private const int CHOOSE_TRACK_TEXT_Y_OFFSET				= 30;
-	/// <summary>
-	/// Anchor handed to the quad positioning calls: 0 places the quad by its centre.
-	/// </summary>
-	private const int MAX_Z_DEPTH								= 0;
 
 	// car stat bars: rows of CAR_STAT_BAR_GROUPS and the performance upgrade groups
 	private const int CAR_STAT_SPEED							= 0;
@@ -911,31 +884,18 @@ public partial class SceneMenu : Scene
 	private const int CAR_STAT_TEXT_Y_ACCEL						= -10;
 	private const int CAR_STAT_TEXT_Y_HANDLE					= 13;
 	private const int CAR_STAT_TEXT_Y_BRAKES					= 36;
-	private const int STR_MAINMENU_SPEED						= 253;
-	private const int STR_MAINMENU_ACCEL						= 264;
-	private const int STR_MAINMENU_HANDLE						= 269;
-	private const int STR_MAINMENU_BRAKES						= 258;
 	private const int STR_MAINMENU_SELECT_CAR					= 228;
 	private const int STR_MAINMENU_YOUR_CAR						= 84;
 	// text: font and anchors of the string calls (LEFT 1, HCENTER 2, RIGHT 4, TOP 8, VCENTER 16)
 	private const int TEXT_SIZE_SMALL							= AppEngine.FONT_STAT;
 	private const int TEXT_JUSTIFY_RIGHT						= 4;
 	private const int TEXT_JUSTIFY_VCENTER						= 16;
-	/// <summary>
-	/// Soft key state with no key shown.
-	/// </summary>
-	private const int TEXT_INVALID								= 0;
-	// the about window that the opt-out confirm rebuilds, as initStateAboutMenu builds it
-	private const int MESSAGE_BOX_DEBUG_FONT_SIZE				= 28;
-	private const int INFO_BOX_X								= 176;
-	private const int INFO_BOX_Y								= 176;
 
 	// tuner shop: upgrade types, groups of the style type and levels
 	private const int TUNERSHOP_GROUP_PERFORMANCE				= 0;
 	private const int TUNERSHOP_GROUP_STYLE						= 1;
 	private const int TUNERSHOP_GROUP_STYLE_BODYKIT				= 0;
 	private const int TUNERSHOP_GROUP_STYLE_COLOR				= 1;
-	private const int SUPER_GROUP_GENERIC_LEVEL					= 2;
 	private const int TUNERSHOP_GROUP_STYLE_SUSHEIGHT			= 3;
 	private const int TUNERSHOP_GROUP_STYLE_VINYLS				= 4;
 	private const int TUNERSHOP_GROUP_STYLE_WHEELS				= 5;
