@@ -283,82 +283,82 @@ namespace nf9_xna
 			m_stateTime = 0;
 			switch (m_state)
 			{
-			case 0:
+			case STATE_LOADING:
 				m_engine.initLoadingCycling();
 				break;
-			case 1:
+			case STATE_CYLENOR:
 				AnimationManager.loadImage(m_engine.getResourceManager(), 328);
 				m_engine.startFadeIn();
 				break;
-			case 2:
+			case STATE_INTRO:
 				initIntro();
 				break;
-			case 3:
+			case STATE_FILESAVEERROR:
 				initStateFileSaveError();
 				break;
-			case 4:
+			case STATE_CONFIRM_BLANK_BG:
 				initConfirmBlankBg();
 				break;
-			case 5:
+			case STATE_PSA_MESSAGE:
 				initStatePSA();
 				break;
-			case 6:
+			case STATE_CALLTOACTION:
 				initStateCallToAction();
 				break;
-			case 9:
+			case STATE_NEW_CAREER_TRANSITION:
 				m_engine.playVideo(539);
 				break;
-			case 10:
+			case STATE_SAFEHOUSE_INTRO:
 				m_carSelectOwned = true;
 				m_carGarage.setEnvironment(SceneMenuGarage.ENV_GARAGE);
 				m_carGarage.driveIn(m_engine.rmsGetActiveCarIndex());
 				showSms(380, 6, 5);
 				m_engine.startFadeIn();
 				break;
-			case 11:
+			case STATE_SAFEHOUSE_DRIFT_INTRO:
 				m_engine.startFadeIn();
 				showSms(545, 4, 3);
 				break;
-			case 12:
+			case STATE_SAFEHOUSE_DRIFT_FINISHED:
 				m_engine.startFadeIn();
 				showSms(546, 4, 3);
 				break;
-			case 13:
+			case STATE_MAINMENU:
 				initStateMainMenu();
 				break;
-			case 47:
+			case STATE_LEADERBOARDS:
 				initLeaderBoards();
 				break;
-			case 48:
+			case STATE_ACHIEVEMENTS:
 				initAchievements();
 				break;
-			case 14:
+			case STATE_OPTIONS:
 				initStateOptions();
 				break;
-			case 15:
+			case STATE_OPTIONS_SOUND:
 				initStateOptionsSound();
 				break;
-			case 16:
+			case STATE_MOREGAMES:
 				// Opens the platform Marketplace. This state has no menu setup of its own.
 				Microsoft.Xna.Framework.GamerServices.Guide.ShowMarketplace(Microsoft.Xna.Framework.PlayerIndex.One);
 				break;
-			case 17:
+			case STATE_HELP:
 				initStateHelp();
 				break;
-			case 18:
+			case STATE_ABOUT:
 				initStateAbout();
 				break;
-			case 19:
+			case STATE_ABOUT_MENU:
 				initStateAboutMenu();
 				break;
-			case 25:
-			case 42:
+			case STATE_CAREER_CHOOSE_CAR:
+			case STATE_MULTIPLAYER_CARSELECT:
 				initStateCarSelect();
 				cameraMoveToFixedPoint(1, false);
 				m_engine.initCarMenu(ref m_menuCarSelect, true);
 				m_engine.initTitle(85, 84);
 				break;
-			case 24:
+			case STATE_CAREER_SELL_CAR:
 				initStateCarSelect();
 				cameraMoveToFixedPoint(1, false);
 				m_engine.initCarMenu(ref m_menuCarSelect, true);
@@ -371,24 +371,24 @@ namespace nf9_xna
 				setPlayerCashString();
 				setCarPrice((byte)AppEngine.menuGetSelectedItem(m_menuCarSelect));
 				break;
-			case 36:
-			case 39:
-			case 40:
+			case STATE_CAREER_SECTORSELECT:
+			case STATE_CAREER_BOSSBEATEN:
+			case STATE_CAREER_BOSSUNLOCKED:
 				initSectorSelect();
 				break;
-			case 37:
+			case STATE_CAREER_EVENTSELECT:
 				initEventSelect();
 				break;
-			case 22:
+			case STATE_CAREER_GARAGE:
 				initStateCareerGarage();
 				break;
-			case 23:
+			case STATE_CAREER_BUY_CAR:
 				initMenuCareerBuyCar();
 				initStateCareerBuyCar();
 				m_engine.startFadeIn();
 				cameraMoveToFixedPoint(1, true);
 				break;
-			case 7:
+			case STATE_INITIAL_BUY_CAR_SMS:
 				m_carSelectOwned = false;
 				initMenuCareerBuyCar();
 				initStateCareerBuyCar();
@@ -397,13 +397,13 @@ namespace nf9_xna
 				updateCamera(0);
 				showSms(495, 6, 5);
 				break;
-			case 8:
+			case STATE_INITIAL_BUY_CAR:
 				m_carSelectOwned = false;
 				initMenuCareerBuyCar();
 				initStateCareerBuyCar();
 				cameraMoveToFixedPoint(1, false);
 				break;
-			case 26:
+			case STATE_CAREER_VIEW_CAR:
 				// The car to view comes from the car-select menu only when entering from
 				// choose-car or state 24. Otherwise the last m_viewCarIdx is kept.
 				if (m_prevState == STATE_CAREER_CHOOSE_CAR || m_prevState == STATE_CAREER_SELL_CAR)
@@ -412,40 +412,40 @@ namespace nf9_xna
 				}
 				cameraFreeLook();
 				break;
-			case 27:
+			case STATE_CAREER_TUNERSHOP:
 				initCareerTunerShop();
 				break;
-			case 28:
+			case STATE_CAREER_TUNERSHOP_TYPEMENU:
 				initCareerTunerShopSubMenu();
 				break;
-			case 29:
+			case STATE_CAREER_TUNERSHOP_PERFORMANCE:
 				initTunerShopPerformanceUpgrade();
 				break;
-			case 30:
+			case STATE_CAREER_TUNERSHOP_BODYKIT:
 				initCareerTunerShopBodyKit();
 				break;
-			case 31:
+			case STATE_CAREER_TUNERSHOP_PAINTJOB:
 				initCareerTunerShopPaintJob();
 				break;
-			case 32:
+			case STATE_CAREER_TUNERSHOP_SPOILER:
 				initCareerTunerShopSpoiler();
 				break;
-			case 33:
+			case STATE_CAREER_TUNERSHOP_SUSHEIGHT:
 				initCareerTunerShopSusHeight();
 				break;
-			case 34:
+			case STATE_CAREER_TUNERSHOP_VINYLS:
 				initCareerTunerShopVinyls();
 				break;
-			case 35:
+			case STATE_CAREER_TUNERSHOP_WHEELS:
 				initCareerTunerShopWheels();
 				break;
-			case 44:
+			case STATE_UPSELL:
 				m_engine.initUpsell();
 				break;
-			case 45:
+			case STATE_LEADERBOARD:
 				initLeaderboard();
 				break;
-			case 46:
+			case STATE_GAME_COMPLETE:
 				initGameComplete();
 				break;
 			}
