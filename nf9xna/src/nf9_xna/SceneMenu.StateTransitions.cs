@@ -560,27 +560,27 @@ namespace nf9_xna
 			{
 				switch (m_state)
 				{
-				case 7:
-				case 8:
-				case 9:
-				case 10:
-				case 11:
-				case 12:
-				case 13:
+				case STATE_INITIAL_BUY_CAR_SMS:
+				case STATE_INITIAL_BUY_CAR:
+				case STATE_NEW_CAREER_TRANSITION:
+				case STATE_SAFEHOUSE_INTRO:
+				case STATE_SAFEHOUSE_DRIFT_INTRO:
+				case STATE_SAFEHOUSE_DRIFT_FINISHED:
+				case STATE_MAINMENU:
 					break;
-				case 14:
+				case STATE_OPTIONS:
 					if (m_statePhase == STATE_PHASE_POST)
 					{
 						break;
 					}
 					rightState = 1;
 					break;
-				case 15:
-				case 42:
+				case STATE_OPTIONS_SOUND:
+				case STATE_MULTIPLAYER_CARSELECT:
 					rightState = 1;
 					break;
-				case 24:
-				case 25:
+				case STATE_CAREER_SELL_CAR:
+				case STATE_CAREER_CHOOSE_CAR:
 					// Softkeys stay hidden while the garage is driving a car in or out. They come
 					// back on a later setupSoftkeys call.
 					if (!m_carGarage.isIdle())
@@ -589,7 +589,7 @@ namespace nf9_xna
 					}
 					rightState = 1;
 					break;
-				case 36:
+				case STATE_CAREER_SECTORSELECT:
 					if (m_statePhase != STATE_PHASE_ACTIVE)
 					{
 						break;
@@ -597,7 +597,7 @@ namespace nf9_xna
 					rightState = 4;
 					leftState = 16;
 					break;
-				case 37:
+				case STATE_CAREER_EVENTSELECT:
 					if (m_statePhase != STATE_PHASE_ACTIVE)
 					{
 						break;
@@ -614,30 +614,30 @@ namespace nf9_xna
 						leftState = 2;
 					}
 					break;
-				case 43:
+				case STATE_MULTIPLAYER_WAIT:
 					rightState = 1;
 					leftState = 2;
 					break;
-				case 22:
+				case STATE_CAREER_GARAGE:
 					rightState = 1;
 					break;
-				case 23:
+				case STATE_CAREER_BUY_CAR:
 					if (!m_carGarage.isIdle())
 					{
 						break;
 					}
 					rightState = 1;
 					break;
-				case 26:
+				case STATE_CAREER_VIEW_CAR:
 					rightState = 1;
 					break;
-				case 27:
+				case STATE_CAREER_TUNERSHOP:
 					rightState = 1;
 					break;
-				case 28:
+				case STATE_CAREER_TUNERSHOP_TYPEMENU:
 					rightState = 1;
 					break;
-				case 29:
+				case STATE_CAREER_TUNERSHOP_PERFORMANCE:
 					rightState = 1;
 					// The left softkey is offered only when the selected upgrade still has levels
 					// to buy.
@@ -647,26 +647,26 @@ namespace nf9_xna
 					}
 					leftState = 8;
 					break;
-				case 30:
-				case 31:
-				case 32:
-				case 33:
-				case 34:
-				case 35:
+				case STATE_CAREER_TUNERSHOP_BODYKIT:
+				case STATE_CAREER_TUNERSHOP_PAINTJOB:
+				case STATE_CAREER_TUNERSHOP_SPOILER:
+				case STATE_CAREER_TUNERSHOP_SUSHEIGHT:
+				case STATE_CAREER_TUNERSHOP_VINYLS:
+				case STATE_CAREER_TUNERSHOP_WHEELS:
 					rightState = 1;
 					leftState = 8;
 					break;
-				case 17:
-				case 18:
-				case 19:
+				case STATE_HELP:
+				case STATE_ABOUT:
+				case STATE_ABOUT_MENU:
 					rightState = 1;
 					break;
-				case 46:
+				case STATE_GAME_COMPLETE:
 					leftState = 2;
 					break;
-				case 45:
-				case 47:
-				case 48:
+				case STATE_LEADERBOARD:
+				case STATE_LEADERBOARDS:
+				case STATE_ACHIEVEMENTS:
 					rightState = 1;
 					break;
 				}
