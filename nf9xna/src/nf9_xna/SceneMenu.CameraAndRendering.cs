@@ -414,23 +414,23 @@ namespace nf9_xna
 
             switch (m_state)
             {
-                case 1:
+                case STATE_CYLENOR:
                     {
                         renderCyleNor(g);
                     }
                     break;
-                case 2:
+                case STATE_INTRO:
                     {
                         renderIntro(g);
                     }
                     break;
-                case 3:
+                case STATE_FILESAVEERROR:
                     {
                         renderFileSaveError(g);
                     }
                     break;
-                case 4:
-                case 9:
+                case STATE_CONFIRM_BLANK_BG:
+                case STATE_NEW_CAREER_TRANSITION:
                     {
                         g.Begin();
                         g.setColor(-16777216);
@@ -438,119 +438,119 @@ namespace nf9_xna
                         g.End();
                     }
                     break;
-                case 5:
+                case STATE_PSA_MESSAGE:
                     {
                         renderPSA(g);
                     }
                     break;
-                case 6:
+                case STATE_CALLTOACTION:
                     {
                         renderCallToAction(g);
                     }
                     break;
-                case 7:
-                case 26:
+                case STATE_INITIAL_BUY_CAR_SMS:
+                case STATE_CAREER_VIEW_CAR:
                     {
                         renderCarWindow(g);
                     }
                     break;
-                case 8:
-                case 23:
-                case 24:
-                case 25:
-                case 42:
+                case STATE_INITIAL_BUY_CAR:
+                case STATE_CAREER_BUY_CAR:
+                case STATE_CAREER_SELL_CAR:
+                case STATE_CAREER_CHOOSE_CAR:
+                case STATE_MULTIPLAYER_CARSELECT:
                     {
                         renderCarWindow(g);
                         renderCarSelect(g);
                     }
                     break;
-                case 10:
-                case 11:
-                case 12:
-                case 13:
-                case 16:
+                case STATE_SAFEHOUSE_INTRO:
+                case STATE_SAFEHOUSE_DRIFT_INTRO:
+                case STATE_SAFEHOUSE_DRIFT_FINISHED:
+                case STATE_MAINMENU:
+                case STATE_MOREGAMES:
                     {
                         renderMainMenu(g);
                     }
                     break;
-                case 14:
+                case STATE_OPTIONS:
                     {
                         renderOptions(g);
                     }
                     break;
-                case 15:
+                case STATE_OPTIONS_SOUND:
                     {
                         renderOptionsSound(g);
                     }
                     break;
-                case 17:
-                case 18:
+                case STATE_HELP:
+                case STATE_ABOUT:
                     {
                         renderHelpAbout(g);
                     }
                     break;
-                case 19:
+                case STATE_ABOUT_MENU:
                     {
                         renderAboutMenu(g);
                     }
                     break;
-                case 20:
+                case STATE_ABOUT_BROWSER:
                     {
                         renderAboutBrowser(g);
                     }
                     break;
-                case 22:
+                case STATE_CAREER_GARAGE:
                     {
                         renderCarWindow(g);
                         m_engine.renderIconMenu(g);
                     }
                     break;
-                case 27:
+                case STATE_CAREER_TUNERSHOP:
                     {
                         renderCareerTunerShop(g);
                     }
                     break;
-                case 28:
+                case STATE_CAREER_TUNERSHOP_TYPEMENU:
                     {
                         renderCareerTunerShopSubmenu(g);
                     }
                     break;
-                case 29:
+                case STATE_CAREER_TUNERSHOP_PERFORMANCE:
                     {
                         renderTunerShopPerformanceUpgrade(g);
                     }
                     break;
-                case 30:
+                case STATE_CAREER_TUNERSHOP_BODYKIT:
                     {
                         renderCareerTunerShopBodyKit(g);
                     }
                     break;
-                case 31:
+                case STATE_CAREER_TUNERSHOP_PAINTJOB:
                     {
                         renderCareerTunerShopPaintJob(g);
                     }
                     break;
-                case 32:
+                case STATE_CAREER_TUNERSHOP_SPOILER:
                     {
                         renderCareerTunerShopSpoiler(g);
                     }
                     break;
-                case 33:
+                case STATE_CAREER_TUNERSHOP_SUSHEIGHT:
                     {
                         renderCareerTunerShopSusHeight(g);
                     }
                     break;
-                case 34:
+                case STATE_CAREER_TUNERSHOP_VINYLS:
                     {
                         renderCareerTunerShopVinyls(g);
                     }
                     break;
-                case 35:
+                case STATE_CAREER_TUNERSHOP_WHEELS:
                     {
                         renderCareerTunerShopWheels(g);
                     }
                     break;
-                case 36:
+                case STATE_CAREER_SECTORSELECT:
                     {
                         // While the camera is still moving in from another state, only the car is
                         // drawn. The map appears once the move ends.
@@ -564,7 +564,7 @@ namespace nf9_xna
                         }
                     }
                     break;
-                case 37:
+                case STATE_CAREER_EVENTSELECT:
                     {
                         // Same rule as the sector map: during the camera move in, only the car
                         // shows.
@@ -578,47 +578,47 @@ namespace nf9_xna
                         }
                     }
                     break;
-                case 38:
+                case STATE_CAREER_EVENTSELECTPLAYMOVIE:
                     {
                         clearScreen(g);
                     }
                     break;
-                case 43:
+                case STATE_MULTIPLAYER_WAIT:
                     break;
-                case 44:
+                case STATE_UPSELL:
                     {
                         m_engine.renderUpsell(g);
                     }
                     break;
-                case 45:
+                case STATE_LEADERBOARD:
                     {
                         renderLeaderboard(g);
                     }
                     break;
-                case 46:
+                case STATE_GAME_COMPLETE:
                     {
                         renderGameComplete(g);
                     }
                     break;
-                case 47:
+                case STATE_LEADERBOARDS:
                     {
                         renderLeaderboards(g);
                     }
                     break;
-                case 48:
+                case STATE_ACHIEVEMENTS:
                     {
                         renderAchievements(g);
                     }
                     break;
-                case 49:
+                case STATE_PURCHASE_FULL_VERSION:
                     {
                         xnaUnlockFullVersion.Render(g);
                     }
                     break;
-                case 21:
-                case 39:
-                case 40:
-                case 41:
+                case STATE_EXITGAME:
+                case STATE_CAREER_BOSSBEATEN:
+                case STATE_CAREER_BOSSUNLOCKED:
+                case STATE_START_GAME:
                 // These states clear the screen and return, so the confirm and window overlays
                 // below are skipped.
                 default:
