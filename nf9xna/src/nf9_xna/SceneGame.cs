@@ -536,7 +536,7 @@ namespace nf9_xna
       public const int MENU_ICON_RETURN = 1;
       public const int MENU_ICON_OPTIONS = 2;
       public const int MENU_ICON_HELP = 3;
-      public const int MENU_ICON_ACHEIVEMENTS = 4;
+      public const int MENU_ICON_ACHIEVEMENTS = 4;
       public const int MENU_ICON_LEADERBOARDS = 5;
 
       // scene states

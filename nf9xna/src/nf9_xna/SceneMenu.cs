@@ -286,7 +286,7 @@ public partial class SceneMenu : Scene
 	public const int	MENU_ICON_MY_CARS									= 2;
 	public const int	MENU_ICON_OPTIONS									= 3;
 	public const int	MENU_ICON_HELP										= 4;
-	public const int	MENU_ICON_ACHEIVEMENTS								= 5;
+	public const int	MENU_ICON_ACHIEVEMENTS								= 5;
 	public const int	MENU_ICON_LEADERBOARDS								= 6;
 	public const int	MENU_ICON_UNCLOCK									= 7;
 	public const int	MENU_ICON_DRIFTMODE									= 8;
