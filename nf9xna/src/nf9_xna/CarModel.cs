@@ -1566,26 +1566,26 @@ namespace nf9_xna
             // Compute car's shadow rotation in degrees by using animation rig
             // quaternion yaw rotation.
 
-            m3g.Node shadowNode = m_nodes[18].getParent();
-            int numTracks = shadowNode.getAnimationTrackCount();
-            float[] quatQ = null;
-            m3g.AnimationTrack hitTrack = null;
+            m3g.Node shadowParent = m_nodes[18].getParent();
+            int numTracks = shadowParent.getAnimationTrackCount();
+            float[] quaternion = null;
+            m3g.AnimationTrack yawTrack = null;
 
             for (int i = 0; i < numTracks; i++)
             {
                 // The track is looked up by target property each call instead of being cached.
-                if (shadowNode.getAnimationTrack(i).getTargetProperty() == 268)
+                if (shadowParent.getAnimationTrack(i).getTargetProperty() == m3g.AnimationTrack.ORIENTATION)
                 {
-                    hitTrack = shadowNode.getAnimationTrack(i);
+                    yawTrack = shadowParent.getAnimationTrack(i);
                     break;
                 }
             }
 
-            quatQ = hitTrack.getSampleValue(m_animRigAnimPlayer3D.getAnimTime());
+            quaternion = yawTrack.getSampleValue(m_animRigAnimPlayer3D.getAnimTime());
             // For a yaw-only quaternion, w = cos(angle/2), so the angle is twice acos(w). This
-            // assumes the yaw track (property 268) exists on the shadow parent, because hitTrack
+            // assumes the yaw track (property 268) exists on the shadow parent, because yawTrack
             // is used without a null check.
-            return 2 * MathExt.Facos((int)(65536f * quatQ[3]));
+            return 2 * MathExt.Facos((int)(65536f * quaternion[3]));
 
         }
 
