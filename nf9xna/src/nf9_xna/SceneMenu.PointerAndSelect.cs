@@ -170,7 +170,7 @@ namespace nf9_xna
                             // Pixel coordinates are shifted into 16.16 fixed point for the effect
                             // manager. For example, x = 100 becomes 6553600.
                             mgrFX.setGroupPosition(56, x << 16, y << 16, 18);
-                            mgrFX.playAnim(124, 2);
+                            mgrFX.playAnim(QuadEffectManager.ANIM_TOUCH_FLASH, AnimPlayerQuad.PLAY_RESTART);
                             mgrFX.playAnimTo(38, showPadlock() ? 1 : 0);
                             // The sound is stopped before it is played so that rapid taps restart
                             // it instead of overlapping.
@@ -228,7 +228,7 @@ namespace nf9_xna
                             m_carGarage.getCarModelReflection().setVinyls(m_tunershopLastValue);
                             mgrFX.setGroupVisible(56, true);
                             mgrFX.setGroupPosition(56, x << 16, y << 16, 18);
-                            mgrFX.playAnim(124, 2);
+                            mgrFX.playAnim(QuadEffectManager.ANIM_TOUCH_FLASH, AnimPlayerQuad.PLAY_RESTART);
                             mgrFX.playAnimTo(38, showPadlock() ? 1 : 0);
                             mgrMedia.stopMedia(1, 28);
                             mgrMedia.playMedia(1, 28, 100);
@@ -263,7 +263,7 @@ namespace nf9_xna
                             m_carGarage.getCarModelReflection().loadWheels(m_tunershopLastValue);
                             mgrFX.setGroupVisible(56, true);
                             mgrFX.setGroupPosition(56, x << 16, y << 16, 18);
-                            mgrFX.playAnim(124, 2);
+                            mgrFX.playAnim(QuadEffectManager.ANIM_TOUCH_FLASH, AnimPlayerQuad.PLAY_RESTART);
                             mgrFX.playAnimTo(38, showPadlock() ? 1 : 0);
                             mgrMedia.stopMedia(1, 28);
                             mgrMedia.playMedia(1, 28, 100);
@@ -465,7 +465,7 @@ namespace nf9_xna
                             m_engine.nextPage();
                             mgrFX.setGroupVisible(56, true);
                             mgrFX.setGroupPosition(56, x << 16, y << 16, 18);
-                            mgrFX.playAnim(124, 2);
+                            mgrFX.playAnim(QuadEffectManager.ANIM_TOUCH_FLASH, AnimPlayerQuad.PLAY_RESTART);
                         }
                         break;
                     }
@@ -484,7 +484,7 @@ namespace nf9_xna
                             m_engine.nextPage();
                             mgrFX.setGroupVisible(56, true);
                             mgrFX.setGroupPosition(56, x << 16, y << 16, 18);
-                            mgrFX.playAnim(124, 2);
+                            mgrFX.playAnim(QuadEffectManager.ANIM_TOUCH_FLASH, AnimPlayerQuad.PLAY_RESTART);
                         }
                         break;
                     }
@@ -584,7 +584,7 @@ namespace nf9_xna
                             m_leaderboardCurPage = (m_leaderboardCurPage + 1) % m_leaderboardMaxPages;
                             mgrFX.setGroupVisible(56, true);
                             mgrFX.setGroupPosition(56, x << 16, y << 16, 18);
-                            mgrFX.playAnim(124, 2);
+                            mgrFX.playAnim(QuadEffectManager.ANIM_TOUCH_FLASH, AnimPlayerQuad.PLAY_RESTART);
                         }
                         break;
                     }
