@@ -182,7 +182,7 @@ namespace nf9_xna
             float fAtX = (atX - fromX) * f16;    // at-from
             float fAtY = (atY - fromY) * f16;
             float fAtZ = (atZ - fromZ) * f16;
-            float invDist = 1.0f / (float)midp.Math.sqrt(fAtX * fAtX + fAtY * fAtY + fAtZ * fAtZ);
+            float invDist = 1.0f / midp.Math.sqrt(fAtX * fAtX + fAtY * fAtY + fAtZ * fAtZ);
             fAtX *= invDist;
             fAtY *= invDist;
             fAtZ *= invDist;
@@ -191,7 +191,7 @@ namespace nf9_xna
             // component is zero, which is why matrix slots 1 and 5 differ in layout below.
             float sideX = -fAtZ;
             float sideZ = fAtX;
-            float invLen = 1.0f / (float)midp.Math.sqrt(sideX * sideX + sideZ * sideZ);
+            float invLen = 1.0f / midp.Math.sqrt(sideX * sideX + sideZ * sideZ);
             sideX *= invLen;
             sideZ *= invLen;
 
