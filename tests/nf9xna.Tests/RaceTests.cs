@@ -1,6 +1,7 @@
 /* The race through SceneGame as AppEngine creates it: a circuit driven to its end, a player slower
    than every opponent, a quick race's laps and result, the tutorial to its end, a cop takeout's
-   takedowns, a hot car's damage limit, a bounty's cost target and a speedtrap's cameras. The car accelerates
+   takedowns, a hot car's damage limit, a bounty's cost target, a speedtrap's cameras and the pause
+   menu's achievements and leaderboards. The car accelerates
    by itself, so "the accelerator held" is no input at all; holding the brake (KEY_DOWN) keeps the
    player slowest.
    Needs a GraphicsDevice (Xvfb). */
@@ -251,6 +252,40 @@ namespace nf9xna.Tests
                     Assert.Equal(slow, field(game, "m_costToState") < engine.getCurrentEvent().costTarget);
                 }
             }));
+        }
+
+        // A tap on the pause strip's icon at canvas x once its scroll-in is over, then its scroll-out.
+        static void choose(SceneGame game, int x)
+        {
+            for (int i = 0; i < 20; i++)
+                game.update(STEP);
+            game.processPointer((int)Scene.PointerEvent.POINTER_EVENT_PRESSED, x, 200, 0, 1);
+            game.processPointer((int)Scene.PointerEvent.POINTER_EVENT_RELEASED, x, 200, 0, 1);
+            for (int i = 0; i < 20; i++)
+                game.update(STEP);
+        }
+
+        [Fact]
+        public void ThePauseMenusAchievementsAndLeaderboardsGoBackToIt()
+        {
+            m_fixture.Held(() =>
+            {
+                SceneGame game = startRace(newCareer(), AppEngine.RACE_TYPE_QUICK, 0, 0);
+                drive(game, 0, 6);
+                int[] back = { AppEngine.KEY_BACK };
+                game.processKeys(0, back, 1);
+                game.update(STEP);
+                Assert.Equal(1, field(game, "m_menuState"));   // paused
+
+                choose(game, 478);                              // achievements
+                Assert.Equal(8, field(game, "m_menuState"));
+                game.processKeys(0, back, 1);
+                game.update(STEP);
+                Assert.Equal(1, field(game, "m_menuState"));
+
+                choose(game, 600);                              // leaderboards, which has nothing to show here
+                Assert.Equal(1, field(game, "m_menuState"));
+            });
         }
 
         // Every goal with the key it asks for, through the engine's loop: brake, steer both ways,

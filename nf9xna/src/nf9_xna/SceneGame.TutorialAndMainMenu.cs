@@ -622,11 +622,11 @@ namespace nf9_xna
 							// Achievements and leaderboards set m_menuState directly and
 							// initialise their own menus, instead of going through
 							// menuStateTransition.
-							m_menuState = MENU_ACHIEVEMENTS;
+							m_menuState = MENU_STATE_ACHIEVEMENTS;
 							initAchievementsMenu();
 							break;
 						case 5:	// Leaderboards
-							m_menuState = MENU_LEADERBOARDS;
+							m_menuState = MENU_STATE_LEADERBOARDS;
 							initLeaderBoardsMenu();
 							break;
 					}
